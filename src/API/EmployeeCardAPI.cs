@@ -1,0 +1,6 @@
+namespace API
+{
+	public class EmployeeCardAPI
+	{
+	}
+}

@@ -1,0 +1,11 @@
+namespace API
+{
+	public class SysalinFormInsert
+	{
+		public string parentUuid;
+		public string formTypeUuid;
+		public string formUuid;
+		public string title;
+		public string formType;
+	}
+}

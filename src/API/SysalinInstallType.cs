@@ -1,0 +1,8 @@
+namespace API
+{
+    public class SysalinInstallType
+    {
+        public string uuid;
+        public string label;
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using API;
+using UI;
+using UnityEngine;
+
+namespace ListScreen
+{
+    public class FilterHandler : MonoBehaviour
+    {
+        [SerializeField] FilterPopupOld popupOld;
+
+        /// <summary>
+        /// Sort options are set after the API is ready; each label maps to the field the server
+        /// sorts by.
+        /// </summary>
+        IEnumerator Start()
+        {
+            yield return new WaitUntil(() => SysalinAPI.IsInitialized);
+            Dictionary<string, string> sortByFilter = new Dictionary<string, string>();
+            sortByFilter.TryAdd("Date", "create_ts");
+            // The key "Name " has a trailing space and is shown as given.
+            sortByFilter.TryAdd("Name ", "label");
+            popupOld.GetFilter("sortname").SetData(sortByFilter);
+        }
+
+        /// <summary>
+        /// Rebuilds the city options with "All" first mapped to an empty value; blank and repeated
+        /// names are skipped by TryAdd.
+        /// </summary>
+        void SetCity(List<string> newCities)
+        {
+            var cityFilter = popupOld.GetFilter("city");
+            cityFilter.Activate();
+            var localState = new Dictionary<string, string>();
+            localState.TryAdd("All", string.Empty);
+
+            foreach (var state in newCities)
+            {
+                if (!string.IsNullOrWhiteSpace(state))
+                {
+                    localState.TryAdd(state, state);
+                }
+            }
+
+            cityFilter.SetData(localState);
+        }
+
+        /// <summary>
+        /// Picking "All" (any case) disables the city filter instead of loading cities for it.
+        /// </summary>
+        void LoadCities(FilterContainerDataOld dataOld)
+        {
+            if (dataOld.filterName.ToLower() == "all")
+            {
+                popupOld.GetFilter("city").Deactivate();
+                return;
+            }
+
+            // Cities are loaded for the currently selected state and county.
+            StartCoroutine(SysalinAPI.LoadCities(popupOld.GetFilter("state").GetValue(),
+                popupOld.GetFilter("county").GetValue()));
+        }
+
+        void SetCounty(List<string> newCounties)
+        {
+            var cityFilter = popupOld.GetFilter("county");
+            cityFilter.Activate();
+            var localState = new Dictionary<string, string>();
+            localState.TryAdd("All", string.Empty);
+
+            foreach (var state in newCounties)
+            {
+                if (!string.IsNullOrWhiteSpace(state))
+                {
+                    localState.TryAdd(state, state);
+                }
+            }
+
+            cityFilter.SetData(localState);
+        }
+
+        /// <summary>
+        /// Picking "All" disables the county filter; otherwise counties for the selected state are
+        /// loaded.
+        /// </summary>
+        void LoadCounties(FilterContainerDataOld dataOld)
+        {
+            if (dataOld.filterName.ToLower() == "all")
+            {
+                popupOld.GetFilter("county").Deactivate();
+                return;
+            }
+
+            StartCoroutine(SysalinAPI.LoadCounties(popupOld.GetFilter("state").GetValue()));
+        }
+    }
+}

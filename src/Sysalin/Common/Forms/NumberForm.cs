@@ -1,0 +1,12 @@
+using TMPro;
+using UnityEngine;
+
+namespace Sysalin.Common.Forms
+{
+    /// <summary>
+    /// Uses TextForm behaviour unchanged.
+    /// </summary>
+    public class NumberForm : TextForm
+    {
+    }
+}

@@ -1,0 +1,103 @@
+using System;
+using API;
+using SimpleJSON;
+using TMPro;
+using UI;
+using UnityEngine;
+
+namespace Sysalin.NavigationMenu
+{
+    /// <summary>
+    /// Row in the general list view; same routing as SearchRecord, but it also toggles the edit
+    /// button and keys Task deletes differently.
+    /// </summary>
+    public class MenuListRecord : MonoBehaviour
+    {
+        [SerializeField] private GameObject _editButton;
+        [SerializeField] private GameObject _deleteButton;
+
+        [Space(10)] [SerializeField] private TMP_Text _titleLabel;
+        [SerializeField] private TMP_Text _infoLabel;
+
+        private ListViewCmdData.Item _data;
+        private string _featureName;
+        private string _editURL;
+        private string _deleteURL;
+
+        public void SetData(ListViewCmdData.Item data, ListViewModelData listViewModelData, bool isAdmin)
+        {
+            _data = data;
+            _featureName = listViewModelData.title;
+            _editURL = listViewModelData.edit;
+            _deleteURL = listViewModelData.delete;
+
+            _titleLabel.text = _data.title;
+            string description = _data.GetDescription();
+            // An empty description keeps two blank lines so row heights stay consistent.
+            _infoLabel.text = string.IsNullOrWhiteSpace(description) ? "\n\n" : description;
+
+            // Edit shows only with an edit URL; delete also needs admin rights.
+            _editButton.SetActive(!string.IsNullOrWhiteSpace(_editURL));
+            _deleteButton.SetActive(isAdmin && !string.IsNullOrWhiteSpace(_deleteURL));
+        }
+
+        public void EditCard()
+        {
+            if (string.IsNullOrWhiteSpace(_editURL))
+            {
+                return;
+            }
+
+            // Routing depends on substrings of the section title; order matters, so "Customer"
+            // wins before "Task".
+            if (_featureName.Contains("Appointment") || _featureName.Contains("Customer") || _featureName.Contains("Lead") ||
+                _featureName.Contains("Opportuni") || _featureName.Contains("Manage All"))
+            {
+                AppManager.Instance.ActionScreenLoader.LoadCustomer(_data.uuid);
+            }
+            else if (_featureName.Contains("Work Order") || _featureName.Contains("Jobs") || _featureName.Contains("Installs"))
+            {
+                AppManager.Instance.ActionScreenLoader.LoadJob(_data.uuid);
+            }
+            else if (_featureName.Contains("Employees"))
+            {
+                AppManager.Instance.EmployeePreviewCardController.ShowEmployeeCard(_data.uuid);
+            }
+            else if (_featureName.Contains("Task"))
+            {
+                AppManager.Instance.TasksDetailVC.open(_data.uuid);
+            }
+            else
+            {
+                if (string.IsNullOrWhiteSpace(_data.click))
+                {
+                    // The "?" before key is sent already encoded as %3F inside the edit URL.
+                    NavigationMenu.Instance.OpenWebView("Edit", _editURL + "%3Fkey=" + _data.uuid);
+                }
+                else
+                {
+                    NavigationMenu.Instance.OpenWebView(_featureName + " View", _data.click);
+                }
+            }
+        }
+
+        public void DeleteCard()
+        {
+            Confirmation.Instance.CanConfirm("Do you want to delete this record?", (() =>
+            {
+                // Task records are deleted by custom6 rather than uuid; every other section uses
+                // uuid.
+                string key = _featureName.Contains("Task") ? _data.custom6 : _data.uuid;
+
+                NetworkManager.GetRequest(SysalinAPI.BaseUrl + "/" + _deleteURL + "?format=json&cmd=delete&key=" + key,
+                    (node) =>
+                    {
+                        // Reloads the general list view, not the search screen, after a delete.
+                        NavigationMenu.Instance.GetListView().Refresh();
+                        Notification.Instance.ShowMessageGreen("Record deleted successfully.");
+                    },
+                    () => { Notification.Instance.ShowError("Network error. Please try again."); });
+            }), null);
+        }
+    }
+}
