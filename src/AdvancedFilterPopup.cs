@@ -5,8 +5,8 @@ using Sysalin;
 using Sysalin.JobBoard;
 using UI;
 using UnityEngine;
+using UnityEngine.UI.Extensions;
 using Sysalin.UI.Animations;
-using Unity.VideoHelper;
 using UnityEngine.UI;
 
 /// <summary>

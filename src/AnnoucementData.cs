@@ -1,4 +1,3 @@
-using Michsky.MUIP;
 using SimpleJSON;
 using System;
 using System.Collections.Generic;

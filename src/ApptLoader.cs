@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using API;
 using Core;
 using Map;
-using ProjectTools;
-using TNRD;
 using UnityEngine;
 using Widgets;
 

@@ -5,6 +5,7 @@ using Sysalin;
 using Sysalin.JobBoard;
 using UI;
 using UnityEngine;
+using UnityEngine.UI.Extensions;
 using Sysalin.UI.Animations;
 using TMPro;
 using My_Day.Widget.Chips;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Sysalin.UI.Controllers;
 
 /// <summary>
 /// Opens and closes the edit job modal through its animation controller.

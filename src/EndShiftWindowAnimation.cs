@@ -1,4 +1,3 @@
-using My_Day.SalesCRM;
 using Sysalin.UI.Animations;
 using UnityEngine;
 using UnityEngine.UI;

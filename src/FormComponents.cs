@@ -127,7 +127,7 @@ public class FormComponents : MonoBehaviour
                 fieldValue = prefab.transform.GetChild(1).GetComponent<AdvancedInputField>().Text;
                 break;
             case "select":
-                var Dropdown = prefab.transform.GetChild(1).GetComponent<Dropdown>();
+                var Dropdown = prefab.transform.GetChild(1).GetComponent<UnityEngine.UI.Dropdown>();
                 // The shown option text is sent, not its index.
                 fieldValue = Dropdown.options[Dropdown.value].text;
                 break;
@@ -227,7 +227,7 @@ public class FormComponents : MonoBehaviour
         GameObject DropdownPrefab2 = Instantiate(DropdownPrefab);
         DropdownPrefab2.name = data["id"].Value;
         DropdownPrefab2.transform.GetComponent<ComponentIdentifier>().Set(COMPONENT_IDs.DROPDOWN_ID);
-        var Dropdown = DropdownPrefab2.transform.GetChild(1).GetComponent<Dropdown>();
+        var Dropdown = DropdownPrefab2.transform.GetChild(1).GetComponent<UnityEngine.UI.Dropdown>();
         List<string> DropdownOptions = new List<string>();
         // A missing "options" key gives an empty array, so the dropdown gets no options.
         foreach (JSONNode item in data["options"].AsArray.Values)
@@ -327,7 +327,11 @@ public class FormComponents : MonoBehaviour
         List<string> RadioButtonOptions = new List<string>();
         var contentHolder = RadioPrefab2.transform.GetChild(1);
         var toggleGroup = contentHolder.GetComponent<ToggleGroup>();
-        // This list starts empty and nothing is added to it, so no toggles are created here.
+        // One toggle per entry of "options", as the dropdown field reads them.
+        foreach (JSONNode item in data["options"].AsArray.Values)
+        {
+            RadioButtonOptions.Add(item.Value);
+        }
         foreach (var item in RadioButtonOptions)
         {
             var name = item;

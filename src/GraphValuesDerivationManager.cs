@@ -869,9 +869,8 @@ public class GraphValuesDerivationManager : MonoBehaviour
 
         derivedDataBriefObject.listOfDataBriefs.Add(CanvasStatisticsManager.Instance.FormatNumber(target, true));
         derivedDataBriefObject.listOfDataBriefs.Add(CanvasStatisticsManager.Instance.FormatNumber(metric, true));
-        // Multiplying by 10 and then dividing by 10f leaves the value unchanged, so this rounds to
-        // a whole number. For example, 12.46 is shown as 12.
-        derivedDataBriefObject.listOfDataBriefs.Add(CanvasStatisticsManager.Instance.FormatNumber(Mathf.Round((current) * 10 / 10f), true));
+        // Rounded to one decimal. For example, 12.46 is shown as 12.5.
+        derivedDataBriefObject.listOfDataBriefs.Add(CanvasStatisticsManager.Instance.FormatNumber(Mathf.Round(current * 10) / 10f, true));
         // The percent compares actual with the total target, not with the pace. For example, 30
         // against a target of 120 is 25%. When actual is 0 the text is a literal "0%" and no
         // division takes place.
@@ -914,12 +913,11 @@ public class GraphValuesDerivationManager : MonoBehaviour
 
     #region Functions
     /// <summary>
-    /// As in the brief's actual value, data * 10 / 10f equals data, so this rounds to the nearest
-    /// whole number. For example, 37.5 rounds to 38, because Mathf.Round rounds halves to even.
+    /// Rounds to one decimal, as the brief's actual value. For example, 37.46 gives 37.5.
     /// </summary>
     public float ReturnRoundedNumber(float data)
     {
-        float returnData = Mathf.Round(data * 10 / 10f);
+        float returnData = Mathf.Round(data * 10) / 10f;
         return returnData;
     }
 

@@ -95,9 +95,8 @@ public class GroupCheckinController : MonoBehaviour
     {
         typeDropdown.value= 0;
         modeDropdown.value= 0;
-        // This stores the option label, while a dropdown change stores EmployeeType.value, so the
-        // type sent to the server depends on whether the user ever touched the dropdown.
-        currentSelectedTypeOfWork = typeDropdown.options[0].text;
+        // The value of the first option's type is stored, as a dropdown change stores it.
+        currentSelectedTypeOfWork = GetTypeByLabel(typeDropdown.options[0].text)?.value;
         typeDropdown.RefreshShownValue();
         modeDropdown.RefreshShownValue();
     }

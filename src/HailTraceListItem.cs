@@ -1,5 +1,4 @@
 using System;
-using AccesoryElements;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -10,7 +10,6 @@ using TMPro;
 using UnityEngine;
 using Utils;
 using UnityEngine.UI;
-using SysalinSDK.API.SysalinIntroCard;
 using AdvancedInputFieldPlugin;
 using ListScreen;
 using Leaderboard;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 using System.Threading.Tasks;
 using UnityEngine.Networking;
-using ProjectTools;
 using System;
 
 /// <summary>

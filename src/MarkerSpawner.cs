@@ -4,7 +4,6 @@ using API;
 using Core;
 using DG.Tweening;
 using Markers;
-using Markers.BIM;
 using Sysalin.Maps;
 using Unity.Collections;
 using Unity.Mathematics;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using API;
-using NativeGalleryNamespace;
 using Orientation;
 using Owners;
 using Sysalin.UI.Animations;

@@ -286,7 +286,7 @@ public class ProgressWidgetController : MonoBehaviour
             "income" => "#4BCC8D",
             _ => "#0096F6",
         };
-        HexColorField.HexToColor(hexColor, ref color);
+        HexColorField.HexToColor(hexColor, out color);
         return color;
     }
 }

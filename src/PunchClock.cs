@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using API;
-using Settings;
 using TMPro;
 using UI;
 using UnityEngine;
@@ -125,8 +124,8 @@ public class PunchClock : MonoBehaviour
             timerText.transform.parent.gameObject.SetActive(true);
         }
 
-        // Shows only the Hours part, so 26 hours elapsed displays as 02:00:00.
-        timerText.text = string.Format("{0:00}:{1:00}:{2:00}", Math.Abs(difference.Hours), Math.Abs(difference.Minutes), Math.Abs(difference.Seconds));
+        // Hours count whole days too, so 26 hours elapsed displays as 26:00:00.
+        timerText.text = string.Format("{0:00}:{1:00}:{2:00}", Math.Abs((int)difference.TotalHours), Math.Abs(difference.Minutes), Math.Abs(difference.Seconds));
 
     }
 

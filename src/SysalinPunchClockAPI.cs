@@ -5,7 +5,6 @@ using Data;
 
 using SimpleJSON;
 
-using Ui_Scripts.Utils;
 
 using UnityEngine;
 using UnityEngine.Networking;

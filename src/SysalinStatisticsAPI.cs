@@ -4,7 +4,6 @@ using Data;
 
 using DigitalRubyShared;
 
-using Ui_Scripts.Utils;
 
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using API;
-using Assets.Scripts.UI;
 using SuperScrollView;
 using TMPro;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections;
 using API;
 using Core;
-using Sysalin.Common.Maps;
 using UI;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -127,13 +126,13 @@ public class ViewLoader : MonoBehaviour, IExitable
     }
 
     /// <summary>
-    /// Stores the map centre as Latitude from position.x and Longitude from position.y, plus zoom;
-    /// the saved "Init" value is cleared when no one is logged in.
+    /// Stores the map centre (position.x is the longitude, y the latitude) and zoom; the saved
+    /// "Init" value is cleared when no one is logged in.
     /// </summary>
     private static void SaveData()
     {
-        PlayerPrefs.SetFloat("Latitude", OnlineMaps.instance.position.x);
-        PlayerPrefs.SetFloat("Longitude", OnlineMaps.instance.position.y);
+        PlayerPrefs.SetFloat("Latitude", OnlineMaps.instance.position.y);
+        PlayerPrefs.SetFloat("Longitude", OnlineMaps.instance.position.x);
         PlayerPrefs.SetInt("Zoom", OnlineMaps.instance.zoom);
 
         if (!SysalinAPI.IsLoggedIn)

@@ -209,8 +209,8 @@ namespace API
 					yield return new WaitForSeconds(1f);
 					var form = ApiBuffer.GetLastFormToUpload();
 					Debug.Log(form.formUuid);
-					yield return SysalinFormsAPI.SaveForms(form.formUuid, form.formTypeUuid, form.data);
-					if (ApiBuffer.HasFormKey(form.formUuid, form.formTypeUuid))
+					yield return SysalinFormsAPI.SaveForms(form.parrentUuid, form.formUuid, form.formValues);
+					if (ApiBuffer.HasFormKey(form.parrentUuid, form.formUuid))
 					{
 						Debug.Log(5);
 						_isLoading = false;

@@ -105,13 +105,13 @@ namespace API
 		{
 			if (login.Text.Length < 3)
 			{
-				Notification.Instance.ShowError(Data.ErrorMessages.WrongLogin);
+				Notification.Instance.ShowError(global::Data.ErrorMessages.WrongLogin);
 				yield break;
 			}
 
 			if (pass.Text.Length < 3)
 			{
-				Notification.Instance.ShowError(Data.ErrorMessages.WrongLogin);
+				Notification.Instance.ShowError(global::Data.ErrorMessages.WrongLogin);
 				yield break;
 			}
 

@@ -5,49 +5,23 @@ using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using Authentication;
-using DG.DemiLib.Utility;
 using DG.Tweening;
-using GoogleMaps.Scripts.Marker;
-using HomeownerLookup.Events;
-using Lead.Script;
-using Lead.Scripts;
 using Map;
 using Newtonsoft.Json;
 #if LF
 using Lead.Management;
 using Lookup;
 #endif
-using QRCoder;
-using Reminders;
+using SimpleJSON;
 using Sysalin;
-using Task.Scripts;
 using UI;
-using UI.Appointments;
-using UI.Data_Entry;
-using UI.Event_System;
-using UI.Map;
-using UI.Map.Map;
-using UI.Map.Options;
-using Auth.Socket;
-using UI.UI_Utils;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using UnityEngine.Scripting;
 using Utils;
-using UI.Panels;
-using UI.Shape;
-using UI.TimeUI;
-using UI.Toolbar;
 using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
-using GoogleMaps = GoogleMaps.Scripts.GoogleMaps;
-using Phone_Table = Lead.Script.Phone_Table;
-using OrientationEvents;
-using RecentHO;
-using UI.Note;
-using UI.Voice_Recording;
 using UnityEngine.Profiling;
 
 namespace API
@@ -154,7 +128,7 @@ namespace API
             }
         }
 
-        static IEnumerator BoardProcess(string frameworkBoard)
+        public static IEnumerator GetFrameworkBoard(string frameworkBoard)
         {
             string apiUrl = base_Url + "/" + frameworkBoard;
             using (UnityWebRequest www = UnityWebRequest.Get(apiUrl))
@@ -175,7 +149,7 @@ namespace API
             }
         }
 
-        static IEnumerator GetGoals(bool forced = false)
+        public static IEnumerator GetGoals(bool forced = false)
         {
             if (CanSkipLogin && PlayerPrefs.HasKey("Goals") && !forced)
             {

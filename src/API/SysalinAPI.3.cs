@@ -5,17 +5,13 @@ using SimpleJSON;
 using System.Collections.Generic;
 using Utils;
 using System.Collections;
-using UI.SavedLocations;
 using UnityEngine.Networking;
-using InfinityCode.OnlineMapsExamples;
 using System.Globalization;
 using System.Linq;
 using UnityEngine.UI;
 using System.Security.Cryptography.X509Certificates;
 using Shapes;
 using static UnityEngine.Analytics.Analytics;
-using DevelopersHub.RealtimeNetworking.Client;
-using DevelopersHub.RealtimeNetworking.Common;
 
 namespace API
 {
@@ -238,7 +234,7 @@ namespace API
 			}
 		}
 
-	public static IEnumerator GetProfileData(bool forced = false)
+	public static IEnumerator GetProfile(bool forced = false)
 	{
 		yield return new WaitUntil(() => IsReady);
 		if (CanSkipLogin)
@@ -280,7 +276,7 @@ namespace API
 		}
 	}
 
-	public static IEnumerator GetTimeFrameProgress(string timeFrame, string userId)
+	public static IEnumerator GetProgressBarData(string timeFrame, string userId)
 	{
 		// Same endpoint as the monthly call but with per_day=true; the result goes to
 		// progressBarData rather than progressData.
@@ -300,7 +296,7 @@ namespace API
 		}
 
 	}
-	public static IEnumerator GetTimeFrameProgressMonth(string timeFrame, string userId)
+	public static IEnumerator GetProgressData(string timeFrame, string userId)
 	{
 		var url = $"{base_Url}/{progress}?&tframe={timeFrame}&userId={userId}&role=canvasser&level=intermediate";
 		Debug.Log(url);
@@ -361,7 +357,7 @@ namespace API
 
 	}
 
-	public static IEnumerator GetListOfProposals(string uuid)
+	public static IEnumerator GetProposalsForPin(string uuid)
 	{
 		// Proposal types are reloaded first, so they are current when the proposals are shown.
 		yield return GetProposalTypes();
@@ -410,7 +406,7 @@ namespace API
 
 
 
-	public static IEnumerator GetScheduleDates(string startDate, string additionalQuery = "", string assigned = "", string zipcode = "")
+	public static IEnumerator GetTimeSlots(string startDate, string additionalQuery = "", string assigned = "", string zipcode = "")
 	{
 		// additionalQuery is appended verbatim and must begin with "&".
 		var url = $"{base_Url}/{scheduler}&startTime={startDate}&terr=&team=&format=json{additionalQuery}";
@@ -430,7 +426,7 @@ namespace API
 		{
 			Debug.Log(www.error);
 			// Failure is reported to the user here, unlike the other loaders, which only log.
-			Notification.Instance.ShowError(Data.ErrorMessages.TryAgain);
+			Notification.Instance.ShowError(global::Data.ErrorMessages.TryAgain);
 		}
 		else
 		{

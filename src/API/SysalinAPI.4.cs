@@ -4,16 +4,15 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using API.Data;
+using Data;
 using Map;
 using SimpleJSON;
 using UI;
 using UnityEngine.SceneManagement;
 using Utils;
 using JsonUtility = UnityEngine.JsonUtility;
-using Mapbox.Json;
 using Offline;
 
-using UnitySpeechToText.Utilities;
 using AdvancedInputFieldPlugin;
 
 namespace API
@@ -28,7 +27,7 @@ namespace API
         /// can, then loads the start-up data. That data is either the stored copy or a fresh
         /// download.
         /// </summary>
-        public static IEnumerator Config()
+        public static IEnumerator Init()
         {
             CachedAPIResponses.RetriveFromMemory();
 
@@ -194,7 +193,7 @@ namespace API
         /// The note is written to the local buffer first, so it survives a failed request. It is
         /// removed only after a 200 response.
         /// </summary>
-        public static IEnumerator AddNote(NoteData noteData)
+        public static IEnumerator InsertNote(NoteData noteData)
         {
             #region SAVING IN BUFFER
             if (ApiBuffer.AddNote(noteData))
@@ -290,7 +289,7 @@ namespace API
         /// Buffers a new map pin, fills in its address, then posts it. The pin leaves the buffer
         /// only after a reply that looks like a result.
         /// </summary>
-        public static IEnumerator InsertMarker(SysalinMarker markerData)
+        public static IEnumerator InsertPin(SysalinMarker markerData)
         {
             // A null marker or a blank uuid is neither buffered nor sent.
             if (markerData == null || string.IsNullOrWhiteSpace(markerData.uuid))
@@ -416,7 +415,7 @@ namespace API
         /// Posts an empty body with every value in the query string. The success message is shown
         /// for any 200 with a download handler, whatever its text says.
         /// </summary>
-        public static IEnumerator CreateProposal(ProposalData proposalData)
+        public static IEnumerator InsertProposal(ProposalData proposalData)
         {
             string url = $"{base_Url}/{saveProposal}&uuid={proposalData.uuid}&lat={proposalData.lat}&lng={proposalData.lng}" +
                          $"&type={proposalData.type}&roofType={proposalData.roofType}";
@@ -510,7 +509,7 @@ namespace API
 
                             yield return Map.GMap.GetBackingImage(area, backingImageName);
 
-                            area.Json = JsonMapper.ToObject(node.ToString());
+                            area.Json = LitJson.JsonMapper.ToObject(node.ToString());
 
                             var backingImageName2 = $"{link}/FileUploader/satelliteImageFromBacking.php?" +
                                                     $"uuid={node["uuid"]}" +

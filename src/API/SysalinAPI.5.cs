@@ -6,11 +6,6 @@ using System.Linq;
 using System.Net;
 using Newtonsoft.Json;
 using Offline;
-using QRCode;
-using SysalinModules.Data;
-using SysalinModules.IO;
-using SysalinModules.MapIcons;
-using SysalinModules.Social;
 using UnityEngine;
 using UnityEngine.Device;
 using UnityEngine.Events;
@@ -20,12 +15,8 @@ using Utils;
 using Input = UnityEngine.Input;
 using System.Text;
 using UI;
-using SysalinModules.Security;
-using Pins;
 using Random = UnityEngine.Random;
 using SimpleJSON;
-using Utils.Extensions;
-using LookAtDir.Modules;
 using Sysalin;
 
 namespace API
@@ -35,11 +26,11 @@ namespace API
         #region Check Login State
 
 
-        public static void Logout()
+        public static Coroutine Logout()
         {
             // Logout runs as a coroutine on the main thread, so PlayerPrefs and the web request
             // are used from there.
-            CoroutineManager.RunOnMainThread(DoLogout());
+            return CoroutineManager.RunOnMainThread(DoLogout());
             IEnumerator DoLogout()
             {
 
@@ -126,7 +117,7 @@ namespace API
                 if (request.responseCode != 200)
                 {
                     Debug.Log(request.error);
-                    Notification.Instance.ShowError(Data.ErrorMessages.TryAgain);
+                    Notification.Instance.ShowError(global::Data.ErrorMessages.TryAgain);
                     yield break;
                 }
 
@@ -140,7 +131,7 @@ namespace API
         #endregion
 
         #region Load All Areas
-        public static IEnumerator LoadAllAreas(Vector2 sw,Vector2 ne)
+        public static IEnumerator LoadAreas(Vector2 sw,Vector2 ne)
         {
             // Once more than 500 areas are cached the whole cache is dropped rather than trimmed,
             // so areas outside the current view are reloaded by later calls.
@@ -306,7 +297,7 @@ namespace API
         #endregion
 
         #region Get Cities
-        public static IEnumerator GetCity(string state, string county)
+        public static IEnumerator LoadCities(string state, string county)
         {
 
             // State and county are inserted without URL escaping, so names with spaces or
@@ -319,7 +310,7 @@ namespace API
                 if (request.responseCode != 200)
                 {
                     Debug.Log(request.error);
-                    Notification.Instance.ShowError(Data.ErrorMessages.TryAgain);
+                    Notification.Instance.ShowError(global::Data.ErrorMessages.TryAgain);
                     yield break;
                 }
 
@@ -359,7 +350,7 @@ namespace API
         #endregion
 
         #region Get Counties
-        public static IEnumerator GetCounty(string state)
+        public static IEnumerator LoadCounties(string state)
         {
 
             var url = $"{base_Url}/{getCounty}&state={state}";
@@ -370,7 +361,7 @@ namespace API
                 if (request.responseCode != 200)
                 {
                     Debug.Log(request.error);
-                    Notification.Instance.ShowError(Data.ErrorMessages.TryAgain);
+                    Notification.Instance.ShowError(global::Data.ErrorMessages.TryAgain);
                     yield break;
                 }
 
@@ -407,7 +398,7 @@ namespace API
         #endregion
 
         #region Get AllPins
-        public static IEnumerator GetChartData(string timeFrame, string startDate, string endDate, List<string> list)
+        public static IEnumerator LoadChart(string timeFrame, string startDate, string endDate, List<string> list)
         {
             var url = $"&tframe={timeFrame}";
 
@@ -493,7 +484,7 @@ namespace API
                     // the cache only ever holds icons within that size.
                     if (texture.width > maxIconSize || texture.height > maxIconSize)
                     {
-                        texture = texture.RescaleTexture(maxIconSize, maxIconSize);
+                        texture = NativeAccess.RescaleTexture(texture, maxIconSize, maxIconSize);
                     }
                     // A texture of zero width is neither cached nor applied.
                     if (texture && texture.width > 0)

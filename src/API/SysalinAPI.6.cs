@@ -5,9 +5,7 @@ using System.Text;
 using Data;
 using Newtonsoft.Json;
 using SimpleJSON;
-using Themes.Scripts;
 using UI;
-using UI.Refine;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Serialization;
@@ -89,7 +87,7 @@ namespace API
             }
         }
 
-        public static IEnumerator _SaveProfile(SimpleJSON.JSONObject json)
+        public static IEnumerator SaveProfile(SimpleJSON.JSONObject json)
         {
             string url = $"{base_Url}/{profileUrl}?cmd=post&uuid={userUuid}";
 
@@ -122,7 +120,7 @@ namespace API
             }
         }
 
-        public static IEnumerator _SubmitSiteSurvey(string customer_uuid, string job_uuid, string startDateTime)
+        public static IEnumerator SelectSiteSurveySlot(string customer_uuid, string job_uuid, string startDateTime)
         {
             string url = $"{base_Url}/{_SubmitSiteSurveyAPI}&customer_uuid={customer_uuid}&parentUuid={job_uuid}&startTime={Uri.EscapeUriString(startDateTime)}";
             using UnityWebRequest www = UnityWebRequest.Get(url);
@@ -143,7 +141,7 @@ namespace API
             }
         }
 
-        public static IEnumerator _SwapCard(string swapUrl, string status, string cardUuid, Dictionary<string, string> detailsMap = null)
+        public static IEnumerator SwapCardForBoard(string swapUrl, string status, string cardUuid, Dictionary<string, string> detailsMap = null)
         {
             string url = $"{base_Url}/{swapUrl}";
 
@@ -175,7 +173,7 @@ namespace API
             }
         }
 
-        public static IEnumerator _UpdateDescriptionArea(string areaUuid, string descript)
+        public static IEnumerator UpdateAreaDecr(string areaUuid, string descript)
         {
             string url = $"{base_Url}/{updateDescrArea}&key={areaUuid}&descript={Helper.ToASCII(descript)}";
 
@@ -202,7 +200,7 @@ namespace API
             }
         }
 
-        public static IEnumerator _GetComission(string period)
+        public static IEnumerator UpdateComission(string period)
         {
             string url = $"{base_Url}/{comissionUrl}" +
                           $"period={period}";
@@ -230,7 +228,7 @@ namespace API
         }
 
 
-        public static IEnumerator _GetFunnel(string period,string startDate ,string endDate,string team)
+        public static IEnumerator UpdateFunnel(string period,string startDate ,string endDate,string team)
         {
             yield return new WaitUntil(()=>IsReady);
             string url ="period="+ period;
@@ -262,7 +260,7 @@ namespace API
                 Debug.Log(www.error);
             }
         }
-        public static IEnumerator _UpdatePinIgnoreBuffer(SysalinMarker markerData)
+        public static IEnumerator UpdatePin(SysalinMarker markerData)
         {
             if (markerData != null)
             {

@@ -1,5 +1,3 @@
-using CanvassingPeopleHierearchy;
-using DanielLochner.Assets.SimpleScrollSnap;
 using Data;
 using DigitalRubyShared;
 using Newtonsoft.Json;
@@ -26,7 +24,7 @@ namespace API
 
         public static bool IsMarkerDeleted = false;
 
-        public static IEnumerator RemoveMarker(string uuid, bool skipError = true)
+        public static IEnumerator DeleteMaker(string uuid, bool skipError = true)
         {
             // An id longer than 1000 characters is never sent to the server; it is only dropped
             // from the pending-deletion buffer, and the buffer is saved if it changed.
@@ -81,7 +79,7 @@ namespace API
                             {
                                 if (!skipError)
                                 {
-                                    Notification.Instance.ShowError(Data.ErrorMessages.TryAgain);
+                                    Notification.Instance.ShowError(global::Data.ErrorMessages.TryAgain);
                                 }
                             }
                             else
@@ -150,7 +148,7 @@ namespace API
             yield return null;
         }
 
-        public static IEnumerator FetchCustomer(string uuid)
+        public static IEnumerator FetchCustomerDetails(string uuid)
         {
             string url = base_Url + "/" + fetchCustomerUrl + "&format=json" + "&key=" + uuid;
             using var webRequest = UnityWebRequest.Get(url);
@@ -176,7 +174,7 @@ namespace API
             }
         }
 
-        public static IEnumerator FetchJob(string uuid)
+        public static IEnumerator FetchJobDetails(string uuid)
         {
             string url = base_Url + "/" + fetchJobUrl + "&format=json" + "&key=" + uuid;
             using var webRequest = UnityWebRequest.Get(url);
@@ -228,7 +226,7 @@ namespace API
             }
         }
 
-        public static IEnumerator FetchBoardDetailsData(string boardUrl, string subboardCode, string boardType, Dictionary<string, string> filtersQueryMap)
+        public static IEnumerator GetBoardDetails(string boardUrl, string subboardCode, string boardType, Dictionary<string, string> filtersQueryMap)
         {
             // UriBuilder escapes the base path, and the Query setter below replaces any query
             // already in boardUrl.
@@ -278,7 +276,7 @@ namespace API
             }
         }
 
-        public static IEnumerator FetchBoardDetailsColumnData(string boardUrl, string subboardCode, string boardType, Dictionary<string, string> filtersQueryMap, string column, int pageNo, int recordPerPage)
+        public static IEnumerator GetBoardDetailsPerColumn(string boardUrl, string subboardCode, string boardType, Dictionary<string, string> filtersQueryMap, string column, int pageNo, int recordPerPage)
         {
             var boardUriBuilder = new UriBuilder(base_Url + "/" + boardUrl);
             // Unlike FetchBoardDetailsData, values are not escaped here, and boardName is always
@@ -327,7 +325,7 @@ namespace API
             }
         }
 
-        public static IEnumerator FetchBoardDetailsModelData(string boardModelUrl)
+        public static IEnumerator GetBoardModel(string boardModelUrl)
         {
             string url = base_Url + "/" + boardModelUrl + "?cmd=mobile_model";
 
@@ -349,7 +347,7 @@ namespace API
             }
         }
 
-        public static IEnumerator FetchCanvas(string timeFrame, string startDate, string endDate)
+        public static IEnumerator GetCanvasSummary(string timeFrame, string startDate, string endDate)
         {
             // Cleared first, so a skipped or failed request leaves null rather than stale data.
             canvas = null;
@@ -384,7 +382,7 @@ namespace API
             }
         }
 
-        public static IEnumerator FetchCompletion(string timeFrame, string userId)
+        public static IEnumerator GetCompletionData(string timeFrame, string userId)
         {
             // The query starts with "?&", so it opens with an empty parameter. Role and level are
             // fixed values.

@@ -36,6 +36,33 @@ namespace API
         public DateTime createTime;
         public string createUserUuid;
 
+        // Solar roof areas (SysalinAPI.GetAreas): project data, bill, panels and backing image.
+        public bool offline;
+        public string rowID;
+        public string Uuid;
+        public string OpportunityUuid;
+        public string ProviderUuid;
+        public string SocietyUuid;
+        public string PostalCode;
+        public string Name;
+        public string Address;
+        public string SolarVersion;
+        public string BackingImage;
+        public float x;
+        public float y;
+        public float Latitude;
+        public float Longitude;
+        public int activationWattage;
+        public int Completed;
+        public int endProcessAreaCount;
+        public int panel;
+        public int realpanel;
+        public int itcArea;
+        public SysalinAreaBill bill = new SysalinAreaBill();
+        public List<Data.Panel> panels = new List<Data.Panel>();
+        [NonSerialized] public LitJson.JsonData Json;
+        [NonSerialized] public Texture2D BackingTilesTexture;
+
         /// <summary>
         /// Holds assigned user uuids in insertion order; TryAddUser and TryAddUsers never add a
         /// duplicate, but SetData swaps in the caller's list as is.
@@ -183,6 +210,20 @@ namespace API
         /// </summary>
         public Vector2 Center { get { return ((new Vector2((float)longitude, (float)latitude) + new Vector2((float)longitude2, (float)latitude2)) / 2); } }
     }
+    /// <summary>
+    /// Electricity bill figures of a solar area's customer.
+    /// </summary>
+    [Serializable]
+    public class SysalinAreaBill
+    {
+        public float offsetKwh;
+        public float annualConsumption;
+        public float offsetPercent;
+        public string updated;
+        // Back-reference only; not serialized, so saving an area never loops.
+        [NonSerialized] public SysalinArea area;
+    }
+
     /// <summary>
     /// A lighter area record filled from string setters and turned into an AreaScroll for list
     /// display.

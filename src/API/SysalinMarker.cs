@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DeadMosquito.AndroidGoodies.Internal;
 using SimpleJSON;
 using UnityEngine;
+using Utils;
 
 namespace API
 {

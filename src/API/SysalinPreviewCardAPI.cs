@@ -3,13 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using Newtonsoft.Json;
-using Sysalin.Modules.Dispatch;
 using SimpleJSON;
 using UI.ActionsScreen;
-using UI.Menu.Components;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityUIExtensions.Dropdown.Script;
 using Color = UnityEngine.Color;
 
 namespace API

@@ -1,12 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Sysalin.Modules.Invoice;
 using Sysalin.ReceiptCapture;
-using Sysalin.ReceiptCapture.Types;
-using Sysalin.SpeechToText;
 using SimpleJSON;
-using UI.Widgets;
 using UnityEngine;
 using UnityEngine.Networking;
 

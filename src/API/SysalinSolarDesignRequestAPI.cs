@@ -373,7 +373,7 @@ namespace API
             {
                 new MultipartFormDataSection("parentUuid2", requestUuid),
                 new MultipartFormDataSection("file_code", "util_bill"),
-                new MultipartFormFileSection("ffile", bytes, requestUuid + DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + ".png", "image/png"),
+                new MultipartFormFileSection("ffile", bytes, requestUuid + DateTime.Now.ToString("MM-dd-yyyy HH-mm-ss") + ".png", "image/png"),
                 new MultipartFormDataSection("format", "json")
             };
             using (UnityWebRequest unityWebRequest = UnityWebRequest.Post(url, formData))

@@ -139,9 +139,8 @@ namespace Chat
                 Notification.Instance.ShowError("Empty Text");
                 return;
             }
-            // The uuid comes from the escaped message text, so two identical messages get the same
-            // uuid and their rows get the same name.
-            _sendChatMessageDetails.uuid = System.Uri.EscapeUriString(_sendChatMessageDetails.message);
+            // Each message gets a new uuid, so two identical messages stay two messages.
+            _sendChatMessageDetails.uuid = System.Guid.NewGuid().ToString();
             _sendChatMessageDetails.createdTs = System.DateTime.Now.ToString("MMM d, yyyy h:mm:ss tt");
             
             // The row is added before the request finishes, so it appears at once; the send

@@ -36,8 +36,8 @@ namespace Chat
 
             profilephoto.SetImageURL(chatMessage.senderAvatar, 256);
 
-            // A new listener is added on every call, and earlier ones are never removed, so one
-            // tap runs the actions of every notice shown so far.
+            // The earlier notice's action is removed first, so a tap runs only this notice's.
+            button.onClick.RemoveAllListeners();
             button.onClick.AddListener(() =>
             {
                 onClick?.Invoke();

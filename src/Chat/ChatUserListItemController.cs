@@ -34,8 +34,8 @@ namespace Chat
             if (userData.notificationCount > 0) SetNewMessageIndicator(true);
             else SetNewMessageIndicator(false);
 
-            // Listeners are added without removing old ones, so a recycled row keeps the actions
-            // of its earlier data.
+            // The earlier data's action is removed first, so a recycled row opens only its own.
+            button.onClick.RemoveAllListeners();
             button.onClick.AddListener(() =>
             {
                 SetNewMessageIndicator(false);

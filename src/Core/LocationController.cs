@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Map;
 using Offline;
 using UI.Effects;
-using UI.Elements;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Serialization;
@@ -107,7 +106,7 @@ namespace Core
             
             if (PlayerPrefs.HasKey("Zoom"))
             {
-                OnlineMaps.instance.position = new Vector2(PlayerPrefs.GetFloat("Latitude"), PlayerPrefs.GetFloat("Longitude"));
+                OnlineMaps.instance.position = new Vector2(PlayerPrefs.GetFloat("Longitude"), PlayerPrefs.GetFloat("Latitude"));
                 OnlineMaps.instance.zoom = PlayerPrefs.GetInt("Zoom");   
             }
             

@@ -51,9 +51,9 @@ namespace Core
 		public event Action onShiftUpdated;
 
 		/// <summary>
-		/// Compares day of year only, so the same date a year apart counts as the same day.
+		/// Compares the calendar dates of the stored work day and today.
 		/// </summary>
-		public bool IsNotSameDay => _workDate.DayOfYear != DateTime.Now.DayOfYear;
+		public bool IsNotSameDay => _workDate.Date != DateTime.Now.Date;
 		#endregion
 
 		private float _startTime;

@@ -10,9 +10,9 @@ namespace Core
         public DateTime endTime;
 
         /// <summary>
-        /// Uses the Minutes part of the span, which runs from 0 to 59.
+        /// Length of the shift in whole minutes, e.g. 480 for 9:00 to 17:00.
         /// </summary>
-        public int WorkingMinutes => (endTime - startTime).Minutes;
+        public int WorkingMinutes => (int)(endTime - startTime).TotalMinutes;
     }
     
     [System.Serializable]

@@ -85,10 +85,10 @@ namespace Data
         }
         
          /// <summary>
-         /// Shows only the hours and minutes components: 26 hours 5 minutes prints "02h : 05m"
-         /// because whole days are dropped.
+         /// Hours and minutes, whole days counted in the hours: 26 hours 5 minutes prints
+         /// "26h : 05m".
          /// </summary>
-         public string GetFormattedTime() =>$"{Time.Hours:D2}h : {Time.Minutes:D2}m";
+         public string GetFormattedTime() =>$"{(int)Time.TotalHours:D2}h : {Time.Minutes:D2}m";
         
 
         public static CanvasStatistics Parse(JSONNode node)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using SimpleJSON;
-using Proyecto26;
 using TMPro;
 using UI.Filter;
 using UnityEngine;

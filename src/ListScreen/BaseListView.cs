@@ -4,7 +4,6 @@ using API;
 using Core;
 using dynamicscroll;
 using Offline;
-using OnlineMapsTools;
 using UI;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using API;
-using Core.Settings;
 using TMPro;
 using UI.Filter;
 using UnityEngine;

@@ -231,9 +231,8 @@ namespace Markers
                     mean += localPosition;
                 }
 
-                // The sum holds only the kept points but is divided by the full count, so
-                // duplicates pull the label toward the local origin.
-                mean /= pCount;
+                // The label sits at the mean of the kept points.
+                mean /= _linePoints.Count;
 
                 label.transform.localPosition = mean;
             }
@@ -413,7 +412,7 @@ namespace Markers
             var zoomAmount = OnlineMaps.instance.zoom;
             if (_markerPositions != null && _markerPositions.Count > 0)
             {
-                OnlineMapsUtils.GetCenterPointAndZoom(_markerPositions.ToArray(), ref center, ref zoomAmount);
+                OnlineMapsUtils.GetCenterPointAndZoom(_markerPositions.ToArray(), out center, out zoomAmount);
             }
             else
             {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using API;
 using Core;
-using Core.Drawing;
 using UI;
 using UI.Effects;
 using UnityEngine;

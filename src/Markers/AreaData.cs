@@ -72,8 +72,8 @@ namespace Markers {
                 areaUser.CreateItemPrefab(
                     user.label,
                     user.uuid,
-                    imageColor: user.color,
-                    imageSprite: user.imgLink);
+                    color: user.color,
+                    imgUrl: user.imgLink);
                 i++;
                 _users[i] = user.uuid;
             }

@@ -125,8 +125,8 @@ namespace Markers
             foreach (var user in API.SysalinAPI.SalesAndSetterUsers)
             {
                 salesRepEdit.CreateItemPrefab(user.label, user.uuid,
-                    imageColor: user.color,
-                    imageSprite: user.imgLink);
+                    color: user.color,
+                    imgUrl: user.imgLink);
                 value++;
                 _users[value] = user.uuid;
             }
@@ -141,7 +141,7 @@ namespace Markers
                 [i] = string.Empty,
             };
             teamEdit.CreateItemPrefab("None", "none",
-                noneSprite, noneColor, isOn: true);
+                noneSprite, noneColor, isSelected: true);
             foreach (var team in API.SysalinAPI.teams)
             {
                 teamEdit.CreateItemPrefab(team.label, team.uuid,
@@ -466,7 +466,7 @@ namespace Markers
             }
 
             _spawner.RemoveArea(_uuid);
-            StartCoroutine(SysalinAPI.DeleteArea(_uuid));
+            StartCoroutine(SysalinAPI.DeleteArea(new SysalinArea { uuid = _uuid }));
             onAreaDelete?.Invoke(_uuid);
         }
 
@@ -481,7 +481,7 @@ namespace Markers
             // A new area was never sent to the backend, so only the local copy is removed.
             if (!IsNew)
             {
-                StartCoroutine(SysalinAPI.DeleteArea(selectedArea.data.uuid));
+                StartCoroutine(SysalinAPI.DeleteArea(selectedArea.data));
                 onAreaDelete?.Invoke(selectedArea.data.uuid);
             }
             // Deselect runs before removal while the area object still exists.

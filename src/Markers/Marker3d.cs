@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using API;
-using Extensions;
 
 /// <summary>
 /// Map pin view: a press records it as the pointer-over marker, BeginDrag lifts it, OnDrag moves it

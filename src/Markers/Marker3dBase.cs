@@ -1,12 +1,7 @@
 using DG.Tweening;
 using UnityEngine;
 using API;
-using UI.Widgets;
-using Activities;
-using PovDoorKnock;
 using Core;
-using Core.Settings.Person.Color;
-using Map.Data.TransferData;
 using TMPro;
 using UnityEngine.Serialization;
 

@@ -1,22 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
 using API;
-using API.DataProcessing;
 using Core;
 using Map;
-using Map.Data.TransferData;
-using Profile;
-using Sysalin.Profile.DTO;
 using UnityEngine;
-using Activities;
-using Core.Settings.Person.Color;
 using Offline;
-using Offline.OfflineData;
-using Profile.OfflineData;
 using Sysalin.Maps;
-using UI.Other;
-using UI.Widgets;
-using NaughtyAttributes;
 
 namespace Markers
 {

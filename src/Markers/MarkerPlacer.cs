@@ -15,7 +15,6 @@ using UI;
 using Unity.Mathematics;
 using UnityEngine;
 using Utils;
-using Notification = Core.Notification;
 using PlayerPrefs = UnityEngine.PlayerPrefs;
 
 namespace Markers

@@ -136,9 +136,8 @@ namespace Notifications
             _data.Clear();
             _data.AddRange(orderedNotifications);
 
-            // The page count is integer division, so a total of 95 with a page size of 40 gives 2,
-            // and a remainder under one page adds no page.
-            UpdateDataList(SysalinNotificationsAPI.totalCount / pageSize);
+            // The page count rounds up, so a total of 95 with a page size of 40 gives 3.
+            UpdateDataList((SysalinNotificationsAPI.totalCount + pageSize - 1) / pageSize);
             UpadteCount();
         }
 
@@ -360,7 +359,7 @@ namespace Notifications
             _data.Clear();
             SysalinNotificationsAPI.notifications.Clear();
             SysalinNotificationsAPI.notificationsCount = 0;
-            UpdateDataList(SysalinNotificationsAPI.totalCount / pageSize);
+            UpdateDataList((SysalinNotificationsAPI.totalCount + pageSize - 1) / pageSize);
             UpadteCount();
         }
 
@@ -409,7 +408,7 @@ namespace Notifications
                 UpdateNotifications();
             }
 
-            UpdateDataList(SysalinNotificationsAPI.totalCount / pageSize);
+            UpdateDataList((SysalinNotificationsAPI.totalCount + pageSize - 1) / pageSize);
             // Gets the shown item before removal, because the uuid cannot be found afterward.
             mLoopListView.OnItemSizeChanged(indexShown.ItemIndex);
         }

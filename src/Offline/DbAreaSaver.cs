@@ -215,9 +215,8 @@ namespace Offline
 
                 _areas[area.Key] = area.Value;
             }
-            // Change is judged by the count alone, so a batch that only replaces existing uuids
-            // does not set the save flag.
-            _needSave = _areas.Count != count;
+            // New and changed areas alike are written by the next save.
+            _needSave = true;
 
         }
 

@@ -101,9 +101,8 @@ namespace Offline
     
         public IEnumerator SaveData()
         {
-            // Returns at once while _needSave is true, so the file is only written when the flag
-            // is false.
-            if (_needSave)
+            // Writes only after UpdateData has stored data since the last save.
+            if (!_needSave)
             {
         
                 yield break;
@@ -150,9 +149,8 @@ namespace Offline
                 _savedData[markerPair.Key] = markerPair.Value;
             }
 
-            // True only when new keys were added; replacing values of keys already present leaves
-            // the flag false.
-            _needSave = _savedData.Count != def;
+            // New and replaced values alike are written by the next save.
+            _needSave = true;
         }
 
         public List<TValue> GetAllData()

@@ -76,9 +76,8 @@ namespace Offline
     
         public static IEnumerator SaveData()
         {
-            // Returns at once while _needSave is true, so the file is written only when the flag
-            // is false.
-            if (_needSave) 
+            // Writes only after UpdateMarkers has stored data since the last save.
+            if (!_needSave) 
             {
         
                 yield break;
@@ -193,8 +192,8 @@ namespace Offline
             {
                 _markers[markerPair.Key] = markerPair.Value;
             }
-            // True only when new uuids were added; updates to existing pins leave it false.
-            _needSave = _markers.Count != def;
+            // New and changed pins alike are written by the next save.
+            _needSave = true;
         }
 
         private static void RemoveMarkersInRange(MapBounds bounds)

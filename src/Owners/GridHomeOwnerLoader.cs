@@ -321,7 +321,7 @@ namespace Owners
                 yield return null;
             }
             _lastCheck = coords;
-            yield return SysalinAPI.GetHomeOwners(sw, ne, _state);
+            yield return SysalinAPI.GetHomeOwners(_state, sw, ne);
             yield return null;
         }
 

@@ -61,7 +61,7 @@ namespace Scheduler
             PopulateTopDates();
             ClearData();
 
-            yield return SysalinAPI.GetTimeSlots(_startDate.ToString("yyyy-MM-dd"), assigned, zip, additionalQuery);
+            yield return SysalinAPI.GetTimeSlots(_startDate.ToString("yyyy-MM-dd"), additionalQuery, assigned, zip);
 
             LoadTableContent();
 

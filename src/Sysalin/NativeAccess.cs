@@ -207,5 +207,28 @@ namespace Sysalin
 		public static bool CanSelectMultipleFilesFromGallery() {
 			return FileBrowser.Instance.canOpenMultipleFiles;
 		}
+
+		/// <summary>
+		/// Calls, mails and texts go to the system's handler of tel:, mailto: and sms: links.
+		/// </summary>
+		public static void StartCall(string phoneNumber) {
+			Application.OpenURL("tel:" + Uri.EscapeDataString(phoneNumber));
+		}
+
+		/// <summary>
+		/// Null parts are left out of the mailto: link.
+		/// </summary>
+		public static void ShareEmail(string[] to, string subject, string body, string[] cc) {
+			var url = "mailto:" + string.Join(",", to ?? Array.Empty<string>());
+			var query = new System.Collections.Generic.List<string>();
+			if (!string.IsNullOrEmpty(subject)) query.Add("subject=" + Uri.EscapeDataString(subject));
+			if (!string.IsNullOrEmpty(body)) query.Add("body=" + Uri.EscapeDataString(body));
+			if (cc is { Length: > 0 }) query.Add("cc=" + string.Join(",", cc));
+			Application.OpenURL(query.Count == 0 ? url : url + "?" + string.Join("&", query));
+		}
+
+		public static void SendSms(string phoneNumber) {
+			Application.OpenURL("sms:" + Uri.EscapeDataString(phoneNumber));
+		}
     }
 }

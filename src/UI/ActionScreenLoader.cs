@@ -5,7 +5,6 @@ using Sysalin.NavigationMenu;
 using UI.ActionsScreen;
 using UI.CompetitionSection;
 using UI.Effects;
-using UI.Utils;
 using UnityEngine;
 
 namespace UI

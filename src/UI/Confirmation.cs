@@ -1,7 +1,6 @@
 using System;
 using Sysalin.UI.Animations;
 using TMPro;
-using UI.Utils;
 using UnityEngine;
 
 namespace UI

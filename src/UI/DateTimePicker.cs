@@ -4,7 +4,6 @@ using DG.Tweening;
 using SuperScrollView;
 using TMPro;
 using UI.Effects;
-using UI.Utils;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Helper = Utils.Helper;

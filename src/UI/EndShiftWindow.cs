@@ -83,15 +83,15 @@ namespace UI
                 current += Time.deltaTime / animationDuration;
                 animTime = TimeSpan.FromSeconds(Mathf.Lerp(0, seconds, current));
                 
-                // Only hours under a day are shown: 90000 seconds, 25 hours, displays as 01:00:00.
+                // Hours count whole days too: 90000 seconds displays as 25:00:00.
                 text.text =
-                    $"{Mathf.Max(animTime.Hours,0):00}:{Mathf.Max(animTime.Minutes,0):00}:{Mathf.Max(animTime.Seconds,0):00}";
+                    $"{Mathf.Max((int)animTime.TotalHours,0):00}:{Mathf.Max(animTime.Minutes,0):00}:{Mathf.Max(animTime.Seconds,0):00}";
                 yield return null;
             }
 
             animTime = TimeSpan.FromSeconds(seconds);
             text.text =
-                $"{Mathf.Max(animTime.Hours, 0):00}:{Mathf.Max(animTime.Minutes, 0):00}:{Mathf.Max(animTime.Seconds, 0):00}";
+                $"{Mathf.Max((int)animTime.TotalHours, 0):00}:{Mathf.Max(animTime.Minutes, 0):00}:{Mathf.Max(animTime.Seconds, 0):00}";
         }
 
         public void Close()

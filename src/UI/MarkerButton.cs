@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Markers;
 using Task = System.Threading.Tasks.Task;
-using Sysalin.Dispatcher;
 using System.Threading.Tasks;
 using SimpleJSON;
 

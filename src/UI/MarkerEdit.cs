@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using API;
-using Cysharp.Threading.Tasks;
 using Map;
 using Markers;
 using Sysalin.Maps;

@@ -6,12 +6,10 @@ using System.Collections.Generic;
 using AdvancedInputFieldPlugin;
 using Core;
 using Markers;
-using Photos;
 using SimpleJSON;
 using UI.Effects;
 using UnityEngine;
 using UnityEngine.UI;
-using Lean.Localization;
 
 namespace UI
 {

@@ -29,7 +29,7 @@ namespace UI
         /// Holds every page loaded so far, in order, so a list view index is also an index into
         /// this list.
         /// </summary>
-        private List<NoteData> _listOfData = new List<NoteData>();
+        private List<Sysalin.Notes.NoteData> _listOfData = new List<Sysalin.Notes.NoteData>();
 
 
         private List<string> deletedNotes = new List<string>();
@@ -223,7 +223,7 @@ namespace UI
 
             foreach (KeyValuePair<string, SimpleJSON.JSONNode> r in json["list"].AsArray)
             {
-                _listOfData.Add(new NoteData(r.Value));
+                _listOfData.Add(new Sysalin.Notes.NoteData(r.Value));
             }
 
 

@@ -118,12 +118,12 @@ namespace UI
 
         public void AddNewProposal(string proposalType, int roofType)
         {
-            // The pin id travels in uuid. coords.x is stored as lat and coords.y as lng.
+            // The pin id travels in uuid. Coords hold x = longitude, y = latitude.
             StartCoroutine(AddProposal(new ProposalData()
             {
                 uuid = _pinId,
-                lat = _coords.x,
-                lng = _coords.y,
+                lat = _coords.y,
+                lng = _coords.x,
                 roofType = roofType,
                 type = proposalType
             }));

@@ -1,4 +1,5 @@
 using SimpleJSON;
+using API;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

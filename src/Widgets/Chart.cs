@@ -194,11 +194,11 @@ namespace Widgets
             if (_custom)
             {
                 
-                yield return SysalinAPI.LoadChart(list, val, customDate.GetStartDate(), customDate.GetEndDate());
+                yield return SysalinAPI.LoadChart(val, customDate.GetStartDate(), customDate.GetEndDate(), list);
             }
             else
             {
-                yield return SysalinAPI.LoadChart(list, val, null, null);
+                yield return SysalinAPI.LoadChart(val, null, null, list);
             }
 
             // Reset after every load, so only the load right after a date pick uses the custom

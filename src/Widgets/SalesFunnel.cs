@@ -141,12 +141,12 @@ namespace Widgets
 
             if (_custom)
             {
-                yield return SysalinAPI.UpdateFunnel(value, team[teamDropdown.value].value,
-                    customDate.GetStartDate(), customDate.GetEndDate());
+                yield return SysalinAPI.UpdateFunnel(value,
+                    customDate.GetStartDate(), customDate.GetEndDate(), team[teamDropdown.value].value);
             }
             else
             {
-                yield return SysalinAPI.UpdateFunnel(value, team[teamDropdown.value].value, null, null);
+                yield return SysalinAPI.UpdateFunnel(value, null, null, team[teamDropdown.value].value);
             }
 
             // Reset after the request so a later change of period or team does not reuse the

@@ -17,8 +17,8 @@ namespace Widgets
 		public void SetTime(TimeSpan time)
 		{
 			// Negative parts are clamped to zero, so a negative span reads 00:00:00; whole days
-			// are left out.
-			timeText.text = string.Format("{0:00}:{1:00}:{2:00}", Mathf.Max(time.Hours, 0), Mathf.Max(time.Minutes, 0), Mathf.Max(time.Seconds, 0));
+			// count in the hours.
+			timeText.text = string.Format("{0:00}:{1:00}:{2:00}", Mathf.Max((int)time.TotalHours, 0), Mathf.Max(time.Minutes, 0), Mathf.Max(time.Seconds, 0));
 		}
 	}
 }

@@ -1,10 +1,8 @@
 using System;
 using Leaderboard;
-using Sysalin.API;
+using API;
 using TMPro;
 using UI;
-using UI.Animations;
-using UI.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;

@@ -1,6 +1,6 @@
 using AdvancedInputFieldPlugin;
 using Leaderboard;
-using Sysalin.API;
+using API;
 using Sysalin.UI.Animations;
 using System;
 using System.Collections;
@@ -141,7 +141,7 @@ namespace Sysalin.Attachments
                 {
                     return;
                 }
-                string newPath = fi.Directory.FullName + "\\" + fileName;
+                string newPath = Path.Combine(fi.Directory.FullName, fileName);
                 fi.MoveTo(newPath);
                 path = newPath;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using API;
 using TMPro;
 using UI;
-using UI.AttachmentAndPermit;
 using UnityEngine;
 using UnityEngine.UI;
 

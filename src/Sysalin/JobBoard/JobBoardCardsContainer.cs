@@ -161,7 +161,7 @@ namespace Sysalin.JobBoard
                 cardList.Clear();
             }
             
-            yield return API.SysalinAPI.GetBoardDetailsPerColumn(boardCmdUrl, boardType, boardCode, _data.Uuid, pageNo, RecordPerPage, filterMap);
+            yield return API.SysalinAPI.GetBoardDetailsPerColumn(boardCmdUrl, boardCode, boardType, filterMap, _data.Uuid, pageNo, RecordPerPage);
             
             // Only a failed first page reports an error and stops; on later pages the loading flag
             // is left set, so no further page is asked for.

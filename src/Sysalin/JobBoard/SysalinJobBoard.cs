@@ -235,9 +235,8 @@ namespace Sysalin.JobBoard
 		private IEnumerator UpdateData(string route)
 		{
 			yield return SysalinAPI.GetFrameworkBoard(route);
-			// This checks boardDetailsData, not boardFrameworkData, so the route result is only
-			// used when the details data is also set.
-			if (SysalinAPI.boardDetailsData == null)
+			// Without a route result there is no board to load.
+			if (SysalinAPI.boardFrameworkData == null)
 			{
 				yield break;
 			}
@@ -307,7 +306,7 @@ namespace Sysalin.JobBoard
 		{
 			loader.gameObject.SetActive(value: true);
 			ChildScrollView.SetActive(value: false);
-			yield return SysalinAPI.GetBoardDetails(boardUrl, boardType, subboardCode, FilterMap);
+			yield return SysalinAPI.GetBoardDetails(boardUrl, subboardCode, boardType, FilterMap);
 			if (SysalinAPI.boardDetailsData == null)
 			{
 				yield break;

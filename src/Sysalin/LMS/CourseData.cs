@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
 using UnityEngine;
-using Sysalin.API;
+using API;
 using Utils;
 
 namespace Sysalin.LMS

@@ -1,5 +1,5 @@
 using global::UI.Effect;
-using Sysalin.API;
+using API;
 using SimpleJSON;
 using System.Collections;
 using UI;

@@ -1,4 +1,4 @@
-using Sysalin.API;
+using API;
 using UI;
 using UnityEngine;
 

@@ -3,8 +3,6 @@ using TMPro;
 using UI.Effect;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UobieActivate;
-using UobieActivateDemo;
 
 namespace Sysalin.LMS
 {

@@ -180,9 +180,8 @@ namespace Sysalin.LMS
                 return;
             }
 
-            // The check allows an add while the count equals the limit, so at most 11 catalogue
-            // buttons are built.
-            if (_dictionaryOfCatalogCoursesDisplay.Count <= k_MaxCatalogDisplays)
+            // At most k_MaxCatalogDisplays catalogue buttons are built.
+            if (_dictionaryOfCatalogCoursesDisplay.Count < k_MaxCatalogDisplays)
             {
                 CreateCatalogCourses(course, delegate(CatalogCourseButton x)
                 { _dictionaryOfCatalogCoursesDisplay.Add(x.GetData().title, x); });
@@ -246,13 +245,12 @@ namespace Sysalin.LMS
             }
             tempCatalogButtons.Clear();
 
-            // The check runs before each course, so up to four matches are shown before the loop
-            // returns.
+            // The check runs before each course, so at most maxSearchResult matches are shown.
             const int maxSearchResult = 3;
             int iterationIndex = 0;
             foreach (var data in API.SysalinLMSAPI.CollectionOfCourseData.Values)
             {
-                if (iterationIndex > maxSearchResult)
+                if (iterationIndex >= maxSearchResult)
                 {
                     return;
                 }

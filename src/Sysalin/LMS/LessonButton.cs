@@ -32,9 +32,6 @@ namespace Sysalin.LMS
             data = _data;
             pageName = _pageName;
             CustomAction = OnActionComplete;
-            // Locks every row for a locked course, but UpdateUI below overwrites this with the
-            // order check.
-            _lockContainer.SetActive(LMS.Instance.CurrentCourse.isLocked);
             UpdateUI();
         }
 
@@ -55,9 +52,9 @@ namespace Sysalin.LMS
             lessonName.text = data.lessonName;
             duration.text = data.GetMintDuration();
             var sequence = LMS.Instance.CurrentCourse.GetTakenLessonsCount();
-            // A lesson opens only up to one past the reached sequence: with Sequence 2, lessons 1
-            // to 3 open and 4 onwards lock.
-            _lockContainer.SetActive((data.orderNumber > sequence + 1));
+            // A locked course locks every lesson. Otherwise a lesson opens only up to one past the
+            // reached sequence: with Sequence 2, lessons 1 to 3 open and 4 onwards lock.
+            _lockContainer.SetActive(LMS.Instance.CurrentCourse.isLocked || data.orderNumber > sequence + 1);
         }
 
         public void HighlightButton()

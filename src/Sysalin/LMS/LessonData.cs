@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using SimpleJSON;
-using Sysalin.API;
+using API;
 using UnityEngine;
 
 namespace Sysalin.LMS

@@ -1,5 +1,5 @@
 using SimpleJSON;
-using Sysalin.API;
+using API;
 using SuperScrollView;
 using System.Collections;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using UnityEngine.EventSystems;
 
 namespace Sysalin.LMS
 {
-    using PopUp;
     using UnityEngine;
     [RequireComponent(typeof(CanvasGroup))]
     public class ReviewPopup : UIBehaviour

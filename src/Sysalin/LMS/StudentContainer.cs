@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using SimpleJSON;
-using Sysalin.JobList;
-using Sysalin.MainAppUI;
 using SuperScrollView;
 using UnityEngine;
 

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Markers;
 using UnityEngine;
 
 namespace Sysalin.Maps

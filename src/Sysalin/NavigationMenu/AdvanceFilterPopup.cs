@@ -100,11 +100,10 @@ namespace Sysalin.NavigationMenu
                         }
                     }
 
-                    // A dropdown with no labelled entries ends the whole loop, not just this item,
-                    // so any later filters are never built.
+                    // A dropdown with no labelled entries is skipped; later filters are still built.
                     if (optionData.Count == 1)
                     {
-                        return;
+                        continue;
                     }
                     else
                     {
@@ -194,11 +193,10 @@ namespace Sysalin.NavigationMenu
                 
                 string fieldName = fieldPairKeys[0];
 
-                // Returns instead of skipping, so one control with no stored value leaves the rest
-                // of the controls unrestored.
+                // A control with no stored value is skipped; the rest are still restored.
                 if (_query.ContainsKey(fieldName) == false)
                 {
-                    return;
+                    continue;
                 }
 
                 if (fieldPairKeys[1] == "date")

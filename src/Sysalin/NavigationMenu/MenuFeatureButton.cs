@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Configurations;
 using TMPro;
 using UI;
 using UnityEngine;

@@ -1,8 +1,8 @@
 using System.Collections;
 using AdvancedInputFieldPlugin;
 using Leaderboard;
-using Sysalin.API;
-using Sysalin.Core;
+using API;
+using Core;
 using TMPro;
 using UI;
 using UnityEngine;

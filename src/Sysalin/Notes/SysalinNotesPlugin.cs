@@ -26,6 +26,20 @@ namespace Sysalin.Notes
 
 		private bool _isDeleting;
 
+		/// <summary>
+		/// Shows one note of a list. The heading is the author's name when the user is known, else
+		/// the raw user id; a note without a date shows no date.
+		/// </summary>
+		public void SetData(SuperScrollView.LoopListView2 listView, int index, NoteData data)
+		{
+			_loopListView2 = listView;
+			_index = index;
+			_data = data;
+			_headingText.text = data.UserId != null && SysalinAPI.users.TryGetValue(data.UserId, out var user) ? user.label : data.UserId;
+			_descriptionText.text = data.Body;
+			_dateText.text = data.Date == DateTime.MinValue ? string.Empty : data.Date.ToString("MM/dd/yyyy hh:mm tt");
+		}
+
 		public void UpdateBodyText(string newText)
 		{
 			_descriptionText.text = newText;

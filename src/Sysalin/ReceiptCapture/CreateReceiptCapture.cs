@@ -155,7 +155,7 @@ namespace Sysalin.ReceiptCapture
 			_capturedTextured = tex2D;
 			_generatedImageFrame = UnityEngine.Object.Instantiate(_selectedPictureViewPrefab, _imagesContainer);
 			_generatedImageFrame.SetData(tex2D, RemoveAttachImage);
-			_generatedImageFrame.SetRemoveButtonVisibility(isVisible: false);
+			_generatedImageFrame.SetRemoveButtonVisibility(visibility: false);
 			_captureButtonsContainer.Close();
 			_removeImageButton.Open();
 		}

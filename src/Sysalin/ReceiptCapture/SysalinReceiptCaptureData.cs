@@ -104,9 +104,9 @@ namespace Sysalin.ReceiptCapture
 			if (ImageToUpload != null)
 			{
 				byte[] rawData = ImageToUpload.EncodeToJPG();
-				// The file name is ParentUuid followed by the local time, e.g. "<uuid>03/07/2024
-				// 14:05:09.jpeg"; it contains slashes and spaces.
-				list.Add(new MultipartFormFileSection("ffile", rawData, ParentUuid + System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") + ".jpeg", "image/jpeg"));
+				// The file name is ParentUuid followed by the local time, e.g. "<uuid>03-07-2024
+				// 14-05-09.jpeg", with no character a file name can't hold.
+				list.Add(new MultipartFormFileSection("ffile", rawData, ParentUuid + System.DateTime.Now.ToString("MM-dd-yyyy HH-mm-ss") + ".jpeg", "image/jpeg"));
 			}
 			return list;
 		}

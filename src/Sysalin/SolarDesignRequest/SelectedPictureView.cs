@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using API;
 using Leaderboard;
-using NativeGalleryNamespace;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -58,7 +57,7 @@ namespace Sysalin.SolarDesignRequest
 
 		public void Remove()
 		{
-			UI.Confirmation.Instance.CanConfirm("Do you want to remove this image?", (() =>
+			global::UI.Confirmation.Instance.CanConfirm("Do you want to remove this image?", (() =>
 			                                    {
 				                                    _removeButton.onClick.RemoveAllListeners();
 				                                    _loadingObject.SetActive(true);

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using API;
 using SuperScrollView;
+using Sysalin.UI.Controllers;
 using UI;
 using UnityEngine;
 using UnityEngine.Serialization;

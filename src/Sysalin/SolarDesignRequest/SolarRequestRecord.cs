@@ -80,7 +80,7 @@ namespace Sysalin.SolarDesignRequest
 			if (_data == null) return;
 			
 			
-			UI.Confirmation.Instance.CanConfirm("Do you want to delete this design record?", (() =>
+			global::UI.Confirmation.Instance.CanConfirm("Do you want to delete this design record?", (() =>
 			                                                                                  {
 				                                                                                  StartCoroutine(SysalinSolarDesignRequestAPI.DeleteDesignRequest(
 					                                                                                                    _data.uuid,

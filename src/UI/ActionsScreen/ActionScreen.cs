@@ -167,11 +167,9 @@ namespace UI.ActionsScreen
             _click = marker.click;
             _zip = marker.zipcode;
             
-            // The second assignment replaces the first, so the card title shows the pin subtitle
-            // and the subtitle line falls back to "-".
+            // The list row's title is the customer's name and its subtitle the address.
             _title = marker.title;
-            _title = marker.subtitle;
-            _subtitle = string.Empty;
+            _subtitle = marker.subtitle;
             
             _showCrm = true;
 

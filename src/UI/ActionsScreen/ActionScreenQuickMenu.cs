@@ -10,8 +10,6 @@ using SimpleJSON;
 using Sysalin;
 using SuperScrollView;
 using TMPro;
-using UI.Job_Card;
-using UI.Punch_Clock;
 using UnityEngine;
 using Utils;
 

@@ -1,11 +1,9 @@
-using MyBox;
 using Orientation;
 using SimpleJSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using UI.HomeScreen;
 using UnityEngine;
 using UnityEngine.UI;
 

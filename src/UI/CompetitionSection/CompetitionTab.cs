@@ -1,4 +1,3 @@
-using MyBox;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -79,7 +78,7 @@ namespace UI.CompetitionSection
             _competitionData = data;
             MarkCompletionStatusAs(_competitionData.IsCompleted());
             nameText.text = data.name;
-            iconPlacement.sprite = (_competitionData.GetCompetitionType() == CompetitionType.Tournament ? tournamentIcon : challengeIcon);
+            iconPlacement.sprite = (_competitionData.GetCompetitionType() == CompetitionType.tournament ? tournamentIcon : challengeIcon);
         }
         public CompetitionData GetData()
         {

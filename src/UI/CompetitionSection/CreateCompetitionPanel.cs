@@ -464,10 +464,9 @@ namespace UI.CompetitionSection
                 }
             }
 
-            // A blank max field counts as 0 here, even though SetRewardSectionByUI sends 50 in
-            // that case. Because of this, any invite with a blank max field is rejected. int.Parse
-            // throws on text that is not a number.
-            var maxUserCount = string.IsNullOrWhiteSpace(maxUsers.Text) ? 0 : int.Parse(maxUsers.Text);
+            // A blank max field means the default, as SetRewardSectionByUI sends. int.Parse throws
+            // on text that is not a number.
+            var maxUserCount = string.IsNullOrWhiteSpace(maxUsers.Text) ? k_defaultMaxCount : int.Parse(maxUsers.Text);
             if (userPicker.SelectedUsers.Count > maxUserCount)
             {
                 Notification.Instance.ShowError(
@@ -525,7 +524,7 @@ namespace UI.CompetitionSection
                 }
             }
 
-            var maxUserCount = string.IsNullOrWhiteSpace(maxUsers.Text) ? 0 : int.Parse(maxUsers.Text);
+            var maxUserCount = string.IsNullOrWhiteSpace(maxUsers.Text) ? k_defaultMaxCount : int.Parse(maxUsers.Text);
             if (userPicker.SelectedUsers.Count > maxUserCount)
             {
                 Notification.Instance.ShowError(

@@ -2,7 +2,6 @@ using Leaderboard;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using WidgetPacks;
 using API;
 
 namespace UI.CompetitionSection

@@ -1,4 +1,3 @@
-using ClientRequestType;
 using Newtonsoft.Json;
 using SimpleJSON;
 using SuperScrollView;
@@ -184,8 +183,8 @@ namespace UI.CompetitionSection
                 TimeSpan remainingTime = competitionData.start_time - DateTime.Now.ToUniversalTime();
 
                 string text = "Starts in ";
-                // "{0:0}" rounds TotalDays. For example, 1.6 days shows as "2 days".
-                if (remainingTime.TotalDays > 0) text += string.Format("{0:0} days ", remainingTime.TotalDays);
+                // Whole days, then the hours left over: 1.6 days shows as "1 days 14 hours".
+                if (remainingTime.Days > 0) text += string.Format("{0} days ", remainingTime.Days);
                 if (remainingTime.Hours > 0) text += string.Format("{0} hours ", remainingTime.Hours);
                 // Minutes are added only when one hour or less remains, for example "Starts in 45
                 // minutes".
@@ -222,7 +221,7 @@ namespace UI.CompetitionSection
 
             _remainingTimeContainer.SetActive(!competitionData.IsCompleted());
 
-            if (competitionData.GetCompetitionType() == CompetitionType.Tournament)
+            if (competitionData.GetCompetitionType() == CompetitionType.tournament)
             {
                 typeImg.sprite = CompetitionSection.Instance.typeImgTournament;
             }

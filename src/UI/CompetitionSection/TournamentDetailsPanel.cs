@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
-using WidgetPacks;
 using Sysalin.UI.Animations;
 
 namespace UI.CompetitionSection

@@ -2,7 +2,6 @@ using UnityEngine;
 using Leaderboard;
 using TMPro;
 using UnityEngine.UI;
-using WidgetPacks;
 
 namespace UI.CompetitionSection
 {

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using WidgetPacks;
 using UnityEngine;
 
 namespace UI.Effect

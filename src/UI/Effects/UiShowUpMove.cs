@@ -67,10 +67,9 @@ namespace UI.Effects
             
             if (autoCollapse)
             {
-                // When hoverRect is unset, the TryGetComponent is skipped, so a new
-                // IsMouseInsideRect is always added; an assigned one is replaced by one on this
-                // object, or a new one.
-                if (!hoverRect || !TryGetComponent(out hoverRect))
+                // An assigned hoverRect is kept; otherwise the one on this object is used, or a
+                // new one is added.
+                if (!hoverRect && !TryGetComponent(out hoverRect))
                 {
                     hoverRect = gameObject.AddComponent<IsMouseInsideRect>();
                 }

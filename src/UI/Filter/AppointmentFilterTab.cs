@@ -1,4 +1,4 @@
-using UI.ListScreen;
+using ListScreen;
 
 namespace UI.Filter
 {

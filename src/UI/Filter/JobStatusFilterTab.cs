@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using API;
-using UI.ListScreen;
+using ListScreen;
 
 namespace UI.Filter
 {

@@ -31,13 +31,12 @@ namespace Widgets.Types
 		private void Update()
 		{
 			var val = Core.TimeController.Instance.TimeSinceLastInput;
-			// Each part is clamped at zero, so a negative span shows 00; hours only show the Hours
-			// component, so a span of a day or more wraps.
+			// Each part is clamped at zero, so a negative span shows 00; hours count whole days too.
 			_timeSinceLastDropText.text =
-				$"Last Drop: {Mathf.Max(val.Hours,0):00}:{Mathf.Max(val.Minutes,0):00}:{Mathf.Max(val.Seconds,0):00}";
+				$"Last Drop: {Mathf.Max((int)val.TotalHours,0):00}:{Mathf.Max(val.Minutes,0):00}:{Mathf.Max(val.Seconds,0):00}";
 			
 			val = Core.TimeController.Instance.TimeInField;
-			timeText.text = $"{Mathf.Max(val.Hours,0):00}:{Mathf.Max(val.Minutes,0):00}:{Mathf.Max(val.Seconds,0):00}";
+			timeText.text = $"{Mathf.Max((int)val.TotalHours,0):00}:{Mathf.Max(val.Minutes,0):00}:{Mathf.Max(val.Seconds,0):00}";
 		}
 	}
 }

@@ -83,7 +83,7 @@ namespace My_Day.Widget.Dashboard
             foreach (var filter in filters)
             {
                 chips.Add(new Widget.Chips.ChipData(
-                    name: filter.Name,
+                    chipText: filter.Name,
                     onClick: () =>
                     {
                         // Each closure captures its own filter, because the foreach variable is

@@ -22,9 +22,8 @@ namespace My_Day.Widget.Schedule
             // Shows the first three letters of the English day name, such as "Wed".
             dayText.text = day.DayOfWeek.ToString().Substring(0,3);
 
-            // A new lambda is a different delegate from the one added before, so this removes
-            // nothing and the old click handler stays.
-            button.onClick.RemoveListener(() => { prevOnClick?.Invoke(); });
+            // The handler of the previous SetData is removed, so a click runs only this one.
+            button.onClick.RemoveAllListeners();
             button.onClick.AddListener(() => { onClick?.Invoke(); });
 
             prevOnClick = onClick;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sysalin.Attachments;
 using Sysalin.SolarDesignRequest;
-using Sysalin.Web;
 using TMPro;
 using UI;
 using UI.Scroll;

@@ -1,4 +1,3 @@
-using Sysalin.Web;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,0 +1,9 @@
+namespace Sysalin.Maps
+{
+    /// <summary>
+    /// Marks the map's pan, zoom and rotation inertia components.
+    /// </summary>
+    public interface IInertiaEffect
+    {
+    }
+}

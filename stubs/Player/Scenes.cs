@@ -1,0 +1,91 @@
+// Stand-in of the Unity player: the three scenes of the build, as lists of the app's component types
+// (the project has no scene files; these take their place).
+using System;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    public static class Scenes
+    {
+        public static readonly string[] Login =
+        {
+            "EventSystem", "NativeKeyboardManager", "LoadingScreenManager", "Notification", "UI.Confirmation", "ResourceManager",
+            "API.LoginController", "PasswordButton", "VersionText", "CanvasResizer", "RendererUpdater",
+        };
+
+        public static readonly string[] Map =
+        {
+            "EventSystem", "NativeKeyboardManager", "Notification", "UI.Confirmation",
+            // start-up and session
+            "AppManager", "Core.SettingsController", "ViewLoader", "ExitManager", "BufferUploader", "FileUploader", "TimeController",
+            "StatManager", "DateTimePicker", "ImageLoadManager", "RendererUpdater", "CanvasResizer", "OfflineModeTrigger",
+            "VersionUpdateController",
+            // map core
+            "OnlineMaps", "OnlineMapsTileSetControl", "OnlineMapsLocationService", "OnlineMapsCameraOrbit", "OnlineMapsMarker3DManager",
+            "FingersScript", "MapGesturesController", "MapWindowManager", "MapMover", "OrientationMapRedraw", "CameraScaler",
+            "LocationController", "TrafficCache", "MapPathManager", "PathManager", "ScreenshotMaker",
+            // pins and areas
+            "MarkerLoader", "MarkerSpawner", "ClusterSystem", "MarkerPlacer", "PinWizard", "SunroofEstimator", "MarkerEdit", "MarkerData",
+            "CustomFieldLoader", "PathTracer", "AreaLoader", "AreaSpawner", "AreaInteraction", "AreaBuilder", "AreaData",
+            "ApptLoader", "ApptSpawner", "Appt3dEdit",
+            // map layers
+            "GridHomeOwnerLoader", "OwnersSpawner", "OwnerPopup", "OwnerFilterController", "OwnerInfoDisplayController",
+            "PermitDataDisplayController", "WeatherManager", "HailTraceController", "UsdaMapLayerLoader", "OSMHouseNumberLoader",
+            "InfinityCode.OnlineMapsDemos.SearchPanel",
+            // navigation
+            "NavigationMenu", "MenuListView", "CustomerListView", "SearchItemMenu", "AdvanceFilterPopup", "UserInfoSection",
+            "PinFeaturesSection", "OtherFeaturesSection", "NavigationBar", "NavigationController", "LogoutController",
+            // card and actions
+            "ActionScreenLoader", "ActionScreen", "ActionScreenQuickMenu", "ActionFeatureButtons", "MainScheduler", "WebViewController",
+            "TasksDetailVC", "TaskListVC", "AddNewTaskVC", "EmployeePreviewCardController", "GroupCheckinController", "UndoCardController",
+            "NeedsUpdateEditor", "PinHistoryController", "ProposalController", "AddProposalPopup",
+            // records
+            "NotesController", "NotesPopup", "NotesManager", "AttachmentSection", "AttachmentPopup", "AttachmentPreviewPopup",
+            "FormListController", "FormsController", "DocumentsListView", "SolarDesignRequestManager", "CreateDesignRequestPopup",
+            "CreateReceiptCapture",
+            // lists and filters
+            "ListController", "FilterController", "FilterPopupOld", "ApptFilter", "FilterHandler", "QuickFilter", "CommonFiltersPopup",
+            "MyAreasWidget",
+            // notifications and chat
+            "NotificationsController", "NotificationSwipeController", "FirebaseInit", "AddNotificationController", "AnnocementVC",
+            "ChatUserListHandler", "ChatChannelWindow", "CreateChat", "ChannelInfo", "ChatInAppNotifier", "ChatSSE",
+            // dashboard
+            "DashBoardWidgetsController", "WidgetViewManager", "Summary", "Statistics", "Chart", "Comission", "SalesFunnel", "Goals",
+            "StatRatio", "KnockingSchedule", "CalendarAvailability", "ShiftControls", "ProgressWidgetController", "CompletionController",
+            "MetricsListVC", "SalesMetricsButton", "TodayCardController", "EndShiftWindow", "EndShiftScreen", "PunchClock",
+            "MayDayDashboard", "MyDaySchedule",
+            // gamification
+            "GamificationConfigurationAPIManager", "GamificationInitialiser", "GamificationAlgorithmManager",
+            "GamificationIndividualDataManager", "CanvasStatisticsManager", "CanvasStatisticsAPIManager", "GraphValuesDerivationManager",
+            "GameplanManager", "GameplanDataManager", "GameplanParentEnableManager", "GoalsWidgetManager", "GoalsUIManager",
+            "GoalsPanelManager", "BarGraphsManager", "MetricsContainerPanelManager", "EODDistributionManager", "CoreDataManager",
+            "LeaderboardController", "CompetitionSection", "ActiveCompeitionContainer", "HistoryContainer", "InvitesContainer",
+            "UpcomingTournamentContainer", "CreateCompetitionPanel", "ScoreboardContainer",
+            // board, profile, settings
+            "JobsKanbanBoard", "ChangeJobStatusPopup", "AdvancedFilterPopup", "ProfileManager", "IntroCardController",
+            "IntroCardAttachment", "SectionPopupController", "BizcardQRController", "SettingsUI", "OAuthController", "LMSLauncher",
+        };
+
+        public static readonly string[] Lms =
+        {
+            "EventSystem", "NativeKeyboardManager", "Notification", "Sysalin.LMS.LMS", "LMSMainView", "CourseViewUI", "LessonSectionUI",
+            "EnrollCourseView", "ReviewPopup", "CourseCompletionPopup", "WebViewController", "LoadingLayer", "LessonsContainer",
+            "ReviewContainer", "StudentContainer", "CourseDisplayHeader", "StarRatingDisplay", "VideoURLManager",
+        };
+
+        /// <summary>Components that the code looks up on an object that a field references ("Type.field").</summary>
+        public static readonly Dictionary<string, Type[]> Extras = new Dictionary<string, Type[]>
+        {
+            { "LoginController.remember", new[] { SceneBuilder.FindType("UI.ColorToggle") } },
+        };
+
+        /// <summary>Registers the scenes in build order: 0 = login, "MapScene", "LMS".</summary>
+        public static void Register()
+        {
+            SceneManager.Register("Login", () => new SceneBuilder(Extras).Build(Login));
+            SceneManager.Register("MapScene", () => new SceneBuilder(Extras).Build(Map));
+            SceneManager.Register("LMS", () => new SceneBuilder(Extras).Build(Lms));
+        }
+    }
+}

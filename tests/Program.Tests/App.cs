@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using API;
+using Server;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Program.Tests
+{
+    /// <summary>The app as the player starts it: the backend stand-in, the host map, the scenes, scene 0; time steps by hand.</summary>
+    public sealed class App : IDisposable
+    {
+        public readonly Backend Backend;
+        public readonly string Data;
+
+        public App(string data = null)
+        {
+            Engine.Reset();
+            Debug.WriteToConsole = false;
+            Data = data ?? Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
+            Backend = Backend.Start();
+            Player.Program.Boot(Backend, Data);
+            Engine.ManualTime = true;
+            Engine.ManualStep = 0.05f;
+            SysalinAPI.IsInitialized = SysalinAPI.IsLoggedIn = SysalinAPI.IsReady = SysalinAPI.IsManualLogin = SysalinAPI.IsExpired = false;
+            UnityWebRequest.ClearCookieCache();
+            SceneManager.LoadScene(0);
+            Run(() => Get<LoginController>() != null, 5);
+        }
+
+        public static bool Run(Func<bool> until, float seconds = 30) => Engine.RunUntil(until, seconds);
+        public static T Get<T>() where T : Object => Engine.FindObjectsOfType<T>(true).FirstOrDefault();
+        public static string Scene => SceneManager.GetActiveScene().name;
+
+        /// <summary>Types the login and password and presses the sign-in button.</summary>
+        public static void SignIn(string email, string password)
+        {
+            Player.Commands.Set("LoginController.login " + email);
+            Player.Commands.Set("LoginController.pass " + password);
+            Player.Commands.Call("LoginController.SignIn");
+        }
+
+        /// <summary>Signs in as the seed's sales rep and waits until the map scene is ready.</summary>
+        public static void SignInToMap()
+        {
+            SignIn("demo@example.com", "demo123");
+            if (!Run(() => Scene == "MapScene" && SysalinAPI.IsReady, 60)) throw new Exception("the map scene did not get ready");
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            Backend.Stop();
+            try { Directory.Delete(Data, true); } catch (IOException) { }
+        }
+    }
+}
