@@ -13,7 +13,7 @@ namespace Player
     public sealed class SceneBuilder
     {
         static readonly Assembly App = typeof(API.SysalinAPI).Assembly;
-        const int MaxDepth = 3;
+        const int MaxDepth = 6;
 
         // Concrete types for abstract field types, as a scene would hold them.
         static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type>
@@ -27,11 +27,17 @@ namespace Player
         };
 
         readonly List<Component> _sceneComponents = new List<Component>();
-        readonly Dictionary<string, Type[]> _extras;
+        readonly Dictionary<string, string[]> _extras, _parts;
         static Sprite _blankSprite;
+        Transform _root;
 
-        /// <param name="extras">"Type.field" → components that the code looks up on the referenced object.</param>
-        public SceneBuilder(Dictionary<string, Type[]> extras = null) => _extras = extras ?? new Dictionary<string, Type[]>();
+        /// <param name="extras">"Type.field" → components that the code looks up on the object that field references.</param>
+        /// <param name="parts">"Type" → components ("Name") and named children ("/Name") that the code looks up beside or under a component of that type.</param>
+        public SceneBuilder(Dictionary<string, string[]> extras, Dictionary<string, string[]> parts)
+        {
+            _extras = extras;
+            _parts = parts;
+        }
 
         public static Type FindType(string name) =>
             App.GetType(name) ?? App.GetTypes().FirstOrDefault(t => t.Name == name || t.FullName == name)
@@ -47,8 +53,11 @@ namespace Player
                 var type = FindType(name);
                 if (type == null) { Debug.LogWarning("[player] no component type " + name); continue; }
                 var go = new GameObject(type.Name);
+                _root = go.transform;
                 go.SetActive(false);
                 _sceneComponents.Add(go.AddComponent(type));
+                AddParts(go, type.Name, 0);
+                _root = null;
                 roots.Add(go);
             }
             foreach (var c in _sceneComponents.ToList()) Fill(c, 0);
@@ -77,6 +86,7 @@ namespace Player
             if (type == typeof(Sprite)) return value ?? BlankSprite();
             if (type == typeof(Texture2D) || type == typeof(Texture)) return value ?? BlankSprite().texture;
             bool prefab = IsPrefab(field.Name);
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) return value ?? ScriptableObject.CreateInstance(type);
             if (type == typeof(GameObject))
                 return value ?? Made(Child(owner, field.Name, null, depth), prefab).gameObject;
             if (typeof(Component).IsAssignableFrom(type))
@@ -120,13 +130,35 @@ namespace Player
         {
             var go = new GameObject(name);
             if (owner) go.transform.SetParent(owner.transform, false);
-            if (type == null) return go.transform;
-            var c = type == typeof(RectTransform) || type == typeof(Transform) ? go.transform : go.AddComponent(type);
-            if (owner && _extras.TryGetValue(owner.GetType().Name + "." + name, out var extra))
-                foreach (var e in extra) go.AddComponent(e);
-            foreach (var comp in go.GetComponents<Component>())
-                if (comp.GetType().Assembly == App) Fill(comp, depth + 1);
+            var c = type == null || type == typeof(RectTransform) || type == typeof(Transform) ? go.transform : go.AddComponent(type);
+            if (c.GetType().Assembly == App) Fill(c, depth + 1);
+            AddParts(go, c.GetType().Name, depth + 1);
+            if (owner) AddParts(go, owner.GetType().Name + "." + name, depth + 1, _extras);
             return c;
+        }
+
+        /// <summary>"Name" adds that component (filled like the others), "/Name" a named child, "^Name" a parent row that holds that component.</summary>
+        void AddParts(GameObject go, string key, int depth, Dictionary<string, string[]> table = null)
+        {
+            if (!(table ?? _parts).TryGetValue(key, out var parts)) return;
+            foreach (var part in parts)
+            {
+                var name = part.TrimStart('/', '^');
+                var target = go;
+                if (part[0] == '/') { new GameObject(name).transform.SetParent(go.transform, false); continue; }
+                if (part[0] == '^')
+                {
+                    target = new GameObject(go.name + "Row");
+                    target.transform.SetParent(go.transform.parent, false);
+                    go.transform.SetParent(target.transform, false);
+                }
+                if (FindType(name) is Type t && !target.GetComponent(t))
+                {
+                    var c = target.AddComponent(t);
+                    if (_root && target.transform == _root) _sceneComponents.Add(c);
+                    if (t.Assembly == App) Fill(c, depth);
+                }
+            }
         }
 
         static Sprite BlankSprite()

@@ -22,8 +22,7 @@ namespace Player
             "StatManager", "DateTimePicker", "ImageLoadManager", "RendererUpdater", "CanvasResizer", "OfflineModeTrigger",
             "VersionUpdateController",
             // map core
-            "OnlineMaps", "OnlineMapsTileSetControl", "OnlineMapsLocationService", "OnlineMapsCameraOrbit", "OnlineMapsMarker3DManager",
-            "FingersScript", "MapGesturesController", "MapWindowManager", "MapMover", "OrientationMapRedraw", "CameraScaler",
+            "OnlineMaps", "FingersScript", "MapGesturesController", "MapWindowManager", "MapMover", "OrientationMapRedraw", "CameraScaler",
             "LocationController", "TrafficCache", "MapPathManager", "PathManager", "ScreenshotMaker",
             // pins and areas
             "MarkerLoader", "MarkerSpawner", "ClusterSystem", "MarkerPlacer", "PinWizard", "SunroofEstimator", "MarkerEdit", "MarkerData",
@@ -74,18 +73,42 @@ namespace Player
             "ReviewContainer", "StudentContainer", "CourseDisplayHeader", "StarRatingDisplay", "VideoURLManager",
         };
 
-        /// <summary>Components that the code looks up on an object that a field references ("Type.field").</summary>
-        public static readonly Dictionary<string, Type[]> Extras = new Dictionary<string, Type[]>
+        /// <summary>Components that the code looks up on the object that a field references ("Type.field").</summary>
+        public static readonly Dictionary<string, string[]> Extras = new Dictionary<string, string[]>
         {
-            { "LoginController.remember", new[] { SceneBuilder.FindType("UI.ColorToggle") } },
+            { "LoginController.remember", new[] { "UI.ColorToggle" } },
+            { "TMP_Dropdown_Modified.defaultPrefab", new[] { "ImageLoader" } },
+            { "TMP_Dropdown_Modified.selectedPrefabContainerBackground", new[] { "Image" } },
+            { "MarkerData.notInterested", new[] { "^LabelSetter" } },
+        };
+
+        /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
+        public static readonly Dictionary<string, string[]> Parts = new Dictionary<string, string[]>
+        {
+            { "OnlineMaps", new[] { "OnlineMapsTileSetControl", "OnlineMapsLocationService", "OnlineMapsCameraOrbit", "OnlineMapsMarker3DManager", "SmoothZoomOnMouseEvents" } },
+            { "UIModalTweenerController", new[] { "/ContentArea" } },
+            { "UIModalAnimationController", new[] { "/ContentArea", "Animator" } },
+            { "AutoAspectRatioFitter", new[] { "AspectRatioFitter", "Image" } },
+            { "CircleSliderA", new[] { "Image" } }, { "ImageFillStartManager", new[] { "Image" } }, { "SimpleProgress", new[] { "Image" } },
+            { "CompetitionTab", new[] { "Button", "ObjectHighlightOnHover" } },
+            { "CourseViewUI", new[] { "CanvasGroup" } }, { "LessonSectionUI", new[] { "CanvasGroup" } }, { "EndShiftStatBlock", new[] { "CanvasGroup" } },
+            { "PinnedFeatureButton", new[] { "CanvasGroup" } }, { "UIEffectPlayer", new[] { "CanvasGroup" } }, { "UIElementBubble", new[] { "CanvasGroup" } },
+            { "UIAdvanceDrawer", new[] { "CanvasGroup" } }, { "DraggableSectionItem", new[] { "CanvasGroup", "LayoutElement" } },
+            { "DragEventForward", new[] { "ScrollRect" } }, { "DragSupportForScrollRect", new[] { "ScrollRect" } },
+            { "EndShiftWindow", new[] { "EndShiftWindowAnimation" } }, { "FilterTabBase", new[] { "IsMouseInsideRect" } },
+            { "GridCellSizeFitter", new[] { "GridLayoutGroup" } }, { "JobCardDragSupport", new[] { "JobCard" } },
+            { "LeaderboardWidget", new[] { "DoubleTapActivationScript" } }, { "StatisticsChartWidget", new[] { "DoubleTapActivationScript" } },
+            { "NotificationSwipeController", new[] { "LoopListView2" } }, { "PathManager", new[] { "Polyline" } }, { "PressedBtn", new[] { "Button" } },
+            { "SelectedPictureView", new[] { "ImageLoader" } }, { "StatManager", new[] { "ExitManager" } }, { "SysalinForms", new[] { "FormComponents" } },
+            { "UIHover", new[] { "Image", "TextMeshProUGUI" } }, { "WidgetBase", new[] { "WidgetViewManager" } },
         };
 
         /// <summary>Registers the scenes in build order: 0 = login, "MapScene", "LMS".</summary>
         public static void Register()
         {
-            SceneManager.Register("Login", () => new SceneBuilder(Extras).Build(Login));
-            SceneManager.Register("MapScene", () => new SceneBuilder(Extras).Build(Map));
-            SceneManager.Register("LMS", () => new SceneBuilder(Extras).Build(Lms));
+            SceneManager.Register("Login", () => new SceneBuilder(Extras, Parts).Build(Login));
+            SceneManager.Register("MapScene", () => new SceneBuilder(Extras, Parts).Build(Map));
+            SceneManager.Register("LMS", () => new SceneBuilder(Extras, Parts).Build(Lms));
         }
     }
 }

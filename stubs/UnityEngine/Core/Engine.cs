@@ -383,12 +383,9 @@ namespace UnityEngine
                 c.m_Wait = y;
                 c.m_Phase = y is WaitForEndOfFrame ? 1 : y is WaitForFixedUpdate ? 2 : 0;
                 if (y is WaitForSeconds ws) c.m_ResumeAt = Time.s_Time + ws.m_Seconds;
-                try
-                {
-                    // An instruction that is already satisfied lets the coroutine go on at once.
-                    if (y is CustomYieldInstruction cy ? !cy.keepWaiting : y is Coroutine co && co.m_Done) continue;
-                }
-                catch (Exception e) { Debug.LogException(e, c.m_Owner); c.m_Done = true; }
+                // A finished coroutine lets it go on at once; a custom instruction (WaitUntil …) is checked by the frame loop,
+                // after Update, as Unity does.
+                if (y is Coroutine co && co.m_Done) continue;
                 return;
             }
         }
