@@ -77,7 +77,7 @@ namespace Player
         }
 
         static bool IsSerialized(FieldInfo f) =>
-            !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && f.GetCustomAttribute<System.Runtime.CompilerServices.CompilerGeneratedAttribute>() == null &&
+            !f.IsInitOnly && !f.IsLiteral && !f.IsDefined(typeof(NonSerializedAttribute)) && f.GetCustomAttribute<System.Runtime.CompilerServices.CompilerGeneratedAttribute>() == null &&
             (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
 
         object Value(Type type, object value, Component owner, FieldInfo field, int depth)
@@ -99,7 +99,7 @@ namespace Player
             }
             if (type.IsArray) return value ?? Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return value ?? Activator.CreateInstance(type);
-            if (value == null && type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type)
+            if (value == null && type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type)
                 && type.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth)
             {
                 var made = Activator.CreateInstance(type);
