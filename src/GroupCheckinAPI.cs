@@ -49,7 +49,7 @@ public class GroupCheckinAPI : MonoBehaviour
                             if (groupCheckinEmploye["checkin_type"] != null)
                             {
                                 isCheckedIn = true;
-                                checkinType = $"Checked in at { groupCheckinEmploye["checkin_type"]}";
+                                checkinType = $"Checked in at { groupCheckinEmploye["checkin_type"].Value}";
                             }
                             else
                             {

@@ -820,13 +820,18 @@ public class IntroCardController : MonoBehaviour
     }
 
     /// <summary>
-    /// Parses exactly MM-dd-yyyy with the invariant culture and rewrites it as yyyy-MM-dd. Any
-    /// other shape, including empty or null input, throws.
+    /// Parses exactly MM-dd-yyyy with the invariant culture and rewrites it as yyyy-MM-dd. No date
+    /// (empty input) stays empty; any other shape throws.
     /// </summary>
     private static string ConvertDateToCorrectFormat(string inputDate)
     {
         string correctFormat = "MM-dd-yyyy"; 
         string convertedFormat = "yyyy-MM-dd"; 
+
+        if (string.IsNullOrEmpty(inputDate))
+        {
+            return "";
+        }
 
         if (DateTime.TryParseExact(inputDate, correctFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime resultInCorrectFormat))
         {

@@ -36,10 +36,10 @@ public class PunchClock : MonoBehaviour
         ShowCheckInButton();
 
         yield return new WaitUntil(() => SysalinAPI.IsReady);
-        // A random delay of up to 1 s after the API is ready.
+        // A random delay of up to 1 s after the API is ready, then the open shift (if any) is shown.
         yield return new WaitForSeconds(UnityEngine.Random.value);
 
-        yield break;
+        yield return UpdateUI();
     }
 
     private IEnumerator UpdateUI()

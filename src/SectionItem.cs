@@ -100,7 +100,7 @@ public class SectionItem : MonoBehaviour
         {
             Order = _order;
         }
-        _thumbnailURL = thumbnailURL;
+        thumbnailURL = _thumbnailURL;
 
         editButton.onClick.RemoveAllListeners();
         deleteButton.onClick.RemoveAllListeners();

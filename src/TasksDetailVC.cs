@@ -263,11 +263,12 @@ public class TasksDetailVC : MonoBehaviour
     }
 
     /// <summary>
-    /// The message and refresh run whatever isSuccess is; only success clears and closes.
+    /// The refresh runs whatever isSuccess is; only success clears and closes.
     /// </summary>
     private void OnUpdateTaskList(bool isSuccess)
     {
-        Notification.Instance.ShowMessageGreen("Task updated successfully");
+        if (isSuccess) Notification.Instance.ShowMessageGreen("Task updated successfully");
+        else Notification.Instance.ShowError("Error in Task update");
         if (onRefeshList != null)
         {
             onRefeshList();

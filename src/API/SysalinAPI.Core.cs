@@ -209,7 +209,7 @@ namespace API
         public static List<UI.ProposalData> listOfProposals = new List<UI.ProposalData>();
         public static List<UI.NoteData> listOfNotes = new List<UI.NoteData>();
         public static List<Day> allSlots = new List<Day>();
-        public static List<Hour> possibleTimeSlots = new List<Hour>();
+        public static SortedSet<Hour> possibleTimeSlots = new SortedSet<Hour>();
         public static JSONNode boardFrameworkData;
         public static JSONNode boardDetailsData;
         public static JSONNode boardModelData;
@@ -725,6 +725,7 @@ namespace API
 
             yield return GetFilters();
             yield return GetJobFilters();
+            yield return SysalinAttachmentAPI.GetAttachmentTypes();
             IsInitialized = true;
 
             foreach (var pinType in pinTypes.ToArray())

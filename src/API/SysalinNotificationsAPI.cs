@@ -13,8 +13,7 @@ namespace API
     public static class SysalinNotificationsAPI
     {
         /// <summary>
-        /// Raised once per stored row during GetNotifications, not once per page, so a page of 20
-        /// fires up to 20 times.
+        /// Raised once per page received by GetNotifications, after its rows are stored.
         /// </summary>
         public static event Action onListRecieved;
 
@@ -86,7 +85,13 @@ namespace API
                     if (request.downloadHandler != null)
                     {
                         var json = SimpleJSON.JSON.Parse(request.downloadHandler.text);
-                        
+
+                        // The total is read first: the listeners work out the page count from it.
+                        if (json.HasKey("total"))
+                        {
+                            totalCount = json["total"].AsInt;
+                        }
+
                         if (json.HasKey("rows"))
                         {
                             foreach (var node in json["rows"].AsArray.Values)
@@ -106,18 +111,13 @@ namespace API
                                     {
                                         SysalinNotification myNotification = SysalinNotification.Parse(node);
                                         notifications[uuid] = myNotification;
-
-                                        onListRecieved?.Invoke();
                                     }
                                 }
                             }
+
+                            onListRecieved?.Invoke();
                         }
 
-
-                        if (json.HasKey("total"))
-                        {
-                            totalCount = json["total"].AsInt;
-                        }
                         
                     }
                 }
@@ -177,9 +177,8 @@ namespace API
         //Send Notification :
         public static IEnumerator SendNotification(string notificationUserUuid , string message)
         {
-            // The message is appended unescaped, so spaces, '&' or '#' in it will change or break
-            // the query.
-            string endpoint = SysalinAPI.BaseUrl + "/" + sendNotification + "&toUser=" + notificationUserUuid + "&desc=" + message;
+            // The message is typed by the user, so it is escaped.
+            string endpoint = SysalinAPI.BaseUrl + "/" + sendNotification + "&toUser=" + notificationUserUuid + "&desc=" + Uri.EscapeDataString(message);
 
             using (UnityWebRequest request = UnityWebRequest.Get(endpoint))
             {

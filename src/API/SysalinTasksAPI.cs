@@ -215,9 +215,9 @@ namespace API
 
         public static IEnumerator AddNewTask(AddNewtaskObjectModel addNewtaskObjectModel, Action<bool> callback)
         {
-            // Every field is concatenated unescaped, so a title with spaces or '&' changes the
-            // query. The callback must be non-null.
-            string url = SysalinAPI.BaseUrl + "/" + s_Add_New_Task + "&parent_uuid=" + addNewtaskObjectModel.parent_uuid + "&assigned_user=" + addNewtaskObjectModel.assigned_user + "&due_by=" + addNewtaskObjectModel.due_by + "&cmp_dt=" + addNewtaskObjectModel.cmp_dt + "&title=" + addNewtaskObjectModel.title;
+            // The title is typed by the user, so it is escaped; the other fields are uuids and
+            // dates. The callback must be non-null.
+            string url = SysalinAPI.BaseUrl + "/" + s_Add_New_Task + "&parent_uuid=" + addNewtaskObjectModel.parent_uuid + "&assigned_user=" + addNewtaskObjectModel.assigned_user + "&due_by=" + addNewtaskObjectModel.due_by + "&cmp_dt=" + addNewtaskObjectModel.cmp_dt + "&title=" + Uri.EscapeDataString(addNewtaskObjectModel.title);
             
             Debug.Log(url);
             

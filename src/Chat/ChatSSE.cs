@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Threading.Tasks;
 using API;
 using Chat.Parsers;
@@ -20,10 +21,10 @@ namespace Chat
 
         private EventSourceReader _evt = null;
 
-        void Start()
+        IEnumerator Start()
         {
-            // The subscribe URL ends in the user id, so DefaultUser has to be set before Start
-            // runs.
+            // The subscribe URL ends in the user id, so it waits until the session has its user.
+            yield return new WaitUntil(() => SysalinAPI.IsReady);
             _evt = new EventSourceReader(new Uri(SseURL + SysalinAPI.DefaultUser.uuid)).Start();
             _evt.MessageReceived += OnMessageRecievedInternal;
             _evt.Disconnected += OnDisconnect;
@@ -66,7 +67,7 @@ namespace Chat
 
         private void OnDestroy()
         {
-            _evt.Dispose();
+            _evt?.Dispose();
             Debug.Log(">> SSE Event Destroyed");
         }
     }

@@ -133,9 +133,10 @@ namespace Sysalin
             }
 
             _qrcDropdown.InitializeDropdownOptions();
-            _qrcDropdown.SetValue(API.SysalinAPI.DefaultUser.uuid);
-
+            // Set first: selecting the default user raises the value change, which would
+            // otherwise build the options again.
             _isInitialized = true;
+            _qrcDropdown.SetValue(API.SysalinAPI.DefaultUser.uuid);
 
             yield return null;
         }

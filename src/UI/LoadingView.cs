@@ -16,8 +16,8 @@ namespace UI
             {
                 if (_instance == null)
                 {
-                    // Resources.Load returns the asset itself, not a scene instance.
-                    _instance = Resources.Load<LoadingView>("LoadingCanvas");
+                    // Resources.Load returns the asset itself, so a scene instance is made from it.
+                    _instance = Instantiate(Resources.Load<LoadingView>("LoadingCanvas"));
                     DontDestroyOnLoad(_instance);
                 }
 
@@ -25,12 +25,11 @@ namespace UI
             }
         }
         /// <summary>
-        /// Any instance that is not already the stored one destroys itself; a copy placed in a
-        /// scene before the getter runs is not kept.
+        /// The first instance is kept; any later one destroys itself.
         /// </summary>
         void Awake()
         {
-            if (_instance != this)
+            if (_instance != null && _instance != this)
                 Destroy(gameObject);
             else
             {

@@ -47,11 +47,9 @@ namespace UI
                 return;
             }
 
-            // If the CanvasGroup is added here, canvasGroup is still null afterwards; it is set
-            // only by TryGetComponent.
             if (!TryGetComponent<CanvasGroup>(out canvasGroup))
             {
-                gameObject.AddComponent<CanvasGroup>();
+                canvasGroup = gameObject.AddComponent<CanvasGroup>();
             }
 
             fadeEffect = new UIEffectFadeInOut();

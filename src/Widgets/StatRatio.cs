@@ -34,8 +34,8 @@ namespace Widgets {
             // gives 0.25.
             doors2convos.SetValue(StatManager.Instance.GetStatPercent01("Decision Maker", "DoorsKnocked"));
             convos2appt.SetValue(StatManager.Instance.GetStatPercent01("Appointments", "Decision Maker"));
-            appt2sits.SetValue(StatManager.Instance.GetStatPercent01("Sit", "Appointments"));
-            sits2sales.SetValue(StatManager.Instance.GetStatPercent01("Sale", "Sit"));
+            appt2sits.SetValue(StatManager.Instance.GetStatPercent01("Sits", "Appointments"));
+            sits2sales.SetValue(StatManager.Instance.GetStatPercent01("Sales", "Sits"));
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -28,15 +29,19 @@ namespace Player
 
         readonly List<Component> _sceneComponents = new List<Component>();
         readonly Dictionary<string, string[]> _extras, _parts;
+        readonly Dictionary<string, string> _values;
         static Sprite _blankSprite;
         Transform _root;
+        readonly HashSet<GameObject> _inactive = new HashSet<GameObject>();
 
         /// <param name="extras">"Type.field" → components that the code looks up on the object that field references.</param>
         /// <param name="parts">"Type" → components ("Name") and named children ("/Name") that the code looks up beside or under a component of that type.</param>
-        public SceneBuilder(Dictionary<string, string[]> extras, Dictionary<string, string[]> parts)
+        /// <param name="values">"DeclaringType.field" → what the scene sets there (see Scenes.Values).</param>
+        public SceneBuilder(Dictionary<string, string[]> extras, Dictionary<string, string[]> parts, Dictionary<string, string> values = null)
         {
             _extras = extras;
             _parts = parts;
+            _values = values ?? new Dictionary<string, string>();
         }
 
         public static Type FindType(string name) =>
@@ -56,25 +61,77 @@ namespace Player
                 _root = go.transform;
                 go.SetActive(false);
                 _sceneComponents.Add(go.AddComponent(type));
+                // Components that [RequireComponent] added are part of the scene too (saved and filled with it).
+                _sceneComponents.AddRange(go.GetComponents<MonoBehaviour>().Where(c => c.GetType().Assembly == App && !_sceneComponents.Contains(c)));
                 AddParts(go, type.Name, 0);
                 _root = null;
                 roots.Add(go);
             }
             foreach (var c in _sceneComponents.ToList()) Fill(c, 0);
-            foreach (var go in roots) go.SetActive(true);
+            foreach (var go in roots) go.SetActive(!_inactive.Contains(go));
         }
 
-        void Fill(object target, int depth)
+        /// <summary>Fills the serialized fields of the app's types (what the Values table sets first); of a UI or plugin
+        /// element, only the fields its spec names ({"field": spec}), or all of them for the spec "*".</summary>
+        void Fill(object target, int depth, JToken spec = null, Component owner = null)
         {
-            for (var t = target.GetType(); t != null && t.Assembly == App; t = t.BaseType)
+            owner = target as Component ?? owner; // a serializable class value belongs to the component that holds it
+            bool all = spec is JValue { Type: JTokenType.String } star && (string)star == "*";
+            for (var t = target.GetType(); t != null && t != typeof(Object) && (t.Assembly == App || spec != null); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!IsSerialized(f)) continue;
+                    var set = (spec as JObject)?[f.Name] ?? (t.Assembly == App && _values.TryGetValue(t.Name + "." + f.Name, out var v) ? (v == "*" ? new JValue(v) : JToken.Parse(v)) : null);
+                    if (t.Assembly != App && !all && set == null) continue;
                     var value = f.GetValue(target);
-                    var filled = Value(f.FieldType, value, target as Component, f, depth);
+                    var filled = set == null ? Value(f.FieldType, value, owner, f, depth) : Spec(f.FieldType, set, owner, f.Name, depth);
                     if (!ReferenceEquals(filled, value)) f.SetValue(target, filled);
                 }
         }
+
+        /// <summary>What a Values spec sets in a field named <paramref name="name"/> (see Scenes.Values).</summary>
+        object Spec(Type type, JToken spec, Component owner, string name, int depth)
+        {
+            var et = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+            // "=path": an object the scene already holds at that path under the owner (e.g. a parent row an Extras "^" made).
+            if (spec is JValue { Type: JTokenType.String } at && ((string)at).StartsWith("=") && owner && owner.transform.Find(((string)at).Substring(1)) is Transform found)
+                return type == typeof(GameObject) ? found.gameObject : found.GetComponent(type);
+            if (et != null && (spec.Type == JTokenType.Integer || spec is JArray && (et == typeof(GameObject) || typeof(Object).IsAssignableFrom(et) || et.Assembly != App || Refs(et))))
+            {
+                var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));
+                var items = spec is JArray a ? a.ToList() : Enumerable.Repeat<JToken>(null, (int)spec).ToList();
+                for (int i = 0; i < items.Count; i++)
+                {
+                    var item = Spec(et, items[i], owner, name, depth);
+                    if (item is Component ic) ic.gameObject.name = name + i; else if (item is GameObject ig) ig.name = name + i;
+                    list.Add(item);
+                }
+                if (!type.IsArray) return list;
+                var array = Array.CreateInstance(et, list.Count);
+                list.CopyTo(array, 0);
+                return array;
+            }
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                // {"$type": "Name", "field": value, …}: the component of that type the scene holds there, with those fields set.
+                var concrete = spec is JObject { } o && o["$type"] is JValue tn ? FindType((string)tn) : ConcreteOf(type);
+                var c = Made(Child(owner, name, type == typeof(GameObject) ? null : concrete, depth), IsPrefab(name));
+                if (type == typeof(GameObject)) return c.gameObject;
+                if (spec != null && (c.GetType().Assembly != App || spec is JObject)) Fill(c, depth + 1, spec);
+                return c;
+            }
+            if (spec == null || et == null && spec is JObject && (type.Assembly != App || Refs(type)) && !typeof(Object).IsAssignableFrom(type))
+            {
+                var made = !typeof(Object).IsAssignableFrom(type) ? Activator.CreateInstance(type)
+                    : typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : Value(type, null, owner, null, depth);
+                if (!(made is Object)) Fill(made, depth + 1, type.Assembly == App ? spec : spec ?? "*", owner);
+                return made;
+            }
+            return spec.ToObject(type);
+        }
+
+        /// <summary>An app class that holds scene references (JSON alone can't make it).</summary>
+        static bool Refs(Type t) => t.Assembly == App && t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(f => typeof(Object).IsAssignableFrom(f.FieldType));
 
         static bool IsSerialized(FieldInfo f) =>
             !f.IsInitOnly && !f.IsLiteral && !f.IsDefined(typeof(NonSerializedAttribute)) && f.GetCustomAttribute<System.Runtime.CompilerServices.CompilerGeneratedAttribute>() == null &&
@@ -92,21 +149,35 @@ namespace Player
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (value is Object o && o) return value;
-                var shared = prefab || type == typeof(MonoBehaviour) ? null : _sceneComponents.FirstOrDefault(c => type.IsInstanceOfType(c));
+                // A field with an Extras row references its own object (the row says what that object carries).
+                // "=" in that row: the component sits on the owner's own object.
+                if (owner && _extras.TryGetValue(owner.GetType().Name + "." + field.Name, out var row) && row.Contains("=")) return Beside(owner, type, depth);
+                var own = prefab || type == typeof(MonoBehaviour) || owner && _extras.ContainsKey(owner.GetType().Name + "." + field.Name);
+                var shared = own ? null : _sceneComponents.FirstOrDefault(c => type.IsInstanceOfType(c));
                 if (shared) return shared;
                 var concrete = ConcreteOf(type);
                 return concrete == null || depth >= MaxDepth ? null : Made(Child(owner, field.Name, concrete, depth), prefab);
             }
             if (type.IsArray) return value ?? Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return value ?? Activator.CreateInstance(type);
-            if (value == null && type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type)
-                && type.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth)
+            // Unity fills the fields of a serializable class value too, also of one that a field initializer made.
+            if (type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type)
+                && (value != null || type.GetConstructor(Type.EmptyTypes) != null) && depth < MaxDepth)
             {
-                var made = Activator.CreateInstance(type);
-                if (type.Assembly == App) Fill(made, depth + 1);
+                var made = value ?? Activator.CreateInstance(type);
+                if (type.Assembly == App) Fill(made, depth + 1, null, owner);
                 return made;
             }
             return value;
+        }
+
+        Component Beside(Component owner, Type type, int depth)
+        {
+            var c = owner.GetComponent(type);
+            if (c) return c;
+            c = owner.gameObject.AddComponent(ConcreteOf(type));
+            if (c.GetType().Assembly == App) Fill(c, depth + 1);
+            return c;
         }
 
         /// <summary>A field named like a prefab or template holds an asset: it gets no messages; Instantiate makes live copies.</summary>
@@ -137,7 +208,8 @@ namespace Player
             return c;
         }
 
-        /// <summary>"Name" adds that component (filled like the others), "/Name" a named child, "^Name" a parent row that holds that component.</summary>
+        /// <summary>"Name" adds that component (filled like the others), "/Name" a named child, "^Name" a parent row that holds that component,
+        /// "-" leaves the object inactive (as saved in the scene), "+Name=A,B" an item prefab of its LoopListView2, "/Name=A" a named child holding A.</summary>
         void AddParts(GameObject go, string key, int depth, Dictionary<string, string[]> table = null)
         {
             if (!(table ?? _parts).TryGetValue(key, out var parts)) return;
@@ -145,8 +217,19 @@ namespace Player
             {
                 var name = part.TrimStart('/', '^');
                 var target = go;
-                if (part[0] == '/') { new GameObject(name).transform.SetParent(go.transform, false); continue; }
-                if (part[0] == '^')
+                if (part == "-") { if (_root && go.transform == _root) _inactive.Add(go); else go.SetActive(false); continue; }
+                if (part[0] == '+') { AddItemPrefab(go, part.Substring(1), depth); continue; }
+                if (part[0] == '/')
+                {
+                    // "/Name=Comp": a named child holding that component (found by transform.Find).
+                    var kv = name.Split('=', 2);
+                    var child = new GameObject(kv[0]);
+                    child.transform.SetParent(go.transform, false);
+                    if (kv.Length > 1 && FindType(kv[1]) is Type ct && child.AddComponent(ct) is var cc && ct.Assembly == App) Fill(cc, depth);
+                    continue;
+                }
+                if (part[0] == '^' && go.transform.parent && go.transform.parent.name == go.name + "Row") target = go.transform.parent.gameObject;
+                else if (part[0] == '^')
                 {
                     target = new GameObject(go.name + "Row");
                     target.transform.SetParent(go.transform.parent, false);
@@ -159,6 +242,23 @@ namespace Player
                     if (t.Assembly == App) Fill(c, depth);
                 }
             }
+        }
+
+        /// <summary>"+Name=A,B": an item prefab asset named Name holding A and B, registered in the object's LoopListView2 (as a scene lists its items).</summary>
+        void AddItemPrefab(GameObject go, string spec, int depth)
+        {
+            var list = go.GetComponent<SuperScrollView.LoopListView2>();
+            var kv = spec.Split('=', 2);
+            if (!list || list.mItemPrefabDataList.Exists(c => c?.mItemPrefab && c.mItemPrefab.name == kv[0])) return;
+            var item = Engine.AsPrefab(new GameObject(kv[0]));
+            foreach (var n in kv.Length > 1 ? kv[1].Split(',') : new string[0])
+                if (FindType(n) is Type t && !item.GetComponent(t))
+                {
+                    var c = item.AddComponent(t);
+                    if (t.Assembly == App) Fill(c, depth + 1);
+                    AddParts(item, t.Name, depth + 1);
+                }
+            list.mItemPrefabDataList.Add(new SuperScrollView.ItemPrefabConfData { mItemPrefab = item });
         }
 
         static Sprite BlankSprite()

@@ -2,6 +2,7 @@
 // (the project has no scene files; these take their place).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.SceneManagement;
 
 namespace Player
@@ -22,7 +23,7 @@ namespace Player
             "StatManager", "DateTimePicker", "ImageLoadManager", "RendererUpdater", "CanvasResizer", "OfflineModeTrigger",
             "VersionUpdateController",
             // map core
-            "OnlineMaps", "FingersScript", "MapGesturesController", "MapWindowManager", "MapMover", "OrientationMapRedraw", "CameraScaler",
+            "Camera", "OnlineMaps", "FingersScript", "MapGesturesController", "MapWindowManager", "MapMover", "OrientationMapRedraw", "CameraScaler",
             "LocationController", "TrafficCache", "MapPathManager", "PathManager", "ScreenshotMaker",
             // pins and areas
             "MarkerLoader", "MarkerSpawner", "ClusterSystem", "MarkerPlacer", "PinWizard", "SunroofEstimator", "MarkerEdit", "MarkerData",
@@ -52,8 +53,8 @@ namespace Player
             // dashboard
             "DashBoardWidgetsController", "WidgetViewManager", "Summary", "Statistics", "Chart", "Comission", "SalesFunnel", "Goals",
             "StatRatio", "KnockingSchedule", "CalendarAvailability", "ShiftControls", "ProgressWidgetController", "CompletionController",
-            "MetricsListVC", "SalesMetricsButton", "TodayCardController", "EndShiftWindow", "EndShiftScreen", "PunchClock",
-            "MayDayDashboard", "MyDaySchedule",
+            "MetricsListVC", "SalesMetricsButton", "TodayCardController", "EndShiftScreen", "PunchClock",
+            "MayDayDashboard", "MyDaySchedule", "WidgetBg",
             // gamification
             "GamificationConfigurationAPIManager", "GamificationInitialiser", "GamificationAlgorithmManager",
             "GamificationIndividualDataManager", "CanvasStatisticsManager", "CanvasStatisticsAPIManager", "GraphValuesDerivationManager",
@@ -69,17 +70,109 @@ namespace Player
         public static readonly string[] Lms =
         {
             "EventSystem", "NativeKeyboardManager", "Notification", "Sysalin.LMS.LMS", "LMSMainView", "CourseViewUI", "LessonSectionUI",
-            "EnrollCourseView", "ReviewPopup", "CourseCompletionPopup", "WebViewController", "LoadingLayer", "LessonsContainer",
-            "ReviewContainer", "StudentContainer", "CourseDisplayHeader", "StarRatingDisplay", "VideoURLManager",
+            "EnrollCourseView", "ReviewPopup", "CourseCompletionPopup", "WebViewController", "LessonsContainer",
+            "ReviewContainer", "StudentContainer", "VideoURLManager", "ImageLoadManager",
         };
 
         /// <summary>Components that the code looks up on the object that a field references ("Type.field").</summary>
         public static readonly Dictionary<string, string[]> Extras = new Dictionary<string, string[]>
         {
             { "LoginController.remember", new[] { "UI.ColorToggle" } },
+            // navigation (B): the bottom bar's buttons highlight; settings (X): the toggles are colour toggles
+            { "NavigationBar.connectedButton", new[] { "ObjectHighlightOnHover" } },
+            { "NavigationMenu._uiModalTweenerController", new[] { "-" } }, { "MenuListView._uiModalTweenerController", new[] { "-" } }, // closed at start
+            { "CustomerListView._uiModalTweenerController", new[] { "-" } }, { "SearchItemMenu._uiModalTweenerController", new[] { "-" } },
+            { "NavigationController._noInternetBar", new[] { "-" } },
+            { "MenuListView._loopListView2", new[] { "+LoadingListItem=LoadItem", "+ListViewRecord=MenuListRecord" } },
+            { "SearchItemMenu._loopListView2", new[] { "+LoadingListItem=LoadItem", "+SearchRecord=SearchRecord" } },
+            { "CustomerListView._loopListView2", new[] { "+CustomerRecord=CustomerRecord" } },
+            { "SettingsUI.enablePinLabels", new[] { "UI.ColorToggle" } }, { "SettingsUI.enableHomeOwnerLabels", new[] { "UI.ColorToggle" } },
+            { "SettingsUI.dropPinOnTap", new[] { "UI.ColorToggle" } }, { "SettingsUI.editWindow", new[] { "UI.ColorToggle" } },
+            { "SettingsUI.enableUsdaMapLayer", new[] { "UI.ColorToggle" } }, { "SettingsUI.pinOutline", new[] { "UI.ColorToggle" } },
+            { "SettingsUI._quickSearchToggle", new[] { "UI.ColorToggle" } },
             { "TMP_Dropdown_Modified.defaultPrefab", new[] { "ImageLoader" } },
             { "TMP_Dropdown_Modified.selectedPrefabContainerBackground", new[] { "Image" } },
+            { "TMP_Dropdown_Modified.selectedIconPrefab", new[] { "SelectedUserIcon" } },
             { "MarkerData.notInterested", new[] { "^LabelSetter" } },
+            { "MarkerData.status", new[] { "^HorizontalLayoutGroup" } }, { "MarkerData.pinType", new[] { "^HorizontalLayoutGroup" } },
+            { "MarkerData.notes", new[] { "^HorizontalLayoutGroup" } },
+            // map and pins (C, D, G)
+            { "BufferUploader.loadNumber", new[] { "^Image" } },
+            { "PathTracer.otherPinPrefab", new[] { "UserPin" } }, { "PathTracer.myPinPrefab", new[] { "UserPin", "CompassDirection" } },
+            { "AreaSpawner.container", new[] { "^Canvas" } }, { "ClusterSystem.container", new[] { "^Canvas" } },
+            { "RadialMenu.piecePrefab", new[] { "TextMeshProUGUI" } },
+            // areas (D): the manager's buttons start hidden
+            { "AreaInteraction._addBtn", new[] { "-" } }, { "AreaInteraction._deleteBtn", new[] { "-" } }, { "AreaInteraction._editBtn", new[] { "-" } },
+            // map markers move their own rect
+            { "Marker3d.rectTransform", new[] { "=" } }, { "Cluster3d.rectTransform", new[] { "=" } }, { "MapFollower.rectTransform", new[] { "=" } },
+            { "Appt3d.rectTransform", new[] { "=" } }, { "Owner3d.rectTransform", new[] { "=" } }, { "AreaPoint.rectTransform", new[] { "=" } },
+            // tasks, chat, notifications (N–P): list item prefabs
+            { "TaskListVC._loopListView2", new[] { "+TaskItemListTVC=TasksListTVC" } },
+            { "TasksDetailVC._loopListView2Detail", new[] { "+TaskItemPrebs 1=TaskItemTVC" } },
+            { "ChatUserListHandler.chatContentWindow", new[] { "LoopListView2", "+Chat User Prefab=ChatUserListItemController" } }, // rows sit in the content
+            { "NotificationsController.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+NotificationsItemPrefab 1=NotificationsItem" } },
+            { "NotificationsController.numberOfNotificatons", new[] { "^Image" } }, // the counter sits in a badge that hides at zero
+            // records (I–M): list item prefabs
+            { "NotesController._loopListView2", new[] { "+NoteRecord=NoteRecord" } },
+            { "AttachmentSection._loopListView2", new[] { "+AttachmentListRecord=AttachmentListRecord" } },
+            { "DocumentsListView._loopListView2", new[] { "+DocumentListRecord=DocumentListRecord" } },
+            { "AttachmentPopup.uploadButton", new[] { "TextMeshProUGUI" } },
+            { "JobBoardCardsContainer._cardListView", new[] { "+JobCard=JobCard,JobCardDragSupport" } },
+            { "JobsKanbanBoard._boardColumnContainer", new[] { "^ScrollRect" } },
+            { "ChangeJobStatusPopup.salesRepDropdown", new[] { "/Lable=TextMeshProUGUI", "/Dropdown=TMP_Dropdown" } },
+            { "AdvancedFilterPopup._userInputPrefab", new[] { "/Lable=TextMeshProUGUI", "/Dropdown=TMP_Dropdown" } },
+            // list screen (I): rows of pins and appointments (prefab 0) and of areas (prefab 1)
+            { "ListController.listView", new[] { "+MarkerRow=MarkerDynamicScroll", "+AreaRow=AreaDynamicScroll" } },
+            { "MyAreasWidget.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+WidgetAreaList=MyAreaItem" } },
+            // filter tabs (I): the chip each shows for a chosen option
+            { "PinFilterTab.selectedOptionPrefab", new[] { "Image", "/Icon=Image", "/Letter=TextMeshProUGUI" } },
+            { "SalesFilterTab.selectedOptionPrefab", new[] { "ImageLoader", "/Letter=TextMeshProUGUI" } },
+            { "TeamFilterTab.selectedOptionPrefab", new[] { "ImageLoader", "/Letter=TextMeshProUGUI" } },
+            { "Search.selectedOptionPrefab", new[] { "/Text=TextMeshProUGUI" } }, { "MyDayFilterTab.selectedOptionPrefab", new[] { "/Text=TextMeshProUGUI" } },
+            { "AppointmentFilterTab.selectedOptionPrefab", new[] { "/Text=TextMeshProUGUI" } }, { "JobStatusFilterTab.selectedOptionPrefab", new[] { "/Text=TextMeshProUGUI" } },
+            { "DatesFilterTab.selectedOptionPrefab", new[] { "/Text=TextMeshProUGUI" } },
+            // card (E): the modal and the quick menu start closed; notes list items
+            { "ActionScreen._uiModalAnimationController", new[] { "-" } },
+            { "ActionScreenQuickMenu._loopListView2", new[] { "+SavedNotes=NoteItem" } },
+            { "GroupCheckinController.userPrefab", new[] { "GroupCheckInUserItem" } },
+            // calendar sync (H6): the sign-in buttons
+            { "OAuthController._googleSignInButton", new[] { "UnityEngine.UI.Button" } }, { "OAuthController._microsoft365SignInButton", new[] { "UnityEngine.UI.Button" } },
+            // punch clock and shifts (T): the end-of-shift window is the screen that a shift's end shows
+            { "EndShiftScreen.screen", new[] { "EndShiftWindowAnimation", "EndShiftWindow", "-" } },
+            { "PunchClock.timerText", new[] { "^Image" } }, // the timer sits in its own box
+            { "TodayCardController.toEnable", new[] { "-" } }, { "TodayCardController.toEnable2", new[] { "-" } }, // overtime highlights start off
+            // My Day (H): a row's description sits in its own box
+            { "DashboardAppointmentsController.desc", new[] { "^Image" } },
+            { "OwnerFilterPrefab.selectOptionPrefab", new[] { "UnityEngine.UI.Toggle" } }, // homeowner filters (F): an option is a toggle
+            { "AddProposalPopup.window", new[] { "=" } }, // the popup shows itself (its Start reads the proposal types then)
+            { "EmployeePreviewCardController.profileImage", new[] { "AutoAspectRatioFitter" } },
+            { "EmployeePreviewCardController.bannerImage", new[] { "AutoAspectRatioFitter" } },
+            { "EmployeePreviewCardController.QRBannerImage", new[] { "AutoAspectRatioFitter" } },
+            // profile and intro card (W): pictures keep their aspect ratio; the card's section rows
+            { "IntroCardController.bannerImage", new[] { "AutoAspectRatioFitter" } },
+            { "IntroCardController.QRbannerImage", new[] { "AutoAspectRatioFitter" } },
+            { "IntroCardController.profilePicture", new[] { "AutoAspectRatioFitter" } },
+            { "IntroCardController.sectionItemPrefab", new[] { "SectionItem" } },
+            { "IntroCardAttachment.profilePicture", new[] { "AutoAspectRatioFitter" } },
+            { "IntroCardAttachment.bannerPicture", new[] { "AutoAspectRatioFitter" } },
+            // version check (Y): the update dialog and badge start hidden
+            { "VersionUpdateController.updatePopup", new[] { "-" } }, { "VersionUpdateController.updateAvailable", new[] { "-" } },
+            // LMS (S): list item prefabs
+            { "LMSMainView._inprogressCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton" } },
+            { "LMSMainView._completedCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton" } },
+            { "ReviewContainer._loopListView2", new[] { "+ReviewDisplayUnit=ReviewDisplayUnit" } },
+            { "StudentContainer._loopListView2", new[] { "+StudentEnrollmentUnit=StudentEnrollmentUnit" } },
+            // dashboard (Q): the summary's sortable header cells, the metrics lists' items
+            { "Summary._labels", new[] { "^Button", "^ObjectHighlightOnHover" } }, { "Summary._canvasRowParent", new[] { "/Header" } },
+            { "MetricsListVC._metricTypeLoopList", new[] { "+MetricsItemPrefabTVC=MetricsItemTVC" } },
+            { "MetricsListVC._metricsitemLoopList", new[] { "+MetricsItemListTVC=MetricsItemListTVC" } },
+            // competitions (R): list item prefabs
+            { "ActiveCompeitionContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
+            { "HistoryContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
+            { "InvitesContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
+            { "UpcomingTournamentContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
+            { "ScoreboardContainer._participantScrollView", new[] { "+ParticipantStatusTab=UserScoreTab" } },
+            { "ScoreboardContainer._invitesScrollView", new[] { "+InviteStatusTab=InviteStatusTab" } },
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
@@ -91,7 +184,7 @@ namespace Player
             { "AutoAspectRatioFitter", new[] { "AspectRatioFitter", "Image" } },
             { "CircleSliderA", new[] { "Image" } }, { "ImageFillStartManager", new[] { "Image" } }, { "SimpleProgress", new[] { "Image" } },
             { "CompetitionTab", new[] { "Button", "ObjectHighlightOnHover" } },
-            { "CourseViewUI", new[] { "CanvasGroup" } }, { "LessonSectionUI", new[] { "CanvasGroup" } }, { "EndShiftStatBlock", new[] { "CanvasGroup" } },
+            { "CourseViewUI", new[] { "CanvasGroup", "-" } }, { "LessonSectionUI", new[] { "CanvasGroup", "-" } }, { "EndShiftStatBlock", new[] { "CanvasGroup" } },
             { "PinnedFeatureButton", new[] { "CanvasGroup" } }, { "UIEffectPlayer", new[] { "CanvasGroup" } }, { "UIElementBubble", new[] { "CanvasGroup" } },
             { "UIAdvanceDrawer", new[] { "CanvasGroup" } }, { "DraggableSectionItem", new[] { "CanvasGroup", "LayoutElement" } },
             { "DragEventForward", new[] { "ScrollRect" } }, { "DragSupportForScrollRect", new[] { "ScrollRect" } },
@@ -100,15 +193,150 @@ namespace Player
             { "LeaderboardWidget", new[] { "DoubleTapActivationScript" } }, { "StatisticsChartWidget", new[] { "DoubleTapActivationScript" } },
             { "NotificationSwipeController", new[] { "LoopListView2" } }, { "PathManager", new[] { "Polyline" } }, { "PressedBtn", new[] { "Button" } },
             { "SelectedPictureView", new[] { "ImageLoader" } }, { "StatManager", new[] { "ExitManager" } }, { "SysalinForms", new[] { "FormComponents" } },
-            { "UIHover", new[] { "Image", "TextMeshProUGUI" } }, { "WidgetBase", new[] { "WidgetViewManager" } },
+            // LMS (S): the course and lesson views and the review popup start closed; the review and student lists are tab
+            // pages of the course view; the lesson list is shared by the course view and the lesson view.
+            // profile (W): the business-card QR page is closed at start (its page opens it)
+            { "BizcardQRController", new[] { "-" } },
+            // forms (K): file fields find the attachment popup two levels up (on the form window)
+            { "FormsController", new[] { "AttachmentPopupLink" } },
+            // list screen (I): a page of its own, closed while the map shows (opening it switches the map's filters to list mode)
+            { "ListController", new[] { "-" } },
+            // job board (J): its popups open over the board
+            { "ChangeJobStatusPopup", new[] { "-" } }, { "AdvancedFilterPopup", new[] { "-" } },
+            { "ReviewPopup", new[] { "-" } }, { "ReviewContainer", new[] { "-" } }, { "StudentContainer", new[] { "-" } },
+            { "LessonsContainer", new[] { "LoopListView2", "+LessonButton=LessonButton" } },
+            { "RadialMenu", new[] { "MapFollower", "-" } },
+            { "UIHover", new[] { "Image", "TextMeshProUGUI" } },
+            // dashboard (Q): widget cards sit in a layout; progress and completion live on the home page, closed at start
+            { "WidgetViewManager", new[] { "^VerticalLayoutGroup" } }, { "Goals", new[] { "^VerticalLayoutGroup" } },
+            { "ProgressWidgetController", new[] { "-" } }, { "CompletionController", new[] { "-" } }, { "ActionScreenQuickMenu", new[] { "-" } }, { "AddProposalPopup", new[] { "-" } }, { "OAuthController", new[] { "-" } }, { "WidgetBase", new[] { "WidgetViewManager" } },
         };
+
+        /// <summary>What the scene sets in a serialized field ("DeclaringType.field"): a count N for an array or list (N fresh
+        /// elements), "*" for a UI element complete with its own references (a dropdown's caption and placeholder),
+        /// {"field": value, …} for some fields of a UI or plugin element, else JSON of the field's type.</summary>
+        public static readonly Dictionary<string, string> Values = new Dictionary<string, string>
+        {
+            // navigation (B): the menu's built-in pages (index 0 = the default screen, the map), the bottom bar's sections
+            { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true},{Label:'Competition'},{Label:'My Day'},{Label:'Leaderboard'}," +
+                "{Label:'Learning'},{Label:'Chat'},{Label:'Job Board'},{Label:'Dispatch Board'}]" },
+            { "NavigationBar.sections", "3" },
+            { "MenuListView.dropdown", "*" }, { "CustomerListView._searchTermsDropdown", "*" },
+            // settings (X): the map providers (index 4 = Nearmap), the choices of the dropdowns (rotation lock in RotationLock's order)
+            { "SettingsController.allMaps", "[{mapName:'Google',providerId:'google',MapTypes:['google.satellite','google.relief','google.terrain']}," +
+                "{mapName:'ArcGIS',providerId:'arcgis',MapTypes:['arcgis.worldimagery','arcgis.worldstreetmap']},{mapName:'OpenStreetMap',providerId:'osm',MapTypes:['osm.mapnik']}," +
+                "{mapName:'Apple Maps',providerId:'apple',MapTypes:['apple.standard','apple.satellite']},{mapName:'Nearmap',providerId:'nearmaps',MapTypes:['nearmaps.vertical']}]" },
+            { "SettingsUI._mapTypeDropdown", "{m_CaptionText:{}}" },
+            { "SettingsUI.mapResolution", "{m_Options:[{m_Text:'Normal'},{m_Text:'High'}]}" },
+            { "SettingsUI.rotationLock", "{m_Options:[{m_Text:'Auto'},{m_Text:'Portrait'},{m_Text:'Landscape'}]}" },
+            { "SettingsUI._themeDropdown", "{m_Options:[{m_Text:'Light'},{m_Text:'Dark'}]}" },
+            { "SettingsUI.pinSize", "{m_MinValue:0.5,m_MaxValue:2,m_Value:1}" }, { "SettingsUI.homeOwnerSize", "{m_MinValue:0.5,m_MaxValue:2,m_Value:1}" },
+            // job board (J): the columns sit in the board's scroll view (hidden while a board loads)
+            { "JobsKanbanBoard.ChildScrollView", "'=_boardColumnContainerRow'" },
+            // list screen (I): the search fields and the filter tabs the list reads by id
+            { "ListController.searchOptions", "[{label:'First name',value:'firstname'},{label:'Last name',value:'lastname'},{label:'Address',value:'address1'},{label:'City',value:'city'}]" },
+            { "FilterController.filters", "[{$type:'PinFilterTab',id:'pins1'},{$type:'SalesFilterTab',id:'uuid_setter',isCanvasser:true},{$type:'SalesFilterTab',id:'uuid_sales'}," +
+                "{$type:'SalesFilterTab',id:'uuid_assigned'},{$type:'TeamFilterTab',id:'uuid_team'},{$type:'AppointmentFilterTab',id:'appt'},{$type:'JobStatusFilterTab',id:'jobs'}," +
+                "{$type:'MyDayFilterTab',id:'myDay'},{$type:'Search',id:'search',subMenu:{arrayOfOptions:[{$type:'SarchFilter'}]}},{$type:'DatesFilterTab',id:'start_date'},{$type:'DatesFilterTab',id:'end_date'}," +
+                "{$type:'DatesFilterTab',id:'appt_start_date'},{$type:'DatesFilterTab',id:'appt_end_date'}]" },
+            { "MarkerDynamicScroll.colors", "[{r:0.18,g:0.53,b:0.87,a:1},{r:0.98,g:0.55,b:0,a:1},{r:0.26,g:0.63,b:0.28,a:1}]" },
+            // forms (K): a field prefab for each field type
+            { "FormsController.formPrefabs", "[" + string.Join(",", new[] { "h1:H1Form", "p:PForm", "text:TextForm", "number:NumberForm", "decimal:DecimalsForm",
+                "password:PasswordForm", "textarea:TextAreaForm", "file:FileForm", "select:DropdownForm", "yesno:SwitchForm", "checkbox:CheckBoxForm",
+                "radio:RadioForm", "date:DateForm", "time:TimeForm" }.Select(p => p.Split(':')).Select(p => $"{{type:'{p[0]}',prefab:{{$type:'{p[1]}'}}}}")) + "]" },
+            // profile (W): the experience and speed choices
+            { "ProfileManager.expSelection", "3" }, { "ProfileManager.speedSelection", "3" },
+            { "DayTime.isEnabled", "{m_IsOn:true}" }, // a schedule day counts as working until its toggle is switched off
+            { "ChatUserListHandler.mLoopListView", "'=chatContentWindow'" }, // chat (O): the conversation list fills the content window
+            // notifications (P): an icon per notification type
+            { "NotificationsController.icons", "[{id:'MSG'},{id:'NOTE'},{id:'APPT'},{id:'TASK'},{id:'AREA'},{id:'COMPETITION'}]" },
+            // background (Y): a release build checks the server's versions (no test reply)
+            { "VersionUpdateController.isTesting", "false" }, { "VersionUpdateController.initialRequestDelay", "2" },
+            // dashboard (Q): period choices, dropdowns with a placeholder, the summary's header cells, the counted stats
+            // map (C, D): the edit container and the pin and area layers span the canvas (1080x1920 units)
+            { "MapMover.containerEdit", "{m_SizeDelta:{x:1080,y:1920}}" }, { "ClusterSystem.container", "{m_SizeDelta:{x:1080,y:1920}}" },
+            { "AreaSpawner.container", "{m_SizeDelta:{x:1080,y:1920}}" },
+            // areas (D): the fill colours a new area picks from
+            { "Area3d.colors", "[{r:0.18,g:0.53,b:0.87,a:1},{r:0.95,g:0.61,b:0.07,a:1},{r:0.15,g:0.68,b:0.38,a:1},{r:0.56,g:0.27,b:0.68,a:1}]" },
+            { "Summary.period", Periods }, { "Summary.periodDropdown", "*" }, { "Summary._labels", "6" }, { "Summary._holders", "6" },
+            { "SummaryCanvasRow._labels", "6" }, { "SummaryCanvasRow._holders", "6" },
+            { "Statistics.period", Periods }, { "Statistics.periodDropdown", "*" },
+            { "Chart.period", Periods }, { "Chart.periodDropdown", "*" },
+            { "Comission.period", Periods }, { "Comission.periodDropdown", "*" },
+            { "SalesFunnel.period", Periods }, { "SalesFunnel.periodDropdown", "*" },
+            { "Goals.period", "[{label:'Day',value:'today'},{label:'Week',value:'week'},{label:'Month',value:'month'},{label:'Year',value:'year'}]" },
+            { "ProgressWidgetController.period", Periods }, { "ProgressWidgetController.progressItemIcons", "5" },
+            { "CompletionController.period", Periods },
+            // appointments (H): the slot grid's day columns
+            { "MainScheduler.dates", "7" }, { "SchedulerRow.slots", "7" }, { "CalendarAvailability.daysToggle", "7" },
+            { "OwnerFilterController.filterColors", TimeColors }, // homeowners (F): one colour per filter
+            { "MyDaySchedule.sevenDaysList", "7" }, { "ScheduleItemController.arrayOfColors", TimeColors }, { "DashboardAppointmentsController.arrayOfColors", TimeColors },
+            // shifts (T): a day's first shift row (the template), the custom schedule's week
+            { "DayTime.shifts", "1" }, { "KnockingSchedule.customDays", "7" }, { "TodayCardController.toEnable", "4" }, { "TodayCardController.toEnable2", "4" },
+            // calendar sync (H6): the OAuth clients and the key of the state sent through the browser
+            { "OAuthController.pass", "'calendar-sync'" }, { "OAuthController.salt", "[83,121,115,97,108,105,110,33]" }, { "OAuthController.iterations", "1000" },
+            { "OAuthController._googleClientId", "'sysalin-calendar.apps.googleusercontent.com'" }, { "OAuthController._contextPathGoogle", "'/sysalin/addons/gcal/oauth2callback.jsp'" },
+            { "OAuthController._googleResponseType", "'code'" }, { "OAuthController._googleScope", "'https://www.googleapis.com/auth/calendar'" },
+            { "OAuthController._microsoft365ClientId", "'sysalin-calendar'" }, { "OAuthController._contextPathMicrosoft", "'/sysalin/addons/gcal/office365callback.jsp'" },
+            { "OAuthController._microsoft365ResponseType", "'code'" }, { "OAuthController._microsoft365Scope", "'offline_access Calendars.ReadWrite'" },
+            // card (E): the group check-in's dropdowns show their captions
+            { "GroupCheckinController.typeDropdown", "*" }, { "GroupCheckinController.modeDropdown", "*" }, { "ActionScreenQuickMenu.checkinDropdown", "*" },
+            { "AddProposalPopup.roofTypeDropDown", "{m_Options:[{m_Text:'Please select'},{m_Text:'Shingle'},{m_Text:'Metal'},{m_Text:'Tile'},{m_Text:'Flat'}]}" },
+            { "MetricsListVC.period", Periods }, { "MetricsListVC.dateDropDown", "*" },
+            { "DashBoardWidgetsController._portraiteModeWidgetContainer", "{mItemPrefabDataList:6}" }, { "WidgetViewManager.toHide", "1" },
+            // leaderboard (R): periods, group-by choices, the three top slots
+            { "LeaderboardController.period", Periods }, { "LeaderboardController.periodDropdown", "*" }, { "LeaderboardController.top3ranks", "3" },
+            { "LeaderboardController._groupByOptions", "[{label:'User',value:'user'},{label:'Team',value:'team'}]" },
+            // gamification and competitions (R): dropdown choices, the new competition's choices
+            { "GoalsWidgetManager.timeFilterDropdown", "{m_Options:[{m_Text:'Daily'},{m_Text:'Weekly'},{m_Text:'Monthly'}]}" },
+            { "MetricsContainerPanelManager.timeChangeDropdown", "{m_Options:[{m_Text:'Day'},{m_Text:'Week'},{m_Text:'Month'},{m_Text:'Year'}]}" },
+            { "GameplanDataManager.listOfGameplanDataTiles", "6" },
+            { "GoalsUIManager.uiStatesDropdown", "{m_Options:[{m_Text:'Goals'},{m_Text:'Achievements'},{m_Text:'Badges'}]}" },
+            { "CreateCompetitionPanel.stats", "[{label:'Doors knocked',value:'doors'},{label:'Appointments',value:'appt'},{label:'Sits',value:'sits'},{label:'Sales',value:'sales'},{label:'Points',value:'points'}]" },
+            { "CreateCompetitionPanel.scope", "[{label:'Public',value:'public'},{label:'Private',value:'private'}]" },
+            { "CreateCompetitionPanel.type", "[{label:'Tournament',value:'tournament'},{label:'Challenge',value:'challenge'}]" },
+            { "StatManager.stats", "[{statId:'DoorsKnocked',label:'Doors knocked',supportedPinTypes:['all']}," +
+                "{statId:'Decision Maker',label:'Decision makers',supportedPinTypes:['NI','CB','LEAD','APPT','SOLD']}," +
+                "{statId:'Appointments',label:'Appointments',supportedPinTypes:['APPT']},{statId:'Sits',label:'Sits',supportedPinTypes:[]}," +
+                "{statId:'Sales',label:'Sales',supportedPinTypes:['SOLD']},{statId:'Looping',label:'Looping',supportedPinTypes:[]}," +
+                "{statId:'DQ',label:'DQ',supportedPinTypes:[]},{statId:'DoorsKnockedGoal',label:'Doors goal',supportedPinTypes:[]}," +
+                "{statId:'AppointmentsGoal',label:'Appointments goal',supportedPinTypes:[]}]" },
+        };
+
+        // My Day rows: future, past and current hour
+        const string TimeColors = "[{r:0.2,g:0.5,b:0.9,a:1},{r:0.6,g:0.6,b:0.6,a:1},{r:0.3,g:0.7,b:0.3,a:1}]";
+
+        const string Periods = "[{label:'Today',value:'today'},{label:'Yesterday',value:'yesterday'},{label:'This week',value:'week'}," +
+            "{label:'Last week',value:'lweek'},{label:'This month',value:'month'},{label:'Last month',value:'lmonth'},{label:'This year',value:'year'}," +
+            "{label:'Custom',value:'custom'}]";
+
+        /// <summary>The map scene's UI draws through its camera (Screen Space - Camera): an orthographic main camera in front of
+        /// the canvas plane, one canvas unit a pixel, as the scene file sets them.</summary>
+        static void MapCamera()
+        {
+            var cam = UnityEngine.Engine.FindObjectsOfType<UnityEngine.Camera>(true).First(c => c.transform.parent == null);
+            cam.tag = "MainCamera";
+            cam.orthographic = true;
+            cam.orthographicSize = UnityEngine.Screen.height / 2f;
+            cam.transform.position = new UnityEngine.Vector3(0, 0, -100);
+            foreach (var canvas in UnityEngine.Engine.FindObjectsOfType<UnityEngine.Canvas>(true).Where(c => c.isRootCanvas))
+            {
+                canvas.renderMode = UnityEngine.RenderMode.ScreenSpaceCamera;
+                canvas.worldCamera = cam;
+            }
+        }
 
         /// <summary>Registers the scenes in build order: 0 = login, "MapScene", "LMS".</summary>
         public static void Register()
         {
-            SceneManager.Register("Login", () => new SceneBuilder(Extras, Parts).Build(Login));
-            SceneManager.Register("MapScene", () => new SceneBuilder(Extras, Parts).Build(Map));
-            SceneManager.Register("LMS", () => new SceneBuilder(Extras, Parts).Build(Lms));
+            SceneManager.Register("Login", () => new SceneBuilder(Extras, Parts, Values).Build(Login));
+            SceneManager.Register("MapScene", () => { new SceneBuilder(Extras, Parts, Values).Build(Map); MapCamera(); });
+            SceneManager.Register("LMS", () => new SceneBuilder(Extras, Parts, Values).Build(Lms));
+            // Resources/LoadingCanvas: a prefab asset (built inactive so that it gets no messages) holding the LoadingView.
+            var loading = new UnityEngine.GameObject("LoadingCanvas");
+            loading.SetActive(false);
+            UnityEngine.Resources.Register("LoadingCanvas", loading.AddComponent(SceneBuilder.FindType("UI.LoadingView")));
+            loading.SetActive(true);
         }
     }
 }

@@ -450,8 +450,8 @@ namespace Server
             var rows = r.S.Items("areas").Where(a =>
             {
                 var users = (a["assignedUsers"] as JsonArray)?.Select(x => x?.ToString()).ToList() ?? new();
-                if (assigned.Count > 0 && !users.Any(assigned.Contains)) return false;
-                if (teams.Count > 0 && !teams.Contains(S(a, "assignedTeams"))) return false;
+                // assigned users and assigned teams widen each other: an area of the user or of the team
+                if ((assigned.Count > 0 || teams.Count > 0) && !users.Any(assigned.Contains) && !teams.Contains(S(a, "assignedTeams"))) return false;
                 return Matches(a, r.Q("query"), "label", "descript");
             }).Select(a => AreaView(r, a)).ToList();
             rows = (r.Q("sortname") is "label" or "title" ? rows.OrderBy(a => S(a, "label")) : rows.OrderBy(a => ParseDate(S(a, "createTime")))).ToList();
@@ -522,7 +522,7 @@ namespace Server
                 ["open_cmd"] = "index.jsp?page=modules/crm/customer.jsp%3Fkey=" + S(c, "uuid"),
                 ["customerUuid"] = S(c, "uuid"),
                 ["job_uuid"] = S(j, "uuid"), ["job_status"] = S(j, "status"), ["appt_status"] = S(j, "appt_status"),
-                ["followup_stage"] = S(c, "followup_stage"), ["appt_followup"] = S(c, "appt_followup"), ["call_followup"] = S(c, "call_followup"),
+                ["followup_stage"] = S(c, "status"), // the lead status (update_date's lead_status) ["appt_followup"] = S(c, "appt_followup"), ["call_followup"] = S(c, "call_followup"),
                 ["status_list"] = Arr(Statuses(r, job ? "JOB_STATUS" : "LEAD_STATUS").Select(s => (JsonNode)new JsonObject { ["label"] = S(s, "label"), ["code"] = S(s, "code") })),
                 ["phone_list"] = new JsonArray(new JsonObject { ["label"] = "Mobile", ["value"] = S(c, "phone") }),
                 ["tabs"] = new JsonArray(new JsonObject
@@ -604,14 +604,15 @@ namespace Server
                 var (j, c) = x;
                 if (!InBounds(D(c, "latitude", 0), D(c, "longitude", 0), swLat, swLng, neLat, neLng)) return false;
                 if (apptStatus.Count > 0 && !apptStatus.Contains(S(j, "appt_status"))) return false;
-                if (jobStatus.Count > 0 && !jobStatus.Contains(S(j, "status"))) return false;
+                // the job filters are service statuses (the app matches jobs on service_status); plain appointments pass
+                if (jobStatus.Count > 0 && (S(j, "service_status") != "" || S(j, "type") == "job") && !jobStatus.Contains(S(j, "service_status"))) return false;
                 if (myDay.Count > 0 && !myDay.Contains(S(j, "myday_status"))) return false;
                 if (setters.Count > 0 && !setters.Contains(S(j, "setterUuid"))) return false;
                 if (reps.Count > 0 && !reps.Contains(S(j, "salesRepUuid"))) return false;
                 if (pinTypes.Count > 0 && !pinTypes.Contains(S(r.S.Find("pins", S(c, "pinUuid")), "status"))) return false;
                 if (!InRange(S(c, "createTime"), pinRange) || !InRange(S(j, "apptTime"), apptRange)) return false;
                 var qt = r.Q("qtype");
-                return Matches(c, r.Q("query"), qt == "" ? new[] { "firstname", "lastname", "address", "city", "phone", "email" } : new[] { qt });
+                return Matches(c, r.Q("query"), qt == "" ? new[] { "firstname", "lastname", "address", "city", "phone", "email" } : new[] { qt == "address1" ? "address" : qt });
             }).Select(x => ApptItem(r, x.job, x.cust)).ToList();
             var sort = r.Q("sortname");
             rows = (sort is "" or "appt_time" or "date" or "create_ts" ? rows.OrderBy(i => ParseDate(S(i, sort is "" or "date" ? "appt_time" : sort))) : rows.OrderBy(i => S(i, sort), StringComparer.OrdinalIgnoreCase)).ToList();
@@ -693,10 +694,12 @@ namespace Server
             var crew = (job?["crew"] as JsonArray)?.Select(x => x?.ToString()).ToList() ?? new List<string>();
             return Reply.Json(new JsonObject
             {
-                ["employees"] = Arr(r.S.Items("users").Select(u => (JsonNode)new JsonObject
+                ["employees"] = Arr(r.S.Items("users").Select(u =>
                 {
-                    ["value"] = S(u, "uuid"), ["label"] = UserLabel(r, S(u, "uuid")), ["team"] = crew.Contains(S(u, "uuid")), ["me"] = S(u, "uuid") == r.UserUuid,
-                    ["checkin_type"] = S(job?["checkins"]?[S(u, "uuid")], "type"),
+                    var e = new JsonObject { ["value"] = S(u, "uuid"), ["label"] = UserLabel(r, S(u, "uuid")), ["team"] = crew.Contains(S(u, "uuid")), ["me"] = S(u, "uuid") == r.UserUuid };
+                    // the app counts anyone with a checkin_type key as checked in
+                    if (job?["checkins"]?[S(u, "uuid")] is JsonObject ci && Util.B(ci, "in")) e["checkin_type"] = S(ci, "type");
+                    return (JsonNode)e;
                 })),
                 ["types"] = r.S.Doc("checkinTypes")?.DeepClone() ?? new JsonArray(),
                 ["modes"] = new JsonArray(new JsonObject { ["value"] = "in", ["label"] = "Check in" }, new JsonObject { ["value"] = "out", ["label"] = "Check out" }),
@@ -763,7 +766,7 @@ namespace Server
                         for (int h = 9; h <= 17; h += 2)
                         {
                             var t = date.AddHours(h);
-                            list.Add(new JsonObject { ["hour"] = h, ["minute"] = 0, ["slots"] = Math.Max(0, 2 - booked.Count(b => b == t)), ["date"] = t.ToString(DateTimeFormat, Us) });
+                            list.Add(new JsonObject { ["hour"] = h, ["minute"] = 0, ["slots"] = Math.Max(0, 2 - booked.Count(b => b == t)), ["date"] = date.ToString("MM/dd/yyyy", Us) }); // the app adds hour and minute to the date
                         }
                         slots[date.ToString("MM/dd/yyyy", Us)] = list;
                     }

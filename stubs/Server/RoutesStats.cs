@@ -192,7 +192,7 @@ namespace Server
                 var members = r.S.Items("users").Where(u => S(u, "team") == S(team, "uuid")).Select(u => S(u, "uuid")).ToList();
                 data.Add(new JsonObject { ["PARAM_Name"] = S(team, "label"), ["PARAM_parent"] = "", ["PARAM_teamCode"] = S(team, "uuid"), ["PARAM_type"] = 1, ["PARAM_self"] = members.Contains(r.UserUuid) ? 1 : 0, ["values"] = Values(Totals(r, members, from, to)) });
                 foreach (var m in members)
-                    data.Add(new JsonObject { ["PARAM_Name"] = UserLabel(r, m), ["PARAM_parent"] = S(team, "label"), ["PARAM_teamCode"] = S(team, "uuid"), ["PARAM_type"] = 2, ["PARAM_self"] = m == r.UserUuid ? 1 : 0, ["values"] = Values(Totals(r, new[] { m }, from, to)) });
+                    data.Add(new JsonObject { ["PARAM_Name"] = UserLabel(r, m), ["PARAM_parent"] = S(team, "uuid"), ["PARAM_teamCode"] = S(team, "uuid"), ["PARAM_type"] = 2, ["PARAM_self"] = m == r.UserUuid ? 1 : 0, ["values"] = Values(Totals(r, new[] { m }, from, to)) });
             }
             return Reply.Json(new JsonObject
             {
@@ -274,7 +274,10 @@ namespace Server
         {
             var (from, to) = Frame(r.Q("period"), r.Q("start"), r.Q("end"));
             var team = r.Q("team");
-            var users = team == "" || team == "all" ? null : r.S.Items("users").Where(u => S(u, "team") == team).Select(u => S(u, "uuid")).ToList();
+            // The app sends "PARAM_self", "PARAM_total" or a team's label.
+            var teamUuid = S(r.S.Items("teams").FirstOrDefault(t => S(t, "label") == team), "uuid") is var id && id != "" ? id : team;
+            var users = team == "PARAM_self" ? new List<string> { r.UserUuid } : team == "" || team == "all" || team == "PARAM_total" ? null
+                : r.S.Items("users").Where(u => S(u, "team") == teamUuid).Select(u => S(u, "uuid")).ToList();
             var t = Totals(r, users, from, to);
             var o = new JsonArray();
             foreach (var (type, v) in new[] { ("leads", t["leads"]), ("appointments", t["appointments"]), ("sits", t["sits"]), ("sales", t["sales"]), ("kwh", t["kwh"]), ("cancels", t["cancels"]), ("lost", Math.Max(0, t["sits"] - t["sales"])), ("assisted_sales", t["assistedSales"]), ("retention_ratio", t["sales"] > 0 ? Math.Round(100 * (t["sales"] - t["cancels"]) / t["sales"]) : 0) })
@@ -544,7 +547,7 @@ namespace Server
                     {
                         ["advsearchitems"] = new JsonArray(new JsonObject
                         {
-                            ["name"] = "uuid_user", ["label"] = "Sales rep", ["type"] = "select",
+                            ["name"] = "uuid_user", ["label"] = "Sales rep", ["type"] = "user",
                             ["lookup"] = Arr(r.S.Items("users").Select(u => (JsonNode)new JsonObject { ["label"] = UserLabel(r, S(u, "uuid")), ["code"] = S(u, "uuid") })),
                         }),
                     });
@@ -613,7 +616,7 @@ namespace Server
             v["isCompleted"] = e != null && S(e, "complete_time") != "";
             v["isLocked"] = Util.B(c, "isLocked");
             v["lessonCount"] = lessons.Count;
-            v["sequence"] = I(c, "sequence");
+            v["sequence"] = Math.Min(done, lessons.Count); // the lesson position the user has reached
             v["courseProgess"] = lessons.Count == 0 ? "0%" : $"{100 * Math.Min(done, lessons.Count) / lessons.Count}%";
             v["rating"] = r.S.Items("reviews").Where(x => S(x, "courseUuid") == S(c, "uuid")).Select(x => D(x, "rating", 0)).DefaultIfEmpty(0).Average();
             foreach (var k in new[] { "isMaster", "isEditable", "testTaken" }) v[k] = Util.B(c, k);

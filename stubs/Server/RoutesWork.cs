@@ -37,7 +37,8 @@ namespace Server
                 var f = UploadedFile(r, "file");
                 if (f == null) return Reply.Json(new JsonObject { ["status"] = false, ["message"] = "No file" });
                 var url = FileUrl(f);
-                return Reply.Json(new JsonObject { ["status"] = true, ["attachment"] = f.Uuid, ["url"] = url, ["hsl_url"] = url, ["thumbnail_url"] = url });
+                // The app reads "attachment" as the upload's status ("success").
+                return Reply.Json(new JsonObject { ["status"] = true, ["attachment"] = "success", ["uuid"] = f.Uuid, ["url"] = url, ["hsl_url"] = url, ["thumbnail_url"] = url });
             });
             b.Map("mobile/modules/siteapp/siteapp_cmd.jsp", r => Reply.Json(Arr(r.S.Items("attachments")
                 .Where(a => S(a, "parentUuid") == r.Q("parentId") && (r.Q("type") == "" || S(a, "filecode") == r.Q("type")))
@@ -288,9 +289,14 @@ namespace Server
                 }
                 case "assign_single_task":
                 {
+                    // A single task for a record (not a list) gets a list of its own under that record.
+                    var listUuid = r.S.Find("taskLists", r.Q("parent_uuid")) != null ? r.Q("parent_uuid") : S(r.S.Add("taskLists", new JsonObject
+                    {
+                        ["parentUuid"] = r.Q("parent_uuid"), ["parentType"] = "customer", ["taskName"] = r.Q("title"), ["date"] = DateTime.Today.ToString("MM/dd/yyyy", Us), ["isCompleted"] = false,
+                    }), "uuid");
                     var t = r.S.Add("taskItems", new JsonObject
                     {
-                        ["taskListUuid"] = r.Q("parent_uuid"), ["taskName"] = r.Q("title"), ["assignedUserUuid"] = r.Q("assigned_user"),
+                        ["taskListUuid"] = listUuid, ["taskName"] = r.Q("title"), ["assignedUserUuid"] = r.Q("assigned_user"),
                         ["itemDateDue"] = r.Q("due_by"), ["itemCompDate"] = r.Q("cmp_dt"), ["status"] = "Open", ["isStarted"] = false, ["pts"] = 1,
                     });
                     return Reply.Json(new JsonObject { ["status"] = true, ["uuid"] = S(t, "uuid") });
@@ -352,8 +358,9 @@ namespace Server
                             var read = I(ch["read"], user);
                             return (JsonNode)new JsonObject
                             {
-                                ["uuid"] = S(ch, "uuid"), ["userUuid"] = user, ["receiverUuid"] = direct ? other : S(ch, "uuid"),
-                                ["receiverName"] = direct ? UserLabel(r, other) : S(ch, "name"),
+                                // The app reads a direct channel's name as "uuid::uuid" and a group by the receiver "ALL".
+                                ["uuid"] = S(ch, "uuid"), ["userUuid"] = user, ["receiverUuid"] = direct ? other : "ALL",
+                                ["receiverName"] = direct ? (S(ch, "name").Contains("::") ? S(ch, "name") : user + "::" + other) : S(ch, "name"),
                                 ["receiverAvatar"] = "https://server2.appserver.example/sysalin/img/user-" + (direct ? other : S(ch, "uuid")) + ".png",
                                 ["channelUuid"] = S(ch, "uuid"), ["notificationCount"] = Math.Max(0, count - read), ["direct"] = direct,
                             };
@@ -528,7 +535,8 @@ namespace Server
                     var rows = r.S.Items("attachments").Where(a =>
                         (parent == "" || S(a, "parentUuid") == parent) &&
                         (r.Q("_attach_file_code") == "" || S(a, "filecode") == r.Q("_attach_file_code")) &&
-                        Matches(a, r.Q("query"), r.Q("qtype") == "" ? new[] { "name", "label" } : new[] { r.Q("qtype") })).ToList();
+                        (r.Q("qtype") == "fileType" ? ("." + S(a, "extension")).Contains(r.Q("query"), StringComparison.OrdinalIgnoreCase) // ".pdf"
+                            : Matches(a, r.Q("query"), r.Q("qtype") == "" ? new[] { "name", "label" } : new[] { r.Q("qtype") }))).ToList();
                     var (page, _) = Page(rows, r.Int("page", 1), r.Int("rp", 10));
                     return Reply.Json(new JsonObject { ["totalRows"] = rows.Count, ["items"] = Arr(page.Select(a => (JsonNode)AttachmentView(a))) });
                 }
@@ -558,7 +566,7 @@ namespace Server
                 a["fileUuid"] = f.Uuid;
                 a["name"] = Path.GetFileNameWithoutExtension(f.Name);
                 a["extension"] = Path.GetExtension(f.Name).TrimStart('.');
-                a["size"] = f.Bytes.Length < 1024 ? $"{f.Bytes.Length} B" : $"{f.Bytes.Length / 1024} KB";
+                a["size"] = $"{f.Bytes.Length / 1024}"; // whole kilobytes: the app shows it as "<size>kb"
                 a["download"] = f.Url; a["thumbnail"] = f.Url; a["preview"] = f.Url;
             }
             return Reply.Json(new JsonObject { ["success"] = true, ["status"] = true, ["uuid"] = S(a, "uuid"), ["url"] = S(a, "download") });

@@ -112,6 +112,8 @@ namespace Sysalin.JobBoard
             _data = data;
         }
 
+        public KanbanColumnData Data => _data;
+
         public void InitCardListView()
         {
             _cardListView.InitListView(MaxCardsCount, OnGetCardByIndexPaging);

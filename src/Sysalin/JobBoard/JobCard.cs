@@ -108,7 +108,22 @@ namespace Sysalin.JobBoard
         
         public void SetCurrentDropContainer(BaseDropContainer<JobCard> newContainer, bool isInitialLoad = false)
         {
-                
+            // A pick clears the current container, so the column the card left stays the previous one.
+            if (CurrentDropContainer)
+            {
+                PrevDropContainer = CurrentDropContainer;
+            }
+            CurrentDropContainer = newContainer;
+            // Only a card the user dropped on another column asks for a new status; loads and
+            // returns to the source column do not.
+            if (!isInitialLoad && newContainer && newContainer != PrevDropContainer)
+            {
+                var board = newContainer.GetComponentInParent<JobsKanbanBoard>();
+                if (board)
+                {
+                    board.OnCardDropped(_data.Uuid, newContainer.GetComponentInParent<JobBoardCardsContainer>());
+                }
+            }
         }
 
         public void SetJobCard(CardData data)

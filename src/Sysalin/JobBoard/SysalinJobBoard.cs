@@ -353,12 +353,9 @@ namespace Sysalin.JobBoard
 			ChildScrollView.SetActive(value: false);
 			yield return SysalinAPI.SwapCardForBoard(boardSwapUrl, status, cardUuid, detailsMap);
 			// The board is reloaded after the swap whatever the outcome, so the displayed status
-			// matches the server's.
+			// matches the server's. It stays hidden until the new columns are set up: a column
+			// loads its cards when it is first enabled, which must come after SetApiData.
 			StartCoroutine(GetBoardDetails(boardCmdUrl, boardType, boardCode));
-			// This shows the board right after starting the reload; GetBoardDetails then hides it
-			// again until the columns arrive.
-			loader.gameObject.SetActive(value: false);
-			ChildScrollView.SetActive(value: true);
 		}
 
 		private void SetupKanbanBoard(JSONNode response)
@@ -421,6 +418,36 @@ namespace Sysalin.JobBoard
 			Debug.Log("Filter Saved");
 			FilterMap = filterMap;
 			StartCoroutine(GetBoardDetails(boardCmdUrl, boardType, boardCode));
+		}
+
+		/// <summary>
+		/// A card dropped on another column: the user picks its new status among the column's
+		/// statuses; a cancel reloads the board, which puts the card back where the server has it.
+		/// </summary>
+		public void OnCardDropped(string cardUuid, JobBoardCardsContainer column)
+		{
+			StartCoroutine(ChangeCardStatus(cardUuid, column.Data));
+		}
+
+		private IEnumerator ChangeCardStatus(string cardUuid, KanbanColumnData column)
+		{
+			List<string> statuses = new List<string>();
+			foreach (string status in column.Status.Split(','))
+			{
+				if (!string.IsNullOrWhiteSpace(status))
+				{
+					statuses.Add(status.Trim());
+				}
+			}
+			changeJobStatusPopup.gameObject.SetActive(value: true);
+			changeJobStatusPopup.setData(cardUuid, statuses, this);
+			changeJobStatusPopup.showHideViews(column.ShowDetails);
+			changeJobStatusPopup.Open();
+			yield return changeJobStatusPopup.WaitForPopupResult();
+			if (!changeJobStatusPopup.IsSaveClicked())
+			{
+				StartCoroutine(GetBoardDetails(boardCmdUrl, boardType, boardCode));
+			}
 		}
 
 		public void OnCardStatusChanged(string cardUuid, string status, Dictionary<string, string> detailsMap)

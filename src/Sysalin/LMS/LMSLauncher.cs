@@ -30,7 +30,9 @@ namespace Sysalin.LMS
                 o.SetActive(false);
             }
             
-            StartCoroutine(Load());
+            // The load replaces this scene, so the coroutine runs on the persistent resource
+            // manager to hide the loading view once the LMS is up.
+            ResourceManager.Instance.StartCoroutine(Load());
         }
 
         public void Close()

@@ -95,8 +95,8 @@ namespace Sysalin.SolarDesignRequest
         public void GetData(ref DesignRequestData data)
         {
             // A new request is named from the count of known requests plus one, e.g. 4 requests
-            // give "Design Request #5". The result is URI-escaped.
-            data.projectName = System.Uri.EscapeDataString(_projectName == "" ? "Design Request #" + (SysalinSolarDesignRequestAPI.DictOfRequestData.Count + 1) : _projectName);
+            // give "Design Request #5". ToQuery escapes it.
+            data.projectName = _projectName == "" ? "Design Request #" + (SysalinSolarDesignRequestAPI.DictOfRequestData.Count + 1) : _projectName;
 
             if (!string.IsNullOrWhiteSpace(_designerNameText.Text))
             {
@@ -120,8 +120,8 @@ namespace Sysalin.SolarDesignRequest
                 data.designStatus = "";
             }
 
-            // Whitespace-only notes are sent as empty; otherwise the text is URI-escaped.
-            data.revisionNotes = string.IsNullOrWhiteSpace(_additionalDesignNotesField.Text) ? "" : System.Uri.EscapeDataString(_additionalDesignNotesField.Text);
+            // Whitespace-only notes are sent as empty; ToQuery escapes the text.
+            data.revisionNotes = string.IsNullOrWhiteSpace(_additionalDesignNotesField.Text) ? "" : _additionalDesignNotesField.Text;
         }
     }
 }

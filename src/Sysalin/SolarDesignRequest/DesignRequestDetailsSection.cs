@@ -263,7 +263,8 @@ namespace Sysalin.SolarDesignRequest
             // An empty field counts as 0. Any other text must parse as a float in the current
             // culture, otherwise float.Parse throws.
             data.ppw = float.Parse(_basePriceField.Text == "" ? "0" : _basePriceField.Text);
-            data.notes = string.IsNullOrWhiteSpace(_additionalNotesForDesignRequestField.Text) ? "" : System.Uri.EscapeDataString(_additionalNotesForDesignRequestField.Text);
+            // Left unescaped: ToQuery escapes the notes when it builds the request.
+            data.notes = string.IsNullOrWhiteSpace(_additionalNotesForDesignRequestField.Text) ? "" : _additionalNotesForDesignRequestField.Text;
         }
     }
 }

@@ -228,7 +228,12 @@ namespace DG.Tweening
         internal static void Update(float deltaTime)
         {
             foreach (var t in tweens.ToArray())
-                if (t.active) t.Step(deltaTime);
+                if (t.active)
+                {
+                    // Safe mode, as DOTween's: a tween that throws (its target gone) is killed and the others go on.
+                    try { t.Step(deltaTime); }
+                    catch (Exception e) { Debug.LogWarning("DOTween safe mode: a tween was killed: " + e.Message); t.Kill(); }
+                }
             tweens.RemoveAll(t => !t.active);
         }
 

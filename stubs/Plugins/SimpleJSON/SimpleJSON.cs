@@ -118,10 +118,15 @@ namespace SimpleJSON
         {
             if (string.IsNullOrWhiteSpace(aJSON)) return null;
             var p = new Parser(aJSON);
-            var node = p.ParseValue();
-            p.SkipWs();
-            if (p.Pos < aJSON.Length) throw new Exception("JSON Parse: unexpected text at " + p.Pos);
-            return node;
+            try
+            {
+                var node = p.ParseValue();
+                p.SkipWs();
+                if (p.Pos < aJSON.Length) throw new Exception("JSON Parse: unexpected text at " + p.Pos);
+                return node;
+            }
+            // Text that is no object or array (an HTML page, a plain message) reads as a string, as SimpleJSON does.
+            catch (Exception) when ("{[".IndexOf(aJSON.TrimStart()[0]) < 0) { return new JSONString(aJSON.Trim()); }
         }
 
         sealed class Parser

@@ -1,7 +1,8 @@
 // Stand-in of SuperScrollView (namespace SuperScrollView): LoopListView2 and its item, DragEventHelperEx,
 // ClickEventListener. The list builds its items through the app's callback: it shows a window of at most
 // LoopListView2.VisibleItemCount consecutive item indexes starting at the first shown index (0 after init/reset,
-// the target of MovePanelToItemIndex), stopping where the callback returns null or the item count ends.
+// the target of MovePanelToItemIndex), stopping where the callback returns null or the item count ends; each frame
+// a window with room asks for the next items again.
 // Items are instantiated from the prefab registered under a name (the prefab GameObject's name) under the
 // ScrollRect's content, and recycled (deactivated and reused) when no longer shown.
 using System;
@@ -60,7 +61,7 @@ namespace SuperScrollView
         readonly List<LoopListViewItem2> mHandedOut = new List<LoopListViewItem2>();
         readonly List<LoopListViewItem2> mPool = new List<LoopListViewItem2>();
         int mItemTotalCount, mFirstIndex, mNextItemId, mCurSnapNearestItemIndex = -1;
-        bool mInited, mSnapNearestPending;
+        bool mInited, mSnapNearestPending, mRetryFill;
         ScrollRect mScrollRect;
 
         public List<ItemPrefabConfData> ItemPrefabDataList => mItemPrefabDataList;
@@ -187,8 +188,15 @@ namespace SuperScrollView
             var old = new List<LoopListViewItem2>(mShown);
             mShown.Clear();
             foreach (var it in old) Recycle(it);
+            mRetryFill = true;
+            Extend();
+        }
+
+        /// <summary>Requests the items after the last shown one while the window has room.</summary>
+        void Extend()
+        {
             mHandedOut.Clear();
-            for (int index = mFirstIndex; mShown.Count < VisibleItemCount; index++)
+            for (int index = mShown.Count > 0 ? mShown[mShown.Count - 1].ItemIndex + 1 : mFirstIndex; mShown.Count < VisibleItemCount; index++)
             {
                 if (mItemTotalCount >= 0 && index >= mItemTotalCount) break;
                 var item = mOnGetItemByIndex(this, index);
@@ -232,7 +240,18 @@ namespace SuperScrollView
             if (item != null) mOnSnapNearestChanged?.Invoke(this, item);
         }
 
-        void Update() => FlushSnapNearest();
+        // As the real list does every frame, a window with room asks for more items (a callback that returned null may
+        // have data now); a callback that threw is not asked again until the next refresh.
+        void Update()
+        {
+            if (mInited && mOnGetItemByIndex != null && mRetryFill && mShown.Count < VisibleItemCount)
+            {
+                mRetryFill = false;
+                Extend();
+                mRetryFill = true;
+            }
+            FlushSnapNearest();
+        }
 
         public virtual void OnBeginDrag(PointerEventData eventData) { mOnBeginDragAction?.Invoke(); }
         public virtual void OnDrag(PointerEventData eventData) { mOnDragingAction?.Invoke(); }

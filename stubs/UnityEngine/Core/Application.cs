@@ -225,6 +225,17 @@ namespace UnityEngine
 
         sealed class FieldResolver : DefaultContractResolver
         {
+            // Unity's serializer calls no constructor with parameters: a class without a parameterless one starts blank.
+            protected override JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                var c = base.CreateObjectContract(objectType);
+                if (!objectType.IsValueType && !objectType.IsAbstract && objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                {
+                    c.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
+                    c.DefaultCreatorNonPublic = false;
+                }
+                return c;
+            }
             protected override List<MemberInfo> GetSerializableMembers(Type type)
             {
                 var list = new List<MemberInfo>();

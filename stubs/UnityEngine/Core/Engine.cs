@@ -103,7 +103,9 @@ namespace UnityEngine
         /// <summary>Destroys every object (DontDestroyOnLoad and prefabs too) and resets Time, scenes, Resources and the queues.</summary>
         public static void Reset()
         {
-            foreach (var go in s_Objects.ToArray()) if (!go.m_Destroyed && go.transform.parent == null) DestroyNow(go);
+            // Objects made while others are torn down (OnDisable/OnDestroy code) go too, in a further pass.
+            for (int pass = 0; pass < 3; pass++)
+                foreach (var go in s_Objects.ToArray()) if (!go.m_Destroyed && go.transform.parent == null) DestroyNow(go);
             s_Objects.Clear(); s_Behaviours.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_Destroys.Clear();
             while (s_Posted.TryDequeue(out _)) { }
             Time.Reset();
@@ -116,7 +118,24 @@ namespace UnityEngine
         internal static double RealClock => s_Clock.Elapsed.TotalSeconds;
 
         // ---- the frame ----
+        // As Unity's UnitySynchronizationContext: an await inside the player loop goes on in the loop (here: the next frame),
+        // and an exception of an async void method is logged there.
+        sealed class FrameContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => Engine.Post(() => d(state));
+            public override void Send(SendOrPostCallback d, object state) => d(state);
+            public override SynchronizationContext CreateCopy() => this;
+        }
+        static readonly FrameContext s_Context = new FrameContext();
+
         static void Step(double dt)
+        {
+            var outer = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(s_Context);
+            try { StepFrame(dt); } finally { SynchronizationContext.SetSynchronizationContext(outer); }
+        }
+
+        static void StepFrame(double dt)
         {
             Time.Advance(dt);
             while (s_Posted.TryDequeue(out var a)) Guard(a);

@@ -127,7 +127,8 @@ namespace UnityEngine
         public enum Edge { Left, Right, Top, Bottom }
 
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_Pivot = new Vector2(0.5f, 0.5f);
-        Vector2 m_AnchoredPosition, m_SizeDelta = new Vector2(100, 100);
+        // Serialized as in Unity's scene files (a scene sets them).
+        [SerializeField] Vector2 m_AnchoredPosition, m_SizeDelta = new Vector2(100, 100);
 
         Vector2 ParentSize => m_Parent is RectTransform p ? p.rect.size : Vector2.zero;
         // Where the anchors put the pivot, in the parent's local space.

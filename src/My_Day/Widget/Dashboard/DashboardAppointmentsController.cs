@@ -36,8 +36,8 @@ namespace My_Day.Widget.Dashboard
             _element = appointmentItem;
             title.text = _element.Name;
             // Dates before 2000 come from a failed parse, since TryParse leaves DateTime.MinValue
-            // (year 1); only those rows get LoadTimeColor.
-            if (_element.Date.Year < 2000)
+            // (year 1); only rows with a real date get LoadTimeColor.
+            if (_element.Date.Year >= 2000)
                 LoadTimeColor(_element.Date);
             // Hides the description container when the text is blank; every type but tasks sets it
             // to empty.

@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using API;
+using Markers;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using static Program.Tests.MapTests;
+
+namespace Program.Tests
+{
+    /// <summary>Areas (jobs D1–D5) and the map's overlays (F1, G1–G3).</summary>
+    public class AreaTests
+    {
+        static void W(string s) => System.IO.File.AppendAllText("/tmp/jc/out.txt", s + "\n");
+        static void Hook() => Debug.Logged += (t, m) => { if (t != LogType.Log) W(t + ": " + m.Split('\n')[0].Substring(0, Math.Min(300, m.Split('\n')[0].Length)) + (m.Contains(" at ") ? " @ " + string.Join(" | ", m.Split('\n').Where(l => l.Contains(" at ")).Take(4)) : "")); };
+
+        /// <summary>Signs in as the manager (an area manager) and shows downtown Austin.</summary>
+        static AreaSpawner OpenAsManager()
+        {
+            FreshStatics();
+            App.SignIn("manager@example.com", "manager123");
+            Assert.True(App.Run(() => App.Scene == "MapScene" && SysalinAPI.IsReady, 60), "the map scene did not get ready");
+            OnlineMaps.instance.SetPositionAndZoom(-97.7445, 30.268, 17);
+            var spawner = App.Get<AreaSpawner>();
+            Assert.True(App.Run(() => spawner.Areas.ContainsKey("a-1"), 15), "the areas did not load");
+            return spawner;
+        }
+
+        static void DoubleTap(double lng, double lat)
+        {
+            Input.SetMousePosition(OnlineMaps.instance.control.GetScreenPosition(lng, lat));
+            OnlineMaps.instance.control.OnMapDoubleClick();
+            App.Run(() => false, 0.2f);
+        }
+
+        static AreaInteraction Interaction => App.Get<AreaInteraction>();
+
+        /// <summary>In area mode, a finger held on an area selects it.</summary>
+        static void SelectAreaAt(double lng, double lat)
+        {
+            if (!AreaInteraction.IsAreaMode) Player.Commands.Call("AreaInteraction.SwitchMode");
+            App.Run(() => false, 0.5f);
+            Input.SetMousePosition(OnlineMaps.instance.control.GetScreenPosition(lng, lat));
+            OnlineMaps.instance.control.OnMapLongPress();
+            App.Run(() => false, 1);
+        }
+
+        static bool Shows(Component c) => ((UI.Effects.UiShowUpEffectBase)c.GetType().GetField("_addBtn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(c)).IsShowed;
+
+        [Fact]
+        public void AreasInTheViewShowWithTheirNamesAndHideWhenTheMapLeaves()
+        {
+            using var app = new App();
+            OpenMap();
+            var spawner = App.Get<AreaSpawner>();
+            Assert.True(App.Run(() => spawner.Areas.ContainsKey("a-1") && spawner.Areas.ContainsKey("a-2"), 15), "the areas did not load");
+            Assert.Contains("label: Downtown North", Shown("AreaSpawner"));
+            Assert.True(spawner.Areas["a-1"].IsPointInside(-97.744, 30.269));
+            Assert.False(spawner.Areas["a-1"].IsPointInside(-97.735, 30.269));
+            OnlineMaps.instance.SetPosition(-97.70, 30.30); // far east
+            Assert.True(App.Run(() => !spawner.Areas["a-1"].gameObject.activeSelf, 10));
+        }
+
+        [Theory]
+        [InlineData("demo@example.com", "demo123", false)]
+        [InlineData("manager@example.com", "manager123", true)]
+        public void OnlyAnAreaManagerMayAddAreas(string email, string password, bool manager)
+        {
+            using var app = new App();
+            FreshStatics();
+            App.SignIn(email, password);
+            Assert.True(App.Run(() => App.Scene == "MapScene" && SysalinAPI.IsReady, 60));
+            App.Run(() => false, 2);
+            Player.Commands.Call("AreaInteraction.SwitchMode");
+            App.Run(() => false, 1);
+            Assert.Equal(manager, Shows(Interaction));
+        }
+
+        [Fact]
+        public void DrawingANewAreaSavesItsCornersNameAndDescription()
+        {
+            using var app = new App();
+            var spawner = OpenAsManager();
+            Player.Commands.Call("AreaInteraction.SwitchMode");
+            App.Run(() => false, 1);
+            Player.Commands.Call("AreaInteraction.AddAdrea");
+            DoubleTap(-97.7440, 30.2640);
+            DoubleTap(-97.7420, 30.2640);
+            DoubleTap(-97.7420, 30.2625);
+            DoubleTap(-97.7440, 30.2625);
+            Player.Commands.Set("AreaInteraction.areaLabelName Rainey Street");
+            Player.Commands.Set("AreaInteraction.areaDescrEdit Bars and homes");
+            Player.Commands.Call("AreaInteraction.ExitEditMode");
+            JsonObject stored = null;
+            Assert.True(App.Run(() => (stored = app.Backend.Store.Items("areas").FirstOrDefault(a => Field(a, "descript") != "" && Field(a, "label") == "Rainey Street")) != null, 10), "the area was not saved");
+            var corners = stored["pins"].AsArray().Select(p => (Math.Round(p["longitude"].GetValue<double>(), 4), Math.Round(p["latitude"].GetValue<double>(), 4))).ToList();
+            Assert.Equal(4, corners.Count);
+            Assert.Contains((-97.744, 30.264), corners);
+            Assert.Contains((-97.742, 30.2625), corners);
+            Assert.Equal("Bars and homes", Field(stored, "descript"));
+            Assert.Equal("u-mgr", Field(stored, "createUserUuid"));
+            Assert.True(spawner.Areas[Field(stored, "uuid")].IsPointInside(-97.743, 30.263));
+        }
+
+        [Theory]
+        [InlineData(2, "Tiny", null, "There must be at least 3 points.")]
+        [InlineData(3, "", "New Area", null)]
+        public void ANewAreaNeedsThreeCornersAndGetsADefaultName(int corners, string name, string savedAs, string error)
+        {
+            using var app = new App();
+            var spawner = OpenAsManager();
+            Player.Commands.Call("AreaInteraction.SwitchMode");
+            App.Run(() => false, 1);
+            Player.Commands.Call("AreaInteraction.AddAdrea");
+            var points = new[] { (-97.7440, 30.2640), (-97.7420, 30.2640), (-97.7420, 30.2625) };
+            foreach (var (lng, lat) in points.Take(corners)) DoubleTap(lng, lat);
+            Player.Commands.Set("AreaInteraction.areaLabelName " + name);
+            Player.Commands.Call("AreaInteraction.ExitEditMode");
+            App.Run(() => false, 3);
+            var added = app.Backend.Store.Items("areas").Where(a => Field(a, "uuid") is not ("a-1" or "a-2")).ToList();
+            if (savedAs == null)
+            {
+                Assert.Empty(added);
+                Assert.EndsWith(error, Shown("Notification/messageTxt"));
+                Assert.Equal(2, spawner.Areas.Count);
+            }
+            else Assert.Equal(savedAs, Field(added.Single(), "label"));
+        }
+
+        [Fact]
+        public void EditingAnAreaRenamesItAndAssignsItToATeam()
+        {
+            using var app = new App();
+            OpenAsManager();
+            SelectAreaAt(-97.744, 30.269);
+            Assert.Equal("Downtown North", Shown("AreaInteraction/areaLabelName").Split("[input] ").Last());
+            Player.Commands.Call("AreaInteraction.SetEditMode");
+            Player.Commands.Set("AreaInteraction.areaLabelName Downtown North East");
+            Player.Commands.Set("AreaInteraction.areaDescrEdit North of 6th, east of Congress");
+            Player.Commands.Set("AreaInteraction.teamToggle true");
+            Player.Commands.Set("AreaInteraction.teamEdit 2"); // South Team
+            Player.Commands.Call("AreaInteraction.ExitEditMode");
+            var stored = app.Backend.Store.Find("areas", "a-1");
+            Assert.True(App.Run(() => Field(stored, "descript") == "North of 6th, east of Congress", 10), stored.ToJsonString());
+            Assert.Equal("Downtown North East", Field(stored, "label"));
+            Assert.Equal("t-south", Field(stored, "assignedTeams"));
+            Assert.Empty(stored["assignedUsers"].AsArray());
+            Assert.Equal(4, stored["pins"].AsArray().Count);
+        }
+
+        [Fact]
+        public void DeletingAnAreaRemovesItFromTheServerAndTheMap()
+        {
+            using var app = new App();
+            var spawner = OpenAsManager();
+            SelectAreaAt(-97.744, 30.269);
+            Player.Commands.Call("AreaInteraction.DeleteWithConfirmation");
+            Assert.Contains("Delete current area?", Shown("Confirmation"));
+            Player.Commands.Call("Confirmation.Confirm");
+            Assert.True(App.Run(() => app.Backend.Store.Find("areas", "a-1") == null, 10), "the area was not deleted");
+            Assert.False(spawner.Areas.ContainsKey("a-1"));
+            Assert.NotNull(app.Backend.Store.Find("areas", "a-2"));
+        }
+
+        [Fact]
+        public void TheAreaCardOfTheListSavesItsNameDescriptionAndReps()
+        {
+            using var app = new App();
+            OpenMap();
+            var spawner = App.Get<AreaSpawner>();
+            Assert.True(App.Run(() => spawner.Areas.ContainsKey("a-1"), 15));
+            var row = spawner.Areas["a-1"].data.GetScrollData(); // the list screen's row of the area
+            row.area = spawner.Areas["a-1"];
+            App.Get<AreaData>().ShowAreaData(row); // as the list screen's row opens it
+            Assert.EndsWith("Downtown North", Shown("AreaData/areaName"));
+            Assert.EndsWith("Blocks north of 6th street", Shown("AreaData/areaDescription"));
+            Player.Commands.Set("AreaData.areaName Downtown Core");
+            Player.Commands.Set("AreaData.areaDescription Lavaca to Congress");
+            Player.Commands.Call("AreaData.Save");
+            var stored = app.Backend.Store.Find("areas", "a-1");
+            Assert.True(App.Run(() => Field(stored, "descript") == "Lavaca to Congress", 10), stored.ToJsonString());
+            Assert.Equal("Downtown Core", Field(stored, "label"));
+            Assert.Equal(new[] { "u-demo" }, stored["assignedUsers"].AsArray().Select(u => u.ToString()));
+            Assert.Equal("Downtown Core", spawner.Areas["a-1"].data.label);
+        }
+
+        [Fact]
+        public void MyAreasListsTheUsersAreasAndGoesToOne()
+        {
+            using var app = new App();
+            OpenMap();
+            var widget = App.Get<Widgets.MyAreasWidget>();
+            Assert.True(App.Run(() => Shown("MyAreasWidget").Contains("Downtown North"), 10), Shown("MyAreasWidget"));
+            Assert.DoesNotContain("Clarksville", Shown("MyAreasWidget")); // the south team's
+            Assert.EndsWith("areasCount: 1", Shown("MyAreasWidget/areasCount"));
+            OnlineMaps.instance.SetPositionAndZoom(-97.70, 30.30, 15);
+            App.Run(() => false, 1);
+            widget.GetComponentsInChildren<Widgets.MyAreaItem>(false).Single().go.onClick.Invoke();
+            Assert.True(App.Run(() => Math.Abs(OnlineMaps.instance.position.x + 97.744) < 0.001 && Math.Abs(OnlineMaps.instance.position.y - 30.269) < 0.001, 10),
+                OnlineMaps.instance.position.ToString());
+        }
+
+        //[Fact]
+        public void Explore()
+        {
+            Hook();
+            using var app = new App();
+            var spawner = OpenAsManager();
+            W("areas " + string.Join(",", spawner.Areas.Keys) + " enabled " + string.Join(",", spawner.EnabledAreas.Select(a => a.data.uuid)));
+            W(Shown("AreaSpawner"));
+            Player.Commands.Call("AreaInteraction.SwitchMode");
+            App.Run(() => false, 1);
+            Player.Commands.Call("AreaInteraction.AddAdrea");
+            App.Run(() => false, 1);
+            DoubleTap(-97.7440, 30.2640);
+            DoubleTap(-97.7420, 30.2640);
+            DoubleTap(-97.7420, 30.2625);
+            DoubleTap(-97.7440, 30.2625);
+            Player.Commands.Set("AreaInteraction.areaLabelName Rainey Street");
+            Player.Commands.Set("AreaInteraction.areaDescrEdit Bars and homes");
+            Player.Commands.Call("AreaInteraction.ExitEditMode");
+            App.Run(() => false, 3);
+            foreach (var a in app.Backend.Store.Items("areas")) W(a.ToJsonString());
+            W(Shown("Notification"));
+        }
+    }
+}

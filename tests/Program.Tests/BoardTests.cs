@@ -1,0 +1,98 @@
+using System.Linq;
+using Sysalin.JobBoard;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>The job board (J): columns and cards, moving a card to another status, filters and sub-boards.</summary>
+    public class BoardTests
+    {
+        static void OpenJobBoard()
+        {
+            App.SignInToMap();
+            App.Get<JobsKanbanBoard>().openJobBoard();
+            App.Run(() => Ui.Lines("JobCard/_titleText").Length >= 5, 10);
+            App.Run(() => false, 0.2f);   // the cards get their Start
+        }
+
+        static JobBoardCardsContainer Column(string status) => App.Get<JobsKanbanBoard>().GetComponentsInChildren<JobBoardCardsContainer>(true).First(c => c.Data.Status == status);
+
+        static string[] Cards(string status) => Column(status).GetComponentsInChildren<JobCard>()
+            .Select(c => c.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "_titleText").text).ToArray();
+
+        /// <summary>What the event system sends while the user drags a card from its column onto another one.</summary>
+        static void Drag(string title, string fromStatus, string toStatus)
+        {
+            var card = Column(fromStatus).GetComponentsInChildren<JobCard>().First(c => c.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text == title));
+            var drag = card.GetComponent<JobCardDragSupport>();
+            var ev = new PointerEventData(EventSystem.current);
+            ((IBeginDragHandler)drag).OnBeginDrag(ev);
+            ev.pointerCurrentRaycast = new RaycastResult { gameObject = Column(toStatus).GetComponentInChildren<JobCardDropArea>().gameObject };
+            ((IDragHandler)drag).OnDrag(ev);
+            ((IEndDragHandler)drag).OnEndDrag(ev);
+        }
+
+        [Fact]
+        public void MovingACardToAnotherColumnSavesTheChosenStatus()
+        {
+            using var app = new App();
+            OpenJobBoard();
+            Assert.Equal(new[] { "Sold", "Site Survey", "Design", "Permitting", "Install", "Complete" }, Ui.Lines("_boardColumnPrefab(Clone)/_titleText"));
+            Assert.Equal(new[] { "2 Jobs", "1 Jobs", "1 Jobs", "0 Jobs", "1 Jobs", "0 Jobs" }, Ui.Lines("_boardColumnPrefab(Clone)/_jobsCountText"));
+            Assert.Equal(new[] { "Alex Morgan" }, Cards("SURVEY"));
+
+            Drag("Alex Morgan", "SURVEY", "DESIGN");
+            App.Run(() => false, 0.5f);
+            Assert.Equal(new[] { "DESIGN" }, Ui.Lines("ChangeJobStatusPopup/chipManager/contentTransform/chipPrefab(Clone)/chipText"));
+            App.Get<ChangeJobStatusPopup>().OnSave();
+
+            Assert.True(App.Run(() => Cards("DESIGN").Length == 2, 10));
+            Assert.Equal("DESIGN", app.Backend.Store.Find("jobs", "j-1")["status"]?.ToString());
+            Assert.Empty(Cards("SURVEY"));
+        }
+
+        [Fact]
+        public void CancellingTheStatusPopupPutsTheCardBack()
+        {
+            using var app = new App();
+            OpenJobBoard();
+            Drag("Alex Morgan", "SURVEY", "INSTALL");
+            App.Run(() => false, 0.5f);
+            App.Get<ChangeJobStatusPopup>().ClosePopup();
+
+            Assert.True(App.Run(() => Cards("SURVEY").Length == 1, 10));
+            Assert.Equal(new[] { "Taylor Brooks" }, Cards("INSTALL"));
+            Assert.Equal("SURVEY", app.Backend.Store.Find("jobs", "j-1")["status"]?.ToString());
+        }
+
+        [Fact]
+        public void ACardDroppedBackOnItsOwnColumnAsksNothing()
+        {
+            using var app = new App();
+            OpenJobBoard();
+            Drag("Alex Morgan", "SURVEY", "SURVEY");
+            App.Run(() => false, 0.5f);
+
+            Assert.False(App.Get<ChangeJobStatusPopup>().gameObject.activeInHierarchy);
+            Assert.Equal(new[] { "Alex Morgan" }, Cards("SURVEY"));
+        }
+
+        [Fact]
+        public void TheSalesRepFilterAndTheSubBoardNarrowTheCards()
+        {
+            using var app = new App();
+            OpenJobBoard();
+            App.Get<JobsKanbanBoard>().openAdvancedFilterPopup();
+            var rep = App.Get<AdvancedFilterPopup>().GetComponentsInChildren<TMPro.TMP_Dropdown>().First();
+            rep.value = rep.options.FindIndex(o => o.text == "Morgan Hale");
+            App.Get<AdvancedFilterPopup>().OnSave();
+            Assert.True(App.Run(() => Ui.Lines("JobCard/_titleText").Length == 1, 10));
+            Assert.Equal(new[] { "Taylor Brooks" }, Cards("INSTALL"));
+
+            Player.Commands.Set("JobsKanbanBoard.subboardDropdown 2");   // "My jobs" (the filter is dropped)
+            Assert.True(App.Run(() => Ui.Lines("JobCard/_titleText").Length == 4, 10));
+            Assert.Empty(Cards("INSTALL"));
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using System.Linq;
+using AdvancedInputFieldPlugin;
+using Sysalin.Common.Forms;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>Forms of a record (K): the list, adding a form of a type, filling and saving its pages.</summary>
+    public class FormTests
+    {
+        static T Field<T>(string label) where T : FormBase =>
+            App.Get<FormsController>().GetComponentsInChildren<T>(true).First(f => f.GetComponentsInChildren<TMPro.TMP_Text>(true).Any(t => t.text.StartsWith(label)));
+
+        [Fact]
+        public void AddingAFormOfATypeListsItAndCreatesItOnTheServer()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            App.Get<FormListController>().ShowAllForms("c-1");
+            Assert.True(App.Run(() => Ui.Lines("FormListController/addOptions").Any(l => l.Contains("Customer survey")), 10));
+            Assert.Equal(new[] { "Site inspection" }, Ui.Lines("formListPrefab(Clone)/title"));
+
+            Player.Commands.Set("FormListController.addOptions 1");
+            App.Get<FormListController>().AddForm();
+            Assert.True(App.Run(() => app.Backend.Store.Items("forms").Count() == 2, 10));
+
+            Assert.Equal(new[] { "Site inspection", "Customer survey" }, Ui.Lines("formListPrefab(Clone)/title"));
+            var added = app.Backend.Store.Items("forms").Last();
+            Assert.Equal(("c-1", "ft-survey"), (added["parentUuid"]?.ToString(), added["formUuid"]?.ToString()));
+            // the new row opens the form the server now holds under the same id
+            App.Get<FormListController>().GetComponentsInChildren<FormListItem>().Last().button.onClick.Invoke();
+            Assert.True(App.Run(() => Ui.Lines("FormsController/label").FirstOrDefault() == "Forms: Survey", 10));
+        }
+
+        [Fact]
+        public void FillingInAFormShowsTheSavedAnswersAndSavesTheNewOnes()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            App.Get<FormsController>().LoadForms("c-1", "f-1");
+            Assert.True(App.Run(() => Ui.Lines("FormsController/label").FirstOrDefault() == "Forms: Roof", 10));
+            Assert.Equal("[input] 6", Ui.Lines("formsHolder/prefab(Clone)/input")[0]);
+            Assert.Contains("*Shingle", Ui.Lines("formsHolder/prefab(Clone)/dropdown")[0]);
+            Assert.Contains("Roof age (years) (Required)", Ui.Lines("formsHolder/prefab(Clone)/label"));
+
+            Field<NumberForm>("Roof age").GetComponentInChildren<AdvancedInputField>().Text = "9";
+            Field<SwitchForm>("Heavy shading").GetComponentInChildren<Toggle>().isOn = true;
+            App.Get<FormsController>().NextPage();
+            Assert.Equal("Forms: Sign-off", Ui.Lines("FormsController/label")[0]);
+            Assert.DoesNotContain("Roof type", Ui.Lines("formsHolder/prefab(Clone)/label"));   // page 1's fields are hidden
+            Field<TextAreaForm>("Notes").GetComponentInChildren<AdvancedInputField>().Text = "South roof only";
+            App.Get<FormsController>().SaveForms();
+
+            Assert.True(App.Run(() => app.Backend.Store.Find("forms", "f-1")["data"]?["notes"] != null, 10));
+            var data = app.Backend.Store.Find("forms", "f-1")["data"]!;
+            Assert.Equal(("9", "Shingle", "yes", "South roof only"), (data["roof_age"]?.ToString(), data["roof_type"]?.ToString(), data["shading"]?.ToString(), data["notes"]?.ToString()));
+        }
+    }
+}

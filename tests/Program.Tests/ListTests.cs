@@ -1,0 +1,105 @@
+using System.Linq;
+using Core;
+using UI.Filter;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>The list screen and its filters (I): customers and appointments, search, filter tabs, areas, the My Areas widget.</summary>
+    public class ListTests
+    {
+        /// <summary>The list is a page of its own; opening it (as the bottom bar does) loads the first page.</summary>
+        static void OpenList()
+        {
+            App.SignInToMap();
+            App.Get<ListController>().gameObject.SetActive(true);
+            App.Run(() => Ui.Lines("ListController/totalText").FirstOrDefault()?.StartsWith("Total ") == true, 10);
+        }
+
+        static string[] FirstNames => Ui.Lines("MarkerRow/firstName");
+
+        [Fact]
+        public void TheListShowsTheCustomersAndFindsOneByName()
+        {
+            using var app = new App();
+            OpenList();
+            Assert.Equal("Total 5", Ui.Lines("ListController/totalText")[0]);
+            Assert.Equal(new[] { "Alex", "Casey", "Jamie", "Jordan", "Taylor" }, FirstNames.Select(n => n.Replace("First Name: ", "")).OrderBy(n => n));
+
+            Player.Commands.Set("SarchFilter.search Jamie");
+            App.Get<SarchFilter>().Search();                                // the keyboard's Done key
+            Assert.True(App.Run(() => Ui.Lines("ListController/totalText")[0] == "Total 1", 10));
+            Assert.Equal(new[] { "First Name: Jamie" }, FirstNames);
+            Assert.Equal(new[] { "Jamie" }, Ui.Lines("selectedOptionPrefab(Clone)/Text"));   // the search chip
+        }
+
+        [Theory]
+        [InlineData("jobs", "Scheduled", new[] { "Taylor" })]
+        [InlineData("appt", "Completed", new[] { "Taylor" })]
+        public void AStatusFilterTabNarrowsTheList(string tab, string option, string[] names)
+        {
+            using var app = new App();
+            OpenList();
+            var filter = App.Get<ListScreen.FilterController>().GetFilter(tab);
+            filter.GetComponentsInChildren<FilterOptionBase>(true).First(o => o.FilterID == option).OnClicked();
+
+            Assert.True(App.Run(() => FirstNames.Length == names.Length, 10));
+            Assert.Equal(names, FirstNames.Select(n => n.Replace("First Name: ", "")).OrderBy(n => n));
+            Assert.Equal(new[] { option }, filter.GetValue());
+        }
+
+        [Fact]
+        public void TheCentreButtonOfARowMovesTheMapToIt()
+        {
+            using var app = new App();
+            OpenList();
+            OnlineMaps.instance.SetPositionAndZoom(-97.70, 30.30, 15);
+            var row = App.Get<ListController>().GetComponentsInChildren<MarkerDynamicScroll>().First(r => r.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text == "First Name: Jordan"));
+            row.centerButton.onClick.Invoke();
+            App.Run(() => false, 3);
+
+            var c = app.Backend.Store.Find("customers", "c-4");
+            Assert.Equal((double)c["longitude"], OnlineMaps.instance.position.x, 0.005);   // the row's card covers part of the view
+            Assert.Equal((double)c["latitude"], OnlineMaps.instance.position.y, 0.005);
+        }
+
+        [Fact]
+        public void TheAreasTabListsTheAreas()
+        {
+            using var app = new App();
+            OpenList();
+            App.Get<ListController>().FillAreas();
+
+            Assert.True(App.Run(() => Ui.Lines("ListController/totalText")[0] == "Total 2", 10));
+            Assert.Equal(new[] { "Clarksville", "Downtown North" }, Ui.Lines("AreaRow/areaLabel").OrderBy(n => n));
+        }
+
+        [Fact]
+        public void MyAreasShowsTheAreasOfTheUserAndOfTheirTeam()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            Assert.True(App.Run(() => Ui.Lines("MyAreasWidget/areasCount")[0] != "0", 10));
+            Assert.Equal(new[] { "Downtown North" }, Ui.Lines("WidgetAreaList/label"));
+
+            // an area of the user's team counts too
+            app.Backend.Store.Find("areas", "a-2")["assignedTeams"] = "t-north";
+            App.Get<Widgets.MyAreasWidget>().ReloadList();   // what pulling the list down does
+            Assert.True(App.Run(() => Ui.Lines("WidgetAreaList/label").Length == 2, 10));
+        }
+    }
+}
+
+namespace Program.Tests
+{
+    /// <summary>What the active screens show (the player's "show"), by a part of the object's path.</summary>
+    static class Ui
+    {
+        public static string[] Lines(string pathPart) => Player.Commands.Show().Split('\n')
+            .Select(l => l.TrimEnd('\r')).Where(l => l.IndexOf(": ") is var i && i > 0 && l.Substring(0, i).Contains(pathPart))
+            .Select(l => l.Substring(l.IndexOf(": ") + 2)).ToArray();
+
+        public static string Toast => Notification.Instance.GetComponentsInChildren<TMPro.TMP_Text>(true).First(t => t.name == "messageTxt").text;
+    }
+}

@@ -1,0 +1,329 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using API;
+using Core;
+using DigitalRubyShared;
+using Markers;
+using TMPro;
+using UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>Map and pins (jobs C1–C10): pins in view, clusters, my position, drop, edit, status wheel, delete, history, labels.</summary>
+    public class MapTests
+    {
+        static void W(string s) => System.IO.File.AppendAllText("/tmp/jc/out.txt", s + "\n");
+        static void Hook() => Debug.Logged += (t, m) => { if (t != LogType.Log) W(t + ": " + m.Split('\n')[0].Substring(0, Math.Min(300, m.Split('\n')[0].Length)) + (m.Contains(" at ") ? " @ " + string.Join(" | ", m.Split('\n').Where(l => l.Contains(" at ")).Take(4)) : "")); };
+
+        /// <summary>The static pin caches and offline queues empty, as a fresh start of the app has them (tests share one process).</summary>
+        internal static void FreshStatics()
+        {
+            SysalinAPI.currentPins.Clear(); SysalinAPI.currentAreas.Clear(); SysalinAPI.sysalinMapUsers.Clear(); SysalinAPI.clusters.Clear();
+            foreach (var f in typeof(ApiBuffer).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+                if (f.GetValue(null) is { } v) v.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(v, null);
+        }
+
+        /// <summary>Signs in and shows downtown Austin at street zoom: the seed's pins p-1..p-4 are in view, p-5..p-10 are not.</summary>
+        internal static MarkerSpawner OpenMap()
+        {
+            FreshStatics();
+            App.SignInToMap();
+            OnlineMaps.instance.SetPositionAndZoom(-97.7445, 30.268, 17);
+            var spawner = App.Get<MarkerSpawner>();
+            Assert.True(App.Run(() => spawner.EnabledMarkers.Count >= 4, 15), "the pins in view did not show");
+            return spawner;
+        }
+
+        /// <summary>A finger held on the map at these coordinates (the long press that drops a pin).</summary>
+        internal static void LongPress(double lng, double lat)
+        {
+            var p = OnlineMaps.instance.control.GetScreenPosition(lng, lat);
+            Input.SetMousePosition(p);
+            FingersScript.Instance.Gestures.OfType<LongPressGestureRecognizer>().First().Simulate(GestureRecognizerState.Ended, p.x, p.y);
+        }
+
+        /// <summary>A tap on a pin.</summary>
+        static void Tap(Marker3d marker)
+        {
+            Input.SetMousePosition(OnlineMaps.instance.control.GetScreenPosition(marker.data.longitude, marker.data.latitude));
+            marker.button.onClick.Invoke();
+            App.Run(() => false, 0.5f);
+        }
+
+        /// <summary>The shown button of a menu whose label reads text.</summary>
+        internal static Button Piece(Component menu, string text) =>
+            menu.GetComponentsInChildren<Button>(false).FirstOrDefault(b => b.GetComponentInChildren<TMP_Text>(true)?.text == text)
+            ?? throw new Exception("no shown button " + text + " in " + menu.name);
+
+        /// <summary>Waits until the backend holds n pins and the app has its answer (its create queue is empty).</summary>
+        static bool Stored(App app, int n, float seconds = 30) =>
+            App.Run(() => app.Backend.Store.Items("pins").Count() == n && ApiBuffer.MarkersToCreate.Count == 0, seconds);
+
+        internal static string Field(JsonObject o, string key) => o?[key]?.ToString() ?? "";
+
+        /// <summary>The lines of the screen that a component's object shows.</summary>
+        internal static string Shown(string prefix) => string.Join("\n", Player.Commands.Show().Split('\n').Where(l => l.StartsWith(prefix)));
+
+        static string Toast => Shown("Notification/messageTxt");
+
+        [Fact]
+        public void PinsInTheViewAndTeamMatesShowOnTheMapAndFollowIt()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            Assert.Equal(new[] { "p-1", "p-2", "p-3", "p-4" }, spawner.EnabledMarkers.Keys.OrderBy(k => k));
+            Assert.Contains("Hot", spawner.EnabledMarkers["p-1"].GetComponentsInChildren<TMP_Text>(true).Select(t => t.text));
+            // team mates in view come with the pins
+            Assert.True(App.Run(() => Shown("PathTracer").Contains("Sam Ortiz"), 5));
+            Assert.Contains("Morgan Hale", Shown("PathTracer"));
+            // the counts per pin type
+            Assert.Contains("Lead (2)", Shown("QuickFilter"));
+
+            // panning west brings other pins in and takes these out
+            OnlineMaps.instance.SetPosition(-97.757, 30.277);
+            Assert.True(App.Run(() => spawner.EnabledMarkers.ContainsKey("p-6"), 15), "p-6 did not load");
+            Assert.False(spawner.EnabledMarkers.ContainsKey("p-3"));
+        }
+
+        [Fact]
+        public void ZoomedOutPinsGroupIntoACountBubbleThatZoomsIn()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            OnlineMaps.instance.floatZoom = 13;
+            Assert.True(App.Run(() => spawner.EnabledMarkers.Count == 0 && Shown("ClusterSystem").EndsWith("label: 10"), 15), Shown("ClusterSystem"));
+            var bubble = App.Get<ClusterSystem>().GetComponentsInChildren<Cluster3d>(false).Single();
+            Input.SetMousePosition(new Vector2(Screen.width / 2f, Screen.height / 2f));
+            bubble.button.onClick.Invoke();
+            Assert.True(App.Run(() => OnlineMaps.instance.floatZoom > 16.99f, 5), "no zoom in");
+            Assert.True(App.Run(() => spawner.EnabledMarkers.ContainsKey("p-1"), 15), "the pins did not come back");
+            Assert.False(bubble.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void GoToMyPositionCentresTheMapOnTheDevicesLocation()
+        {
+            using var app = new App();
+            OpenMap();
+            App.Get<OnlineMapsLocationService>().position = new Vector2(-97.7600f, 30.2800f); // the device's fix
+            Player.Commands.Call("LocationController.MoveToMyPosition");
+            Assert.True(App.Run(() => OnlineMaps.instance.floatZoom == 18, 5));
+            Assert.Equal(-97.76, OnlineMaps.instance.position.x, 3);
+            Assert.Equal(30.28, OnlineMaps.instance.position.y, 3);
+        }
+
+        [Fact]
+        public void DroppingAPinStoresItAndShowsIt()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            LongPress(-97.7430, 30.2700);
+            var placer = App.Get<MarkerPlacer>();
+            Piece(placer, "Not Home").onClick.Invoke();
+            Assert.True(Stored(app, 11), "the pin was not stored");
+            var pin = app.Backend.Store.Items("pins").Last();
+            Assert.Equal("NH", Field(pin, "status"));
+            Assert.Equal("u-demo", Field(pin, "createUserUuid"));
+            Assert.Equal(30.27, pin["latitude"].GetValue<double>(), 4);
+            Assert.Equal(-97.743, pin["longitude"].GetValue<double>(), 4);
+            Assert.True(spawner.EnabledMarkers.ContainsKey(Field(pin, "uuid")));
+            Assert.Empty(ApiBuffer.MarkersToCreate);
+        }
+
+        [Fact]
+        public void CancellingADroppedPinInItsCountdownKeepsNothing()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            LongPress(-97.7430, 30.2700);
+            Piece(App.Get<MarkerPlacer>(), "Not Home").onClick.Invoke();
+            App.Run(() => false, 2);
+            Assert.Equal(5, spawner.EnabledMarkers.Count);
+            Player.Commands.Call("MarkerPlacer.CancelPin");
+            App.Run(() => false, 15);
+            Assert.Equal(10, app.Backend.Store.Items("pins").Count());
+            Assert.Equal(4, spawner.EnabledMarkers.Count);
+            Assert.Empty(ApiBuffer.MarkersToCreate);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ALeadOpensItsDetailsFormAndIsKeptOnlyWhenCreated(bool create)
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            LongPress(-97.7430, 30.2700);
+            var placer = App.Get<MarkerPlacer>();
+            Piece(placer, "Lead").onClick.Invoke(); // opens the lead's sub-wheel
+            App.Run(() => false, 0.5f);
+            Piece(placer, "Warm").onClick.Invoke();
+            Assert.True(App.Run(() => App.Get<MarkerData>().IsActive, 5), "the details form did not open");
+            Player.Commands.Set("MarkerData.firstName Robin");
+            Player.Commands.Call(create ? "MarkerData.Create" : "MarkerData.Back");
+            Stored(app, 11, 15);
+            if (create)
+            {
+                var pin = app.Backend.Store.Items("pins").Last();
+                Assert.Equal("Robin", Field(pin, "firstname"));
+                Assert.Equal("LEAD", Field(pin, "status"));
+                Assert.Equal("LEAD-WARM", Field(pin, "status2"));
+                Assert.Equal("u-demo", Field(pin, "assignedUuid"));
+                Assert.Equal(5, spawner.EnabledMarkers.Count);
+            }
+            else
+            {
+                Assert.Equal(10, app.Backend.Store.Items("pins").Count());
+                Assert.Equal(4, spawner.EnabledMarkers.Count);
+            }
+        }
+
+        [Fact]
+        public void APinDroppedOfflineWaitsInTheBufferAndIsSentLater()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            UnityEngine.Networking.HostMap.Remove("server2.appserver.example"); // offline
+            LongPress(-97.7430, 30.2700);
+            Piece(App.Get<MarkerPlacer>(), "Call Back").onClick.Invoke();
+            App.Run(() => false, 20);
+            Assert.Equal(10, app.Backend.Store.Items("pins").Count());
+            Assert.Single(ApiBuffer.MarkersToCreate);
+            Assert.Equal(5, spawner.EnabledMarkers.Count);
+
+            UnityEngine.Networking.HostMap.Set("server2.appserver.example", app.Backend.BaseAddress);
+            Player.Commands.Call("BufferUploader.Upload");
+            Assert.True(Stored(app, 11, 15), "the buffered pin was not sent");
+            Assert.Equal("CB", Field(app.Backend.Store.Items("pins").Last(), "status"));
+            Assert.Empty(ApiBuffer.MarkersToCreate);
+        }
+
+        [Fact]
+        public void EditingAPinShowsItsDetailsAndSavesThem()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            Tap(spawner.EnabledMarkers["p-1"]);
+            var popup = Shown("MarkerEdit");
+            Assert.Contains("First Name:Alex", popup);
+            Assert.Contains("Address:101 Lavaca St Austin 78701", popup);
+            Assert.Contains("Sales Rep: Dana Reyes", popup);
+
+            Player.Commands.Call("MarkerEdit.EditMarkerData");
+            Assert.True(App.Run(() => Shown("MarkerData/lastName").EndsWith("Morgan"), 5));
+            Player.Commands.Set("MarkerData.firstName Alexis");
+            Player.Commands.Set("MarkerData.notes Has a dog");
+            Player.Commands.Call("MarkerData.Save");
+            var stored = app.Backend.Store.Find("pins", "p-1");
+            Assert.True(App.Run(() => Field(stored, "firstname") == "Alexis", 10), "the edit was not saved");
+            Assert.Equal("Has a dog", Field(stored, "notes"));
+            Assert.Equal("LEAD-HOT", Field(stored, "status2"));
+            Assert.Equal("u-demo", Field(stored, "assignedUuid"));
+            Assert.Equal("Alexis", spawner.EnabledMarkers["p-1"].data.firstname);
+        }
+
+        [Fact]
+        public void TheWheelChangesAPinsStatus()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            Tap(spawner.EnabledMarkers["p-4"]);
+            Player.Commands.Call("MarkerEdit.ShowWheel");
+            App.Run(() => false, 0.5f);
+            var edit = App.Get<MarkerEdit>();
+            Piece(edit, "Not Interested").onClick.Invoke(); // its reasons
+            App.Run(() => false, 0.5f);
+            Piece(edit, "Renter").onClick.Invoke();
+            var stored = app.Backend.Store.Find("pins", "p-4");
+            Assert.True(App.Run(() => Field(stored, "status") == "NI", 10), "the status was not saved");
+            Assert.Equal("NI-RENT", Field(stored, "status2"));
+            Assert.Contains("Renter", spawner.EnabledMarkers["p-4"].GetComponentsInChildren<TMP_Text>(true).Select(t => t.text));
+        }
+
+        [Fact]
+        public void APinHeldAndDraggedMovesThere()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            var pin = spawner.EnabledMarkers["p-3"];
+            var from = OnlineMaps.instance.control.GetScreenPosition(-97.7431, 30.2672);
+            var to = OnlineMaps.instance.control.GetScreenPosition(-97.7420, 30.2660);
+            Input.SetMousePosition(from);
+            pin.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null) { position = from });
+            OnlineMaps.instance.control.OnMapLongPress(); // the map's long press lifts the pin under the finger
+            App.Run(() => false, 0.5f);
+            Input.SetMousePosition(to);
+            pin.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = to });
+            pin.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null) { position = to });
+            var stored = app.Backend.Store.Find("pins", "p-3");
+            Assert.True(App.Run(() => Math.Abs(stored["latitude"].GetValue<double>() - 30.2660) < 0.00005, 10), stored.ToJsonString());
+            Assert.Equal(-97.7420, stored["longitude"].GetValue<double>(), 4);
+            Assert.Equal(30.2660, pin.data.latitude, 4);
+        }
+
+        [Fact]
+        public void DeletingAPinRemovesItFromTheServerAndTheMap()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            Tap(spawner.EnabledMarkers["p-2"]);
+            Player.Commands.Call("MarkerEdit.DeleteMarker");
+            Assert.Contains("Delete selected pin?", Shown("Confirmation"));
+            Player.Commands.Call("Confirmation.Confirm");
+            Assert.True(App.Run(() => !spawner.EnabledMarkers.ContainsKey("p-2"), 10), "the pin stayed on the map");
+            Assert.Null(app.Backend.Store.Find("pins", "p-2"));
+            Assert.Empty(ApiBuffer.MarkersToDelete);
+        }
+
+        [Fact]
+        public void APinAlreadyGoneFromTheServerComesBackWithTheServersError()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            app.Backend.Store.Remove("pins", "p-2"); // deleted meanwhile by someone else
+            Tap(spawner.EnabledMarkers["p-2"]);
+            Player.Commands.Call("MarkerEdit.DeleteMarker");
+            Player.Commands.Call("Confirmation.Confirm");
+            Assert.True(App.Run(() => Toast.EndsWith("pin not found"), 10), Toast);
+            App.Run(() => false, 1);
+            Assert.True(spawner.EnabledMarkers["p-2"].gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void PinHistoryListsEachStatusSaved()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            Tap(spawner.EnabledMarkers["p-4"]);
+            Player.Commands.Call("MarkerEdit.ShowWheel");
+            App.Run(() => false, 0.5f);
+            Piece(App.Get<MarkerEdit>(), "Call Back").onClick.Invoke();
+            App.Run(() => Field(app.Backend.Store.Find("pins", "p-4"), "status") == "CB", 10);
+
+            Player.Commands.Call("PinHistoryController.Open p-4");
+            Assert.True(App.Run(() => Shown("PinHistoryController").Contains("Status : CB"), 5));
+            Assert.Contains("Canvasser : Dana Reyes", Shown("PinHistoryController"));
+            Player.Commands.Call("PinHistoryController.Close");
+            Player.Commands.Call("PinHistoryController.Open p-3");
+            Assert.True(App.Run(() => Shown("PinHistoryController").Length == 0 || !Shown("PinHistoryController").Contains("Status :"), 5));
+        }
+
+        [Theory]
+        [InlineData(17, false)]
+        [InlineData(19.5f, true)]
+        public void PinLabelsShowOnlyWhenZoomedInClose(float zoom, bool shown)
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            OnlineMaps.instance.SetPositionAndZoom(-97.7447, 30.2668, zoom);
+            App.Run(() => false, 8);
+            var label = spawner.EnabledMarkers["p-1"].GetComponentsInChildren<TMP_Text>(true).First(t => t.text == "Hot");
+            Assert.Equal(shown, label.gameObject.activeSelf);
+        }
+    }
+}

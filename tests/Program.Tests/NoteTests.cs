@@ -1,0 +1,95 @@
+using System.Linq;
+using API;
+using Sysalin.Notes;
+using UI;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>Notes of a record (L): the list, adding one with @mentions, editing and deleting.</summary>
+    public class NoteTests
+    {
+        static void OpenNotes(string uuid)
+        {
+            App.SignInToMap();
+            App.Get<NotesController>().Open(uuid);
+            App.Run(() => Ui.Lines("NoteRecord/_descriptionText").Length > 0, 10);
+        }
+
+        [Fact]
+        public void AddingANoteWithAMentionShowsItInTheListAndNotifiesTheMentionedUser()
+        {
+            using var app = new App();
+            OpenNotes("c-1");
+            Assert.Equal(new[] { "Checked roof age: 6 years, good for install.", "Homeowner wants a quote for a 7 kW system." }, Ui.Lines("NoteRecord/_descriptionText"));
+            Assert.Contains("Morgan Hale", Ui.Lines("NoteRecord/_headingText"));
+
+            App.Get<NotesController>().AddNote();
+            var popup = App.Get<NotesPopup>();
+            Player.Commands.Set("NotesPopup._noteText Call @");
+            popup.TrackUserSelection("Call @");                          // the input's value-changed event: "@" opens the picker
+            var picker = popup.GetComponentInChildren<UserMultiPicker>(true);
+            picker.GetComponentsInChildren<UserSelectToggle>(true).First(u => u.Item.uuid == "u-mgr").Toggle();
+            picker.Close();
+            Assert.Equal("Call @Morgan Hale ", Ui.Lines("NotesPopup/_noteText")[0].Replace("[input] ", ""));
+            popup.SubmitNote();
+
+            Assert.True(App.Run(() => Ui.Lines("NoteRecord/_descriptionText").Length == 3, 10));
+            Assert.Equal("Note submitted.", Ui.Toast);
+            var note = app.Backend.Store.Items("notes").Single(n => n["body"]?.ToString().Trim() == "Call @Morgan Hale");
+            Assert.Equal("c-1", note["parentUuid"]?.ToString());
+            Assert.Equal("[\"u-mgr\"]", note["mentions"]?.ToJsonString());
+            Assert.Contains(app.Backend.Store.Items("notifications"), n => n["assignedUuid"]?.ToString() == "u-mgr" && n["typeCode"]?.ToString() == "NOTE" && n["referenceUuid"]?.ToString() == "c-1");
+        }
+
+        [Fact]
+        public void AMentionEditedOutOfTheTextIsNotSent()
+        {
+            using var app = new App();
+            OpenNotes("c-1");
+            App.Get<NotesController>().AddNote();
+            var popup = App.Get<NotesPopup>();
+            popup.TrackUserSelection("@");
+            var picker = popup.GetComponentInChildren<UserMultiPicker>(true);
+            picker.GetComponentsInChildren<UserSelectToggle>(true).First(u => u.Item.uuid == "u-sam").Toggle();
+            picker.Close();
+            Player.Commands.Set("NotesPopup._noteText Sam will visit");  // the user typed over the tag
+            popup.SubmitNote();
+
+            Assert.True(App.Run(() => app.Backend.Store.Items("notes").Any(n => n["body"]?.ToString() == "Sam will visit"), 10));
+            Assert.Equal("[]", app.Backend.Store.Items("notes").Single(n => n["body"]?.ToString() == "Sam will visit")["mentions"]?.ToJsonString());
+        }
+
+        [Fact]
+        public void AnEmptyNoteIsRefused()
+        {
+            using var app = new App();
+            OpenNotes("c-1");
+            var before = app.Backend.Store.Items("notes").Count();
+            App.Get<NotesController>().AddNote();
+            App.Get<NotesPopup>().SubmitNote();
+            App.Run(() => false, 1);
+
+            Assert.Equal("Empty note, please type something.", Ui.Toast);
+            Assert.Equal(before, app.Backend.Store.Items("notes").Count());
+        }
+
+        [Fact]
+        public void EditingAndDeletingANoteChangeTheListAndTheServer()
+        {
+            using var app = new App();
+            OpenNotes("c-1");
+            var rows = App.Get<NotesController>().GetComponentsInChildren<NoteRecord>();
+            rows.First(r => r.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text.StartsWith("Homeowner"))).EditNote();
+            Player.Commands.Set("NotesPopup._noteText Homeowner wants a 9 kW quote.");
+            App.Get<NotesPopup>().UpdateNote();
+            Assert.True(App.Run(() => Ui.Lines("NoteRecord/_descriptionText").Contains("Homeowner wants a 9 kW quote."), 10));
+            Assert.Equal("Homeowner wants a 9 kW quote.", app.Backend.Store.Find("notes", "n-1")["body"]?.ToString());
+
+            rows.First(r => r.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text.StartsWith("Checked"))).DeleteNote();
+            Confirmation.Instance.Confirm();
+            Assert.True(App.Run(() => Ui.Lines("NoteRecord/_descriptionText").Length == 1, 10));
+            Assert.Null(app.Backend.Store.Find("notes", "n-2"));
+        }
+    }
+}
