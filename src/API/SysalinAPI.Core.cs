@@ -688,6 +688,7 @@ namespace API
             AppConfig.ShowExtendedMenu = config["showExtendedMenu"].AsBool;
             AppConfig.ForceCalenderScheduler = config["forceCalendarScheduler"].AsBool;
             AppConfig.IsThemeSystemEnabled = config["isThemeSystemEnabled"].AsBool;
+            MapConfig.IsHailTraceEnabled = config["isHailTraceEnabled"].AsBool;
             if (config.HasKey("timeExclusionInSecond"))
             {
                 AppConfig.TimeExclusionInSecond = config["timeExclusionInSecond"].AsInt;

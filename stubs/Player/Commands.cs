@@ -1,6 +1,8 @@
 // Stand-in of the Unity player: the user's touches and typing, read as lines.
-//   call Type.Method [args]   call a public method of a component in the scene (what a button wired to it does)
+//   call Type.Method [args]   call a public method of a component in the scene (what a button wired to it does);
+//                             Type#N picks the N-th active one, e.g. a list's item
 //   set Type.field value      set the text of an input, or the value of a toggle, dropdown or slider, that a component's field holds
+//   open Type | close Type    show or hide the screen that holds that component (a button wired to GameObject.SetActive)
 //   show                      print what the active screens display (texts, inputs, toggles, dropdowns)
 //   wait seconds              let the frames run
 //   quit                      Application.Quit
@@ -38,19 +40,27 @@ namespace Player
                 {
                     case "call": Call(rest); break;
                     case "set": Set(rest); break;
+                    case "open": Find(rest).gameObject.SetActive(true); break;
+                    case "close": Find(rest).gameObject.SetActive(false); break;
                     case "show": _out.Write(Show()); break;
                     case "wait": _waitUntil = Time.realtimeSinceStartup + float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture); return;
                     case "quit": Application.Quit(); break;
-                    default: _out.WriteLine("> commands: call Type.Method [args] | set Type.field value | show | wait seconds | quit"); return;
+                    default: _out.WriteLine("> commands: call Type.Method [args] | set Type.field value | open Type | close Type | show | wait seconds | quit"); return;
                 }
                 _out.WriteLine("> ok");
             }
             catch (Exception e) { _out.WriteLine("> " + (e.InnerException ?? e).Message); }
         }
 
-        public static Component Find(string typeName) =>
-            Engine.FindObjectsOfType<MonoBehaviour>(true).FirstOrDefault(c => c.GetType().Name == typeName || c.GetType().FullName == typeName)
-            ?? throw new ArgumentException("no " + typeName + " in the scene");
+        /// <summary>"Type" is the first component of that type in the scene; "Type#N" the N-th active one (a list's items, from 0).</summary>
+        public static Component Find(string typeName)
+        {
+            var hash = typeName.IndexOf('#');
+            var name = hash < 0 ? typeName : typeName.Substring(0, hash);
+            var all = Engine.FindObjectsOfType<MonoBehaviour>(hash >= 0 ? false : true).Where(c => c.GetType().Name == name || c.GetType().FullName == name);
+            return (hash < 0 ? all.FirstOrDefault() : all.ElementAtOrDefault(int.Parse(typeName.Substring(hash + 1))))
+                   ?? throw new ArgumentException("no " + typeName + " in the scene");
+        }
 
         static (Component, string, string) Target(string text)
         {

@@ -96,6 +96,12 @@ namespace Player
             // "=path": an object the scene already holds at that path under the owner (e.g. a parent row an Extras "^" made).
             if (spec is JValue { Type: JTokenType.String } at && ((string)at).StartsWith("=") && owner && owner.transform.Find(((string)at).Substring(1)) is Transform found)
                 return type == typeof(GameObject) ? found.gameObject : found.GetComponent(type);
+            // "@Type": the component of that type that the scene holds (its object, for a GameObject field).
+            if (spec is JValue { Type: JTokenType.String } refTo && ((string)refTo).StartsWith("@"))
+            {
+                var target = _sceneComponents.FirstOrDefault(c => c.GetType().Name == ((string)refTo).Substring(1));
+                return !target ? null : type == typeof(GameObject) ? target.gameObject : type.IsInstanceOfType(target) ? target : target.GetComponent(type);
+            }
             if (et != null && (spec.Type == JTokenType.Integer || spec is JArray && (et == typeof(GameObject) || typeof(Object).IsAssignableFrom(et) || et.Assembly != App || Refs(et))))
             {
                 var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));

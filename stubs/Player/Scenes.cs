@@ -103,6 +103,8 @@ namespace Player
             { "RadialMenu.piecePrefab", new[] { "TextMeshProUGUI" } },
             // areas (D): the manager's buttons start hidden
             { "AreaInteraction._addBtn", new[] { "-" } }, { "AreaInteraction._deleteBtn", new[] { "-" } }, { "AreaInteraction._editBtn", new[] { "-" } },
+            // weather (G1): the event list's item
+            { "HailTraceController.mLoopListView", new[] { "+HailTraceListItem=HailTraceListItem" } },
             // map markers move their own rect
             { "Marker3d.rectTransform", new[] { "=" } }, { "Cluster3d.rectTransform", new[] { "=" } }, { "MapFollower.rectTransform", new[] { "=" } },
             { "Appt3d.rectTransform", new[] { "=" } }, { "Owner3d.rectTransform", new[] { "=" } }, { "AreaPoint.rectTransform", new[] { "=" } },
@@ -237,7 +239,7 @@ namespace Player
             { "ListController.searchOptions", "[{label:'First name',value:'firstname'},{label:'Last name',value:'lastname'},{label:'Address',value:'address1'},{label:'City',value:'city'}]" },
             { "FilterController.filters", "[{$type:'PinFilterTab',id:'pins1'},{$type:'SalesFilterTab',id:'uuid_setter',isCanvasser:true},{$type:'SalesFilterTab',id:'uuid_sales'}," +
                 "{$type:'SalesFilterTab',id:'uuid_assigned'},{$type:'TeamFilterTab',id:'uuid_team'},{$type:'AppointmentFilterTab',id:'appt'},{$type:'JobStatusFilterTab',id:'jobs'}," +
-                "{$type:'MyDayFilterTab',id:'myDay'},{$type:'Search',id:'search',subMenu:{arrayOfOptions:[{$type:'SarchFilter'}]}},{$type:'DatesFilterTab',id:'start_date'},{$type:'DatesFilterTab',id:'end_date'}," +
+                "{$type:'MyDayFilterTab',id:'myDay',subMenu:{arrayOfOptions:[{$type:'TaskFilter',filterID:'Appointments'},{$type:'TaskFilter',filterID:'Follow Up'},{$type:'TaskFilter',filterID:'Needs Status'}]}},{$type:'Search',id:'search',subMenu:{arrayOfOptions:[{$type:'SarchFilter'}]}},{$type:'DatesFilterTab',id:'start_date'},{$type:'DatesFilterTab',id:'end_date'}," +
                 "{$type:'DatesFilterTab',id:'appt_start_date'},{$type:'DatesFilterTab',id:'appt_end_date'}]" },
             { "MarkerDynamicScroll.colors", "[{r:0.18,g:0.53,b:0.87,a:1},{r:0.98,g:0.55,b:0,a:1},{r:0.26,g:0.63,b:0.28,a:1}]" },
             // forms (K): a field prefab for each field type
@@ -245,6 +247,8 @@ namespace Player
                 "password:PasswordForm", "textarea:TextAreaForm", "file:FileForm", "select:DropdownForm", "yesno:SwitchForm", "checkbox:CheckBoxForm",
                 "radio:RadioForm", "date:DateForm", "time:TimeForm" }.Select(p => p.Split(':')).Select(p => $"{{type:'{p[0]}',prefab:{{$type:'{p[1]}'}}}}")) + "]" },
             // profile (W): the experience and speed choices
+            // background (Y): what the exit manager saves on pause and quit
+            { "ExitManager.exitToCollect", "['@ViewLoader','@TimeController','@StatManager','@MarkerPlacer']" },
             { "ProfileManager.expSelection", "3" }, { "ProfileManager.speedSelection", "3" },
             { "DayTime.isEnabled", "{m_IsOn:true}" }, // a schedule day counts as working until its toggle is switched off
             { "ChatUserListHandler.mLoopListView", "'=chatContentWindow'" }, // chat (O): the conversation list fills the content window
@@ -256,6 +260,13 @@ namespace Player
             // map (C, D): the edit container and the pin and area layers span the canvas (1080x1920 units)
             { "MapMover.containerEdit", "{m_SizeDelta:{x:1080,y:1920}}" }, { "ClusterSystem.container", "{m_SizeDelta:{x:1080,y:1920}}" },
             { "AreaSpawner.container", "{m_SizeDelta:{x:1080,y:1920}}" },
+            // weather (G1): the search radius (miles) and minimum hail size sliders, the weather types shown
+            { "HailTraceController.radius", "{m_MinValue:1,m_MaxValue:20}" }, { "HailTraceController.minHailSize", "{m_MinValue:0.75,m_MaxValue:4}" },
+            { "HailTraceController.meteorologistToggle", "{m_IsOn:true}" }, { "HailTraceController.algorithmToggle", "{m_IsOn:true}" },
+            { "HailTraceController.windSpeedToggle", "{m_IsOn:true}" }, { "HailTraceController.tornadoToggle", "{m_IsOn:true}" },
+            { "WeatherManager.meteorlogistHailSizeColors", Scale(6) }, { "WeatherManager.algorithmHailSizeColors", Scale(14) },
+            { "WeatherManager.meteorlogistWindSpeedColors", Scale(10) }, { "WeatherManager.meteorlogistTornadoColors", Scale(3) },
+            { "WeatherManager.mapContainer", "{m_SizeDelta:{x:1080,y:1920}}" },
             // areas (D): the fill colours a new area picks from
             { "Area3d.colors", "[{r:0.18,g:0.53,b:0.87,a:1},{r:0.95,g:0.61,b:0.07,a:1},{r:0.15,g:0.68,b:0.38,a:1},{r:0.56,g:0.27,b:0.68,a:1}]" },
             { "Summary.period", Periods }, { "Summary.periodDropdown", "*" }, { "Summary._labels", "6" }, { "Summary._holders", "6" },
@@ -291,6 +302,8 @@ namespace Player
             { "GoalsWidgetManager.timeFilterDropdown", "{m_Options:[{m_Text:'Daily'},{m_Text:'Weekly'},{m_Text:'Monthly'}]}" },
             { "MetricsContainerPanelManager.timeChangeDropdown", "{m_Options:[{m_Text:'Day'},{m_Text:'Week'},{m_Text:'Month'},{m_Text:'Year'}]}" },
             { "GameplanDataManager.listOfGameplanDataTiles", "6" },
+            { "BarGraphsManager.graphTilesList", "[{graphTileType:0},{graphTileType:1},{graphTileType:2},{graphTileType:3},{graphTileType:4},{graphTileType:5},{graphTileType:6}]" },
+            { "GraphTileManager.graphsList", "[{graphType:0},{graphType:1},{graphType:2}]" }, { "DataBriefPanelManager.briefTextsList", "5" },
             { "GoalsUIManager.uiStatesDropdown", "{m_Options:[{m_Text:'Goals'},{m_Text:'Achievements'},{m_Text:'Badges'}]}" },
             { "CreateCompetitionPanel.stats", "[{label:'Doors knocked',value:'doors'},{label:'Appointments',value:'appt'},{label:'Sits',value:'sits'},{label:'Sales',value:'sales'},{label:'Points',value:'points'}]" },
             { "CreateCompetitionPanel.scope", "[{label:'Public',value:'public'},{label:'Private',value:'private'}]" },
@@ -305,6 +318,9 @@ namespace Player
 
         // My Day rows: future, past and current hour
         const string TimeColors = "[{r:0.2,g:0.5,b:0.9,a:1},{r:0.6,g:0.6,b:0.6,a:1},{r:0.3,g:0.7,b:0.3,a:1}]";
+
+        /// <summary>n colours from yellow to red, a severity scale (JSON).</summary>
+        static string Scale(int n) => "[" + string.Join(",", Enumerable.Range(0, n).Select(i => FormattableString.Invariant($"{{r:1,g:{0.9 - 0.9 * i / (n - 1.0):0.##},b:0,a:0.6}}"))) + "]";
 
         const string Periods = "[{label:'Today',value:'today'},{label:'Yesterday',value:'yesterday'},{label:'This week',value:'week'}," +
             "{label:'Last week',value:'lweek'},{label:'This month',value:'month'},{label:'Last month',value:'lmonth'},{label:'This year',value:'year'}," +

@@ -522,7 +522,7 @@ namespace Server
                 ["open_cmd"] = "index.jsp?page=modules/crm/customer.jsp%3Fkey=" + S(c, "uuid"),
                 ["customerUuid"] = S(c, "uuid"),
                 ["job_uuid"] = S(j, "uuid"), ["job_status"] = S(j, "status"), ["appt_status"] = S(j, "appt_status"),
-                ["followup_stage"] = S(c, "status"), // the lead status (update_date's lead_status) ["appt_followup"] = S(c, "appt_followup"), ["call_followup"] = S(c, "call_followup"),
+                ["followup_stage"] = S(c, "status") /* the lead status: update_date's lead_status */, ["appt_followup"] = S(c, "appt_followup"), ["call_followup"] = S(c, "call_followup"),
                 ["status_list"] = Arr(Statuses(r, job ? "JOB_STATUS" : "LEAD_STATUS").Select(s => (JsonNode)new JsonObject { ["label"] = S(s, "label"), ["code"] = S(s, "code") })),
                 ["phone_list"] = new JsonArray(new JsonObject { ["label"] = "Mobile", ["value"] = S(c, "phone") }),
                 ["tabs"] = new JsonArray(new JsonObject

@@ -772,13 +772,21 @@ namespace Server
             return Unknown(r);
         }
 
+        /// <summary>A weather event with its day as HailTrace writes it (yyyy-MM-dd).</summary>
+        private static JsonObject Day(JsonObject x)
+        {
+            var v = Clone(x);
+            v["date"] = ParseDate(S(x, "date")).ToString("yyyy-MM-dd", Us);
+            return v;
+        }
+
         private static Reply Weather(Req r)
         {
             var events = r.S.Items("weatherEvents").ToList();
             if (r.Cmd == "searchWeatherEventByDate")
             {
-                var e = events.FirstOrDefault(x => S(x, "date") == r.Q("date"));
-                return Reply.Json(e == null ? new JsonObject { ["date"] = r.Q("date"), ["shapes"] = new JsonArray() } : Clone(e));
+                var e = events.FirstOrDefault(x => ParseDate(S(x, "date")).Date == ParseDate(r.Q("date")).Date);
+                return Reply.Json(e == null ? new JsonObject { ["date"] = r.Q("date"), ["shapes"] = new JsonArray() } : Day(e));
             }
             var body = r.Body as JsonObject;
             var from = ParseDate(S(body, "start_date")); var to = ParseDate(S(body, "end_date"));
@@ -787,7 +795,7 @@ namespace Server
             return Reply.Json(new JsonObject
             {
                 ["page"] = page, ["page_size"] = size,
-                ["results"] = Arr(Page(rows, page, size).rows.Select(x => { var v = Clone(x); v.Remove("shapes"); return (JsonNode)v; })),
+                ["results"] = Arr(Page(rows, page, size).rows.Select(x => { var v = Day(x); v.Remove("shapes"); return (JsonNode)v; })),
             });
         }
     }

@@ -14,9 +14,6 @@ namespace Program.Tests
     /// <summary>Areas (jobs D1–D5) and the map's overlays (F1, G1–G3).</summary>
     public class AreaTests
     {
-        static void W(string s) => System.IO.File.AppendAllText("/tmp/jc/out.txt", s + "\n");
-        static void Hook() => Debug.Logged += (t, m) => { if (t != LogType.Log) W(t + ": " + m.Split('\n')[0].Substring(0, Math.Min(300, m.Split('\n')[0].Length)) + (m.Contains(" at ") ? " @ " + string.Join(" | ", m.Split('\n').Where(l => l.Contains(" at ")).Take(4)) : "")); };
-
         /// <summary>Signs in as the manager (an area manager) and shows downtown Austin.</summary>
         static AreaSpawner OpenAsManager()
         {
@@ -95,7 +92,7 @@ namespace Program.Tests
             Player.Commands.Set("AreaInteraction.areaDescrEdit Bars and homes");
             Player.Commands.Call("AreaInteraction.ExitEditMode");
             JsonObject stored = null;
-            Assert.True(App.Run(() => (stored = app.Backend.Store.Items("areas").FirstOrDefault(a => Field(a, "descript") != "" && Field(a, "label") == "Rainey Street")) != null, 10), "the area was not saved");
+            Assert.True(App.Run(() => Safe(() => (stored = app.Backend.Store.Items("areas").FirstOrDefault(a => Field(a, "descript") != "" && Field(a, "label") == "Rainey Street")) != null), 10), "the area was not saved");
             var corners = stored["pins"].AsArray().Select(p => (Math.Round(p["longitude"].GetValue<double>(), 4), Math.Round(p["latitude"].GetValue<double>(), 4))).ToList();
             Assert.Equal(4, corners.Count);
             Assert.Contains((-97.744, 30.264), corners);
@@ -144,7 +141,7 @@ namespace Program.Tests
             Player.Commands.Set("AreaInteraction.teamEdit 2"); // South Team
             Player.Commands.Call("AreaInteraction.ExitEditMode");
             var stored = app.Backend.Store.Find("areas", "a-1");
-            Assert.True(App.Run(() => Field(stored, "descript") == "North of 6th, east of Congress", 10), stored.ToJsonString());
+            Assert.True(App.Run(() => Safe(() => Field(stored, "descript") == "North of 6th, east of Congress"), 10), stored.ToJsonString());
             Assert.Equal("Downtown North East", Field(stored, "label"));
             Assert.Equal("t-south", Field(stored, "assignedTeams"));
             Assert.Empty(stored["assignedUsers"].AsArray());
@@ -160,13 +157,13 @@ namespace Program.Tests
             Player.Commands.Call("AreaInteraction.DeleteWithConfirmation");
             Assert.Contains("Delete current area?", Shown("Confirmation"));
             Player.Commands.Call("Confirmation.Confirm");
-            Assert.True(App.Run(() => app.Backend.Store.Find("areas", "a-1") == null, 10), "the area was not deleted");
+            Assert.True(App.Run(() => Safe(() => app.Backend.Store.Find("areas", "a-1") == null), 10), "the area was not deleted");
             Assert.False(spawner.Areas.ContainsKey("a-1"));
             Assert.NotNull(app.Backend.Store.Find("areas", "a-2"));
         }
 
         [Fact]
-        public void TheAreaCardOfTheListSavesItsNameDescriptionAndReps()
+        public void TheAreaCardSavesItsNameAndDescriptionAndKeepsItsReps()
         {
             using var app = new App();
             OpenMap();
@@ -181,7 +178,7 @@ namespace Program.Tests
             Player.Commands.Set("AreaData.areaDescription Lavaca to Congress");
             Player.Commands.Call("AreaData.Save");
             var stored = app.Backend.Store.Find("areas", "a-1");
-            Assert.True(App.Run(() => Field(stored, "descript") == "Lavaca to Congress", 10), stored.ToJsonString());
+            Assert.True(App.Run(() => Safe(() => Field(stored, "descript") == "Lavaca to Congress"), 10), stored.ToJsonString());
             Assert.Equal("Downtown Core", Field(stored, "label"));
             Assert.Equal(new[] { "u-demo" }, stored["assignedUsers"].AsArray().Select(u => u.ToString()));
             Assert.Equal("Downtown Core", spawner.Areas["a-1"].data.label);
@@ -203,28 +200,46 @@ namespace Program.Tests
                 OnlineMaps.instance.position.ToString());
         }
 
-        //[Fact]
-        public void Explore()
+        [Fact]
+        public void HailEventsNearTheMapListAndTheChosenStormShowsOnTheMap()
         {
-            Hook();
             using var app = new App();
-            var spawner = OpenAsManager();
-            W("areas " + string.Join(",", spawner.Areas.Keys) + " enabled " + string.Join(",", spawner.EnabledAreas.Select(a => a.data.uuid)));
-            W(Shown("AreaSpawner"));
-            Player.Commands.Call("AreaInteraction.SwitchMode");
-            App.Run(() => false, 1);
-            Player.Commands.Call("AreaInteraction.AddAdrea");
-            App.Run(() => false, 1);
-            DoubleTap(-97.7440, 30.2640);
-            DoubleTap(-97.7420, 30.2640);
-            DoubleTap(-97.7420, 30.2625);
-            DoubleTap(-97.7440, 30.2625);
-            Player.Commands.Set("AreaInteraction.areaLabelName Rainey Street");
-            Player.Commands.Set("AreaInteraction.areaDescrEdit Bars and homes");
-            Player.Commands.Call("AreaInteraction.ExitEditMode");
+            OpenMap();
+            Player.Commands.Call("HailTraceController.OnHailTraceModeToggle");
+            Assert.True(App.Run(() => Shown("HailTraceController/areasCount").EndsWith("1 events found"), 10), Shown("HailTraceController"));
+            var item = App.Get<HailTraceListItem>();
+            Assert.EndsWith(DateTime.Today.AddDays(-30).ToString("MMMM dd, yyyy"), Shown("HailTraceController/mLoopListView/HailTraceListItem/date"));
+            ((UnityEngine.UI.Button)typeof(HailTraceListItem).GetField("selectButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(item)).onClick.Invoke();
+            Assert.True(App.Run(() => Engine.FindObjectsOfType<WeatherData>(false).Length == 1, 10), "the storm was not drawn");
+            // the meteorologist's hail sizes switched off hide it
+            Player.Commands.Set("HailTraceController.meteorologistToggle false");
+            Assert.True(App.Run(() => Engine.FindObjectsOfType<WeatherData>(false).Length == 0, 5));
+        }
+
+        [Fact]
+        public void HomeownersWithoutTheOfflineGeocoderLoadNothingAndLeaveTheMapWorking()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            Player.Commands.Set("GridHomeOwnerLoader.ownersToggle true"); // zooms in to the owners' level
+            Assert.True(App.Run(() => OnlineMaps.instance.floatZoom >= 19.4f, 5));
+            App.Run(() => false, 8);
+            Assert.Empty(Engine.FindObjectsOfType<Owners.Owner3d>(false));
+            OnlineMaps.instance.SetPosition(-97.7431, 30.2672); // on to p-3
+            Assert.True(App.Run(() => spawner.EnabledMarkers.ContainsKey("p-3") && spawner.EnabledMarkers["p-3"].gameObject.activeSelf, 15));
+        }
+
+        [Fact]
+        public void TheUsdaLayerFailsOfflineAndTheMapKeepsWorking()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            Player.Commands.Set("SettingsUI.enableUsdaMapLayer true");
+            Assert.True(Core.SettingsController.Instance.ShowUsdaLayer);
             App.Run(() => false, 3);
-            foreach (var a in app.Backend.Store.Items("areas")) W(a.ToJsonString());
-            W(Shown("Notification"));
+            Assert.False(App.Get<UsdaMapLayerLoader>().GetComponentInChildren<Renderer>(true).enabled);
+            OnlineMaps.instance.SetPosition(-97.757, 30.277);
+            Assert.True(App.Run(() => spawner.EnabledMarkers.ContainsKey("p-6"), 15), "the pins stopped loading");
         }
     }
 }

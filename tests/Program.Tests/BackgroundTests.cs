@@ -118,5 +118,18 @@ namespace Program.Tests
             Assert.True(App.Run(() => PlayerPrefs.GetInt("LaterUpdate") == 0, 30));
             Assert.Equal((false, false), (Shown("updatePopup"), Shown("updateAvailable")));
         }
+
+        [Fact]
+        public void PausingTheAppSavesTheDaysStatistics()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            Assert.True(App.Run(() => Core.StatManager.IsInitialized, 30));
+            PlayerPrefs.DeleteKey("statsData");
+
+            Engine.SendApplicationPause(true);
+
+            Assert.Contains("\"stats\"", PlayerPrefs.GetString("statsData"));
+        }
     }
 }

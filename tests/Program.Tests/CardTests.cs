@@ -20,6 +20,9 @@ namespace Program.Tests
 
         internal static bool Until(Func<bool> cond, float seconds = 10) => App.Run(cond, seconds);
 
+        internal static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(target);
+
         /// <summary>True when no card waits for a fetch: its handlers sit on the API's static events, where a test's leftover
         /// would get the next test's fetch.</summary>
         internal static bool CardLoaded() => new[] { "onPinFetch", "onCustomerFetch", "onJobFetch" }.All(n =>
@@ -79,6 +82,27 @@ namespace Program.Tests
             Assert.True(Until(() => Toast == "Changes Saved."));
             var customer = app.Backend.Store.Items("customers").Single(c => (string)c["pinUuid"] == "p-6");
             Assert.Equal("Completed", (string)app.Backend.Store.Items("jobs").Single(j => (string)j["customerUuid"] == (string)customer["uuid"])["appt_status"]);
+        }
+
+        [Fact]
+        public void AFollowUpSetOnTheCardIsShownWhenItIsOpenedAgain()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            OpenPin("p-6");
+            var followUp = DateTime.Today.AddDays(3).AddHours(14.5);
+            var menu = App.Get<ActionScreenQuickMenu>();
+            Field<DateInput>(menu, "_appointmentFollowUpDateInput").OnDatePicked(followUp.Date);
+            Field<TimeInput>(menu, "_appointmentFollowUpTimeInput").SetValue(followUp);
+            Player.Commands.Call("ActionScreenQuickMenu.Save");
+            Assert.True(Until(() => Toast == "Changes Saved."));
+            Assert.Equal(followUp.ToString("MM/dd/yyyy hh:mm tt", System.Globalization.CultureInfo.GetCultureInfo("en-US")),
+                (string)app.Backend.Store.Items("customers").Single(c => (string)c["pinUuid"] == "p-6")["appt_followup"]);
+            Player.Commands.Call("ActionScreen.Close");
+            App.Run(() => false, 0.5f);
+            OpenPin("p-6");
+            Assert.Equal("[input] " + followUp.ToString("MM-dd-yyyy"), Shows("ActionScreenQuickMenu/_appointmentFollowUpDateInput/dateInput"));
+            Assert.Equal("[input] 02:30 PM", Shows("ActionScreenQuickMenu/_appointmentFollowUpTimeInput/timeInput"));
         }
 
         [Fact]
@@ -184,8 +208,7 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             if (uuid[0] == 'c') OpenCustomer(uuid); else OpenPin(uuid);
-            var screen = App.Get<ActionScreen>();
-            GameObject Button(string name) => (GameObject)typeof(ActionScreen).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
+            GameObject Button(string name) => Field<GameObject>(App.Get<ActionScreen>(), name);
             Assert.True(Button("call").activeSelf);
             Assert.True(Button("text").activeSelf);
             Assert.Equal(email, Button("email").activeSelf);
@@ -202,8 +225,7 @@ namespace Program.Tests
             Assert.Equal(20, OnlineMaps.instance.zoom);
             Assert.InRange(OnlineMaps.instance.position.x, -97.7531, -97.7529);
             Assert.InRange(OnlineMaps.instance.position.y, 30.2764, 30.2766);
-            var modal = (Sysalin.UI.Animations.UIModalTweenerController)typeof(ActionScreen).GetField("_uiModalAnimationController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(App.Get<ActionScreen>());
-            Assert.False(modal.IsActive());
+            Assert.False(Field<Sysalin.UI.Animations.UIModalTweenerController>(App.Get<ActionScreen>(), "_uiModalAnimationController").IsActive());
             Assert.Equal("p-6", App.Get<ActionScreen>().LastId);
         }
 
@@ -215,8 +237,7 @@ namespace Program.Tests
             OpenPin("p-6");
             Assert.True(Until(() => Owners.GridHomeOwnerLoader.Instance.HasInit));
             Player.Commands.Call("ActionScreen.ShowHomeowerDetails");
-            var popup = App.Get<OwnerInfoDisplayController>();
-            Assert.True(((GameObject)typeof(OwnerInfoDisplayController).GetField("noDataWarning", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(popup)).activeSelf);
+            Assert.True(Field<GameObject>(App.Get<OwnerInfoDisplayController>(), "noDataWarning").activeSelf);
         }
 
         [Fact]
@@ -242,8 +263,8 @@ namespace Program.Tests
             OpenCustomer("c-1");
             Player.Commands.Call("ActionFeatureButtons.OpenAppointmentSurvey");
             Assert.True(Until(() => App.Get<MainScheduler>().GetComponentsInChildren<SchedulerRow>().Length == 5));
-            var elevenToday = App.Get<MainScheduler>().GetComponentsInChildren<SchedulerRow>()[1].slots[1]; // j-5: tomorrow 11:00
-            Assert.Equal("1", elevenToday.text.text);
+            var elevenTomorrow = App.Get<MainScheduler>().GetComponentsInChildren<SchedulerRow>()[1].slots[1]; // j-5 is booked then
+            Assert.Equal("1", elevenTomorrow.text.text);
         }
 
         [Fact]

@@ -164,8 +164,14 @@ namespace Program.Tests
             // The header button sorts each level by that column: ascending first, descending on the second click.
             F<TMP_Text[]>(summary, "_labels")[2].transform.parent.GetComponent<Button>().onClick.Invoke();
             Assert.True(App.Run(() => Rows().Count == 6 && !F<GameObject>(summary, "loading").activeSelf, 20));
-            var users = Rows().Where(r => r.name.StartsWith("_canvasRowPrefab2")).OrderBy(r => r.transform.GetSiblingIndex()).Select(Name).ToList();
-            Assert.Equal(new[] { "Eli Stone", "Morgan Hale", "Sam Ortiz", "Dana Reyes" }, users);
+            // A team's user rows sit under its row, in the sorted order.
+            List<string> Team(string team) => Rows().Single(r => Name(r) == team).transform.Cast<Transform>()
+                .Select(t => t.GetComponent<SummaryCanvasRow>()).Where(r => r).Select(Name).ToList();
+            Assert.Equal(new[] { "Morgan Hale", "Dana Reyes" }, Team("North Team"));
+            Assert.Equal(new[] { "Eli Stone", "Sam Ortiz" }, Team("South Team"));
+            F<TMP_Text[]>(summary, "_labels")[2].transform.parent.GetComponent<Button>().onClick.Invoke();
+            Assert.True(App.Run(() => Rows().Count == 6 && !F<GameObject>(summary, "loading").activeSelf && Team("North Team")[0] == "Dana Reyes", 20));
+            Assert.Equal(new[] { "Sam Ortiz", "Eli Stone" }, Team("South Team"));
         }
 
         [Fact]
@@ -258,20 +264,20 @@ namespace Program.Tests
             var views = new List<bool>();
             w.OnViewChange += views.Add;
 
-            Player.Commands.Call("WidgetViewManager.Zoom");
+            w.Zoom();
             App.Run(() => false, 0.5f);
             Assert.False(normal.activeSelf);
             Assert.True(zoom.activeSelf);
             Assert.Equal(new Vector2(1480, 1024), rect.sizeDelta);
 
-            Player.Commands.Call("WidgetViewManager.ToggleWithCollapse"); // not from the zoomed view: back to default
+            w.ToggleWithCollapse(); // not from the zoomed view: back to default
             App.Run(() => false, 0.5f);
             Assert.True(normal.activeSelf);
             Assert.Equal(size, rect.sizeDelta);
 
-            Player.Commands.Call("WidgetViewManager.ToggleWithCollapse");
+            w.ToggleWithCollapse();
             Assert.All(F<GameObject[]>(w, "toHide"), h => Assert.False(h.activeSelf));
-            Player.Commands.Call("WidgetViewManager.Zoom"); // a collapsed widget does not zoom
+            w.Zoom(); // a collapsed widget does not zoom
             Assert.True(normal.activeSelf);
             Assert.Equal(new[] { true, false, false }, views);
 

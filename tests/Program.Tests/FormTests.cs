@@ -56,5 +56,29 @@ namespace Program.Tests
             var data = app.Backend.Store.Find("forms", "f-1")["data"]!;
             Assert.Equal(("9", "Shingle", "yes", "South roof only"), (data["roof_age"]?.ToString(), data["roof_type"]?.ToString(), data["shading"]?.ToString(), data["notes"]?.ToString()));
         }
+    
+        [Fact]
+        public void AFileFieldUploadsItsFileUnderTheFieldAndShowsIt()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            App.Get<FormsController>().LoadForms("c-1", "f-1");
+            Assert.True(App.Run(() => Ui.Lines("FormsController/label").FirstOrDefault() == "Forms: Roof", 10));
+
+            var file = System.IO.Path.Combine(app.Data, "roof.pdf");
+            System.IO.File.WriteAllBytes(file, new byte[2048]);
+            Field<FileForm>("Roof photo").LoadFile();                 // the field's button: the form hides, the form's attachments open
+            Assert.Empty(Ui.Lines("formsHolder/prefab(Clone)/label"));
+            Crosstales.FB.FileBrowser.NextPaths = new[] { file };
+            App.Get<Sysalin.Attachments.AttachmentPopup>().OpenFileManager();
+            App.Run(() => false, 0.5f);
+            App.Get<Sysalin.Attachments.AttachmentPopup>().UploadButtonClicked();
+            Assert.True(App.Run(() => app.Backend.Store.Items("attachments").Any(a => a["filecode"]?.ToString() == "roof_photo"), 15));
+            App.Get<Sysalin.Attachments.AttachmentSection>().Close();
+
+            Assert.Contains("Files: 1", Ui.Lines("formsHolder/prefab(Clone)/fileName"));
+            var stored = app.Backend.Store.Items("attachments").Single(a => a["filecode"]?.ToString() == "roof_photo");
+            Assert.Equal(("c-1", "roof"), (stored["parentUuid"]?.ToString(), stored["label"]?.ToString()));
+        }
     }
 }

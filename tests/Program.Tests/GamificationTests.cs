@@ -44,9 +44,18 @@ namespace Program.Tests
             Assert.True(App.Run(() => Math.Abs(core.appointmentsRadialImage.fillAmount - 2 / goals.appointmentsMaxData) < 1e-3, 5));
             Assert.Equal(1 / goals.sitsMaxData, core.sitsRadialImage.fillAmount, 3);
 
+            // The bar graph tiles: the appointments tile's daily brief (target, pace, actual, share of the target, period).
+            var appts = App.Get<BarGraphsManager>().graphTilesList[3];
+            Assert.True(App.Run(() => GraphValuesDerivationManager.Instance.graphDataCalculated, 10));
+            Assert.Equal("Appointments", appts.graphsList[0].headingText.text);
+            var brief = appts.graphsList[0].dataBriefPanelManager.briefTextsList.Select(t => t.text).ToList();
+            Assert.Equal(new[] { "2", "/Day" }, new[] { brief[2], brief[4] });
+            Assert.True(appts.graphsList[0].gameObject.activeSelf && !appts.graphsList[1].gameObject.activeSelf);
+
             goals.timeFilterDropdown.value = 1; // Weekly
             Player.Commands.Call("GoalsWidgetManager.OnTimeFilterChange");
             Assert.True(goals.appointmentsMaxData > 2 * 2);
+            Assert.True(appts.graphsList[1].gameObject.activeSelf && !appts.graphsList[0].gameObject.activeSelf);
 
             Player.Commands.Call("GoalsUIManager.SwitchToBadgesPanel");
             var ui = App.Get<GoalsUIManager>();
@@ -99,6 +108,10 @@ namespace Program.Tests
             Assert.Equal("Spring Sprint", F<TMP_Text>(board, "tournamentNameText").text);
             Assert.Equal("3", F<TMP_Text>(board, "participantsCountText").text);
             Assert.False(F<GameObject>(board, "editButton").activeSelf); // created by the manager
+
+            // A competition that no longer exists (e.g. from an old notification) only says so.
+            section.ShowCompetitionScorebard("cmp-gone");
+            Assert.True(App.Run(() => F<TextMeshProUGUI>(Notification.Instance, "messageTxt").text == "Competition not found.", 10));
         }
 
         [Fact]

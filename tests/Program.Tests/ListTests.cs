@@ -50,6 +50,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheMyDayTabCountsTodaysAppointmentsFollowUpsAndStaleStatuses()
+        {
+            using var app = new App();
+            var midnight = System.DateTime.Today.ToString("MM/dd/yyyy hh:mm tt", System.Globalization.CultureInfo.InvariantCulture);
+            foreach (var job in new[] { "j-1", "j-2" }) app.Backend.Store.Find("jobs", job)["apptTime"] = midnight;   // today, already past
+            OpenList();
+            var options = App.Get<ListScreen.FilterController>().GetFilter("myDay").GetComponentsInChildren<TaskFilter>(true);
+            string Count(string id) => options.First(o => o.FilterID == id).GetComponentsInChildren<TMPro.TMP_Text>(true).First(t => t.name == "countPlacement").text;
+            Assert.True(App.Run(() => Count("Appointments") != "", 10));
+
+            Assert.Equal(("2", "2", "3"), (Count("Appointments"), Count("Follow Up"), Count("Needs Status")));
+        }
+
+        [Fact]
         public void TheCentreButtonOfARowMovesTheMapToIt()
         {
             using var app = new App();

@@ -17,15 +17,16 @@ namespace Program.Tests
     /// <summary>Map and pins (jobs C1–C10): pins in view, clusters, my position, drop, edit, status wheel, delete, history, labels.</summary>
     public class MapTests
     {
-        static void W(string s) => System.IO.File.AppendAllText("/tmp/jc/out.txt", s + "\n");
-        static void Hook() => Debug.Logged += (t, m) => { if (t != LogType.Log) W(t + ": " + m.Split('\n')[0].Substring(0, Math.Min(300, m.Split('\n')[0].Length)) + (m.Contains(" at ") ? " @ " + string.Join(" | ", m.Split('\n').Where(l => l.Contains(" at ")).Take(4)) : "")); };
 
-        /// <summary>The static pin caches and offline queues empty, as a fresh start of the app has them (tests share one process).</summary>
+        /// <summary>The static pin caches, offline queues and map modes as a fresh start of the app has them (tests share one process).</summary>
         internal static void FreshStatics()
         {
             SysalinAPI.currentPins.Clear(); SysalinAPI.currentAreas.Clear(); SysalinAPI.sysalinMapUsers.Clear(); SysalinAPI.clusters.Clear();
             foreach (var f in typeof(ApiBuffer).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
                 if (f.GetValue(null) is { } v) v.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(v, null);
+            Map.MapMover.IsZooming = AreaInteraction.IsAreaMode = AreaInteraction.IsEditMode = false;
+            foreach (var f in new[] { "_isInWeatherMode", "drawMode" })
+                typeof(HailTrace.HailTraceController).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         }
 
         /// <summary>Signs in and shows downtown Austin at street zoom: the seed's pins p-1..p-4 are in view, p-5..p-10 are not.</summary>
@@ -62,7 +63,14 @@ namespace Program.Tests
 
         /// <summary>Waits until the backend holds n pins and the app has its answer (its create queue is empty).</summary>
         static bool Stored(App app, int n, float seconds = 30) =>
-            App.Run(() => app.Backend.Store.Items("pins").Count() == n && ApiBuffer.MarkersToCreate.Count == 0, seconds);
+            App.Run(() => Safe(() => app.Backend.Store.Items("pins").Count() == n) && ApiBuffer.MarkersToCreate.Count == 0, seconds);
+
+        /// <summary>A look at the backend's records, which its request thread may be changing just then.</summary>
+        internal static bool Safe(Func<bool> look)
+        {
+            try { return look(); }
+            catch (InvalidOperationException) { return false; }
+        }
 
         internal static string Field(JsonObject o, string key) => o?[key]?.ToString() ?? "";
 
@@ -220,7 +228,7 @@ namespace Program.Tests
             Player.Commands.Set("MarkerData.notes Has a dog");
             Player.Commands.Call("MarkerData.Save");
             var stored = app.Backend.Store.Find("pins", "p-1");
-            Assert.True(App.Run(() => Field(stored, "firstname") == "Alexis", 10), "the edit was not saved");
+            Assert.True(App.Run(() => Safe(() => Field(stored, "firstname") == "Alexis") && ApiBuffer.MarkersToUpdate.Count == 0, 10), "the edit was not saved");
             Assert.Equal("Has a dog", Field(stored, "notes"));
             Assert.Equal("LEAD-HOT", Field(stored, "status2"));
             Assert.Equal("u-demo", Field(stored, "assignedUuid"));
@@ -240,7 +248,7 @@ namespace Program.Tests
             App.Run(() => false, 0.5f);
             Piece(edit, "Renter").onClick.Invoke();
             var stored = app.Backend.Store.Find("pins", "p-4");
-            Assert.True(App.Run(() => Field(stored, "status") == "NI", 10), "the status was not saved");
+            Assert.True(App.Run(() => Safe(() => Field(stored, "status") == "NI") && ApiBuffer.MarkersToUpdate.Count == 0, 10), "the status was not saved");
             Assert.Equal("NI-RENT", Field(stored, "status2"));
             Assert.Contains("Renter", spawner.EnabledMarkers["p-4"].GetComponentsInChildren<TMP_Text>(true).Select(t => t.text));
         }
@@ -261,7 +269,7 @@ namespace Program.Tests
             pin.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = to });
             pin.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null) { position = to });
             var stored = app.Backend.Store.Find("pins", "p-3");
-            Assert.True(App.Run(() => Math.Abs(stored["latitude"].GetValue<double>() - 30.2660) < 0.00005, 10), stored.ToJsonString());
+            Assert.True(App.Run(() => Safe(() => Math.Abs(stored["latitude"].GetValue<double>() - 30.2660) < 0.00005 && Math.Abs(stored["longitude"].GetValue<double>() + 97.7420) < 0.00005), 10), stored.ToJsonString());
             Assert.Equal(-97.7420, stored["longitude"].GetValue<double>(), 4);
             Assert.Equal(30.2660, pin.data.latitude, 4);
         }
@@ -303,7 +311,7 @@ namespace Program.Tests
             Player.Commands.Call("MarkerEdit.ShowWheel");
             App.Run(() => false, 0.5f);
             Piece(App.Get<MarkerEdit>(), "Call Back").onClick.Invoke();
-            App.Run(() => Field(app.Backend.Store.Find("pins", "p-4"), "status") == "CB", 10);
+            App.Run(() => Safe(() => Field(app.Backend.Store.Find("pins", "p-4"), "status") == "CB") && ApiBuffer.MarkersToUpdate.Count == 0, 10);
 
             Player.Commands.Call("PinHistoryController.Open p-4");
             Assert.True(App.Run(() => Shown("PinHistoryController").Contains("Status : CB"), 5));
@@ -311,6 +319,20 @@ namespace Program.Tests
             Player.Commands.Call("PinHistoryController.Close");
             Player.Commands.Call("PinHistoryController.Open p-3");
             Assert.True(App.Run(() => Shown("PinHistoryController").Length == 0 || !Shown("PinHistoryController").Contains("Status :"), 5));
+        }
+
+        [Fact]
+        public void SearchingAnAddressOfflineLeavesTheMapWhereItIs()
+        {
+            using var app = new App();
+            OpenMap();
+            var before = OnlineMaps.instance.position;
+            Player.Commands.Set("SearchPanel.inputField 101 Lavaca St, Austin");
+            Player.Commands.Call("SearchPanel.Search"); // the geocoder (Google) is out of reach
+            App.Run(() => false, 5);
+            Assert.Equal(before, OnlineMaps.instance.position);
+            Assert.Equal(17, OnlineMaps.instance.floatZoom);
+            Assert.EndsWith("101 Lavaca St, Austin", Shown("SearchPanel/inputField"));
         }
 
         [Theory]

@@ -21,9 +21,6 @@ namespace Program.Tests
 
         static string Title(DashboardAppointmentsController row) => row.GetComponentsInChildren<TMPro.TMP_Text>(true).First(t => t.name == "title").text;
 
-        static T Field<T>(object target, string name) =>
-            (T)target.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(target);
-
         [Fact]
         public void TheAppointmentsLayerShowsTheJobsInView()
         {

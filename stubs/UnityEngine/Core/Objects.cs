@@ -49,7 +49,11 @@ namespace UnityEngine
             var go = target as GameObject ?? (target as Component)?.gameObject;
             if (IsNull(go)) return;
             if (go.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
-            if (!go.m_IsAsset) go.m_SceneHandle = SceneManager.DontDestroyHandle;
+            if (go.m_IsAsset) return;
+            // The DontDestroyOnLoad scene is loaded already: an object moved there from a scene still being built wakes at once.
+            bool was = go.activeInHierarchy;
+            go.m_SceneHandle = SceneManager.DontDestroyHandle;
+            if (!was && go.activeInHierarchy) Engine.Activate(go);
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null);
