@@ -93,8 +93,8 @@ namespace Player
         object Spec(Type type, JToken spec, Component owner, string name, int depth)
         {
             var et = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-            // "=path": an object the scene already holds at that path under the owner (e.g. a parent row an Extras "^" made).
-            if (spec is JValue { Type: JTokenType.String } at && ((string)at).StartsWith("=") && owner && owner.transform.Find(((string)at).Substring(1)) is Transform found)
+            // "=path": an object the scene already holds at that path under the owner (e.g. a parent row an Extras "^" made; "../x": a sibling).
+            if (spec is JValue { Type: JTokenType.String } at && ((string)at).StartsWith("=") && owner && At(owner.transform, ((string)at).Substring(1)) is Transform found)
                 return type == typeof(GameObject) ? found.gameObject : found.GetComponent(type);
             // "@Type": the component of that type that the scene holds (its object, for a GameObject field).
             if (spec is JValue { Type: JTokenType.String } refTo && ((string)refTo).StartsWith("@"))
@@ -184,6 +184,13 @@ namespace Player
             c = owner.gameObject.AddComponent(ConcreteOf(type));
             if (c.GetType().Assembly == App) Fill(c, depth + 1);
             return c;
+        }
+
+        /// <summary>The object at a path under t; leading "../" steps go up to the parent ("..": the parent itself).</summary>
+        static Transform At(Transform t, string path)
+        {
+            for (; t && (path == ".." || path.StartsWith("../")); path = path.Length > 2 ? path.Substring(3) : "") t = t.parent;
+            return !t || path == "" ? t : t.Find(path);
         }
 
         /// <summary>A field named like a prefab or template holds an asset: it gets no messages; Instantiate makes live copies.</summary>

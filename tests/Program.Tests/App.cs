@@ -32,8 +32,20 @@ namespace Program.Tests
             foreach (var e in typeof(SysalinAPI).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
                 if (typeof(Delegate).IsAssignableFrom(e.FieldType)) e.SetValue(null, null);
             UnityWebRequest.ClearCookieCache();
+            FreshStatics();
             SceneManager.LoadScene(0);
             Run(() => Get<LoginController>() != null, 5);
+        }
+
+        /// <summary>A new process starts with the app's static map state empty (the last test's pins, queues and modes are gone).</summary>
+        static void FreshStatics()
+        {
+            SysalinAPI.currentPins.Clear(); SysalinAPI.currentAreas.Clear(); SysalinAPI.sysalinMapUsers.Clear(); SysalinAPI.clusters.Clear();
+            foreach (var f in typeof(ApiBuffer).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+                if (f.GetValue(null) is { } v) v.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(v, null);
+            Map.MapMover.IsZooming = Markers.AreaInteraction.IsAreaMode = Markers.AreaInteraction.IsEditMode = false;
+            foreach (var f in new[] { "_isInWeatherMode", "drawMode" })
+                typeof(HailTrace.HailTraceController).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         }
 
         public static bool Run(Func<bool> until, float seconds = 30) => Engine.RunUntil(until, seconds);

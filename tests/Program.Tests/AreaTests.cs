@@ -17,7 +17,6 @@ namespace Program.Tests
         /// <summary>Signs in as the manager (an area manager) and shows downtown Austin.</summary>
         static AreaSpawner OpenAsManager()
         {
-            FreshStatics();
             App.SignIn("manager@example.com", "manager123");
             Assert.True(App.Run(() => App.Scene == "MapScene" && SysalinAPI.IsReady, 60), "the map scene did not get ready");
             OnlineMaps.instance.SetPositionAndZoom(-97.7445, 30.268, 17);
@@ -67,7 +66,6 @@ namespace Program.Tests
         public void OnlyAnAreaManagerMayAddAreas(string email, string password, bool manager)
         {
             using var app = new App();
-            FreshStatics();
             App.SignIn(email, password);
             Assert.True(App.Run(() => App.Scene == "MapScene" && SysalinAPI.IsReady, 60));
             App.Run(() => false, 2);

@@ -18,21 +18,9 @@ namespace Program.Tests
     public class MapTests
     {
 
-        /// <summary>The static pin caches, offline queues and map modes as a fresh start of the app has them (tests share one process).</summary>
-        internal static void FreshStatics()
-        {
-            SysalinAPI.currentPins.Clear(); SysalinAPI.currentAreas.Clear(); SysalinAPI.sysalinMapUsers.Clear(); SysalinAPI.clusters.Clear();
-            foreach (var f in typeof(ApiBuffer).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
-                if (f.GetValue(null) is { } v) v.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(v, null);
-            Map.MapMover.IsZooming = AreaInteraction.IsAreaMode = AreaInteraction.IsEditMode = false;
-            foreach (var f in new[] { "_isInWeatherMode", "drawMode" })
-                typeof(HailTrace.HailTraceController).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-        }
-
         /// <summary>Signs in and shows downtown Austin at street zoom: the seed's pins p-1..p-4 are in view, p-5..p-10 are not.</summary>
         internal static MarkerSpawner OpenMap()
         {
-            FreshStatics();
             App.SignInToMap();
             OnlineMaps.instance.SetPositionAndZoom(-97.7445, 30.268, 17);
             var spawner = App.Get<MarkerSpawner>();
