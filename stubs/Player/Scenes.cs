@@ -86,6 +86,7 @@ namespace Player
             { "MenuListView._loopListView2", new[] { "+LoadingListItem=LoadItem", "+ListViewRecord=MenuListRecord" } },
             { "SearchItemMenu._loopListView2", new[] { "+LoadingListItem=LoadItem", "+SearchRecord=SearchRecord" } },
             { "CustomerListView._loopListView2", new[] { "+CustomerRecord=CustomerRecord" } },
+            { "AdvanceFilterPopup._dropdownPrefab", new[] { "UI.LabelSetter", "TMP_Dropdown" } }, { "AdvanceFilterPopup._dateTimePrefab", new[] { "UI.LabelSetter", "UI.DateInput" } },
             { "SettingsUI.enablePinLabels", new[] { "UI.ColorToggle" } }, { "SettingsUI.enableHomeOwnerLabels", new[] { "UI.ColorToggle" } },
             { "SettingsUI.dropPinOnTap", new[] { "UI.ColorToggle" } }, { "SettingsUI.editWindow", new[] { "UI.ColorToggle" } },
             { "SettingsUI.enableUsdaMapLayer", new[] { "UI.ColorToggle" } }, { "SettingsUI.pinOutline", new[] { "UI.ColorToggle" } },
@@ -212,6 +213,7 @@ namespace Player
             // dashboard (Q): widget cards sit in a layout; progress and completion live on the home page, closed at start
             { "WidgetViewManager", new[] { "^VerticalLayoutGroup" } }, { "Goals", new[] { "^VerticalLayoutGroup" } },
             { "ProgressWidgetController", new[] { "-" } }, { "CompletionController", new[] { "-" } }, { "ActionScreenQuickMenu", new[] { "-" } }, { "AddProposalPopup", new[] { "-" } }, { "OAuthController", new[] { "-" } }, { "WidgetBase", new[] { "WidgetViewManager" } },
+            { "CompetitionSection", new[] { "-" } }, // competitions (R): the menu's "Competition" page, closed at start
         };
 
         /// <summary>What the scene sets in a serialized field ("DeclaringType.field"): a count N for an array or list (N fresh
@@ -220,7 +222,7 @@ namespace Player
         public static readonly Dictionary<string, string> Values = new Dictionary<string, string>
         {
             // navigation (B): the menu's built-in pages (index 0 = the default screen, the map), the bottom bar's sections
-            { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true},{Label:'Competition'},{Label:'My Day'},{Label:'Leaderboard'}," +
+            { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true},{Label:'Competition',Page:'@CompetitionSection'},{Label:'My Day'},{Label:'Leaderboard'}," +
                 "{Label:'Learning'},{Label:'Chat'},{Label:'Job Board'},{Label:'Dispatch Board'}]" },
             { "NavigationBar.sections", "3" },
             { "MenuListView.dropdown", "*" }, { "CustomerListView._searchTermsDropdown", "*" },

@@ -48,7 +48,15 @@ namespace Program.Tests
                 typeof(HailTrace.HailTraceController).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         }
 
-        public static bool Run(Func<bool> until, float seconds = 30) => Engine.RunUntil(until, seconds);
+        /// <summary>Steps frames until the condition holds or the engine time runs out; engine time outruns the clock here, so a
+        /// request still on its way holds the limit off (for up to a minute).</summary>
+        public static bool Run(Func<bool> until, float seconds = 30)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!Engine.RunUntil(until, seconds))
+                if (UnityWebRequest.InFlight == 0 || clock.Elapsed.TotalSeconds > 60) return false;
+            return true;
+        }
         public static T Get<T>() where T : Object => Engine.FindObjectsOfType<T>(true).FirstOrDefault();
         public static string Scene => SceneManager.GetActiveScene().name;
 

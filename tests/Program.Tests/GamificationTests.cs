@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
-using AdvancedInputFieldPlugin;
 using API;
 using Leaderboard;
 using TMPro;
@@ -25,6 +24,17 @@ namespace Program.Tests
             F<SuperScrollView.LoopListView2>(container, "_loopListView2").GetComponentsInChildren<CompetitionTab>().ToList();
 
         static string TabName(CompetitionTab t) => F<TMP_Text>(t, "nameText").text;
+
+        /// <summary>The menu's "Competition" page.</summary>
+        static CompetitionSection OpenCompetitions()
+        {
+            var menu = Sysalin.NavigationMenu.NavigationMenu.Instance;
+            Assert.True(App.Run(() => F<TMP_Text>(menu, "_headingText").text == "Canvassing", 10)); // the menu has opened the default screen
+            menu.OpenPage("Competition");
+            var section = App.Get<CompetitionSection>();
+            Assert.True(section.gameObject.activeInHierarchy);
+            return section;
+        }
 
         [Fact]
         public void GoalsWidgetShowsTodayAgainstTheTargetsAndSwitchesPeriodsAndPanels()
@@ -94,13 +104,14 @@ namespace Program.Tests
             using var app = new App();
             Activity(app, ("u-sam", 0, "knocked", 50), ("u-demo", 0, "knocked", 20));
             App.SignInToMap();
-            var section = App.Get<CompetitionSection>();
+            var section = OpenCompetitions();
             Assert.True(App.Run(() => Tabs(section.activeCompetitionContainer).Count == 1, 30));
             Assert.Equal("Spring Sprint", TabName(Tabs(section.activeCompetitionContainer)[0]));
             Assert.Equal("Winter Wrap-up", TabName(Tabs(section.historyContainer).Single()));
             Assert.Equal("Appointment Duel", TabName(Tabs(section.invitationContainer).Single()));
             Assert.Equal("1", F<TMP_Text>(section, "p_NotificationCounterText").text);
 
+            App.Run(() => false, 0.1f); // the list is on screen
             Tabs(section.activeCompetitionContainer)[0].OnClick();
             var board = section.scoreboardContainer;
             var rows = F<SuperScrollView.LoopListView2>(board, "_participantScrollView");
@@ -119,7 +130,7 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
-            var section = App.Get<CompetitionSection>();
+            var section = OpenCompetitions();
             Assert.True(App.Run(() => Tabs(section.activeCompetitionContainer).Count == 1, 30));
 
             Player.Commands.Call("ActiveCompeitionContainer.OnCreateButtonClicked");
@@ -142,6 +153,7 @@ namespace Program.Tests
             Assert.True(App.Run(() => Tabs(section.activeCompetitionContainer).Any(t => TabName(t) == "Door Dash"), 30));
 
             // Its owner edits it from the scoreboard, then deletes it.
+            App.Run(() => false, 0.1f);
             Tabs(section.activeCompetitionContainer).Single(t => TabName(t) == "Door Dash").OnClick();
             Assert.True(App.Run(() => F<GameObject>(section.scoreboardContainer, "editButton").activeSelf, 30));
             Player.Commands.Call("ScoreboardContainer.EditCompetition");
@@ -164,7 +176,7 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
-            var section = App.Get<CompetitionSection>();
+            var section = OpenCompetitions();
             Assert.True(App.Run(() => Tabs(section.invitationContainer).Count == 1, 30));
             if (accept) Tabs(section.invitationContainer)[0].AcceptInvite(); else Tabs(section.invitationContainer)[0].CancelInvites();
             var duel = app.Backend.Store.Find("competitions", "cmp-2");
@@ -187,7 +199,7 @@ namespace Program.Tests
                 ["max_users"] = 10, ["participants"] = new JsonArray("u-mgr"), ["invites"] = new JsonArray(),
             });
             App.SignInToMap();
-            var section = App.Get<CompetitionSection>();
+            var section = OpenCompetitions();
             Assert.True(App.Run(() => Tabs(section.upcomingContainer).Any(t => TabName(t) == "Open Cup"), 30));
             var tab = Tabs(section.upcomingContainer).Single(t => TabName(t) == "Open Cup");
             Assert.True(F<GameObject>(tab, "upcomingView").activeSelf); // the join button
@@ -204,7 +216,7 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
-            var section = App.Get<CompetitionSection>();
+            var section = OpenCompetitions();
             Assert.True(App.Run(() => Tabs(section.activeCompetitionContainer).Count == 1, 30));
             var before = app.Backend.Store.Items("competitions").Count();
 

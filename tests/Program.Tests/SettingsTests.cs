@@ -37,6 +37,7 @@ namespace Program.Tests
             Player.Commands.Set("SettingsUI._themeDropdown 1");
             Assert.All(Pins(), p => Assert.Empty(p.GetComponentsInChildren<TextMeshProUGUI>(false)));
             Assert.Equal(size * 1.5f, Pins()[0].transform.localScale.x, 3);
+            Assert.All(Pins(), p => Assert.Equal(Color.clear, p.transform.Find("bgImage").GetComponent<UnityEngine.UI.Image>().color));
             Assert.Equal("150%", Shown("SettingsUI/pinSizeText"));
             Assert.Equal("Tap the map to drop a pin", Shown("SettingsUI/dropPinText"));
             var settings = SettingsController.Instance;
@@ -80,8 +81,8 @@ namespace Program.Tests
             {
                 MapConfig.IsAppleMapsEnabled = false;
                 App.SignInToMap();
+                Assert.True(App.Run(() => Shown("SettingsUI/_mapProviderDropdown") == "[dropdown] *Google | ArcGIS | OpenStreetMap | Nearmap", 60));
                 App.Run(() => false, 1);
-                Assert.Equal("[dropdown] *Google | ArcGIS | OpenStreetMap | Nearmap", Shown("SettingsUI/_mapProviderDropdown"));
                 Player.Commands.Set("SettingsUI._mapProviderDropdown 3");
                 Assert.Equal(4, PlayerPrefs.GetInt("Map_Provider"));
                 Assert.Equal(4, SettingsController.Instance.lastSelectedNearmapType);

@@ -286,9 +286,14 @@ namespace UnityEngine.Networking
             m_Cts = new CancellationTokenSource();
             if (timeout > 0) m_Cts.CancelAfter(TimeSpan.FromSeconds(timeout));
             var op = m_Op;
-            Task.Run(() => RunAsync(m_Cts.Token)).ContinueWith(_ => Engine.Post(op.Finish));
+            Interlocked.Increment(ref s_InFlight);
+            Task.Run(() => RunAsync(m_Cts.Token)).ContinueWith(_ => { Interlocked.Decrement(ref s_InFlight); Engine.Post(op.Finish); });
             return op;
         }
+
+        static int s_InFlight;
+        /// <summary>Stand-in only: requests sent and not yet answered (tests wait for them, as engine time outruns the clock).</summary>
+        public static int InFlight => Volatile.Read(ref s_InFlight);
         [Obsolete] public UnityWebRequestAsyncOperation Send() => SendWebRequest();
 
         public void Abort()
