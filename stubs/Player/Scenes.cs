@@ -249,6 +249,8 @@ namespace Player
                 "password:PasswordForm", "textarea:TextAreaForm", "file:FileForm", "select:DropdownForm", "yesno:SwitchForm", "checkbox:CheckBoxForm",
                 "radio:RadioForm", "date:DateForm", "time:TimeForm" }.Select(p => p.Split(':')).Select(p => $"{{type:'{p[0]}',prefab:{{$type:'{p[1]}'}}}}")) + "]" },
             // profile (W): the experience and speed choices
+            // shifts (T): the week's working days, Monday first (Saturday and Sunday get no shift)
+            { "TimeController.workDays", "[{day:1},{day:2},{day:3},{day:4},{day:5},{day:6},{day:0}]" },
             // background (Y): what the exit manager saves on pause and quit
             { "ExitManager.exitToCollect", "['@ViewLoader','@TimeController','@StatManager','@MarkerPlacer']" },
             { "ProfileManager.expSelection", "3" }, { "ProfileManager.speedSelection", "3" },
