@@ -13,23 +13,25 @@ namespace UI
     }
 
     /// <summary>
-    /// Step of the minute wheel of the time pickers.
+    /// Step of the minute wheel of the time pickers; the value is the number of slots in an hour
+    /// (the picker's wheel wraps by it and steps 60 / value minutes).
     /// </summary>
     public enum MinuteMode
     {
-        Minute1,
-        Minute5,
-        Minute10,
-        Minute15
+        Minute1 = 60,
+        Minute5 = 12,
+        Minute10 = 6,
+        Minute15 = 4
     }
 
     /// <summary>
-    /// Clock of the time picker: 12 hours with AM/PM, or 24 hours.
+    /// Clock of the time picker: 12 hours with AM/PM, or 24 hours; the value is the number of
+    /// hours on the wheel.
     /// </summary>
     public enum HourMode
     {
-        Hours12,
-        Hours24
+        Hours12 = 12,
+        Hours24 = 24
     }
 
     /// <summary>

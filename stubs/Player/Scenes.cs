@@ -111,6 +111,13 @@ namespace Player
             { "Appt3d.rectTransform", new[] { "=" } }, { "Owner3d.rectTransform", new[] { "=" } }, { "AreaPoint.rectTransform", new[] { "=" } },
             // tasks, chat, notifications (N–P): list item prefabs
             { "TaskListVC._loopListView2", new[] { "+TaskItemListTVC=TasksListTVC" } },
+            // the date and time picker's wheels
+            { "DateTimePicker.hoursScroll", new[] { "+WheelItem=ItemId" } },
+            { "DateTimePicker.minuteScroll", new[] { "+WheelItem=ItemId" } },
+            { "DateTimePicker.amPmScroll", new[] { "+WheelItem=ItemId" } },
+            { "DateTimePicker.monthScroll", new[] { "+WheelItem=ItemId" } },
+            { "DateTimePicker.daysScroll", new[] { "+WheelItem=ItemId" } },
+            { "DateTimePicker.yearScroll", new[] { "+WheelItem=ItemId" } },
             { "TasksDetailVC._loopListView2Detail", new[] { "+TaskItemPrebs 1=TaskItemTVC" } },
             { "ChatUserListHandler.chatContentWindow", new[] { "LoopListView2", "+Chat User Prefab=ChatUserListItemController" } }, // rows sit in the content
             { "NotificationsController.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+NotificationsItemPrefab 1=NotificationsItem" } },
@@ -249,6 +256,10 @@ namespace Player
                 "password:PasswordForm", "textarea:TextAreaForm", "file:FileForm", "select:DropdownForm", "yesno:SwitchForm", "checkbox:CheckBoxForm",
                 "radio:RadioForm", "date:DateForm", "time:TimeForm" }.Select(p => p.Split(':')).Select(p => $"{{type:'{p[0]}',prefab:{{$type:'{p[1]}'}}}}")) + "]" },
             // profile (W): the experience and speed choices
+            // the date and time picker: a 12-hour clock, a minute wheel of 1-minute steps
+            { "DateTimePicker.hourMode", "12" }, { "DateTimePicker.minuteMode", "60" },
+            { "DateTimePicker.hoursScroll", "{mSnapSlot:1}" }, { "DateTimePicker.minuteScroll", "{mSnapSlot:1}" },
+            { "DateTimePicker.monthScroll", "{mSnapSlot:1}" }, { "DateTimePicker.daysScroll", "{mSnapSlot:1}" }, { "DateTimePicker.yearScroll", "{mSnapSlot:1}" },
             // shifts (T): the week's working days, Monday first (Saturday and Sunday get no shift)
             { "TimeController.workDays", "[{day:1},{day:2},{day:3},{day:4},{day:5},{day:6},{day:0}]" },
             // background (Y): what the exit manager saves on pause and quit

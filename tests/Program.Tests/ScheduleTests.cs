@@ -223,5 +223,22 @@ namespace Program.Tests
             App.Run(() => false, 0.1f);
             Assert.Equal("00:00:00", Shows("TodayCardController/overtime/timeText"));
         }
+
+        [Theory]
+        [InlineData(false, 15, 30)]
+        [InlineData(false, 9, 45)]
+        [InlineData(true, 21, 5)]
+        public void TheTimePickerGivesBackTheTimeItWasOpenedOn(bool hours24, int hour, int minute)
+        {
+            using var app = new App();
+            App.SignInToMap();
+            DateTime picked = default;
+            DateTimePicker.Instance.SelectTime(hours24, hour, minute, t => picked = t);
+            App.Run(() => false, 0.5f);
+
+            DateTimePicker.Instance.Apply();
+
+            Assert.Equal((hour, minute), (picked.Hour, picked.Minute));
+        }
     }
 }

@@ -52,6 +52,9 @@ namespace SuperScrollView
 
         [SerializeField] public List<ItemPrefabConfData> mItemPrefabDataList = new List<ItemPrefabConfData>();
         [SerializeField] public ListItemArrangeType mArrangeType = ListItemArrangeType.TopToBottom;
+        /// <summary>Stand-in only, in place of the viewport's snap pivot: the slot below the panel's first item that sits at the
+        /// snap position (0 = the first item; a wheel that shows three items snaps its middle one: 1).</summary>
+        [SerializeField] public int mSnapSlot;
 
         public Action mOnBeginDragAction, mOnDragingAction, mOnEndDragAction;
         public Action<LoopListView2, LoopListViewItem2> mOnSnapItemFinished, mOnSnapNearestChanged;
@@ -80,7 +83,7 @@ namespace SuperScrollView
             mFirstIndex = 0;
             mInited = true;
             Rebuild();
-            if (mShown.Count > 0) SetSnapNearest(mShown[0].ItemIndex);
+            if (mShown.Count > mSnapSlot) SetSnapNearest(mShown[mSnapSlot].ItemIndex);
         }
 
         public void SetListItemCount(int itemCount, bool resetPos = true)
@@ -104,7 +107,7 @@ namespace SuperScrollView
         {
             mFirstIndex = mItemTotalCount >= 0 ? Mathf.Clamp(itemIndex, 0, Mathf.Max(0, mItemTotalCount - 1)) : itemIndex;
             Rebuild();
-            SetSnapNearest(itemIndex);
+            SetSnapNearest(itemIndex + mSnapSlot);
         }
 
         public void SetSnapTargetItemIndex(int itemIndex, float offset = 0)
