@@ -84,18 +84,8 @@ namespace UnityEngine
             return r;
         }
         public void SetPixels(Color[] colors) => SetPixels(0, 0, m_Width, m_Height, colors);
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            if (colors == null) throw new ArgumentNullException(nameof(colors));
-            if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
-            var p = Pixels;
-            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++)
-                {
-                    int px = x + i, py = y + j;
-                    if (px >= 0 && py >= 0 && px < m_Width && py < m_Height) p[py * m_Width + px] = colors[j * blockWidth + i];
-                }
-            Touch();
-        }
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) =>
+            SetPixels32(x, y, blockWidth, blockHeight, colors == null ? null : Array.ConvertAll(colors, c => (Color32)c));
         public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
         public void SetPixels32(Color32[] colors) => SetPixels32(0, 0, m_Width, m_Height, colors);
         public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
