@@ -97,6 +97,7 @@ namespace Player
             { "MarkerData.notInterested", new[] { "^LabelSetter" } },
             { "MarkerData.status", new[] { "^HorizontalLayoutGroup" } }, { "MarkerData.pinType", new[] { "^HorizontalLayoutGroup" } },
             { "MarkerData.notes", new[] { "^HorizontalLayoutGroup" } },
+            { "CustomField.inputField", new[] { "^HorizontalLayoutGroup" } },
             // map and pins (C, D, G)
             { "BufferUploader.loadNumber", new[] { "^Image" } },
             { "PathTracer.otherPinPrefab", new[] { "UserPin" } }, { "PathTracer.myPinPrefab", new[] { "UserPin", "CompassDirection" } },
@@ -260,6 +261,8 @@ namespace Player
             { "DateTimePicker.hourMode", "12" }, { "DateTimePicker.minuteMode", "60" },
             { "DateTimePicker.hoursScroll", "{mSnapSlot:1}" }, { "DateTimePicker.minuteScroll", "{mSnapSlot:1}" },
             { "DateTimePicker.monthScroll", "{mSnapSlot:1}" }, { "DateTimePicker.daysScroll", "{mSnapSlot:1}" }, { "DateTimePicker.yearScroll", "{mSnapSlot:1}" },
+            // list screen (I): the old filter popup's sort filter, which the filter handler fills
+            { "FilterPopupOld.arrayOfAvailableFilters", "[{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'Sort by',filterId:'sortname'},dropdown:{m_Options:[{m_Text:'Date'},{m_Text:'Name '}]}}]" },
             // shifts (T): the week's working days, Monday first (Saturday and Sunday get no shift)
             { "TimeController.workDays", "[{day:1},{day:2},{day:3},{day:4},{day:5},{day:6},{day:0}]" },
             // background (Y): what the exit manager saves on pause and quit
@@ -358,11 +361,21 @@ namespace Player
             }
         }
 
+        /// <summary>The modal windows' animator controller asset: an "Open" and a "Close" clip of a third of a second.</summary>
+        static void ModalAnimations()
+        {
+            foreach (var modal in UnityEngine.Engine.FindObjectsOfType<Sysalin.UI.Controllers.UIModalAnimationController>(true))
+                modal.GetComponent<UnityEngine.Animator>().runtimeAnimatorController = new UnityEngine.RuntimeAnimatorController
+                {
+                    animationClips = new[] { new UnityEngine.AnimationClip { name = "Open", length = 0.33f }, new UnityEngine.AnimationClip { name = "Close", length = 0.33f } },
+                };
+        }
+
         /// <summary>Registers the scenes in build order: 0 = login, "MapScene", "LMS".</summary>
         public static void Register()
         {
             SceneManager.Register("Login", () => new SceneBuilder(Extras, Parts, Values).Build(Login));
-            SceneManager.Register("MapScene", () => { new SceneBuilder(Extras, Parts, Values).Build(Map); MapCamera(); });
+            SceneManager.Register("MapScene", () => { new SceneBuilder(Extras, Parts, Values).Build(Map); MapCamera(); ModalAnimations(); });
             SceneManager.Register("LMS", () => new SceneBuilder(Extras, Parts, Values).Build(Lms));
             // Resources/LoadingCanvas: a prefab asset (built inactive so that it gets no messages) holding the LoadingView.
             var loading = new UnityEngine.GameObject("LoadingCanvas");

@@ -214,11 +214,10 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             App.Run(() => false, 0.5f);
-            var left = TimeController.Instance.TimeLeft;
             Player.Commands.Call("TodayCardController.AddTime30");
             App.Run(() => false, 0.1f);
             Assert.Equal("00:30:00", Shows("TodayCardController/overtime/timeText"));
-            Assert.Equal(TimeSpan.FromMinutes(30), TimeController.Instance.TimeLeft - left);
+            Assert.Equal(TimeSpan.FromMinutes(30), TimeController.Instance.OverTimeHours);
             Player.Commands.Call("TodayCardController.AddTime30");
             App.Run(() => false, 0.1f);
             Assert.Equal("00:00:00", Shows("TodayCardController/overtime/timeText"));
