@@ -146,9 +146,9 @@ namespace Chat
             // The row is added before the request finishes, so it appears at once; the send
             // coroutine receives the row so it can update its status later.
             SetMessageTextController sendmessageform = CreateMessage(_sendChatMessageDetails);
-            ClearMessageTextArea();
 
             StartCoroutine(SysalinChatAPI.SendMessageCoroutine(_sendChatMessageDetails, sendmessageform));
+            ClearMessageTextArea();
         }
 
         private void ClearData()
@@ -202,6 +202,6 @@ namespace Chat
 
         private void HideLoadingWindow() => loadingWindow.SetActive(false);
 
-        private void ClearMessageTextArea() => messageInputArea.SetText(string.Empty, false);
+        private void ClearMessageTextArea() => messageInputArea.SetText(string.Empty, true);
     }
 }

@@ -60,6 +60,9 @@ namespace Program.Tests
             var stored = app.Backend.Store.Items("messages").Single(m => (string)m["message"] == "See you at 8 & bring #2?");
             Assert.Equal("ch-1", (string)stored["channelUuid"]);
             Assert.Equal("u-demo", (string)stored["sender"]);
+            Player.Commands.Call("ChatChannelWindow.SendMessage");
+            Assert.Equal("Empty Text", Toast);
+            Assert.Equal(3, Bubbles().Length);
         }
 
         [Fact]
