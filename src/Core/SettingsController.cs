@@ -130,12 +130,24 @@ namespace Core
         }
 
         /// <summary>
-        /// Keeps the provider and its map type ("" for the provider's default).
+        /// Keeps the provider and its map type ("" for the provider's default) and applies them to the map.
         /// </summary>
         public void SetMapProvider(int providerIndex, string mapType)
         {
             PlayerPrefs.SetInt(MapProviderKey, providerIndex);
             PlayerPrefs.SetString(MapTypeKey, mapType);
+            ApplyMapProvider();
+        }
+
+        private void Start() => ApplyMapProvider();
+
+        /// <summary>Sets the kept provider and type on the map; an entry of MapTypes reads "provider.type".</summary>
+        private void ApplyMapProvider()
+        {
+            var provider = GetCurrentMapProvider();
+            var type = PlayerPrefs.GetString(MapTypeKey, "");
+            if (type == "" && provider.MapTypes.Count > 0) type = provider.MapTypes[0];
+            OnlineMaps.instance.mapType = new OnlineMapsProvider.MapType { id = type.Substring(type.IndexOf('.') + 1), provider = new OnlineMapsProvider(provider.providerId) };
         }
 
         public void SetMapResolution(int option)

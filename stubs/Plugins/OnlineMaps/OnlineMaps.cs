@@ -1,4 +1,4 @@
-// Stand-in of Online Maps v3 (Infinity Code): the map component (position, zoom, events), its tileset control
+// Stand-in of Online Maps v3 (Infinity Code): the map component (position, zoom, map type, events), its tileset control
 // (screen <-> coordinates <-> world with Web-Mercator math over a plain screen-sized view), camera orbit,
 // 3D markers, utilities, tiles and the smooth-zoom demo component. No tiles are drawn.
 using System;
@@ -85,6 +85,10 @@ public class OnlineMaps : MonoBehaviour
     }
 
     public int zoom { get => (int)_floatZoom; set => floatZoom = value; }
+
+    private OnlineMapsProvider.MapType _mapType;
+    /// <summary>The tiles' provider and type, kept as given; a change redraws the map.</summary>
+    public OnlineMapsProvider.MapType mapType { get => _mapType; set { _mapType = value; _needRedraw = true; } }
 
     public Vector2 topLeftPosition { get { GetCorners(out var tl, out _); return tl; } }
     public Vector2 bottomRightPosition { get { GetCorners(out _, out var br); return br; } }
