@@ -35,6 +35,21 @@ public class UndoCardController : MonoBehaviour
     }
 
 
+    /// <summary>
+    /// The next button starts the undo card for the job's next status and stays off until Undo or
+    /// the job's next status.
+    /// </summary>
+    public void SetNextStatus(SysalinJobCheckInType nextStatus, string jobUUID)
+    {
+        nextButton.interactable = true;
+        nextButton.onClick.RemoveAllListeners();
+        nextButton.onClick.AddListener(() =>
+        {
+            nextButton.interactable = false;
+            StartCoroutine(StartUndoCard(nextStatus, jobUUID));
+        });
+    }
+
     public IEnumerator StartUndoCard(SysalinJobCheckInType nextStatus,string jobUUID)
     {
         // The handle is stored so UndoButton can stop it. Stopping it also stops the server call

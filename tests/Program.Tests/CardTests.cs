@@ -160,8 +160,8 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
-            var undoCard = App.Get<UndoCardController>();
-            undoCard.StartCoroutine(undoCard.StartUndoCard(new SysalinJobCheckInType("Complete", "complete", "", "", "", "", "", "#43A047"), "j-2"));
+            OpenCustomer("c-2");
+            Field<UnityEngine.UI.Button>(App.Get<UndoCardController>(), "nextButton").onClick.Invoke();   // the job's next status
             App.Run(() => false, 1);
             Assert.Equal("Complete started", Shows("UndoCardController/detailText"));
             if (undo) Player.Commands.Call("UndoCardController.UndoButton");

@@ -69,6 +69,7 @@ namespace UI.ActionsScreen
         [SerializeField] private GroupCheckinController groupCheckinController;
         [SerializeField] private GameObject groupCheckinButton;
         [SerializeField] private UserMultiPicker users;
+        [SerializeField] private UndoCardController undoCardController;
 
         
         private bool _isNewDataLoading = false;
@@ -964,6 +965,7 @@ namespace UI.ActionsScreen
 
         public void OnNextStatusRecieved(string status)
         {
+            undoCardController.SetNextStatus(GetCheckInTypeByLabel(status), _cardData.JobUuid);
         }
         
         private void OnCheckinDropdownValueChanged(int selectedIndex)
