@@ -115,7 +115,10 @@ namespace PathManager
         {
             ClearPath();
 
-            yield return null;
+            yield return SysalinListAPI.FetchPath(user, date);
+
+            _pathPoints.AddRange(SysalinListAPI.pathPoints);
+            UpdatePath();
         }
         
         public void ClearPath()

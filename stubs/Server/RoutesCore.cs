@@ -67,7 +67,7 @@ namespace Server
                 "update_date" => UpdateDates(r),
                 "myday_count" => MyDayCount(r),
                 "list_customers" => ApptList(r),
-                "gps_trail" => Reply.Json(Arr(r.S.Items("gpsTrail").Where(p => S(p, "user") == r.Q("user") || r.Q("user") == "").Select(p => (JsonNode)new JsonObject { ["lat"] = D(p, "lat"), ["lng"] = D(p, "lng") }))),
+                "gps_trail" => Reply.Json(Arr(r.S.Items("gpsTrail").Where(p => (S(p, "user") == r.Q("user") || r.Q("user") == "") && ParseDate(S(p, "time")).Date == ParseDate(r.Q("date")).Date).Select(p => (JsonNode)new JsonObject { ["lat"] = D(p, "lat"), ["lng"] = D(p, "lng") }))),
                 _ => Unknown(r),
             });
             b.Map("mobile/modules/myday/myday_cmd.jsp", r => r.Cmd switch

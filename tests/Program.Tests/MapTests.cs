@@ -67,6 +67,22 @@ namespace Program.Tests
 
         static string Toast => Shown("Notification/messageTxt");
 
+        /// <summary>A rep's GPS trail of a day is drawn (the seed's is today's); a day without points draws nothing (C11).</summary>
+        [Fact]
+        public void ARepsTrailOfADayIsDrawnAndAnEmptyDayDrawsNothing()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            var path = App.Get<PathManager.PathManager>();
+            string Day(int days) => DateTime.Today.AddDays(days).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Player.Commands.Call("PathManager.InitPath u-demo " + Day(0));
+            Assert.True(App.Run(() => path.IsPathDrawn, 10));
+            Assert.Equal(8, path.GetComponent<Shapes.Polyline>().points.Count);
+            Player.Commands.Call("PathManager.InitPath u-demo " + Day(-1));
+            Assert.True(App.Run(() => !path.IsPathDrawn, 10));
+            Assert.Empty(path.GetComponent<Shapes.Polyline>().points);
+        }
+
         [Fact]
         public void PinsInTheViewAndTeamMatesShowOnTheMapAndFollowIt()
         {
