@@ -1388,7 +1388,7 @@ namespace Core
                     startAppt,
                     endAppt,
                     filterPopupOld.GetFilterValue("sortname"),
-                    !_acending,
+                    _acending,
                     filterController.GetFilter("search").GetFirstValue(),
                     string.IsNullOrWhiteSpace(filterController.GetFilter("search").GetFirstValue()) ? string.Empty : searchOptions[searchType.value].value));
             }
@@ -1396,7 +1396,7 @@ namespace Core
             {
                 StartCoroutine(API.SysalinListAPI.LoadAreasList(string.Empty,
                     filterPopupOld.GetFilterValue("sortname"),
-                    !_acending,
+                    _acending,
                     filterController.GetFilter("uuid_assigned").GetValue(),
                     filterController.GetFilter("uuid_team").GetValue(),
                     _areasPerPage,
