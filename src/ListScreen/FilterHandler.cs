@@ -23,6 +23,17 @@ namespace ListScreen
             // The key "Name " has a trailing space and is shown as given.
             sortByFilter.TryAdd("Name ", "label");
             popupOld.GetFilter("sortname").SetData(sortByFilter);
+            // The state's choice loads its counties and the county's its cities.
+            popupOld.GetFilter("state").OnValueChange += LoadCounties;
+            popupOld.GetFilter("county").OnValueChange += LoadCities;
+            SysalinAPI.onCountyRecieved += SetCounty;
+            SysalinAPI.onCityRecieved += SetCity;
+        }
+
+        void OnDestroy()
+        {
+            SysalinAPI.onCountyRecieved -= SetCounty;
+            SysalinAPI.onCityRecieved -= SetCity;
         }
 
         /// <summary>

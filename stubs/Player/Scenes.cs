@@ -261,8 +261,11 @@ namespace Player
             { "DateTimePicker.hourMode", "12" }, { "DateTimePicker.minuteMode", "60" },
             { "DateTimePicker.hoursScroll", "{mSnapSlot:1}" }, { "DateTimePicker.minuteScroll", "{mSnapSlot:1}" },
             { "DateTimePicker.monthScroll", "{mSnapSlot:1}" }, { "DateTimePicker.daysScroll", "{mSnapSlot:1}" }, { "DateTimePicker.yearScroll", "{mSnapSlot:1}" },
-            // list screen (I): the old filter popup's sort filter, which the filter handler fills
-            { "FilterPopupOld.arrayOfAvailableFilters", "[{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'Sort by',filterId:'sortname'},dropdown:{m_Options:[{m_Text:'Date'},{m_Text:'Name '}]}}]" },
+            // list screen (I): the old filter popup's sort filter, which the filter handler fills, and its state, county and city filters
+            { "FilterPopupOld.arrayOfAvailableFilters", "[{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'Sort by',filterId:'sortname'},dropdown:{m_Options:[{m_Text:'Date'},{m_Text:'Name '}]}}," +
+                "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'State',filterId:'state'},dropdown:{m_Options:[{m_Text:'All'},{m_Text:'TX'}]}}," +
+                "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'County',filterId:'county'},dropdown:{m_Options:[{m_Text:'All'}]}}," +
+                "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'City',filterId:'city'},dropdown:{m_Options:[{m_Text:'All'}]}}]" },
             // shifts (T): the week's working days, Monday first (Saturday and Sunday get no shift)
             { "TimeController.workDays", "[{day:1},{day:2},{day:3},{day:4},{day:5},{day:6},{day:0}]" },
             // background (Y): what the exit manager saves on pause and quit
