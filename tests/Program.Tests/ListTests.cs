@@ -90,6 +90,42 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AscendingAndDescendingOrderTheAppointmentsAndTheAreasAsNamed()
+        {
+            using var app = new App();
+            OpenList();
+            var list = App.Get<ListController>();
+            string[] Rows(string text) => list.GetComponentsInChildren<SuperScrollView.LoopListViewItem2>().OrderBy(i => i.ItemIndex)
+                .SelectMany(i => i.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.name == text)).Select(t => t.text.Replace("First Name: ", "")).ToArray();
+            list.SetAscending();
+            Assert.True(App.Run(() => Rows("firstName").SequenceEqual(new[] { "Taylor", "Jordan", "Alex", "Jamie", "Casey" }), 10));   // by creation
+            list.SetDescending();
+            Assert.True(App.Run(() => Rows("firstName").SequenceEqual(new[] { "Casey", "Jamie", "Alex", "Jordan", "Taylor" }), 10));
+
+            list.FillAreas();
+            list.SetAscending();
+            Assert.True(App.Run(() => Rows("areaLabel").SequenceEqual(new[] { "Downtown North", "Clarksville" }), 10));
+            list.SetDescending();
+            Assert.True(App.Run(() => Rows("areaLabel").SequenceEqual(new[] { "Clarksville", "Downtown North" }), 10));
+        }
+
+        [Fact]
+        public void ChoosingAStateListsItsCountiesAndACountyItsCities()
+        {
+            using var app = new App();
+            OpenList();
+            var popup = App.Get<UI.FilterPopupOld>();
+            TMPro.TMP_Dropdown Dropdown(string id) => CardTests.Field<TMPro.TMP_Dropdown>(popup.GetFilter(id), "dropdown");
+            string Options(string id) => string.Join(" | ", Dropdown(id).options.Select(o => o.text));
+            Dropdown("state").value = 1;   // TX
+            Assert.True(App.Run(() => Options("county") == "All | Travis", 10));
+            Dropdown("county").value = 1;
+            Assert.True(App.Run(() => Options("city") == "All | Austin", 10));
+            Dropdown("city").value = 1;
+            Assert.Equal("Austin", popup.GetFilter("city").GetValue());
+        }
+
+        [Fact]
         public void MyAreasShowsTheAreasOfTheUserAndOfTheirTeam()
         {
             using var app = new App();
