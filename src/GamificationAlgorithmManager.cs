@@ -62,9 +62,8 @@ public class GamificationAlgorithmManager : MonoBehaviour
         algorithm = GamificationConfigurationAPIManager.Instance.gamificationConfiguration
             .gamification_configuration.algorithm;
 
-        // Runs as a separate coroutine, so RefreshStatisticsObject is called without waiting for
-        // the distribution to be calculated.
-        StartCoroutine(GetBaseDistributionData());
+        // The distribution is calculated first, so the refreshed graphs show its targets.
+        yield return StartCoroutine(GetBaseDistributionData());
 
         RefreshStatisticsObject();
     }

@@ -60,6 +60,8 @@ namespace Program.Tests
             Assert.Equal("Appointments", appts.graphsList[0].headingText.text);
             var brief = appts.graphsList[0].dataBriefPanelManager.briefTextsList.Select(t => t.text).ToList();
             Assert.Equal(new[] { "2", "/Day" }, new[] { brief[2], brief[4] });
+            Assert.NotEqual("0", brief[0]);                                  // the target
+            Assert.DoesNotContain("Infinity", brief[3]);
             Assert.True(appts.graphsList[0].gameObject.activeSelf && !appts.graphsList[1].gameObject.activeSelf);
 
             goals.timeFilterDropdown.value = 1; // Weekly
