@@ -8,12 +8,12 @@ public static class APIcaller
     public static readonly string COOKIE_KEY = "<SESSION_COOKIE>";
 
     /// <summary>
-    /// The endpoint is used as given and is not joined with BASE_URL. The body text is returned
+    /// An endpoint that isn't a full address is joined with BASE_URL. The body text is returned
     /// whatever the result, so a failed request yields the error body or empty text.
     /// </summary>
     public static async Task<string> GetJsonString(string endpoint)
     {
-        UnityWebRequest request = UnityWebRequest.Get(endpoint);
+        UnityWebRequest request = UnityWebRequest.Get(endpoint.Contains("://") ? endpoint : BASE_URL + endpoint);
         request.SetRequestHeader("Cookie", COOKIE_KEY);
 
         Debug.Log("APIcaller: GET request on --> " + request.uri);
@@ -32,7 +32,7 @@ public static class APIcaller
     /// </summary>
     public static async Task<string> PostJsonString(string endpoint, string data = "")
     {
-        UnityWebRequest request = UnityWebRequest.PostWwwForm(endpoint, data);
+        UnityWebRequest request = UnityWebRequest.PostWwwForm(endpoint.Contains("://") ? endpoint : BASE_URL + endpoint, data);
         request.SetRequestHeader("Cookie", COOKIE_KEY);
 
         Debug.Log("APIcaller: POST request on --> " + request.uri);

@@ -31,7 +31,7 @@ namespace Server
             "server2.example",              // portal downloads: /portal/{download}
             "files.example",                // portal thumbnails: /portal/{thumbnail}
             "media.example", "cdn.example", "content.example", // static images (placeholders)
-            "localhost",                    // relative APIcaller URLs, HomeownerServerURL, satellite image link
+            "api.example",                  // older API of the legacy screens: /app/{path} (APIcaller.BASE_URL)
         };
 
         public const string LoginPageMarker = "id=\"loginForm\"";

@@ -16,6 +16,7 @@ namespace Server
             RegisterCore(b);
             RegisterWork(b);
             RegisterStats(b);
+            RegisterLegacy(b);
         }
 
         private static void RegisterCore(Backend b)
