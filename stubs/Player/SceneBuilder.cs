@@ -234,11 +234,13 @@ namespace Player
                 if (part[0] == '+') { AddItemPrefab(go, part.Substring(1), depth); continue; }
                 if (part[0] == '/')
                 {
-                    // "/Name=Comp": a named child holding that component (found by transform.Find).
+                    // "/Name=A,B": a named child holding those components (found by transform.Find); "/P/Name": under the child P made before.
                     var kv = name.Split('=', 2);
-                    var child = new GameObject(kv[0]);
-                    child.transform.SetParent(go.transform, false);
-                    if (kv.Length > 1 && FindType(kv[1]) is Type ct && child.AddComponent(ct) is var cc && ct.Assembly == App) Fill(cc, depth);
+                    var slash = kv[0].LastIndexOf('/');
+                    var child = new GameObject(kv[0].Substring(slash + 1));
+                    child.transform.SetParent(slash < 0 ? go.transform : go.transform.Find(kv[0].Substring(0, slash)), false);
+                    foreach (var n in kv.Length > 1 ? kv[1].Split(',') : new string[0])
+                        if (FindType(n) is Type ct && child.AddComponent(ct) is var cc && ct.Assembly == App) Fill(cc, depth);
                     continue;
                 }
                 if (part[0] == '^' && go.transform.parent && go.transform.parent.name == go.name + "Row") target = go.transform.parent.gameObject;

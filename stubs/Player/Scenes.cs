@@ -65,6 +65,8 @@ namespace Player
             // board, profile, settings
             "JobsKanbanBoard", "ChangeJobStatusPopup", "AdvancedFilterPopup", "ProfileManager", "IntroCardController",
             "IntroCardAttachment", "SectionPopupController", "BizcardQRController", "SettingsUI", "OAuthController", "LMSLauncher",
+            // legacy screens (K4): the older form window and forms list, attachments, the lead list and its filter panel
+            "SysalinForms", "SimpleFormsListController", "AttachmentsController", "MainListScreen", "Filter.FilterControllerr",
         };
 
         public static readonly string[] Lms =
@@ -184,6 +186,21 @@ namespace Player
             { "UpcomingTournamentContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
             { "ScoreboardContainer._participantScrollView", new[] { "+ParticipantStatusTab=UserScoreTab" } },
             { "ScoreboardContainer._invitesScrollView", new[] { "+InviteStatusTab=InviteStatusTab" } },
+            // legacy screens (K4): row and field prefabs laid out as their code reads them (children by index or by name)
+            { "SimpleFormsListController.SimpleFormsListPrefab", new[] { "Button", "/Icon", "/Title=Text", "/Subtitle=Text" } },
+            { "FormComponents.TextPrefab", new[] { "ComponentIdentifier", "/Label=TextMeshProUGUI", "/Input=AdvancedInputField" } },
+            { "FormComponents.ParagraphPrefab", new[] { "ComponentIdentifier", "/Label=TextMeshProUGUI", "/Input=AdvancedInputField" } },
+            { "FormComponents.DropdownPrefab", new[] { "ComponentIdentifier", "/Label=Text", "/Input=Dropdown" } },
+            { "FormComponents.SwitchPrefab", new[] { "ComponentIdentifier", "/Label=Text", "/Input=Toggle" } },
+            { "FormComponents.FileChooserPrefab", new[] { "ComponentIdentifier", "/Label=Text", "/Previews", "/Previews/Viewport", "/Previews/Viewport/Grid=ContentSizeFitter", "/Add", "/Refresh=Button" } },
+            { "FormComponents.ImagePrefab", new[] { "/Image=Image,SetImage" } },
+            { "AttachmentsController.AttachmentTypePrefab", new[] { "/Label=Text" } },
+            { "AttachmentsController.AttachmentItemPrefab", new[] { "/Thumbnail=Image,SetImage", "/Properties", "/Properties/Label=Text", "/Properties/Size",
+                "/Properties/Size/Key", "/Properties/Size/Value=Text", "/Properties/Creator", "/Properties/Creator/Key", "/Properties/Creator/Value=Text", "/Properties/Date=Text" } },
+            { "MainListScreen.ListItemPrefab", new[] { "Button", "/title=Text", "/author", "/author/text=Text", "/About", "/About/location", "/About/location/text=Text",
+                "/About/date", "/About/date/text=Text", "/About/phone", "/About/phone/text=Text" } },
+            { "FilterControllerr.FilterTextPrefab", new[] { "/Label=Text", "/Input=InputField", "/Input/Placeholder=Text" } },
+            { "FilterControllerr.FilterDropDownPrefab", new[] { "/Label=Text", "/Input=Dropdown" } },
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
@@ -222,6 +239,8 @@ namespace Player
             { "WidgetViewManager", new[] { "^VerticalLayoutGroup" } }, { "Goals", new[] { "^VerticalLayoutGroup" } },
             { "ProgressWidgetController", new[] { "-" } }, { "CompletionController", new[] { "-" } }, { "ActionScreenQuickMenu", new[] { "-" } }, { "AddProposalPopup", new[] { "-" } }, { "OAuthController", new[] { "-" } }, { "WidgetBase", new[] { "WidgetViewManager" } },
             { "CompetitionSection", new[] { "-" } }, // competitions (R): the menu's "Competition" page, closed at start
+            // legacy screens (K4): closed until opened (the lead list and the filter panel load when they open)
+            { "SimpleFormsListController", new[] { "-" } }, { "AttachmentsController", new[] { "-" } }, { "MainListScreen", new[] { "-" } }, { "FilterControllerr", new[] { "-" } },
         };
 
         /// <summary>What the scene sets in a serialized field ("DeclaringType.field"): a count N for an array or list (N fresh
@@ -336,6 +355,8 @@ namespace Player
                 "{statId:'Sales',label:'Sales',supportedPinTypes:['SOLD']},{statId:'Looping',label:'Looping',supportedPinTypes:[]}," +
                 "{statId:'DQ',label:'DQ',supportedPinTypes:[]},{statId:'DoorsKnockedGoal',label:'Doors goal',supportedPinTypes:[]}," +
                 "{statId:'AppointmentsGoal',label:'Appointments goal',supportedPinTypes:[]}]" },
+            // legacy screens (K4): the forms list opens its forms in the form window; the lead list reads the filter panel
+            { "SimpleFormsListController.SimpleForms", "'@SysalinForms'" }, { "MainListScreen.FilterWindowReference", "'@FilterControllerr'" },
         };
 
         // My Day rows: future, past and current hour
