@@ -80,5 +80,22 @@ namespace Program.Tests
             var stored = app.Backend.Store.Items("attachments").Single(a => a["filecode"]?.ToString() == "roof_photo");
             Assert.Equal(("c-1", "roof"), (stored["parentUuid"]?.ToString(), stored["label"]?.ToString()));
         }
+
+        /// <summary>The legacy screens (K4) reach the backend through APIcaller's base: the forms list, a form, its save, the attachments.</summary>
+        [Fact]
+        public void TheLegacyFormScreensListOpenSaveAndShowAttachments()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            Player.Commands.Call("SimpleFormsListController.LoadList c-1");
+            Assert.True(App.Run(() => Ui.Lines("SimpleFormsListController/ContentWindow/f-1/Title").SequenceEqual(new[] { "Site inspection" }), 10));
+            Player.Commands.Call("SysalinForms.LoadSimpleForms c-1 f-1");
+            Assert.True(App.Run(() => Ui.Lines("roof_age/Input").SequenceEqual(new[] { "[input] 6" }), 10));
+            App.Get<SysalinForms>().transform.Find("ContentWindow/roof_age/Input").GetComponent<AdvancedInputField>().Text = "7";
+            Player.Commands.Call("SysalinForms.SaveForm");
+            Assert.True(App.Run(() => (string)app.Backend.Store.Find("forms", "f-1")["data"]["roof_age"] == "7", 10));
+            Player.Commands.Call("AttachmentsController.OpenAttachments c-1");
+            Assert.True(App.Run(() => Ui.Lines("at-1/Properties/Label").SequenceEqual(new[] { "Roof front" }), 10));
+        }
     }
 }
