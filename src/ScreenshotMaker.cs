@@ -3,7 +3,6 @@ using UnityEngine;
 
 public class ScreenshotMaker : MonoBehaviour
 {
-    private readonly string PATH = $"Assets/";
     private readonly string FILENAME = "KnockBase_";
 
     private readonly string EXT = ".png";
@@ -50,6 +49,6 @@ public class ScreenshotMaker : MonoBehaviour
         // Adding Ticks keeps two shots taken on the same day from overwriting each other, for
         // example "KnockBase__2024-01-05_638400000000000000.png".
         var extra = $"_{date.ToString("yyyy-MM-dd")}_{date.Ticks}";
-               return PATH + FILENAME + extra + EXT;
+               return Path.Combine(Application.persistentDataPath, FILENAME + extra + EXT);
     }
 }

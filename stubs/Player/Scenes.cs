@@ -201,6 +201,8 @@ namespace Player
                 "/About/date", "/About/date/text=Text", "/About/phone", "/About/phone/text=Text" } },
             { "FilterControllerr.FilterTextPrefab", new[] { "/Label=Text", "/Input=InputField", "/Input/Placeholder=Text" } },
             { "FilterControllerr.FilterDropDownPrefab", new[] { "/Label=Text", "/Input=Dropdown" } },
+            // GPS trail (C11): the location tracer draws its own line, not the trail's polyline
+            { "PathTracer.line", new string[0] },
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>

@@ -78,6 +78,8 @@ namespace Program.Tests
             Player.Commands.Call("PathManager.InitPath u-demo " + Day(0));
             Assert.True(App.Run(() => path.IsPathDrawn, 10));
             Assert.Equal(8, path.GetComponent<Shapes.Polyline>().points.Count);
+            Player.Commands.Call("PathManager.TakePathScreenshot");
+            Assert.True(App.Run(() => System.IO.Directory.GetFiles(app.Data, "KnockBase_*.png").Length == 1, 5));
             Player.Commands.Call("PathManager.InitPath u-demo " + Day(-1));
             Assert.True(App.Run(() => !path.IsPathDrawn, 10));
             Assert.Empty(path.GetComponent<Shapes.Polyline>().points);
