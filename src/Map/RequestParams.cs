@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using UnityEngine.Networking;
 
@@ -34,13 +35,17 @@ namespace Map
     {
         private readonly double longitude, latitude;
 
-        /// <summary>
-        /// Holds no GenerateURL override, so the base one adds nothing to the url.
-        /// </summary>
         public ReverseGeocodingParams(double longitude, double latitude)
         {
             this.longitude = longitude;
             this.latitude = latitude;
+        }
+
+        internal override void GenerateURL(StringBuilder url)
+        {
+            // Radar takes the point as "latitude,longitude".
+            url.Append("geocode/reverse?coordinates=");
+            url.Append(latitude.ToString(CultureInfo.InvariantCulture)).Append(',').Append(longitude.ToString(CultureInfo.InvariantCulture));
         }
     }
 
@@ -62,6 +67,13 @@ namespace Map
             this.latitude = latitude;
             this.query = query;
             this.count = count;
+        }
+
+        internal override void GenerateURL(StringBuilder url)
+        {
+            url.Append("search/autocomplete?query=").Append(UnityWebRequest.EscapeURL(query));
+            url.Append("&near=").Append(latitude.ToString(CultureInfo.InvariantCulture)).Append(',').Append(longitude.ToString(CultureInfo.InvariantCulture));
+            url.Append("&limit=").Append(count).Append(layers);
         }
     }
 }

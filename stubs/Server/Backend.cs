@@ -32,6 +32,7 @@ namespace Server
             "files.example",                // portal thumbnails: /portal/{thumbnail}
             "media.example", "cdn.example", "content.example", // static images (placeholders)
             "localhost",                    // relative APIcaller URLs, HomeownerServerURL, satellite image link
+            "api.radar.io",                 // geocoding: /v1/geocode/forward|reverse, /v1/search/autocomplete (Radar.cs)
         };
 
         public const string LoginPageMarker = "id=\"loginForm\"";
@@ -58,6 +59,7 @@ namespace Server
             if (double.TryParse(hours, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var h))
                 Sessions.Lifetime = TimeSpan.FromHours(h);
             Routes.Register(this);
+            Radar.Register(this);
         }
 
         /// <summary>Starts the backend on 127.0.0.1:port (0 = a free port) with the given seed file.</summary>
@@ -101,7 +103,7 @@ namespace Server
         private static readonly string[] PublicPaths =
         {
             "maps/loadbalance.jsp", "login_cmd.jsp", "sse/", "files/", "img/", "portal/api/versions.jsp",
-            "homeowners/", "FileUploader/", "media/", "intro-video/", "images/", "favicon",
+            "homeowners/", "FileUploader/", "media/", "intro-video/", "images/", "favicon", "v1/",
         };
 
         private async Task Dispatch(HttpContext http)
