@@ -155,6 +155,8 @@ namespace Player
             // My Day (H): a row's description sits in its own box
             { "DashboardAppointmentsController.desc", new[] { "^Image" } },
             { "OwnerFilterPrefab.selectOptionPrefab", new[] { "UnityEngine.UI.Toggle" } }, // homeowner filters (F): an option is a toggle
+            { "PermitDataDisplayController.loopListViewPermitScreen", new[] { "+PermitListRecord=PermitDataListPrefab" } }, // an owner's permits (F2): rows
+            { "PermitDataDisplayController.classifierPrefab", new[] { "TextMeshProUGUI" } }, // and a permit's types
             { "AddProposalPopup.window", new[] { "=" } }, // the popup shows itself (its Start reads the proposal types then)
             { "EmployeePreviewCardController.profileImage", new[] { "AutoAspectRatioFitter" } },
             { "EmployeePreviewCardController.bannerImage", new[] { "AutoAspectRatioFitter" } },

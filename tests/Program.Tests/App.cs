@@ -44,6 +44,7 @@ namespace Program.Tests
             foreach (var f in typeof(ApiBuffer).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
                 if (f.GetValue(null) is { } v) v.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(v, null);
             Map.MapMover.IsZooming = Markers.AreaInteraction.IsAreaMode = Markers.AreaInteraction.IsEditMode = false;
+            OwnerFilterController.SelectedOptions.Clear();
             foreach (var f in new[] { "_isInWeatherMode", "drawMode" })
                 typeof(HailTrace.HailTraceController).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         }

@@ -219,6 +219,8 @@ namespace Program.Tests
         {
             using var app = new App();
             var spawner = OpenMap();
+            UnityEngine.Networking.HostMap.Remove("api.radar.io"); // the geocoder is out of reach
+            OnlineMaps.instance.SetPosition(-97.7526, 30.2769); // ho-1's house
             Player.Commands.Set("GridHomeOwnerLoader.ownersToggle true"); // zooms in to the owners' level
             Assert.True(App.Run(() => OnlineMaps.instance.floatZoom >= 19.4f, 5));
             App.Run(() => false, 8);

@@ -310,13 +310,14 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void SearchingAnAddressOfflineLeavesTheMapWhereItIs()
+        public void SearchingAnAddressWithAKeyTheGeocoderRefusesLeavesTheMapWhereItIs()
         {
             using var app = new App();
             OpenMap();
             var before = OnlineMaps.instance.position;
+            SysalinAPI.RadarApiKey = "prj_test_pk_wrong";
             Player.Commands.Set("SearchPanel.inputField 101 Lavaca St, Austin");
-            Player.Commands.Call("SearchPanel.Search"); // the geocoder (Google) is out of reach
+            Player.Commands.Call("SearchPanel.Search"); // Radar refuses the key, and the fallback (Google) is out of reach
             App.Run(() => false, 5);
             Assert.Equal(before, OnlineMaps.instance.position);
             Assert.Equal(17, OnlineMaps.instance.floatZoom);
