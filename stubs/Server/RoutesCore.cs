@@ -297,6 +297,7 @@ namespace Server
         {
             var uuid = FirstOf(r, "uuid", "key", "id");
             var p = r.S.Find("pins", uuid);
+            if (p == null && !insert) return Reply.Text("Error: pin not found");
             bool created = p == null;
             if (p == null)
             {
@@ -584,7 +585,7 @@ namespace Server
             ["appt_status"] = S(j, "appt_status"), ["phone"] = S(c, "phone"), ["address"] = S(c, "address"), ["state"] = S(c, "state"),
             ["region"] = S(c, "county"), ["zipcode"] = S(c, "zip"), ["service_status"] = S(j, "service_status"),
             ["appt_setter"] = UserLabel(r, S(j, "setterUuid")), ["sales_rep"] = UserLabel(r, S(j, "salesRepUuid")),
-            ["myday_status"] = S(j, "myday_status"), ["pin_type"] = S(r.S.Find("pins", S(c, "pinUuid")), "status"), ["city"] = S(c, "city"),
+            ["myday_status"] = MyDayOf(r, j, c), ["pin_type"] = S(r.S.Find("pins", S(c, "pinUuid")), "status"), ["city"] = S(c, "city"),
             ["type"] = S(j, "type") == "" ? "job" : S(j, "type"), ["create_ts"] = S(j, "createTime"), ["lead_recieved"] = S(c, "createTime"),
             ["appt_time"] = S(j, "apptTime"), ["date"] = S(j, "apptTime"), ["last_contact_date"] = S(j, "lastContact"),
             ["latitude"] = D(c, "latitude", 0), ["longitude"] = D(c, "longitude", 0),
@@ -598,15 +599,18 @@ namespace Server
             bool InRange(string v, (DateTime s, DateTime e) rg) => (rg.s == DateTime.MinValue && rg.e == DateTime.MinValue) || (ParseDate(v) is var d && d != DateTime.MinValue && (rg.s == DateTime.MinValue || d >= rg.s) && (rg.e == DateTime.MinValue || d < rg.e.AddDays(1)));
             var apptStatus = Arr("appt_status"); var jobStatus = Arr("job_status"); var myDay = Arr("my_day"); var setters = Arr("appt_setter"); var reps = Arr("sales_rep"); var pinTypes = Arr("pin_type");
             var pinRange = Range("pin_date"); var apptRange = Range("appt_date");
+            var allJobs = (r.S.Doc("filterJobTypes") as JsonObject ?? new JsonObject()).SelectMany(kv => (kv.Value as JsonArray ?? new JsonArray()).Select(x => x?.ToString())).All(jobStatus.Contains);
             double swLat = r.Dbl("sw_lat"), swLng = r.Dbl("sw_lng"), neLat = r.Dbl("ne_lat"), neLng = r.Dbl("ne_lng");
             var rows = JobRows(r).Where(x =>
             {
                 var (j, c) = x;
                 if (!InBounds(D(c, "latitude", 0), D(c, "longitude", 0), swLat, swLng, neLat, neLng)) return false;
                 if (apptStatus.Count > 0 && !apptStatus.Contains(S(j, "appt_status"))) return false;
-                // the job filters are service statuses (the app matches jobs on service_status); plain appointments pass
-                if (jobStatus.Count > 0 && (S(j, "service_status") != "" || S(j, "type") == "job") && !jobStatus.Contains(S(j, "service_status"))) return false;
-                if (myDay.Count > 0 && !myDay.Contains(S(j, "myday_status"))) return false;
+                // the job filters are service statuses (the app matches jobs on service_status); with no job filter chosen
+                // the app asks for every offered status and shows plain appointments too
+                if (jobStatus.Count > 0 && !jobStatus.Contains(S(j, "service_status")) && !(S(j, "service_status") == "" && allJobs)) return false;
+                // the app's rule: an option, spaces dropped, contains the record's category
+                if (myDay.Count > 0 && !(MyDayOf(r, j, c) is var md && md != "" && myDay.Any(o => o.Replace(" ", "").Contains(md.Replace(" ", ""), StringComparison.OrdinalIgnoreCase)))) return false;
                 if (setters.Count > 0 && !setters.Contains(S(j, "setterUuid"))) return false;
                 if (reps.Count > 0 && !reps.Contains(S(j, "salesRepUuid"))) return false;
                 if (pinTypes.Count > 0 && !pinTypes.Contains(S(r.S.Find("pins", S(c, "pinUuid")), "status"))) return false;
@@ -622,6 +626,16 @@ namespace Server
         }
 
         private static DateTime DayOf(Req r) => ParseDate(r.Q("date")) is var d && d != DateTime.MinValue ? d.Date : DateTime.Today;
+
+        /// <summary>A job's My Day category in the app's words, by MyDayCount's rules: "Appointment", "Needs Status", "Follow Up" or "".</summary>
+        private static string MyDayOf(Req r, JsonObject j, JsonObject c)
+        {
+            if (S(r.User, "role") != "admin" && S(j, "salesRepUuid") != r.UserUuid && S(j, "setterUuid") != r.UserUuid) return "";
+            var appt = ParseDate(S(j, "apptTime"));
+            if (appt.Date == DateTime.Today) return "Appointment";
+            if (appt != DateTime.MinValue && appt < DateTime.Now && S(j, "appt_status") is "" or "Scheduled") return "Needs Status";
+            return ParseDate(S(c, "appt_followup")).Date == DateTime.Today || ParseDate(S(c, "call_followup")).Date == DateTime.Today ? "Follow Up" : "";
+        }
 
         private static Reply MyDayCount(Req r)
         {
@@ -677,7 +691,7 @@ namespace Server
                     return Reply.Json(Table(new[] { "Task Name", "Due Date", "Priority" }, Order(r.S.Items("taskItems").Where(t => S(t, "status") != "Done" && ParseDate(S(t, "itemDateDue")).Date <= day), t => ParseDate(S(t, "itemDateDue"))).Select(t =>
                     {
                         var list = r.S.Find("taskLists", S(t, "taskListUuid"));
-                        var c = r.S.Find("customers", S(list, "parentUuid"));
+                        var c = ListCustomer(r, list);
                         return new JsonObject
                         {
                             ["UUID"] = S(t, "taskListUuid"), ["Task Name"] = S(t, "taskName"), ["Customer UUID"] = S(c, "uuid"), ["Priority"] = I(t, "pts", 1),

@@ -257,16 +257,18 @@ namespace Server
         private static Reply Commission(Req r)
         {
             var (from, to) = Frame(r.Q("period"), r.Q("start"), r.Q("end"));
-            var t = Totals(r, new[] { r.UserUuid }, from, to);
-            var total = t["compensation"];
+            var users = UsersOf(r, r.Q("userId"));
+            var rows = r.S.Items("activity").Where(a => users.Contains(S(a, "userUuid")) && ParseDate(S(a, "date")) is var d && d != DateTime.MinValue && d >= from && d < to).ToList();
+            // each record's compensation is paid, approved or (until then) pending
+            double Part(string status) => rows.Where(a => (S(a, "commissionStatus") is var st && st != "" ? st : "pending") == status).Sum(a => D(a, "compensation", 0));
             string Money(double v) => v.ToString("0.00", CultureInfo.InvariantCulture);
             return Reply.Json(new JsonObject
             {
                 ["data"] = new JsonArray(
-                    new JsonObject { ["type"] = "total", ["value"] = Money(total), ["text"] = "Total" },
-                    new JsonObject { ["type"] = "paid", ["value"] = Money(total * 0.5), ["text"] = "Paid" },
-                    new JsonObject { ["type"] = "approved", ["value"] = Money(total * 0.3), ["text"] = "Approved" },
-                    new JsonObject { ["type"] = "pending", ["value"] = Money(total * 0.2), ["text"] = "Pending" }),
+                    new JsonObject { ["type"] = "total", ["value"] = Money(rows.Sum(a => D(a, "compensation", 0))), ["text"] = "Total" },
+                    new JsonObject { ["type"] = "paid", ["value"] = Money(Part("paid")), ["text"] = "Paid" },
+                    new JsonObject { ["type"] = "approved", ["value"] = Money(Part("approved")), ["text"] = "Approved" },
+                    new JsonObject { ["type"] = "pending", ["value"] = Money(Part("pending")), ["text"] = "Pending" }),
             });
         }
 
@@ -531,7 +533,12 @@ namespace Server
         {
             var path = r.Path;
             var service = r.Q("boardType") == "service";
-            var statuses = Statuses(r, "JOB_STATUS").ToList();
+            var sales = !path.Contains("dispatch");
+            // the sales board moves leads through the lead statuses, the job board jobs through the job statuses,
+            // the service board serviced jobs through the service statuses
+            var statuses = sales ? Statuses(r, "LEAD_STATUS").ToList() : !service ? Statuses(r, "JOB_STATUS").ToList()
+                : StrList(r.S.Doc("filterJobTypes")?["Service status"]).Select(x => new JsonObject { ["label"] = x, ["code"] = x }).ToList();
+            var key = service ? "service_status" : "status";
             switch (r.Cmd)
             {
                 case "route":
@@ -539,7 +546,7 @@ namespace Server
                     {
                         ["label"] = path.Contains("dispatch") ? (service ? "Service board" : "Dispatch board") : "Sales board", ["type"] = "board",
                         ["list"] = "", ["calendar"] = "", ["search"] = "", ["default_view"] = "board",
-                        ["board"] = new JsonObject { ["model"] = path, ["cmd"] = path, ["swap"] = path + "?cmd=swap" },
+                        ["board"] = new JsonObject { ["model"] = path, ["cmd"] = path, ["swap"] = path + "?cmd=swap" + (service ? "&boardType=service" : "") },
                         ["subboard"] = new JsonArray(new JsonObject { ["name"] = "All jobs", ["code"] = "all" }, new JsonObject { ["name"] = "My jobs", ["code"] = "mine" }),
                     });
                 case "mobile_model":
@@ -553,19 +560,19 @@ namespace Server
                     });
                 case "swap":
                 {
-                    var j = r.S.Find("jobs", r.Q("key"));
+                    var j = r.S.Find(sales ? "customers" : "jobs", r.Q("key"));
                     if (j == null) return Reply.Json(new JsonObject { ["status"] = false, ["message"] = "Unknown job" });
-                    j["status"] = r.Q("status");
+                    j[key] = r.Q("status");
                     j["statusTime"] = Now();
                     return Reply.Ok("Moved");
                 }
             }
-            var jobs = r.S.Items("jobs").Where(j =>
+            var jobs = r.S.Items(sales ? "customers" : "jobs").Where(j => (!service || S(j, key) != "") &&
                 (r.Q("boardName") != "mine" || S(j, "salesRepUuid") == r.UserUuid) &&
                 (r.Q("uuid_user") == "" || S(j, "salesRepUuid") == r.Q("uuid_user"))).ToList();
             JsonObject Card(JsonObject j)
             {
-                var c = r.S.Find("customers", S(j, "customerUuid"));
+                var c = sales ? j : r.S.Find("customers", S(j, "customerUuid"));
                 var days = ParseDate(S(j, "createTime")) is var ct && ct != DateTime.MinValue ? (int)(DateTime.Now - ct).TotalDays : 0;
                 return new JsonObject
                 {
@@ -573,14 +580,14 @@ namespace Server
                     ["firstName"] = S(c, "firstname"), ["lastName"] = S(c, "lastname"), ["zip"] = S(c, "zip"), ["state"] = S(c, "state"), ["territory"] = S(c, "county"),
                     ["city"] = S(c, "city"), ["phone"] = S(c, "phone"), ["address1"] = S(c, "address"), ["phone1"] = S(c, "phone"), ["email"] = S(c, "email"),
                     ["create_time"] = S(j, "createTime"), ["date"] = S(j, "createTime"), ["apptDate"] = S(j, "apptTime"), ["apptStatus"] = S(j, "appt_status"),
-                    ["lastContact"] = S(j, "lastContact"), ["status"] = S(j, "status"), ["cardStatus"] = S(j, "status"), ["color"] = "#FFFFFF", ["bgColor"] = "#2E86DE",
+                    ["lastContact"] = S(j, "lastContact"), ["status"] = S(j, key), ["cardStatus"] = S(j, key), ["color"] = "#FFFFFF", ["bgColor"] = "#2E86DE",
                     ["systemType"] = S(j, "systemType"), ["salesRepUserId"] = UserLabel(r, S(j, "salesRepUuid")), ["installerName"] = S(j, "installer"), ["pm"] = S(j, "pm"),
                     ["quote"] = D(j, "quote", 0), ["days"] = days, ["days_since_last_update"] = days, ["days_in_status"] = days, ["days_in_column"] = days, ["days_since_sold"] = days,
                 };
             }
             var columns = statuses.Select(s =>
             {
-                var inCol = jobs.Where(j => S(j, "status") == S(s, "code")).ToList();
+                var inCol = jobs.Where(j => S(j, key) == S(s, "code")).ToList();
                 var col = new JsonObject
                 {
                     ["uuid"] = S(s, "code"), ["label"] = S(s, "label"), ["subtitle"] = $"{inCol.Count} jobs", ["status"] = S(s, "code"), ["code"] = S(s, "code"),
@@ -790,7 +797,17 @@ namespace Server
             }
             var body = r.Body as JsonObject;
             var from = ParseDate(S(body, "start_date")); var to = ParseDate(S(body, "end_date"));
-            var rows = events.Where(x => ParseDate(S(x, "date")) is var d && (from == DateTime.MinValue || d >= from) && (to == DateTime.MinValue || d <= to)).ToList();
+            double lat = D(body, "latitude", 0), lng = D(body, "longitude", 0), radius = D(body, "search_radius_mi", 0), minHail = D(body, "min_hail_size", 0);
+            // the shapes' corners as (lat, lng): GeoJSON writes [lng, lat]
+            IEnumerable<(double lat, double lng)> Corners(JsonNode n) => n is not JsonArray a ? Enumerable.Empty<(double, double)>()
+                : a.Count >= 2 && a[0] is JsonValue ? new[] { ((double)a[1], (double)a[0]) } : a.SelectMany(Corners);
+            double Miles(double la, double lo) => 3958.8 * 2 * Math.Asin(Math.Sqrt(Math.Pow(Math.Sin((la - lat) * Math.PI / 360), 2)
+                + Math.Cos(lat * Math.PI / 180) * Math.Cos(la * Math.PI / 180) * Math.Pow(Math.Sin((lo - lng) * Math.PI / 360), 2)));
+            // an event is near when the place lies within a shape's bounds or one of its corners lies within the radius
+            bool Near(JsonObject x) => (x["shapes"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(sh => Corners(sh["geometry"]?["coordinates"]).ToList()).Any(c => c.Count > 0 &&
+                ((lat >= c.Min(p => p.lat) && lat <= c.Max(p => p.lat) && lng >= c.Min(p => p.lng) && lng <= c.Max(p => p.lng)) || c.Any(p => Miles(p.lat, p.lng) <= radius)));
+            var rows = events.Where(x => ParseDate(S(x, "date")) is var d && (from == DateTime.MinValue || d >= from) && (to == DateTime.MinValue || d <= to)
+                && Math.Max(D(x, "max_algorithm_hail_size", 0), D(x, "max_meteorologist_hail_size", 0)) >= minHail && Near(x)).ToList();
             int size = Math.Max(1, I(body, "page_size", 20)), page = Math.Max(1, I(body, "page", 1));
             return Reply.Json(new JsonObject
             {

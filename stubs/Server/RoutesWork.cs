@@ -234,13 +234,17 @@ namespace Server
 
         // ---------------- tasks ----------------
 
+        /// <summary>The customer of a task list: its parent, or its parent job's customer.</summary>
+        private static JsonObject ListCustomer(Req r, JsonObject list) =>
+            r.S.Find("customers", S(list, "parentUuid")) ?? r.S.Find("customers", S(r.S.Find("jobs", S(list, "parentUuid")), "customerUuid"));
+
         private static JsonObject TaskItemView(Req r, JsonObject t)
         {
             var v = Clone(t);
             v["itemUuid"] = S(t, "uuid");
             v["assignedUserName"] = UserLabel(r, S(t, "assignedUserUuid"));
             var list = r.S.Find("taskLists", S(t, "taskListUuid"));
-            v["listCustomerUuid"] = S(list, "parentUuid");
+            v["listCustomerUuid"] = S(ListCustomer(r, list), "uuid") is var cu && cu != "" ? cu : S(list, "parentUuid");
             v["listCompleteFlag"] = Util.B(list, "isCompleted");
             v["listCompleteDate"] = S(list, "compDate");
             foreach (var k in new[] { "pts", "sla", "slaAging" }) v[k] = I(t, k);
@@ -535,7 +539,7 @@ namespace Server
                     var rows = r.S.Items("attachments").Where(a =>
                         (parent == "" || S(a, "parentUuid") == parent) &&
                         (r.Q("_attach_file_code") == "" || S(a, "filecode") == r.Q("_attach_file_code")) &&
-                        (r.Q("qtype") == "fileType" ? ("." + S(a, "extension")).Contains(r.Q("query"), StringComparison.OrdinalIgnoreCase) // ".pdf"
+                        (r.Q("qtype") == "fileType" ? S(a, "extension").Contains(r.Q("query"), StringComparison.OrdinalIgnoreCase) // ".pdf"
                             : Matches(a, r.Q("query"), r.Q("qtype") == "" ? new[] { "name", "label" } : new[] { r.Q("qtype") }))).ToList();
                     var (page, _) = Page(rows, r.Int("page", 1), r.Int("rp", 10));
                     return Reply.Json(new JsonObject { ["totalRows"] = rows.Count, ["items"] = Arr(page.Select(a => (JsonNode)AttachmentView(a))) });
@@ -565,7 +569,7 @@ namespace Server
             {
                 a["fileUuid"] = f.Uuid;
                 a["name"] = Path.GetFileNameWithoutExtension(f.Name);
-                a["extension"] = Path.GetExtension(f.Name).TrimStart('.');
+                a["extension"] = Path.GetExtension(f.Name);
                 a["size"] = $"{f.Bytes.Length / 1024}"; // whole kilobytes: the app shows it as "<size>kb"
                 a["download"] = f.Url; a["thumbnail"] = f.Url; a["preview"] = f.Url;
             }
@@ -588,7 +592,7 @@ namespace Server
                     var p = r.S.Add("proposals", new JsonObject
                     {
                         ["parentUuid"] = r.Q("uuid"), ["title"] = S(r.S.Doc("proposalTypes"), type) is var l && l != "" ? l : "Proposal", ["subtitle"] = "Created by " + UserLabel(r, r.UserUuid),
-                        ["subtitle2"] = "", ["status"] = "Draft", ["date"] = Now(), ["type"] = type, ["roofType"] = r.Int("roofType"),
+                        ["subtitle2"] = type, ["status"] = "Draft", ["date"] = Now(), ["type"] = type, ["roofType"] = r.Int("roofType"),
                         ["lat"] = r.Dbl("lat", 0), ["lng"] = r.Dbl("lng", 0), ["image"] = "", ["click"] = "",
                     });
                     return Reply.Json(new JsonObject { ["status"] = true, ["uuid"] = S(p, "uuid") });

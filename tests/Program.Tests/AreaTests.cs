@@ -212,6 +212,18 @@ namespace Program.Tests
             // the meteorologist's hail sizes switched off hide it
             Player.Commands.Set("HailTraceController.meteorologistToggle false");
             Assert.True(App.Run(() => Engine.FindObjectsOfType<WeatherData>(false).Length == 0, 5));
+
+            // the place, the radius and the smallest hail asked for decide which events come
+            OnlineMaps.instance.SetPosition(-97.95, 30.27);                   // some 11 miles west of the storm
+            Player.Commands.Call("HailTraceController.SwitchPinMode");        // the search point moves there
+            Assert.True(App.Run(() => Shown("HailTraceController/areasCount").EndsWith("0 events found"), 10), Shown("HailTraceController"));
+            foreach (var (setting, count) in new[] { ("radius 20", "1"), ("minHailSize 1.5", "0") })
+            {
+                Player.Commands.Call("HailTraceController.ApplyFilters");     // the settings
+                Player.Commands.Set("HailTraceController." + setting);
+                Player.Commands.Call("HailTraceController.ApplyFilters");
+                Assert.True(App.Run(() => Shown("HailTraceController/areasCount").EndsWith(count + " events found"), 10), setting + ": " + Shown("HailTraceController"));
+            }
         }
 
         [Fact]

@@ -79,6 +79,26 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheSalesAndServiceBoardsShowTheirOwnColumnsAndCards()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            App.Get<JobsKanbanBoard>().openSalesBoard();               // the leads by lead status
+            Assert.True(App.Run(() => Ui.Lines("JobCard/_titleText").Length == 5, 10));
+            Assert.Equal(new[] { "New", "Contacted", "Qualified", "Appointment Set", "Closed Won", "Closed Lost" }, Ui.Lines("_boardColumnPrefab(Clone)/_titleText"));
+            Assert.Equal(new[] { "Alex Morgan" }, Cards("Qualified"));
+
+            App.Get<JobsKanbanBoard>().openServiceBoard();             // the serviced jobs by service status
+            Assert.True(App.Run(() => Ui.Lines("_boardColumnPrefab(Clone)/_titleText").SequenceEqual(new[] { "Scheduled", "In progress", "Completed" }) && Ui.Lines("JobCard/_titleText").Length == 1, 10));
+            App.Run(() => false, 0.2f);
+            Drag("Taylor Brooks", "Scheduled", "Completed");
+            App.Run(() => false, 0.5f);
+            App.Get<ChangeJobStatusPopup>().OnSave();
+            Assert.True(App.Run(() => Cards("Completed").Length == 1, 10));
+            Assert.Equal(("Completed", "INSTALL"), (app.Backend.Store.Find("jobs", "j-3")["service_status"]?.ToString(), app.Backend.Store.Find("jobs", "j-3")["status"]?.ToString()));
+        }
+
+        [Fact]
         public void TheSalesRepFilterAndTheSubBoardNarrowTheCards()
         {
             using var app = new App();

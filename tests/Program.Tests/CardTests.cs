@@ -300,6 +300,7 @@ namespace Program.Tests
             var proposal = app.Backend.Store.Items("proposals").Single();
             Assert.Equal(("p-6", "roof", 0), ((string)proposal["parentUuid"], (string)proposal["type"], (int)proposal["roofType"]));
             Assert.Equal(30.2765, (double)proposal["lat"], 3);
+            Assert.Equal("Proposal Type: roof", App.Get<ProposalController>().GetComponentInChildren<ProposalViewList>().GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "type").text);
         }
 
         [Fact]

@@ -115,7 +115,9 @@ namespace Program.Tests
         public void CommissionSplitsTheTotalIntoPaidApprovedAndPending()
         {
             using var app = new App();
-            Activity(app, ("u-demo", 0, "compensation", 1000), ("u-sam", 0, "compensation", 400));
+            Activity(app, ("u-demo", 0, "compensation", 200), ("u-sam", 0, "compensation", 400));
+            foreach (var (value, status) in new[] { (500, "paid"), (300, "approved") })   // the user's records, each with its state
+                app.Backend.Store.List("activity").Add(new JsonObject { ["userUuid"] = "u-demo", ["date"] = DateTime.Today.ToString("MM/dd/yyyy"), ["compensation"] = value, ["commissionStatus"] = status });
             App.SignInToMap();
             var c = App.Get<Comission>();
             Assert.True(App.Run(() => F<TextMeshProUGUI>(c, "paidTxt").text == "$500.00", 20));

@@ -37,14 +37,17 @@ namespace Program.Tests
         [Theory]
         [InlineData("jobs", "Scheduled", new[] { "Taylor" })]
         [InlineData("appt", "Completed", new[] { "Taylor" })]
+        [InlineData("myDay", "Appointments", new[] { "Alex", "Jamie" })]
+        [InlineData("myDay", "Needs Status", new[] { "Jordan" })]
         public void AStatusFilterTabNarrowsTheList(string tab, string option, string[] names)
         {
             using var app = new App();
             OpenList();
             var filter = App.Get<ListScreen.FilterController>().GetFilter(tab);
+            API.SysalinListAPI.totalRows = -1;   // until the server answers the filter
             filter.GetComponentsInChildren<FilterOptionBase>(true).First(o => o.FilterID == option).OnClicked();
 
-            Assert.True(App.Run(() => FirstNames.Length == names.Length, 10));
+            Assert.True(App.Run(() => FirstNames.Length == names.Length && API.SysalinListAPI.totalRows == names.Length, 10));   // the server's total too
             Assert.Equal(names, FirstNames.Select(n => n.Replace("First Name: ", "")).OrderBy(n => n));
             Assert.Equal(new[] { option }, filter.GetValue());
         }

@@ -224,6 +224,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AnEditOfAPinGoneFromTheServerIsRefusedAndKeptToSendAgain()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            Tap(spawner.EnabledMarkers["p-1"]);
+            app.Backend.Store.Remove("pins", "p-1");   // deleted meanwhile by someone else
+            Player.Commands.Call("MarkerEdit.EditMarkerData");
+            Assert.True(App.Run(() => Shown("MarkerData/lastName").EndsWith("Morgan"), 5));
+            Player.Commands.Set("MarkerData.firstName Alexis");
+            Player.Commands.Call("MarkerData.Save");
+            App.Run(() => false, 3);
+            Assert.Null(app.Backend.Store.Find("pins", "p-1"));
+            Assert.Single(ApiBuffer.MarkersToUpdate);
+        }
+
+        [Fact]
         public void TheWheelChangesAPinsStatus()
         {
             using var app = new App();

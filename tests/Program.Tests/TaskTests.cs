@@ -25,7 +25,7 @@ namespace Program.Tests
         static TaskItemTVC Item(string name) => Engine.FindObjectsOfType<TaskItemTVC>(false).FirstOrDefault(i => i.taskNameLbl.text == name);
         static string Stored(App app, string item, string key) => (string)app.Backend.Store.Find("taskItems", item)[key]?.ToString();
 
-        /// <summary>Signs in (demo user unless given), opens the task lists of customer c-3 (seed: "Install checklist", 1 of 3 done).</summary>
+        /// <summary>Signs in (demo user unless given), opens Taylor Brooks's card and its task lists, which it asks for by the job j-3 (seed: "Install checklist", 1 of 3 done).</summary>
         static void OpenLists(string email = "demo@example.com", string password = "demo123")
         {
             if (email == "demo@example.com") App.SignInToMap();
@@ -34,7 +34,9 @@ namespace Program.Tests
                 App.SignIn(email, password);
                 Assert.True(App.Run(() => App.Scene == "MapScene" && SysalinAPI.IsReady, 60));
             }
-            Player.Commands.Call("TaskListVC.Open c-3");
+            Player.Commands.Call("ActionScreenLoader.LoadCustomer c-3");
+            Assert.True(App.Run(() => App.Get<UI.ActionsScreen.ActionScreenQuickMenu>().GetJobUuid() == "j-3" && CardTests.CardLoaded(), 10));
+            Player.Commands.Call("ActionFeatureButtons.OpenTasks");
             Assert.True(App.Run(() => List("Install checklist") != null, 10));
         }
 
@@ -98,7 +100,7 @@ namespace Program.Tests
             Assert.True(App.Run(() => List("Sale paperwork") != null, 10));
             Assert.Equal("0/3", List("Sale paperwork").taskNumberLbl.text);
             Assert.Equal("New task list created successfully", Toast);
-            Assert.Single(app.Backend.Store.Items("taskLists"), l => (string)l["parentUuid"] == "c-3" && (string)l["taskName"] == "Sale paperwork");
+            Assert.Single(app.Backend.Store.Items("taskLists"), l => (string)l["parentUuid"] == "j-3" && (string)l["taskName"] == "Sale paperwork");
         }
 
         [Theory]
