@@ -98,6 +98,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheIntroCardsVideoPlaysWhenPlayIsPressed()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            var popup = App.Get<SectionPopupController>();
+            popup.SetVideosValuesUI("Meet Dana", "https://server2.appserver.example/sysalin/files/v-1/intro.mp4", "");
+            var intro = (IntroVideoPlayerController)typeof(SectionPopupController).GetField("videoPlayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(popup);
+            intro.replyBtn.onClick.Invoke();   // Play
+            var video = intro.VideoPlayer.GetComponentInChildren<UnityEngine.Video.VideoPlayer>(true);
+            Assert.True(App.Run(() => video.isPlaying, 5));
+            Assert.Equal("https://server2.appserver.example/sysalin/files/v-1/intro.mp4", video.url);
+        }
+
+        [Fact]
         public void TheIntroCardLinkOpensThePublicPage()
         {
             using var app = new App();

@@ -37,6 +37,7 @@ namespace UnityEngine.Video
         readonly Dictionary<ushort, bool> m_Mute = new Dictionary<ushort, bool>();
         readonly Dictionary<ushort, float> m_Volume = new Dictionary<ushort, float>();
         bool m_PlayWhenPrepared, m_Preparing;
+        int m_Prepare; // the latest prepare's number: a reset or a newer prepare leaves an older one's callback nothing to do
         double m_Time;
         string m_Url = "";
         VideoClip m_Clip;
@@ -69,7 +70,7 @@ namespace UnityEngine.Video
         public double time { get => m_Time; set { m_Time = Math.Max(0, value); Engine.Post(() => { if (this) seekCompleted?.Invoke(this); }); } }
         public long frame { get => (long)(m_Time * frameRate); set => time = frameRate > 0 ? value / (double)frameRate : 0; }
 
-        void Reset() { isPrepared = false; isPlaying = false; m_Preparing = false; m_Time = 0; }
+        void Reset() { isPrepared = false; isPlaying = false; m_Preparing = false; m_Prepare++; m_Time = 0; }
 
         public void Prepare()
         {
@@ -82,9 +83,10 @@ namespace UnityEngine.Video
             }
             else if (m_Clip == null) err = "No video clip";
             m_Preparing = true;
+            int id = ++m_Prepare;
             Engine.Post(() =>
             {
-                if (!m_Preparing || !this) return;
+                if (id != m_Prepare || !this) return;
                 m_Preparing = false;
                 if (err != null) { m_PlayWhenPrepared = false; errorReceived?.Invoke(this, err); return; }
                 isPrepared = true;
