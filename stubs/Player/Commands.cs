@@ -89,7 +89,7 @@ namespace Player
                     ?? throw new ArgumentException("no field " + name + " on " + c.GetType().Name);
             switch (f.GetValue(c))
             {
-                case AdvancedInputFieldPlugin.AdvancedInputField a: a.Text = value; break;
+                case AdvancedInputFieldPlugin.AdvancedInputField a: a.SetText(value); break;
                 case TMPro.TMP_InputField t: t.text = value; break;
                 case UnityEngine.UI.InputField i: i.text = value; break;
                 case UnityEngine.UI.Toggle t: t.isOn = bool.Parse(value); break;

@@ -41,7 +41,7 @@ namespace Program.Tests
             Assert.Contains("quote", Ui.Lines("AttachmentListRecord/_fileNameText"));
             Assert.Contains("2kb", Ui.Lines("AttachmentListRecord/fileSizeField"));
             var stored = app.Backend.Store.Items("attachments").Single(a => a["label"]?.ToString() == "quote");
-            Assert.Equal(("c-1", "contract", "pdf", "Dana Reyes"), (stored["parentUuid"]?.ToString(), stored["filecode"]?.ToString(), stored["extension"]?.ToString(), stored["creator"]?.ToString()));
+            Assert.Equal(("c-1", "contract", ".pdf", "Dana Reyes"), (stored["parentUuid"]?.ToString(), stored["filecode"]?.ToString(), stored["extension"]?.ToString(), stored["creator"]?.ToString()));
             Assert.Equal(3000, app.Backend.Store.Files[stored["fileUuid"]!.ToString()].Bytes.Length);
         }
 
@@ -82,7 +82,12 @@ namespace Program.Tests
         {
             using var app = new App();
             OpenAttachments("c-1");
-            App.Get<AttachmentSection>().GetComponentInChildren<AttachmentListRecord>().OnEditAttachmentClicked();
+            var row = App.Get<AttachmentSection>().GetComponentInChildren<AttachmentListRecord>();
+            Assert.True(App.Run(() => row.GetComponentsInChildren<UnityEngine.UI.Image>(true).Any(i => i.sprite && i.sprite.texture), 10), "the thumbnail did not load");
+            row.OnEditAttachmentClicked();                              // a first look, then the one to delete
+            App.Get<AttachmentPopup>().Close();
+            App.Run(() => false, 0.5f);
+            row.OnEditAttachmentClicked();
             Assert.Equal("Edit Attachment", Ui.Lines("AttachmentPopup/title")[0]);
             App.Get<AttachmentPopup>().DeleteFile();
             Confirmation.Instance.Confirm();

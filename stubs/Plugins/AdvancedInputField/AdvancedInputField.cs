@@ -59,7 +59,7 @@ namespace AdvancedInputFieldPlugin
         private readonly TextRenderer textRenderer = new TextRenderer();
         private int caretPosition;
 
-        public string Text { get => text; set => SetText(value, true); }
+        public string Text { get => text; set => SetText(value, false); } // the app's callers set it without raising OnValueChanged
         public string PlaceHolderText { get => placeholderText; set => placeholderText = value ?? ""; }
         public ContentType ContentType { get => contentType; set => contentType = value; }
         public KeyboardType KeyboardType { get => keyboardType; set => keyboardType = value; }
