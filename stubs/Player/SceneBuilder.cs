@@ -33,6 +33,7 @@ namespace Player
         static Sprite _blankSprite;
         Transform _root;
         readonly HashSet<GameObject> _inactive = new HashSet<GameObject>();
+        readonly List<Action> _late = new List<Action>();
 
         /// <param name="extras">"Type.field" → components that the code looks up on the object that field references.</param>
         /// <param name="parts">"Type" → components ("Name") and named children ("/Name") that the code looks up beside or under a component of that type.</param>
@@ -68,6 +69,7 @@ namespace Player
                 roots.Add(go);
             }
             foreach (var c in _sceneComponents.ToList()) Fill(c, 0);
+            for (int i = 0; i < _late.Count; i++) _late[i]();
             foreach (var go in roots) go.SetActive(!_inactive.Contains(go));
         }
 
@@ -83,6 +85,13 @@ namespace Player
                     if (!IsSerialized(f)) continue;
                     var set = (spec as JObject)?[f.Name] ?? (t.Assembly == App && _values.TryGetValue(t.Name + "." + f.Name, out var v) ? (v == "*" ? new JValue(v) : JToken.Parse(v)) : null);
                     if (t.Assembly != App && !all && set == null) continue;
+                    // "=path" is found once the whole scene is made (it may name an object that a later field makes).
+                    if (set is JValue { Type: JTokenType.String } late && ((string)late).StartsWith("="))
+                    {
+                        var (tg, fi, ow, d) = (target, f, owner, depth);
+                        _late.Add(() => fi.SetValue(tg, Spec(fi.FieldType, late, ow, fi.Name, d)));
+                        continue;
+                    }
                     var value = f.GetValue(target);
                     var filled = set == null ? Value(f.FieldType, value, owner, f, depth) : Spec(f.FieldType, set, owner, f.Name, depth);
                     if (!ReferenceEquals(filled, value)) f.SetValue(target, filled);
@@ -96,6 +105,20 @@ namespace Player
             // "=path": an object the scene already holds at that path under the owner (e.g. a parent row an Extras "^" made; "../x": a sibling).
             if (spec is JValue { Type: JTokenType.String } at && ((string)at).StartsWith("=") && owner && At(owner.transform, ((string)at).Substring(1)) is Transform found)
                 return type == typeof(GameObject) ? found.gameObject : found.GetComponent(type);
+            // "@Type.Method" in an event: a listener that the scene wires to that method of that component (a parameter that the
+            // event doesn't pass gets the event owner's own component of that type, as the scene's object argument).
+            if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type) && spec is JValue { Type: JTokenType.String } call && ((string)call).StartsWith("@"))
+            {
+                var e = Activator.CreateInstance(type);
+                var dot = ((string)call).LastIndexOf('.');
+                var to = _sceneComponents.First(c => c.GetType().Name == ((string)call).Substring(1, dot - 1));
+                var m = to.GetType().GetMethods().First(x => x.Name == ((string)call).Substring(dot + 1));
+                var add = type.GetMethod("AddPersistentListener");
+                var dt = add.GetParameters()[0].ParameterType;
+                add.Invoke(e, new object[] { dt.GetMethod("Invoke").GetParameters().Length == m.GetParameters().Length ? Delegate.CreateDelegate(dt, to, m)
+                    : (UnityEngine.Events.UnityAction)(() => m.Invoke(to, m.GetParameters().Select(p => (object)owner.GetComponent(p.ParameterType)).ToArray())) });
+                return e;
+            }
             // "@Type": the component of that type that the scene holds (its object, for a GameObject field).
             if (spec is JValue { Type: JTokenType.String } refTo && ((string)refTo).StartsWith("@"))
             {
@@ -183,6 +206,7 @@ namespace Player
             if (c) return c;
             c = owner.gameObject.AddComponent(ConcreteOf(type));
             if (c.GetType().Assembly == App) Fill(c, depth + 1);
+            AddParts(owner.gameObject, c.GetType().Name, depth + 1);
             return c;
         }
 
@@ -222,7 +246,9 @@ namespace Player
         }
 
         /// <summary>"Name" adds that component (filled like the others), "/Name" a named child, "^Name" a parent row that holds that component,
-        /// "-" leaves the object inactive (as saved in the scene), "+Name=A,B" an item prefab of its LoopListView2, "/Name=A" a named child holding A.</summary>
+        /// "-" leaves the object inactive (as saved in the scene), "+Name=A,B" an item prefab of its LoopListView2, "/Name=A" a named child holding A,
+        /// ">Type" (of a scene component) puts it under the object of that scene component (a screen of that page), "<Name" puts its other
+        /// children under its child Name (the window that shows them).</summary>
         void AddParts(GameObject go, string key, int depth, Dictionary<string, string[]> table = null)
         {
             if (!(table ?? _parts).TryGetValue(key, out var parts)) return;
@@ -232,6 +258,8 @@ namespace Player
                 var target = go;
                 if (part == "-") { if (_root && go.transform == _root) _inactive.Add(go); else go.SetActive(false); continue; }
                 if (part[0] == '+') { AddItemPrefab(go, part.Substring(1), depth); continue; }
+                if (part[0] == '>') { if (_root && go.transform == _root) _late.Add(() => go.transform.SetParent(_sceneComponents.First(c => c.GetType().Name == name.Substring(1)).transform, false)); continue; }
+                if (part[0] == '<') { _late.Add(() => { foreach (var ch in go.transform.Cast<Transform>().Where(ch => ch.name != name.Substring(1)).ToList()) ch.SetParent(go.transform.Find(name.Substring(1)), false); }); continue; }
                 if (part[0] == '/')
                 {
                     // "/Name=Comp": a named child holding that component (found by transform.Find).

@@ -48,7 +48,7 @@ namespace Player
             "ListController", "FilterController", "FilterPopupOld", "ApptFilter", "FilterHandler", "QuickFilter", "CommonFiltersPopup",
             "MyAreasWidget",
             // notifications and chat
-            "NotificationsController", "NotificationSwipeController", "FirebaseInit", "AddNotificationController", "AnnocementVC",
+            "NotificationsController", "FirebaseInit", "AddNotificationController", "AnnocementVC",
             "ChatUserListHandler", "ChatChannelWindow", "CreateChat", "ChannelInfo", "ChatInAppNotifier", "ChatSSE",
             // dashboard
             "DashBoardWidgetsController", "WidgetViewManager", "Summary", "Statistics", "Chart", "Comission", "SalesFunnel", "Goals",
@@ -77,7 +77,7 @@ namespace Player
         /// <summary>Components that the code looks up on the object that a field references ("Type.field").</summary>
         public static readonly Dictionary<string, string[]> Extras = new Dictionary<string, string[]>
         {
-            { "LoginController.remember", new[] { "UI.ColorToggle" } },
+            { "LoginController.remember", new[] { "UI.ColorToggle" } }, { "ColorToggle.toggle", new[] { "=" } }, // a colour toggle colours its own toggle
             // navigation (B): the bottom bar's buttons highlight; settings (X): the toggles are colour toggles
             { "NavigationBar.connectedButton", new[] { "ObjectHighlightOnHover" } },
             { "NavigationMenu._uiModalTweenerController", new[] { "-" } }, { "MenuListView._uiModalTweenerController", new[] { "-" } }, // closed at start
@@ -121,7 +121,7 @@ namespace Player
             { "DateTimePicker.yearScroll", new[] { "+WheelItem=ItemId" } },
             { "TasksDetailVC._loopListView2Detail", new[] { "+TaskItemPrebs 1=TaskItemTVC" } },
             { "ChatUserListHandler.chatContentWindow", new[] { "LoopListView2", "+Chat User Prefab=ChatUserListItemController" } }, // rows sit in the content
-            { "NotificationsController.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+NotificationsItemPrefab 1=NotificationsItem" } },
+            { "NotificationsController.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+NotificationsItemPrefab 1=NotificationsItem", "NotificationSwipeController" } },
             { "NotificationsController.numberOfNotificatons", new[] { "^Image" } }, // the counter sits in a badge that hides at zero
             // records (I–M): list item prefabs
             { "NotesController._loopListView2", new[] { "+NoteRecord=NoteRecord" } },
@@ -164,13 +164,15 @@ namespace Player
             { "IntroCardController.QRbannerImage", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardController.profilePicture", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardController.sectionItemPrefab", new[] { "SectionItem" } },
+            { "IntroCardController.bioSection", new[] { "SectionPopupController", "-" } }, { "IntroCardController.videoSection", new[] { "SectionPopupController", "-" } },
+            { "IntroCardController.slideshowSection", new[] { "SectionPopupController", "-" } }, { "SectionPopupController.imagePrefab", new[] { "Slides" } }, { "IntroCardController.addSectionUI", new[] { "ContentSizeFitter", "-" } },
             { "IntroCardAttachment.profilePicture", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardAttachment.bannerPicture", new[] { "AutoAspectRatioFitter" } },
             // version check (Y): the update dialog and badge start hidden
             { "VersionUpdateController.updatePopup", new[] { "-" } }, { "VersionUpdateController.updateAvailable", new[] { "-" } },
             // LMS (S): list item prefabs
-            { "LMSMainView._inprogressCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton" } },
-            { "LMSMainView._completedCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton" } },
+            { "LMSMainView._inprogressCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton", "-" } },
+            { "LMSMainView._completedCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton", "-" } },
             { "ReviewContainer._loopListView2", new[] { "+ReviewDisplayUnit=ReviewDisplayUnit" } },
             { "StudentContainer._loopListView2", new[] { "+StudentEnrollmentUnit=StudentEnrollmentUnit" } },
             // dashboard (Q): the summary's sortable header cells, the metrics lists' items
@@ -183,7 +185,11 @@ namespace Player
             { "InvitesContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
             { "UpcomingTournamentContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
             { "ScoreboardContainer._participantScrollView", new[] { "+ParticipantStatusTab=UserScoreTab" } },
-            { "ScoreboardContainer._invitesScrollView", new[] { "+InviteStatusTab=InviteStatusTab" } },
+            { "ScoreboardContainer._invitesScrollView", new[] { "+InviteStatusTab=InviteStatusTab", "-" } }, // a tab page, closed until chosen
+            // section tabs: each tab's button highlights; pickers and popups open over their screen (their tweener is their own)
+            { "UISectionController.connectedButton", new[] { "ObjectHighlightOnHover" } },
+            { "UserMultiPicker._popupAnimationController", new[] { "=" } }, { "CustomDate.customDateWind", new[] { "=" } },
+            { "DateTimePicker.mainWindow", new[] { "-" } },
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
@@ -214,14 +220,21 @@ namespace Player
             { "ListController", new[] { "-" } },
             // job board (J): its popups open over the board
             { "ChangeJobStatusPopup", new[] { "-" } }, { "AdvancedFilterPopup", new[] { "-" } },
-            { "ReviewPopup", new[] { "-" } }, { "ReviewContainer", new[] { "-" } }, { "StudentContainer", new[] { "-" } },
-            { "LessonsContainer", new[] { "LoopListView2", "+LessonButton=LessonButton" } },
+            { "ReviewPopup", new[] { "-" } }, { "ReviewContainer", new[] { ">CourseViewUI", "-" } }, { "StudentContainer", new[] { ">CourseViewUI", "-" } },
+            { "LessonsContainer", new[] { "LoopListView2", "+LessonButton=LessonButton", ">CourseViewUI" } },
             { "RadialMenu", new[] { "MapFollower", "-" } },
             { "UIHover", new[] { "Image", "TextMeshProUGUI" } },
             // dashboard (Q): widget cards sit in a layout; progress and completion live on the home page, closed at start
             { "WidgetViewManager", new[] { "^VerticalLayoutGroup" } }, { "Goals", new[] { "^VerticalLayoutGroup" } },
             { "ProgressWidgetController", new[] { "-" } }, { "CompletionController", new[] { "-" } }, { "ActionScreenQuickMenu", new[] { "-" } }, { "AddProposalPopup", new[] { "-" } }, { "OAuthController", new[] { "-" } }, { "WidgetBase", new[] { "WidgetViewManager" } },
             { "CompetitionSection", new[] { "-" } }, // competitions (R): the menu's "Competition" page, closed at start
+            // the menu's other pages (closed at start) and the screens that sit on a page
+            { "MayDayDashboard", new[] { "-" } }, { "LeaderboardController", new[] { "-" } }, { "ChatUserListHandler", new[] { "-" } }, { "JobsKanbanBoard", new[] { "-" } },
+            { "ActiveCompeitionContainer", new[] { ">CompetitionSection" } }, { "HistoryContainer", new[] { ">CompetitionSection" } },
+            { "InvitesContainer", new[] { ">CompetitionSection" } }, { "UpcomingTournamentContainer", new[] { ">CompetitionSection" } },
+            { "ScoreboardContainer", new[] { ">CompetitionSection" } }, { "CreateCompetitionPanel", new[] { ">CompetitionSection" } },
+            // pickers open when asked; the date and time picker's wheels sit in its window
+            { "UserMultiPicker", new[] { "-" } }, { "CustomDate", new[] { "-" } }, { "DateTimePicker", new[] { "<mainWindow" } },
         };
 
         /// <summary>What the scene sets in a serialized field ("DeclaringType.field"): a count N for an array or list (N fresh
@@ -230,8 +243,9 @@ namespace Player
         public static readonly Dictionary<string, string> Values = new Dictionary<string, string>
         {
             // navigation (B): the menu's built-in pages (index 0 = the default screen, the map), the bottom bar's sections
-            { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true},{Label:'Competition',Page:'@CompetitionSection'},{Label:'My Day'},{Label:'Leaderboard'}," +
-                "{Label:'Learning'},{Label:'Chat'},{Label:'Job Board'},{Label:'Dispatch Board'}]" },
+            { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true,Page:{}},{Label:'Competition',Page:'@CompetitionSection'},{Label:'My Day',Page:'@MayDayDashboard'}," +
+                "{Label:'Leaderboard',Page:'@LeaderboardController'},{Label:'Learning',_onFeatureActive:'@LMSLauncher.Open'},{Label:'Chat',Page:'@ChatUserListHandler'}," +
+                "{Label:'Job Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openSalesBoard'},{Label:'Dispatch Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openJobBoard'}]" },
             { "NavigationBar.sections", "3" },
             { "MenuListView.dropdown", "*" }, { "CustomerListView._searchTermsDropdown", "*" },
             // settings (X): the map providers (index 4 = Nearmap), the choices of the dropdowns (rotation lock in RotationLock's order)
@@ -261,8 +275,24 @@ namespace Player
             { "DateTimePicker.hourMode", "12" }, { "DateTimePicker.minuteMode", "60" },
             { "DateTimePicker.hoursScroll", "{mSnapSlot:1}" }, { "DateTimePicker.minuteScroll", "{mSnapSlot:1}" },
             { "DateTimePicker.monthScroll", "{mSnapSlot:1}" }, { "DateTimePicker.daysScroll", "{mSnapSlot:1}" }, { "DateTimePicker.yearScroll", "{mSnapSlot:1}" },
-            // list screen (I): the old filter popup's sort filter, which the filter handler fills
-            { "FilterPopupOld.arrayOfAvailableFilters", "[{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'Sort by',filterId:'sortname'},dropdown:{m_Options:[{m_Text:'Date'},{m_Text:'Name '}]}}]" },
+            // list screen (I): the old filter popup's sort filter and place filters, which the filter handler fills (states: all of them)
+            { "FilterPopupOld.arrayOfAvailableFilters", "[{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'Sort by',filterId:'sortname'},dropdown:{m_Options:[{m_Text:'Date'},{m_Text:'Name '}]}}," +
+                "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'State',filterId:'state'},dropdown:{m_Options:[" + string.Join(",", ("All AL AK AZ AR CA CO CT DE FL GA HI ID IL IN IA KS KY LA ME MD MA MI MN MS MO MT NE NV NH NJ NM NY NC ND OH OK OR PA RI SC SD " +
+                "TN TX UT VT VA WA WV WI WY").Split(' ').Select(o => $"{{m_Text:'{o}'}}")) + "]}}," +
+                "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'County',filterId:'county'},dropdown:{m_Options:[{m_Text:'All'}]}}," +
+                "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'City',filterId:'city'},dropdown:{m_Options:[{m_Text:'All'}]}}]" },
+            // section tabs: each controller's pages (the scoreboard's invites page loads the invites when chosen)
+            { "ScoreboardContainer._tabSectionController", "{sections:[{associatedPage:'=../_participantScrollView'},{associatedPage:'=../_invitesScrollView',OnSectionSelected:'@ScoreboardContainer.UpdateInviteBoard'}]}" },
+            { "CourseViewUI._uiSectionController", "{sections:[{associatedPage:'@LessonsContainer'},{associatedPage:'@ReviewContainer'},{associatedPage:'@StudentContainer'}]}" },
+            { "LMSMainView._sectionController", "{sections:[{associatedPage:'=../courseCatalogParent'},{associatedPage:'=../_inprogressCourseLoopListView2'},{associatedPage:'=../_completedCourseLoopListView2'}]}" },
+            { "CreateDesignRequestPopup._uiSectionController", "{sections:[{associatedPage:'=../_detailsSection'},{associatedPage:'=../_usageSection'},{associatedPage:'=../_designerSection'},{associatedPage:'=../_notesSection'}]}" },
+            { "DesignRequestUsageSection._monthlyBillCalculationSection", "{sections:2}" },
+            // events wired in the scene
+            { "IntroCardController.profilePicture", "{onImageLoadded:'@IntroCardController.OnImageLoaded'}" },
+            { "IntroCardController.sectionDropdown", "{m_Options:[{m_Text:'Bio'},{m_Text:'Video'},{m_Text:'Slideshow'}]}" }, // the kinds of section a card adds
+            { "DragEventHelperScript.parentPrefab", "'=..'" }, // a notification's swipe handle sits on its row
+            { "NotificationsController.swipeController", "'=mLoopListView'" },
+            { "VersionUpdateController.windowsUpdateURL", "'https://server2.appserver.example/sysalin/portal/downloads/program-setup.exe'" },
             // shifts (T): the week's working days, Monday first (Saturday and Sunday get no shift)
             { "TimeController.workDays", "[{day:1},{day:2},{day:3},{day:4},{day:5},{day:6},{day:0}]" },
             // background (Y): what the exit manager saves on pause and quit

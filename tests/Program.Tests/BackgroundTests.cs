@@ -103,6 +103,9 @@ namespace Program.Tests
 
             Assert.True(App.Run(() => Shown("updatePopup"), 30));
             Assert.False(Shown("updateAvailable"));
+            Player.Commands.Call("VersionUpdateController.UpdateApp");
+            Assert.Equal("https://server2.appserver.example/sysalin/portal/downloads/program-setup.exe", Application.LastOpenedURL);
+            Player.Commands.Call("VersionUpdateController.ShowUpdateDialog");
             Player.Commands.Call("VersionUpdateController.Later");
             App.Run(() => false, 1);
             Assert.Equal((1, false, true), (PlayerPrefs.GetInt("LaterUpdate"), Shown("updatePopup"), Shown("updateAvailable")));

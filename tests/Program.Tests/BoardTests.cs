@@ -11,7 +11,7 @@ namespace Program.Tests
         static void OpenJobBoard()
         {
             App.SignInToMap();
-            App.Get<JobsKanbanBoard>().openJobBoard();
+            Player.Commands.Call("NavigationMenu.OpenPage 7"); // the menu's Dispatch Board page
             App.Run(() => Ui.Lines("JobCard/_titleText").Length >= 5, 10);
             App.Run(() => false, 0.2f);   // the cards get their Start
         }

@@ -22,6 +22,7 @@ namespace Program.Tests
         static void OpenChats()
         {
             App.SignInToMap();
+            Player.Commands.Call("NavigationMenu.OpenPage 5"); // Chat
             Player.Commands.Call("ChatUserListHandler.LoadUsers");
             Assert.True(App.Run(() => Row("ch-1") != null && Row("ch-2") != null, 10));
         }

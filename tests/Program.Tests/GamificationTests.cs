@@ -79,6 +79,7 @@ namespace Program.Tests
             using var app = new App();
             Activity(app, ("u-demo", 0, "appointments", 2), ("u-sam", 0, "appointments", 9), ("u-mgr", 0, "appointments", 4));
             App.SignInToMap();
+            Player.Commands.Call("NavigationMenu.OpenPage 3"); // Leaderboard
             var board = App.Get<LeaderboardController>();
             var metrics = F<TMP_Dropdown>(board, "metrics");
             var top = F<List<LeaderBoardItem>>(board, "top3ranks");
@@ -167,6 +168,24 @@ namespace Program.Tests
             Assert.True(App.Run(() => app.Backend.Store.Find("competitions", stored["uuid"].ToString()) == null, 30));
             Assert.True(App.Run(() => !Tabs(section.activeCompetitionContainer).Any(t => TabName(t).StartsWith("Door Dash")), 30));
 
+        }
+
+        [Fact]
+        public void TheScoreboardsInvitesTabShowsThePendingInvites()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            var section = OpenCompetitions();
+            app.Backend.Store.Find("competitions", "cmp-2")["invites"].AsArray().Add("u-mgr");
+            section.ShowCompetitionScorebard("cmp-2"); // Appointment Duel: Morgan Hale's invite is pending
+            var board = section.scoreboardContainer;
+            var invites = F<SuperScrollView.LoopListView2>(board, "_invitesScrollView");
+            Assert.True(App.Run(() => F<TMP_Text>(board, "tournamentNameText").text == "Appointment Duel", 30));
+            Assert.False(invites.gameObject.activeSelf); // the participants tab is open first
+            F<UISectionController>(board, "_tabSectionController").sections[1].connectedButton.onClick.Invoke();
+            Assert.True(App.Run(() => invites.GetComponentsInChildren<InviteStatusTab>().Length == 1, 30));
+            Assert.Equal("Morgan Hale", F<TMP_Text>(invites.GetComponentInChildren<InviteStatusTab>(), "usernameText").text);
+            Assert.True(App.Run(() => !F<SuperScrollView.LoopListView2>(board, "_participantScrollView").gameObject.activeSelf, 5));
         }
 
         [Theory]

@@ -22,6 +22,7 @@ namespace Program.Tests
         static T Shown<T>(System.Func<T, bool> which) where T : Object => Object.FindObjectsOfType<T>().FirstOrDefault(which);
         static LessonButton Lesson(int order) => Shown<LessonButton>(b => b.GetLessonData()?.orderNumber == order);
         static string Screen => Player.Commands.Show();
+        static void Tab(Component view, string controller, int tab) => DashboardTests.F<UI.UISectionController>(view, controller).sections[tab].connectedButton.onClick.Invoke();
         /// <summary>Waits until the toast shows this message (its text appears once the toast has faded in).</summary>
         static bool Toast(string message) => App.Run(() => Screen.Contains("Notification/messageTxt: " + message), 30);
         static string Toasts => string.Join("\n", Screen.Split('\n').Where(l => l.StartsWith("Notification")));
@@ -29,6 +30,7 @@ namespace Program.Tests
         /// <summary>Opens a course that the demo user has joined (Door Knocking 101: lesson 1 of 3 done).</summary>
         static void ResumeDoorKnocking()
         {
+            Tab(LMS.Instance.mainView, "_sectionController", 1); // In progress
             Shown<EnrolledCourseButton>(b => b.GetData()?.uuid == "co-1").Resume();
             Assert.True(App.Run(() => Lesson(3) != null, 30));
         }
@@ -41,6 +43,8 @@ namespace Program.Tests
 
             Assert.False(UI.LoadingView.Instance.gameObject.activeSelf);
             var screen = Screen;
+            Tab(LMS.Instance.mainView, "_sectionController", 1);
+            screen += Screen;
             Assert.Contains("courseDisplayButton(Clone)/courseName: Solar Basics", screen);
             Assert.Contains("courseDisplayButton(Clone)/totalLectureCount: 2 Lectures", screen);
             Assert.DoesNotContain("courseDisplayButton(Clone)/courseName: Door Knocking 101", screen);
@@ -101,12 +105,12 @@ namespace Program.Tests
             OpenLms();
             ResumeDoorKnocking();
 
-            // What the course view's Reviews and Students tabs do: show their page.
-            App.Get<ReviewContainer>().gameObject.SetActive(true);
-            App.Get<StudentContainer>().gameObject.SetActive(true);
-            Assert.True(App.Run(() => Object.FindObjectsOfType<StudentEnrollmentUnit>().FirstOrDefault() != null && Object.FindObjectsOfType<ReviewDisplayUnit>().FirstOrDefault() != null, 30));
-
+            Tab(App.Get<CourseViewUI>(), "_uiSectionController", 1); // Reviews
+            Assert.True(App.Run(() => Object.FindObjectsOfType<ReviewDisplayUnit>().FirstOrDefault() != null, 30));
             var screen = Screen;
+            Tab(App.Get<CourseViewUI>(), "_uiSectionController", 2); // Students: the reviews page closes
+            Assert.True(App.Run(() => Object.FindObjectsOfType<StudentEnrollmentUnit>().FirstOrDefault() != null && Object.FindObjectsOfType<ReviewDisplayUnit>().FirstOrDefault() == null, 30));
+            screen += Screen;
             Assert.Contains("ReviewDisplayUnit/usernameText: Sam Ortiz", screen);
             Assert.Contains("ReviewDisplayUnit/reviewText: Very practical.", screen);
             Assert.Contains("ReviewDisplayUnit/starRatingDisplay/reviewNumber: 5", screen);
@@ -142,6 +146,8 @@ namespace Program.Tests
             Assert.True(App.Get<CourseCompletionPopup>().GetComponentInChildren<Sysalin.UI.Animations.UIModalTweenerController>(true).IsActive(), string.Join(",", App.Get<CourseCompletionPopup>().GetComponentsInChildren<Transform>(true).Select(t => t.name)));
 
             Player.Commands.Call("CourseCompletionPopup.GoToMainMenu");
+            Assert.True(App.Run(() => !LMS.Instance.LoadingLayer.activeSelf, 30));
+            Tab(LMS.Instance.mainView, "_sectionController", 2); // Completed
             Assert.True(App.Run(() => Screen.Contains("_completedCourseLoopListView2/EnrolledCourseButton/courseName: Door Knocking 101"), 30));
         }
 

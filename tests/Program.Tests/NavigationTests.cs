@@ -230,5 +230,24 @@ namespace Program.Tests
             finally { Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
             Assert.True(App.Run(() => !App.Get<NavigationController>().transform.Find("_noInternetBar").GetComponent<UIModalTweenerController>().IsActive(), 60));
         }
+
+        [Fact]
+        public void EachMenuPageShowsItsScreenAloneAndPickersStartClosed()
+        {
+            using var app = new App();
+            OpenMenu();
+            var pages = new (string, Component)[] { ("My Day", App.Get<My_Day.Widget.Dashboard.MayDayDashboard>()), ("Leaderboard", App.Get<Leaderboard.LeaderboardController>()),
+                ("Chat", App.Get<Chat.ChatUserListHandler>()), ("Competition", App.Get<UI.CompetitionSection.CompetitionSection>()) };
+            string[] Shown() => pages.Where(p => p.Item2.gameObject.activeInHierarchy).Select(p => p.Item1).ToArray();
+            Assert.Empty(Shown());
+            Assert.DoesNotContain("DateTimePicker/", Player.Commands.Show());
+            Assert.DoesNotContain("/userPicker/", Player.Commands.Show());
+            foreach (var (page, _) in pages)
+            {
+                App.Get<NavigationMenu>().OpenPage(page);
+                App.Run(() => false, 1);
+                Assert.Equal(new[] { page }, Shown());
+            }
+        }
     }
 }

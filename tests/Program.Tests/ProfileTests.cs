@@ -81,6 +81,21 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheIntroCardsLoaderHidesOnceThePictureLoadsAndASlideIsAdded()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            var card = App.Get<IntroCardController>();
+            Player.Commands.Call("IntroCardController.OpenIntroCard");
+            Assert.True(App.Run(() => card.profilePicture.GetComponent<Image>().sprite?.name != "blank" && !card.loadingUI.activeSelf, 30));
+
+            DashboardTests.F<Button>(card, "addSectionButton").onClick.Invoke();
+            Player.Commands.Set("IntroCardController.sectionDropdown 2"); // a slideshow
+            Player.Commands.Call("IntroCardController.SetSlideURL img/banner-u-demo.png");
+            Assert.Single(DashboardTests.F<GameObject>(card, "slideshowSection").GetComponentsInChildren<Slides>(true));
+        }
+
+        [Fact]
         public void ANewProfilePictureIsUploadedAndSavedWithTheCard()
         {
             using var app = new App();

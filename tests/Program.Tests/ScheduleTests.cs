@@ -39,6 +39,7 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
+            Player.Commands.Call("NavigationMenu.OpenPage 2"); // My Day
             var dashboard = App.Get<MayDayDashboard>();
             Assert.True(Until(() => dashboard.GetComponentsInChildren<DashboardAppointmentsController>().Length == 2));
             Assert.Equal(new[] { "Alex Morgan", "Jamie Chen" }, Rows<DashboardAppointmentsController>(dashboard, Title));
@@ -53,6 +54,7 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
+            Player.Commands.Call("NavigationMenu.OpenPage 2"); // My Day
             var dashboard = App.Get<MayDayDashboard>();
             Assert.True(Until(() => dashboard.GetComponentsInChildren<DashboardAppointmentsController>().Length == 2));
             Player.Commands.Call("MayDayDashboard.Sort");
@@ -65,6 +67,7 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
+            Player.Commands.Call("NavigationMenu.OpenPage 2"); // My Day
             var dashboard = App.Get<MayDayDashboard>();
             Assert.True(Until(() => dashboard.GetComponentsInChildren<DashboardAppointmentsController>().Length == 2));
             Field<UnityEngine.UI.Button>(dashboard.GetComponentsInChildren<DashboardAppointmentsController>()[1], "button").onClick.Invoke();
