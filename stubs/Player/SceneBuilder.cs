@@ -105,13 +105,15 @@ namespace Player
             // "=path": an object the scene already holds at that path under the owner (e.g. a parent row an Extras "^" made; "../x": a sibling).
             if (spec is JValue { Type: JTokenType.String } at && ((string)at).StartsWith("=") && owner && At(owner.transform, ((string)at).Substring(1)) is Transform found)
                 return type == typeof(GameObject) ? found.gameObject : found.GetComponent(type);
-            // "@Type.Method" in an event: a listener that the scene wires to that method of that component (a parameter that the
+            // "@Type.Method" in an event: a listener that the scene wires to that method of that component, the one beside the event's owner
+            // if there is one, else the scene's (a parameter that the
             // event doesn't pass gets the event owner's own component of that type, as the scene's object argument).
             if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type) && spec is JValue { Type: JTokenType.String } call && ((string)call).StartsWith("@"))
             {
                 var e = Activator.CreateInstance(type);
                 var dot = ((string)call).LastIndexOf('.');
-                var to = _sceneComponents.First(c => c.GetType().Name == ((string)call).Substring(1, dot - 1));
+                bool Named(Component c) => c.GetType().Name == ((string)call).Substring(1, dot - 1);
+                var to = (owner ? owner.GetComponents<Component>().FirstOrDefault(Named) : null) ?? _sceneComponents.First(Named);
                 var m = to.GetType().GetMethods().First(x => x.Name == ((string)call).Substring(dot + 1));
                 var add = type.GetMethod("AddPersistentListener");
                 var dt = add.GetParameters()[0].ParameterType;
@@ -276,11 +278,12 @@ namespace Player
                     target.transform.SetParent(go.transform.parent, false);
                     go.transform.SetParent(target.transform, false);
                 }
-                if (FindType(name) is Type t && !target.GetComponent(t))
+                var brace = name.IndexOf('{'); // "Name{json}": that component with those fields set (as a Values spec)
+                if (FindType(brace < 0 ? name : name.Substring(0, brace)) is Type t && !target.GetComponent(t))
                 {
                     var c = target.AddComponent(t);
                     if (_root && target.transform == _root) _sceneComponents.Add(c);
-                    if (t.Assembly == App) Fill(c, depth);
+                    if (t.Assembly == App || brace >= 0) Fill(c, depth, brace < 0 ? null : JObject.Parse(name.Substring(brace)));
                 }
             }
         }

@@ -123,6 +123,7 @@ namespace Player
             { "ChatUserListHandler.chatContentWindow", new[] { "LoopListView2", "+Chat User Prefab=ChatUserListItemController" } }, // rows sit in the content
             { "NotificationsController.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+NotificationsItemPrefab 1=NotificationsItem", "NotificationSwipeController" } },
             { "NotificationsController.numberOfNotificatons", new[] { "^Image" } }, // the counter sits in a badge that hides at zero
+            { "DragEventHelperScript.leftIcon", new[] { "-" } }, { "DragEventHelperScript.rightIcon", new[] { "-" } }, // a row's swipe icons show while it is dragged
             // records (I–M): list item prefabs
             { "NotesController._loopListView2", new[] { "+NoteRecord=NoteRecord" } },
             { "AttachmentSection._loopListView2", new[] { "+AttachmentListRecord=AttachmentListRecord" } },
@@ -188,6 +189,7 @@ namespace Player
             { "ScoreboardContainer._invitesScrollView", new[] { "+InviteStatusTab=InviteStatusTab", "-" } }, // a tab page, closed until chosen
             // section tabs: each tab's button highlights; pickers and popups open over their screen (their tweener is their own)
             { "UISectionController.connectedButton", new[] { "ObjectHighlightOnHover" } },
+            { "UserMultiPicker.userPrefab", new[] { "UnityEngine.UI.Button{m_OnClick:'@UserSelectToggle.Toggle'}" } }, // a picker's row: pressing it (un)picks it
             { "UserMultiPicker._popupAnimationController", new[] { "=" } }, { "CustomDate.customDateWind", new[] { "=" } },
             { "DateTimePicker.mainWindow", new[] { "-" } },
         };
@@ -281,6 +283,10 @@ namespace Player
                 "TN TX UT VT VA WA WV WI WY").Split(' ').Select(o => $"{{m_Text:'{o}'}}")) + "]}}," +
                 "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'County',filterId:'county'},dropdown:{m_Options:[{m_Text:'All'}]}}," +
                 "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'City',filterId:'city'},dropdown:{m_Options:[{m_Text:'All'}]}}]" },
+            // quick filters (I4): the common filter popup's filters (a chosen one shows as a chip)
+            { "CommonFiltersPopup.arrayOfAvailableFilters", "[{$type:'DropdownFilter',filterName:'Pin type',dropdown:{m_Options:[{m_Text:'All'},{m_Text:'Not Home'},{m_Text:'Not Interested'}," +
+                "{m_Text:'Call Back'},{m_Text:'Lead'},{m_Text:'Appointment'},{m_Text:'Sold'},{m_Text:'Do Not Knock'}]}},{$type:'DropdownFilter',filterName:'Created',dropdown:{m_Options:[{m_Text:'Any time'}," +
+                "{m_Text:'Today'},{m_Text:'This week'},{m_Text:'This month'}]}}]" },
             // section tabs: each controller's pages (the scoreboard's invites page loads the invites when chosen)
             { "ScoreboardContainer._tabSectionController", "{sections:[{associatedPage:'=../_participantScrollView'},{associatedPage:'=../_invitesScrollView',OnSectionSelected:'@ScoreboardContainer.UpdateInviteBoard'}]}" },
             { "CourseViewUI._uiSectionController", "{sections:[{associatedPage:'@LessonsContainer'},{associatedPage:'@ReviewContainer'},{associatedPage:'@StudentContainer'}]}" },
@@ -289,6 +295,7 @@ namespace Player
             { "DesignRequestUsageSection._monthlyBillCalculationSection", "{sections:2}" },
             // events wired in the scene
             { "IntroCardController.profilePicture", "{onImageLoadded:'@IntroCardController.OnImageLoaded'}" },
+            { "Chart.users", "{excludeYourself:true}" }, // dashboard (Q4): the chart's picker offers the others (the user's own row is always there)
             { "IntroCardController.sectionDropdown", "{m_Options:[{m_Text:'Bio'},{m_Text:'Video'},{m_Text:'Slideshow'}]}" }, // the kinds of section a card adds
             { "DragEventHelperScript.parentPrefab", "'=..'" }, // a notification's swipe handle sits on its row
             { "NotificationsController.swipeController", "'=mLoopListView'" },

@@ -57,6 +57,8 @@ namespace Server
             var hours = Environment.GetEnvironmentVariable("SERVER_SESSION_HOURS");
             if (double.TryParse(hours, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var h))
                 Sessions.Lifetime = TimeSpan.FromHours(h);
+            // The newest build it offers (default: the seed's, the player's own version; env SERVER_APP_VERSION).
+            if (Environment.GetEnvironmentVariable("SERVER_APP_VERSION") is { Length: > 0 } latest) Store.Doc("versions")[0]["value"] = latest;
             Routes.Register(this);
         }
 

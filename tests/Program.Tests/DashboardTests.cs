@@ -187,16 +187,18 @@ namespace Program.Tests
 
             Player.Commands.Call("Chart.OpenUserSelection");
             var picker = F<UserMultiPicker>(chart, "users");
-            var sam = picker.GetComponentsInChildren<UserSelectToggle>(true).Single(t => (t.Item as SysalinUser)?.uuid == "u-sam");
-            sam.SetSelected(true);
-            picker.Close();
-            Assert.True(App.Run(() => Rows().Count == 2, 20));
-            Assert.Contains("u-sam", PlayerPrefs.GetString("usersChart"));
+            // The user presses two rows of the picker (it offers the others) and closes it: both get their bars.
+            var rows = picker.GetComponentsInChildren<UserSelectToggle>(true);
+            Assert.DoesNotContain(rows, t => (t.Item as SysalinUser)?.uuid == "u-demo");
+            foreach (var uuid in new[] { "u-sam", "u-mgr" }) rows.Single(t => (t.Item as SysalinUser)?.uuid == uuid).GetComponent<Button>().onClick.Invoke();
+            Player.Commands.Call("UserMultiPicker#0.Close");
+            Assert.True(App.Run(() => Rows().Count == 3, 20));
+            Assert.Equal("[\"u-demo\",\"u-mgr\",\"u-sam\"]", PlayerPrefs.GetString("usersChart"));
 
-            var samRow = Rows().Single(r => r.transform.GetSiblingIndex() == 1);
+            var samRow = Rows().Single(r => r.transform.GetSiblingIndex() == 2);
             samRow.removeButton.onClick.Invoke();
             App.Run(() => false, 0.2f);
-            Assert.Single(Rows());
+            Assert.Equal(2, Rows().Count);
             Assert.DoesNotContain("u-sam", PlayerPrefs.GetString("usersChart"));
         }
 

@@ -99,6 +99,15 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TappingARowsSwipeHandleOpensThatNotification()
+        {
+            using var app = new App();
+            OpenNotifications();
+            Row("Morgan Hale mentioned you in a note").draggableItem.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+            Assert.True(App.Run(() => (bool)app.Backend.Store.Find("notifications", "nt-1")["readFlag"], 10));
+        }
+
+        [Fact]
         public void TappingATaskNotificationMarksItReadAndOpensTheTasks()
         {
             using var app = new App();
