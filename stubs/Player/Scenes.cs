@@ -191,7 +191,9 @@ namespace Player
             { "UISectionController.connectedButton", new[] { "ObjectHighlightOnHover" } },
             { "UserMultiPicker.userPrefab", new[] { "UnityEngine.UI.Button{m_OnClick:'@UserSelectToggle.Toggle'}" } }, // a picker's row: pressing it (un)picks it
             { "UserMultiPicker._popupAnimationController", new[] { "=" } }, { "CustomDate.customDateWind", new[] { "=" } },
-            { "DateTimePicker.mainWindow", new[] { "-" } },
+            { "DateTimePicker.mainWindow", new[] { "-" } }, { "IntroCardController.introCardUI", new[] { "-" } }, { "EmployeePreviewCardController._uiModalTweenerController", new[] { "-" } },
+            { "OwnerFilterController._uiModalTweenerController", new[] { "-" } }, { "CreateDesignRequestPopup._uiModalTweenerController", new[] { "-" } },
+            { "CreateReceiptCapture._uiAnimationPlayer", new[] { "-" } },
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
@@ -237,6 +239,10 @@ namespace Player
             { "ScoreboardContainer", new[] { ">CompetitionSection" } }, { "CreateCompetitionPanel", new[] { ">CompetitionSection" } },
             // pickers open when asked; the date and time picker's wheels sit in its window
             { "UserMultiPicker", new[] { "-" } }, { "CustomDate", new[] { "-" } }, { "DateTimePicker", new[] { "<mainWindow" } },
+            // popups and cards whose window opens them (their contents sit in it; closed at start)
+            { "IntroCardController", new[] { "<introCardUI" } }, { "EmployeePreviewCardController", new[] { "<_uiModalTweenerController" } },
+            { "OwnerFilterController", new[] { "<_uiModalTweenerController" } }, { "CreateDesignRequestPopup", new[] { "<_uiModalTweenerController" } },
+            { "CreateReceiptCapture", new[] { "<_uiAnimationPlayer" } },
         };
 
         /// <summary>What the scene sets in a serialized field ("DeclaringType.field"): a count N for an array or list (N fresh

@@ -327,10 +327,10 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             Player.Commands.Call("EmployeePreviewCardController.ShowEmployeeCard u-sam");
-            Assert.True(Until(() => Shows("EmployeePreviewCardController/nameText") == "Sam Ortiz"));
-            Assert.Equal("Canvasser", Shows("EmployeePreviewCardController/positionText"));
-            Assert.Equal("[input] sam@example.com", Shows("EmployeePreviewCardController/emailInputField"));
-            Assert.Equal("[input] Morgan Hale", Shows("EmployeePreviewCardController/managerInputField"));
+            Assert.True(Until(() => Shows("EmployeePreviewCardController/_uiModalTweenerController/nameText") == "Sam Ortiz"));
+            Assert.Equal("Canvasser", Shows("EmployeePreviewCardController/_uiModalTweenerController/positionText"));
+            Assert.Equal("[input] sam@example.com", Shows("EmployeePreviewCardController/_uiModalTweenerController/emailInputField"));
+            Assert.Equal("[input] Morgan Hale", Shows("EmployeePreviewCardController/_uiModalTweenerController/managerInputField"));
         }
 
         [Fact]

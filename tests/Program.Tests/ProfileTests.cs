@@ -22,7 +22,7 @@ namespace Program.Tests
         static void OpenIntroCard()
         {
             Player.Commands.Call("IntroCardController.OpenIntroCard");
-            Assert.True(App.Run(() => Screen.Contains("IntroCardController/firstName: [input] Dana"), 30));
+            Assert.True(App.Run(() => Screen.Contains("IntroCardController/introCardUI/firstName: [input] Dana"), 30));
             App.Run(() => false, 1);
         }
 
@@ -64,7 +64,7 @@ namespace Program.Tests
                 cards["u-demo"] = new JsonObject { ["userUuid"] = "u-demo", ["firstName"] = "Dana", ["licenseDate"] = storedDate, ["dynamicSection"] = new JsonArray() };
             }
             OpenIntroCard();
-            Assert.Contains("IntroCardController/licenceDateInput/dateInput: [input] " + shownDate, Screen);
+            Assert.Contains("IntroCardController/introCardUI/licenceDateInput/dateInput: [input] " + shownDate, Screen);
 
             Player.Commands.Set("IntroCardController.subtitle Solar pro since 2019");
             Player.Commands.Call("IntroCardController.SaveIntroCard");
@@ -76,7 +76,7 @@ namespace Program.Tests
             Player.Commands.Call("IntroCardController.CloseIntroCard");
             App.Run(() => false, 1);
             OpenIntroCard();
-            Assert.Contains("IntroCardController/subtitle: [input] Solar pro since 2019", Screen);
+            Assert.Contains("IntroCardController/introCardUI/subtitle: [input] Solar pro since 2019", Screen);
             Assert.Equal(storedDate == "" ? 1 : 0, Object.FindObjectsOfType<SectionItem>().Length);
         }
 
@@ -86,7 +86,7 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             var card = App.Get<IntroCardController>();
-            Player.Commands.Call("IntroCardController.OpenIntroCard");
+            OpenIntroCard();
             Assert.True(App.Run(() => card.profilePicture.GetComponent<Image>().sprite?.name != "blank" && !card.loadingUI.activeSelf, 30));
 
             DashboardTests.F<Button>(card, "addSectionButton").onClick.Invoke();
@@ -155,8 +155,8 @@ namespace Program.Tests
 
             Player.Commands.Call("EmployeePreviewCardController.ShowEmployeeCard u-sam");
 
-            Assert.True(App.Run(() => Screen.Contains("EmployeePreviewCardController/nameText: Sam Ortiz"), 30));
-            Assert.Contains("EmployeePreviewCardController/emailInputField: [input] sam@example.com", Screen);
+            Assert.True(App.Run(() => Screen.Contains("EmployeePreviewCardController/_uiModalTweenerController/nameText: Sam Ortiz"), 30));
+            Assert.Contains("EmployeePreviewCardController/_uiModalTweenerController/emailInputField: [input] sam@example.com", Screen);
             Assert.True(App.Run(() => App.Get<EmployeePreviewCardController>().GetComponentsInChildren<RawImage>(true).Any(i => i.name == "qrImage" && i.texture is Texture2D { width: > 100 }), 30));
         }
     }

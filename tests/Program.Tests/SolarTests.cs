@@ -89,7 +89,7 @@ namespace Program.Tests
             OpenDesignRequests("c-2");
 
             Object.FindObjectsOfType<SolarRequestRecord>().FirstOrDefault().Edit();
-            Assert.True(App.Run(() => Screen.Contains("CreateDesignRequestPopup/_popupHeading: Edit Design Request"), 30));
+            Assert.True(App.Run(() => Screen.Contains("CreateDesignRequestPopup/_uiModalTweenerController/_popupHeading: Edit Design Request"), 30));
             Assert.Contains("_detailsSection/_panelDropdown: [dropdown] *Helios 400 W", Screen);
             Assert.Contains("_usageSection/_januUsageInfo: [input] 840", Screen);
             Player.Commands.Call("CreateDesignRequestPopup." + action);
@@ -169,7 +169,7 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             Player.Commands.Call("CreateReceiptCapture.Open");
-            Assert.True(App.Run(() => Screen.Contains("CreateReceiptCapture/_bookDropdown: [dropdown] *Field expenses"), 30));
+            Assert.True(App.Run(() => Screen.Contains("CreateReceiptCapture/_uiAnimationPlayer/_bookDropdown: [dropdown] *Field expenses"), 30));
 
             Player.Commands.Call("CreateReceiptCapture.Save");
             Assert.True(Toast("Label cannot be empty."), Toasts);
