@@ -64,7 +64,7 @@ namespace Player
             "UpcomingTournamentContainer", "CreateCompetitionPanel", "ScoreboardContainer",
             // board, profile, settings
             "JobsKanbanBoard", "ChangeJobStatusPopup", "AdvancedFilterPopup", "ProfileManager", "IntroCardController",
-            "IntroCardAttachment", "SectionPopupController", "BizcardQRController", "SettingsUI", "OAuthController", "LMSLauncher",
+            "IntroCardAttachment", "BizcardQRController", "SettingsUI", "OAuthController", "LMSLauncher",
         };
 
         public static readonly string[] Lms =
@@ -242,7 +242,7 @@ namespace Player
             // popups and cards whose window opens them (their contents sit in it; closed at start)
             { "IntroCardController", new[] { "<introCardUI" } }, { "EmployeePreviewCardController", new[] { "<_uiModalTweenerController" } },
             { "OwnerFilterController", new[] { "<_uiModalTweenerController" } }, { "CreateDesignRequestPopup", new[] { "<_uiModalTweenerController" } },
-            { "CreateReceiptCapture", new[] { "<_uiAnimationPlayer" } },
+            { "CreateReceiptCapture", new[] { "<_uiAnimationPlayer" } }, { "CommonFiltersPopup", new[] { "-" } },
         };
 
         /// <summary>What the scene sets in a serialized field ("DeclaringType.field"): a count N for an array or list (N fresh
