@@ -106,8 +106,7 @@ namespace Player
             if (spec is JValue { Type: JTokenType.String } at && ((string)at).StartsWith("=") && owner && At(owner.transform, ((string)at).Substring(1)) is Transform found)
                 return type == typeof(GameObject) ? found.gameObject : found.GetComponent(type);
             // "@Type.Method" in an event: a listener that the scene wires to that method of that component, the one beside the event's owner
-            // if there is one, else the scene's (a parameter that the
-            // event doesn't pass gets the event owner's own component of that type, as the scene's object argument).
+            // if there is one, else the scene's (a parameter that the event doesn't pass gets the owner's own component of that type).
             if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type) && spec is JValue { Type: JTokenType.String } call && ((string)call).StartsWith("@"))
             {
                 var e = Activator.CreateInstance(type);

@@ -247,7 +247,8 @@ namespace Player
 
         /// <summary>What the scene sets in a serialized field ("DeclaringType.field"): a count N for an array or list (N fresh
         /// elements), "*" for a UI element complete with its own references (a dropdown's caption and placeholder),
-        /// {"field": value, …} for some fields of a UI or plugin element, else JSON of the field's type.</summary>
+        /// {"field": value, …} for some fields of a UI or plugin element, "@Type.Method" for an event that the scene wires to that
+        /// method, else JSON of the field's type.</summary>
         public static readonly Dictionary<string, string> Values = new Dictionary<string, string>
         {
             // navigation (B): the menu's built-in pages (index 0 = the default screen, the map), the bottom bar's sections
