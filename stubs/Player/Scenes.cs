@@ -48,7 +48,7 @@ namespace Player
             "ListController", "FilterController", "FilterPopupOld", "ApptFilter", "FilterHandler", "QuickFilter", "CommonFiltersPopup",
             "MyAreasWidget",
             // notifications and chat
-            "NotificationsController", "NotificationSwipeController", "FirebaseInit", "AddNotificationController", "AnnocementVC",
+            "NotificationsController", "FirebaseInit", "AddNotificationController", "AnnocementVC",
             "ChatUserListHandler", "ChatChannelWindow", "CreateChat", "ChannelInfo", "ChatInAppNotifier", "ChatSSE",
             // dashboard
             "DashBoardWidgetsController", "WidgetViewManager", "Summary", "Statistics", "Chart", "Comission", "SalesFunnel", "Goals",
@@ -64,7 +64,7 @@ namespace Player
             "UpcomingTournamentContainer", "CreateCompetitionPanel", "ScoreboardContainer",
             // board, profile, settings
             "JobsKanbanBoard", "ChangeJobStatusPopup", "AdvancedFilterPopup", "ProfileManager", "IntroCardController",
-            "IntroCardAttachment", "SectionPopupController", "BizcardQRController", "SettingsUI", "OAuthController", "LMSLauncher",
+            "IntroCardAttachment", "BizcardQRController", "SettingsUI", "OAuthController", "LMSLauncher",
             // legacy screens (K4): the older form window and forms list, attachments, the lead list and its filter panel
             "SysalinForms", "SimpleFormsListController", "AttachmentsController", "MainListScreen", "Filter.FilterControllerr",
         };
@@ -79,7 +79,7 @@ namespace Player
         /// <summary>Components that the code looks up on the object that a field references ("Type.field").</summary>
         public static readonly Dictionary<string, string[]> Extras = new Dictionary<string, string[]>
         {
-            { "LoginController.remember", new[] { "UI.ColorToggle" } },
+            { "LoginController.remember", new[] { "UI.ColorToggle" } }, { "ColorToggle.toggle", new[] { "=" } }, // a colour toggle colours its own toggle
             // navigation (B): the bottom bar's buttons highlight; settings (X): the toggles are colour toggles
             { "NavigationBar.connectedButton", new[] { "ObjectHighlightOnHover" } },
             { "NavigationMenu._uiModalTweenerController", new[] { "-" } }, { "MenuListView._uiModalTweenerController", new[] { "-" } }, // closed at start
@@ -123,8 +123,9 @@ namespace Player
             { "DateTimePicker.yearScroll", new[] { "+WheelItem=ItemId" } },
             { "TasksDetailVC._loopListView2Detail", new[] { "+TaskItemPrebs 1=TaskItemTVC" } },
             { "ChatUserListHandler.chatContentWindow", new[] { "LoopListView2", "+Chat User Prefab=ChatUserListItemController" } }, // rows sit in the content
-            { "NotificationsController.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+NotificationsItemPrefab 1=NotificationsItem" } },
+            { "NotificationsController.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+NotificationsItemPrefab 1=NotificationsItem", "NotificationSwipeController" } },
             { "NotificationsController.numberOfNotificatons", new[] { "^Image" } }, // the counter sits in a badge that hides at zero
+            { "DragEventHelperScript.leftIcon", new[] { "-" } }, { "DragEventHelperScript.rightIcon", new[] { "-" } }, // a row's swipe icons show while it is dragged
             // records (I–M): list item prefabs
             { "NotesController._loopListView2", new[] { "+NoteRecord=NoteRecord" } },
             { "AttachmentSection._loopListView2", new[] { "+AttachmentListRecord=AttachmentListRecord" } },
@@ -168,13 +169,15 @@ namespace Player
             { "IntroCardController.QRbannerImage", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardController.profilePicture", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardController.sectionItemPrefab", new[] { "SectionItem" } },
+            { "IntroCardController.bioSection", new[] { "SectionPopupController", "-" } }, { "IntroCardController.videoSection", new[] { "SectionPopupController", "-" } },
+            { "IntroCardController.slideshowSection", new[] { "SectionPopupController", "-" } }, { "SectionPopupController.imagePrefab", new[] { "Slides" } }, { "IntroCardController.addSectionUI", new[] { "ContentSizeFitter", "-" } },
             { "IntroCardAttachment.profilePicture", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardAttachment.bannerPicture", new[] { "AutoAspectRatioFitter" } },
             // version check (Y): the update dialog and badge start hidden
             { "VersionUpdateController.updatePopup", new[] { "-" } }, { "VersionUpdateController.updateAvailable", new[] { "-" } },
             // LMS (S): list item prefabs
-            { "LMSMainView._inprogressCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton" } },
-            { "LMSMainView._completedCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton" } },
+            { "LMSMainView._inprogressCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton", "-" } },
+            { "LMSMainView._completedCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton", "-" } },
             { "ReviewContainer._loopListView2", new[] { "+ReviewDisplayUnit=ReviewDisplayUnit" } },
             { "StudentContainer._loopListView2", new[] { "+StudentEnrollmentUnit=StudentEnrollmentUnit" } },
             // dashboard (Q): the summary's sortable header cells, the metrics lists' items
@@ -187,7 +190,7 @@ namespace Player
             { "InvitesContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
             { "UpcomingTournamentContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
             { "ScoreboardContainer._participantScrollView", new[] { "+ParticipantStatusTab=UserScoreTab" } },
-            { "ScoreboardContainer._invitesScrollView", new[] { "+InviteStatusTab=InviteStatusTab" } },
+            { "ScoreboardContainer._invitesScrollView", new[] { "+InviteStatusTab=InviteStatusTab", "-" } }, // a tab page, closed until chosen
             // legacy screens (K4): row and field prefabs laid out as their code reads them (children by index or by name)
             { "SimpleFormsListController.SimpleFormsListPrefab", new[] { "Button", "/Icon", "/Title=Text", "/Subtitle=Text" } },
             { "FormComponents.TextPrefab", new[] { "ComponentIdentifier", "/Label=TextMeshProUGUI", "/Input=AdvancedInputField" } },
@@ -205,6 +208,13 @@ namespace Player
             { "FilterControllerr.FilterDropDownPrefab", new[] { "/Label=Text", "/Input=Dropdown" } },
             // GPS trail (C11): the location tracer draws its own line, not the trail's polyline
             { "PathTracer.line", new string[0] },
+            // section tabs: each tab's button highlights; pickers and popups open over their screen (their tweener is their own)
+            { "UISectionController.connectedButton", new[] { "ObjectHighlightOnHover" } },
+            { "UserMultiPicker.userPrefab", new[] { "UnityEngine.UI.Button{m_OnClick:'@UserSelectToggle.Toggle'}" } }, // a picker's row: pressing it (un)picks it
+            { "UserMultiPicker._popupAnimationController", new[] { "=" } }, { "CustomDate.customDateWind", new[] { "=" } },
+            { "DateTimePicker.mainWindow", new[] { "-" } }, { "IntroCardController.introCardUI", new[] { "-" } }, { "EmployeePreviewCardController._uiModalTweenerController", new[] { "-" } },
+            { "OwnerFilterController._uiModalTweenerController", new[] { "-" } }, { "CreateDesignRequestPopup._uiModalTweenerController", new[] { "-" } },
+            { "CreateReceiptCapture._uiAnimationPlayer", new[] { "-" } },
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
@@ -235,8 +245,8 @@ namespace Player
             { "ListController", new[] { "-" } },
             // job board (J): its popups open over the board
             { "ChangeJobStatusPopup", new[] { "-" } }, { "AdvancedFilterPopup", new[] { "-" } },
-            { "ReviewPopup", new[] { "-" } }, { "ReviewContainer", new[] { "-" } }, { "StudentContainer", new[] { "-" } },
-            { "LessonsContainer", new[] { "LoopListView2", "+LessonButton=LessonButton" } },
+            { "ReviewPopup", new[] { "-" } }, { "ReviewContainer", new[] { ">CourseViewUI", "-" } }, { "StudentContainer", new[] { ">CourseViewUI", "-" } },
+            { "LessonsContainer", new[] { "LoopListView2", "+LessonButton=LessonButton", ">CourseViewUI" } },
             { "RadialMenu", new[] { "MapFollower", "-" } },
             { "UIHover", new[] { "Image", "TextMeshProUGUI" } },
             // dashboard (Q): widget cards sit in a layout; progress and completion live on the home page, closed at start
@@ -245,16 +255,29 @@ namespace Player
             { "CompetitionSection", new[] { "-" } }, // competitions (R): the menu's "Competition" page, closed at start
             // legacy screens (K4): closed until opened (the lead list and the filter panel load when they open)
             { "SimpleFormsListController", new[] { "-" } }, { "AttachmentsController", new[] { "-" } }, { "MainListScreen", new[] { "-" } }, { "FilterControllerr", new[] { "-" } },
+            // the menu's other pages (closed at start) and the screens that sit on a page
+            { "MayDayDashboard", new[] { "-" } }, { "LeaderboardController", new[] { "-" } }, { "ChatUserListHandler", new[] { "-" } }, { "JobsKanbanBoard", new[] { "-" } },
+            { "ActiveCompeitionContainer", new[] { ">CompetitionSection" } }, { "HistoryContainer", new[] { ">CompetitionSection" } },
+            { "InvitesContainer", new[] { ">CompetitionSection" } }, { "UpcomingTournamentContainer", new[] { ">CompetitionSection" } },
+            { "ScoreboardContainer", new[] { ">CompetitionSection" } }, { "CreateCompetitionPanel", new[] { ">CompetitionSection" } },
+            // pickers open when asked; the date and time picker's wheels sit in its window
+            { "UserMultiPicker", new[] { "-" } }, { "CustomDate", new[] { "-" } }, { "DateTimePicker", new[] { "<mainWindow" } },
+            // popups and cards whose window opens them (their contents sit in it; closed at start)
+            { "IntroCardController", new[] { "<introCardUI" } }, { "EmployeePreviewCardController", new[] { "<_uiModalTweenerController" } },
+            { "OwnerFilterController", new[] { "<_uiModalTweenerController" } }, { "CreateDesignRequestPopup", new[] { "<_uiModalTweenerController" } },
+            { "CreateReceiptCapture", new[] { "<_uiAnimationPlayer" } }, { "CommonFiltersPopup", new[] { "-" } },
         };
 
         /// <summary>What the scene sets in a serialized field ("DeclaringType.field"): a count N for an array or list (N fresh
         /// elements), "*" for a UI element complete with its own references (a dropdown's caption and placeholder),
-        /// {"field": value, …} for some fields of a UI or plugin element, else JSON of the field's type.</summary>
+        /// {"field": value, …} for some fields of a UI or plugin element, "@Type.Method" for an event that the scene wires to that
+        /// method, else JSON of the field's type.</summary>
         public static readonly Dictionary<string, string> Values = new Dictionary<string, string>
         {
             // navigation (B): the menu's built-in pages (index 0 = the default screen, the map), the bottom bar's sections
-            { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true},{Label:'Competition',Page:'@CompetitionSection'},{Label:'My Day'},{Label:'Leaderboard'}," +
-                "{Label:'Learning'},{Label:'Chat'},{Label:'Job Board'},{Label:'Dispatch Board'}]" },
+            { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true,Page:{}},{Label:'Competition',Page:'@CompetitionSection'},{Label:'My Day',Page:'@MayDayDashboard'}," +
+                "{Label:'Leaderboard',Page:'@LeaderboardController'},{Label:'Learning',_onFeatureActive:'@LMSLauncher.Open'},{Label:'Chat',Page:'@ChatUserListHandler'}," +
+                "{Label:'Job Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openSalesBoard'},{Label:'Dispatch Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openJobBoard'}]" },
             { "NavigationBar.sections", "3" },
             { "MenuListView.dropdown", "*" }, { "CustomerListView._searchTermsDropdown", "*" },
             // settings (X): the map providers (index 4 = Nearmap), the choices of the dropdowns (rotation lock in RotationLock's order)
@@ -284,11 +307,29 @@ namespace Player
             { "DateTimePicker.hourMode", "12" }, { "DateTimePicker.minuteMode", "60" },
             { "DateTimePicker.hoursScroll", "{mSnapSlot:1}" }, { "DateTimePicker.minuteScroll", "{mSnapSlot:1}" },
             { "DateTimePicker.monthScroll", "{mSnapSlot:1}" }, { "DateTimePicker.daysScroll", "{mSnapSlot:1}" }, { "DateTimePicker.yearScroll", "{mSnapSlot:1}" },
-            // list screen (I): the old filter popup's sort filter, which the filter handler fills, and its state, county and city filters
+            // list screen (I): the old filter popup's sort filter and place filters, which the filter handler fills (states: all of them)
             { "FilterPopupOld.arrayOfAvailableFilters", "[{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'Sort by',filterId:'sortname'},dropdown:{m_Options:[{m_Text:'Date'},{m_Text:'Name '}]}}," +
-                "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'State',filterId:'state'},dropdown:{m_Options:[{m_Text:'All'},{m_Text:'TX'}]}}," +
+                "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'State',filterId:'state'},dropdown:{m_Options:[" + string.Join(",", ("All AL AK AZ AR CA CO CT DE FL GA HI ID IL IN IA KS KY LA ME MD MA MI MN MS MO MT NE NV NH NJ NM NY NC ND OH OK OR PA RI SC SD " +
+                "TN TX UT VT VA WA WV WI WY").Split(' ').Select(o => $"{{m_Text:'{o}'}}")) + "]}}," +
                 "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'County',filterId:'county'},dropdown:{m_Options:[{m_Text:'All'}]}}," +
                 "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'City',filterId:'city'},dropdown:{m_Options:[{m_Text:'All'}]}}]" },
+            // quick filters (I4): the common filter popup's filters (a chosen one shows as a chip)
+            { "CommonFiltersPopup.arrayOfAvailableFilters", "[{$type:'DropdownFilter',filterName:'Pin type',dropdown:{m_Options:[{m_Text:'All'},{m_Text:'Not Home'},{m_Text:'Not Interested'}," +
+                "{m_Text:'Call Back'},{m_Text:'Lead'},{m_Text:'Appointment'},{m_Text:'Sold'},{m_Text:'Do Not Knock'}]}},{$type:'DropdownFilter',filterName:'Created',dropdown:{m_Options:[{m_Text:'Any time'}," +
+                "{m_Text:'Today'},{m_Text:'This week'},{m_Text:'This month'}]}}]" },
+            // section tabs: each controller's pages (the scoreboard's invites page loads the invites when chosen)
+            { "ScoreboardContainer._tabSectionController", "{sections:[{associatedPage:'=../_participantScrollView'},{associatedPage:'=../_invitesScrollView',OnSectionSelected:'@ScoreboardContainer.UpdateInviteBoard'}]}" },
+            { "CourseViewUI._uiSectionController", "{sections:[{associatedPage:'@LessonsContainer'},{associatedPage:'@ReviewContainer'},{associatedPage:'@StudentContainer'}]}" },
+            { "LMSMainView._sectionController", "{sections:[{associatedPage:'=../courseCatalogParent'},{associatedPage:'=../_inprogressCourseLoopListView2'},{associatedPage:'=../_completedCourseLoopListView2'}]}" },
+            { "CreateDesignRequestPopup._uiSectionController", "{sections:[{associatedPage:'=../_detailsSection'},{associatedPage:'=../_usageSection'},{associatedPage:'=../_designerSection'},{associatedPage:'=../_notesSection'}]}" },
+            { "DesignRequestUsageSection._monthlyBillCalculationSection", "{sections:2}" },
+            // events wired in the scene
+            { "IntroCardController.profilePicture", "{onImageLoadded:'@IntroCardController.OnImageLoaded'}" },
+            { "Chart.users", "{excludeYourself:true}" }, // dashboard (Q4): the chart's picker offers the others (the user's own row is always there)
+            { "IntroCardController.sectionDropdown", "{m_Options:[{m_Text:'Bio'},{m_Text:'Video'},{m_Text:'Slideshow'}]}" }, // the kinds of section a card adds
+            { "DragEventHelperScript.parentPrefab", "'=..'" }, // a notification's swipe handle sits on its row
+            { "NotificationsController.swipeController", "'=mLoopListView'" },
+            { "VersionUpdateController.windowsUpdateURL", "'https://server2.appserver.example/sysalin/portal/downloads/program-setup.exe'" },
             // shifts (T): the week's working days, Monday first (Saturday and Sunday get no shift)
             { "TimeController.workDays", "[{day:1},{day:2},{day:3},{day:4},{day:5},{day:6},{day:0}]" },
             // background (Y): what the exit manager saves on pause and quit

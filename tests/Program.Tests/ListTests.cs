@@ -120,7 +120,7 @@ namespace Program.Tests
             var popup = App.Get<UI.FilterPopupOld>();
             TMPro.TMP_Dropdown Dropdown(string id) => CardTests.Field<TMPro.TMP_Dropdown>(popup.GetFilter(id), "dropdown");
             string Options(string id) => string.Join(" | ", Dropdown(id).options.Select(o => o.text));
-            Dropdown("state").value = 1;   // TX
+            Dropdown("state").value = Dropdown("state").options.FindIndex(o => o.text == "TX");
             Assert.True(App.Run(() => Options("county") == "All | Travis", 10));
             Dropdown("county").value = 1;
             Assert.True(App.Run(() => Options("city") == "All | Austin", 10));
