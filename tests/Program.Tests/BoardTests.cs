@@ -83,7 +83,7 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
-            App.Get<JobsKanbanBoard>().openSalesBoard();               // the leads by lead status
+            Player.Commands.Call("NavigationMenu.OpenPage 6");        // the menu's Job Board page: the leads by lead status
             Assert.True(App.Run(() => Ui.Lines("JobCard/_titleText").Length == 5, 10));
             Assert.Equal(new[] { "New", "Contacted", "Qualified", "Appointment Set", "Closed Won", "Closed Lost" }, Ui.Lines("_boardColumnPrefab(Clone)/_titleText"));
             Assert.Equal(new[] { "Alex Morgan" }, Cards("Qualified"));

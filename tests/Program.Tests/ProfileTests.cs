@@ -117,7 +117,9 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
-            var popup = App.Get<SectionPopupController>();
+            OpenIntroCard();
+            var popup = DashboardTests.F<GameObject>(App.Get<IntroCardController>(), "videoSection").GetComponent<SectionPopupController>();
+            popup.gameObject.SetActive(true);   // the section being edited
             popup.SetVideosValuesUI("Meet Dana", "https://server2.appserver.example/sysalin/files/v-1/intro.mp4", "");
             var intro = (IntroVideoPlayerController)typeof(SectionPopupController).GetField("videoPlayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(popup);
             intro.replyBtn.onClick.Invoke();   // Play
