@@ -4,9 +4,8 @@ using UnityEngine;
 namespace Sysalin
 {
     /// <summary>
-    /// Takes a photo with the device camera for NativeAccess. The desktop player has no camera
-    /// capture, so a request ends as a cancel and callers fall back to picking a file. Instance
-    /// makes its own object when none is in the scene.
+    /// Takes a photo with the device camera for NativeAccess: the camera's frame as a texture, or a
+    /// cancel when the device has no camera. Instance makes its own object when none is in the scene.
     /// </summary>
     public class CameraSystem : MonoBehaviour
     {
@@ -31,8 +30,19 @@ namespace Sysalin
 
         public void OpenCamera(Action<Texture2D> onCaptured, Action onCancel)
         {
-            Debug.Log("No camera to take a photo with on this device.");
-            onCancel?.Invoke();
+            var camera = new WebCamTexture();
+            camera.Play();
+            if (!camera.isPlaying)
+            {
+                Debug.Log("No camera to take a photo with on this device.");
+                onCancel?.Invoke();
+                return;
+            }
+            var photo = new Texture2D(camera.width, camera.height);
+            photo.SetPixels32(camera.GetPixels32());
+            photo.Apply();
+            camera.Stop();
+            onCaptured?.Invoke(photo);
         }
     }
 }

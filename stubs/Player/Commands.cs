@@ -6,12 +6,22 @@
 //   show                      print what the active screens display (texts, inputs, toggles, dropdowns)
 //   wait seconds              let the frames run
 //   quit                      Application.Quit
+//   press Thing               a tap on a button or toggle (Thing: a line or path that show prints, Type.field, Type#N.field)
+//   tap|longpress|doubletap lng lat, pan|drag lng lat lng lat, zoom delta [lng lat]   a finger on the map
+//   dragui Thing onto Thing   drag one UI object onto another
+//   network off|on            airplane mode
+//   pick file [file...]       the file(s) the next file or gallery pick returns; photo file: what the camera takes next
+//   gps lng lat               a position fix of the device
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using DigitalRubyShared;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Object = UnityEngine.Object;
 
 namespace Player
@@ -22,11 +32,11 @@ namespace Player
         float _waitUntil = -1;
 
         public Commands(TextWriter output) => _out = output;
-        public bool Busy => _waitUntil >= 0;
+        public bool Busy => _waitUntil >= 0 || Finger.Touching;
 
         public void Tick()
         {
-            if (Busy && Time.realtimeSinceStartup >= _waitUntil) { _waitUntil = -1; _out.WriteLine("> ready"); }
+            if (_waitUntil >= 0 && Time.realtimeSinceStartup >= _waitUntil) { _waitUntil = -1; _out.WriteLine("> ready"); }
         }
 
         public void Run(string line)
@@ -45,7 +55,16 @@ namespace Player
                     case "show": _out.Write(Show()); break;
                     case "wait": _waitUntil = Time.realtimeSinceStartup + float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture); return;
                     case "quit": Application.Quit(); break;
-                    default: _out.WriteLine("> commands: call Type.Method [args] | set Type.field value | open Type | close Type | show | wait seconds | quit"); return;
+                    case "press": Press(rest); break;
+                    case "tap": case "longpress": case "doubletap": case "pan": case "drag": case "zoom": Finger.Touch(parts[0], rest); break;
+                    case "dragui": DragUi(rest); break;
+                    case "network": Application.internetReachability = rest == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork; break;
+                    case "pick": Crosstales.FB.FileBrowser.NextPaths = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries); break;
+                    case "photo": WebCamTexture.NextFrame = rest; break;
+                    case "gps": var g = Finger.Numbers(rest); Input.location.SetFix((float)g[1], (float)g[0]); break;
+                    default: _out.WriteLine("> commands: call Type.Method [args] | set Type.field value | open Type | close Type | show | wait seconds | quit"
+                                            + " | press Thing | tap|longpress|doubletap lng lat | pan|drag lng lat lng lat | zoom delta [lng lat] | dragui Thing onto Thing"
+                                            + " | network off|on | pick file... | photo file | gps lng lat"); return;
                 }
                 _out.WriteLine("> ok");
             }
@@ -85,9 +104,7 @@ namespace Player
         public static void Set(string text)
         {
             var (c, name, value) = Target(text);
-            var f = c.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                    ?? throw new ArgumentException("no field " + name + " on " + c.GetType().Name);
-            switch (f.GetValue(c))
+            switch (FieldOf(c, name))
             {
                 case AdvancedInputFieldPlugin.AdvancedInputField a: a.Text = value; break;
                 case TMPro.TMP_InputField t: t.text = value; break;
@@ -100,27 +117,189 @@ namespace Player
             }
         }
 
+        static object FieldOf(Component c, string name)
+        {
+            for (var t = c.GetType(); t != null; t = t.BaseType)
+                if (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is { } f) return f.GetValue(c);
+            throw new ArgumentException("no field " + name + " on " + c.GetType().Name);
+        }
+
+        /// <summary>An active object by its line as show prints it ("path: text"), by its path ("path#N": the N-th of that path), or
+        /// the object of Type.field, Type#N.field or Type.</summary>
+        public static GameObject Thing(string text)
+        {
+            var colon = text.IndexOf(": ", StringComparison.Ordinal);
+            if (colon > 0)
+                return Engine.FindObjectsOfType<Component>(false).FirstOrDefault(c => Path(c.transform) == text.Substring(0, colon) && Shown(c) == text.Substring(colon + 2))?.gameObject
+                       ?? throw new ArgumentException("nothing shows " + text);
+            var hash = text.LastIndexOf('#');
+            var n = hash > 0 && int.TryParse(text.Substring(hash + 1), out var i) ? i : 0;
+            var path = n > 0 || text.EndsWith("#0") ? text.Substring(0, hash) : text;
+            var byPath = Engine.FindObjectsOfType<Transform>(false).Where(t => Path(t) == path).ElementAtOrDefault(n);
+            if (byPath) return byPath.gameObject;
+            if (text.IndexOf('.') < 0) return Find(text).gameObject;
+            var (c, name, _) = Target(text);
+            return FieldOf(c, name) switch { Component f when f => f.gameObject, GameObject go when go => go, _ => throw new ArgumentException(text + " is no object") };
+        }
+
+        /// <summary>A tap on the object: pointer down, up and click go to it or the nearest parent that takes them, as the event system sends them.</summary>
+        public static void Press(string text)
+        {
+            var go = Thing(text);
+            var ev = new PointerEventData(EventSystem.current) { pointerPressRaycast = new RaycastResult { gameObject = go } };
+            ev.pointerCurrentRaycast = ev.pointerPressRaycast;
+            ExecuteEvents.ExecuteHierarchy(go, ev, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.ExecuteHierarchy(go, ev, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.ExecuteHierarchy(go, ev, ExecuteEvents.pointerClickHandler);
+        }
+
+        /// <summary>Drags the first object onto the second: begin-drag and drag on the first, drop on the second, end-drag on the first.</summary>
+        public static void DragUi(string text)
+        {
+            var words = text.Split(" onto ", 2);
+            GameObject from = Thing(words[0].Trim()), to = Thing(words[1].Trim());
+            var ev = new PointerEventData(EventSystem.current) { pointerPressRaycast = new RaycastResult { gameObject = from }, dragging = true };
+            ev.pointerDrag = ExecuteEvents.ExecuteHierarchy(from, ev, ExecuteEvents.beginDragHandler) ?? from;
+            ev.pointerCurrentRaycast = new RaycastResult { gameObject = to };
+            ExecuteEvents.Execute(ev.pointerDrag, ev, ExecuteEvents.dragHandler);
+            ExecuteEvents.ExecuteHierarchy(to, ev, ExecuteEvents.dropHandler);
+            ExecuteEvents.Execute(ev.pointerDrag, ev, ExecuteEvents.endDragHandler);
+        }
+
         /// <summary>Every active text, input, toggle and dropdown, by its object's path.</summary>
         public static string Show()
         {
             var sb = new StringBuilder();
             foreach (var c in Engine.FindObjectsOfType<Component>(false))
             {
-                string v = c switch
-                {
-                    TMPro.TMP_Text t => t.text,
-                    UnityEngine.UI.Text t => t.text,
-                    AdvancedInputFieldPlugin.AdvancedInputField a => "[input] " + a.Text,
-                    TMPro.TMP_InputField i => "[input] " + i.text,
-                    UnityEngine.UI.Toggle t => "[toggle] " + t.isOn,
-                    TMPro.TMP_Dropdown d => "[dropdown] " + string.Join(" | ", d.options.Select((o, i) => (i == d.value ? "*" : "") + o.text)),
-                    _ => null
-                };
+                var v = Shown(c);
                 if (!string.IsNullOrEmpty(v)) sb.Append(Path(c.transform)).Append(": ").AppendLine(v);
             }
             return sb.ToString();
         }
 
+        static string Shown(Component c) => c switch
+        {
+            TMPro.TMP_Text t => t.text,
+            UnityEngine.UI.Text t => t.text,
+            AdvancedInputFieldPlugin.AdvancedInputField a => "[input] " + a.Text,
+            TMPro.TMP_InputField i => "[input] " + i.text,
+            UnityEngine.UI.Toggle t => "[toggle] " + t.isOn,
+            TMPro.TMP_Dropdown d => "[dropdown] " + string.Join(" | ", d.options.Select((o, i) => (i == d.value ? "*" : "") + o.text)),
+            _ => null
+        };
+
         static string Path(Transform t) => t.parent ? Path(t.parent) + "/" + t.name : t.name;
+    }
+}
+
+namespace Player
+{
+    /// <summary>The user's finger on the map, as a device reports it: the touch as mouse button 0 at Input.mousePosition (which
+    /// Online Maps and the app read each frame), the Fingers gestures that it makes, and the pointer events for the pin under it
+    /// (no geometry: a shown pin or area corner within 24 pixels of the finger; each event goes to the first object of the
+    /// pin, itself and then its children, that takes it).</summary>
+    public sealed class Finger : MonoBehaviour
+    {
+        static Finger s_Host;
+        int _running;
+        public static bool Touching => s_Host && s_Host._running > 0;
+
+        public static double[] Numbers(string text) =>
+            text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => double.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+
+        /// <summary>tap|longpress|doubletap lng lat; pan|drag lng lat lng lat (drag holds first, as a pin is lifted); zoom delta [lng lat]
+        /// (wheel notches).</summary>
+        public static void Touch(string verb, string text)
+        {
+            var v = Numbers(text);
+            var control = OnlineMapsControlBase.instance ?? throw new ArgumentException("no map on the screen");
+            var zoom = verb == "zoom";
+            var at = (zoom ? v.Skip(1) : v).Chunk(2).Select(c => control.GetScreenPosition(c[0], c[1])).ToList();
+            if (zoom && at.Count == 0) at.Add(new Vector2(Screen.width, Screen.height) / 2);
+            if (at.Count != (verb is "pan" or "drag" ? 2 : 1)) throw new ArgumentException(verb + " takes " + (zoom ? "delta [lng lat]" : verb is "pan" or "drag" ? "lng lat lng lat" : "lng lat"));
+            if (!s_Host) { var go = new GameObject("Finger"); DontDestroyOnLoad(go); s_Host = go.AddComponent<Finger>(); }
+            s_Host._running++;
+            s_Host.StartCoroutine(s_Host.Run(verb, at, zoom ? (int)v[0] : 0));
+        }
+
+        IEnumerator Run(string verb, List<Vector2> at, int notches)
+        {
+            try
+            {
+                Input.SetMousePosition(at[0]);
+                for (int i = 0; i < Math.Abs(notches); i++) { Input.SetMouseScrollDelta(new Vector2(0, Math.Sign(notches))); yield return null; }
+                Input.SetMouseScrollDelta(Vector2.zero);
+                if (notches != 0) yield break;
+                var pin = Engine.FindObjectsOfType<MonoBehaviour>(false).Where(m => m is Markers.Marker3dBase or Markers.AreaPoint)
+                    .Select(m => (m.gameObject, d: ((Vector2)Camera.main.WorldToScreenPoint(m.transform.position) - at[0]).magnitude))
+                    .Where(m => m.d < 24).OrderBy(m => m.d).Select(m => m.gameObject).FirstOrDefault();
+                var ev = new PointerEventData(EventSystem.current) { position = at[0], pressPosition = at[0] };
+                Input.SetMouseButton(0, true);
+                Send(pin, ev, ExecuteEvents.pointerDownHandler);
+                yield return null;
+                if (verb == "doubletap")
+                {
+                    Input.SetMouseButton(0, false);
+                    Send(pin, ev, ExecuteEvents.pointerUpHandler);
+                    yield return null;
+                    Input.SetMouseButton(0, true);
+                    yield return null;
+                }
+                if (verb is "longpress" or "drag")
+                {
+                    var control = OnlineMapsControlBase.instance;
+                    var hold = Gestures<LongPressGestureRecognizer>().Select(g => g.MinimumDurationSeconds).Append(control ? control.longPressDelay : 0).Max();
+                    yield return new WaitForSeconds(hold + 0.1f);
+                    Raise<LongPressGestureRecognizer>(GestureRecognizerState.Began, at[0]);
+                    if (verb == "drag") yield return new WaitForSeconds(0.5f);   // a lifted pin follows the finger once it is up
+                }
+                if (verb is "pan" or "drag")
+                {
+                    const int steps = 10;
+                    for (int i = 1; i <= steps; i++)
+                    {
+                        var p = Vector2.Lerp(at[0], at[1], (float)i / steps);
+                        ev.delta = p - ev.position;
+                        ev.position = p;
+                        Input.SetMousePosition(p);
+                        Raise<PanGestureRecognizer>(i == 1 ? GestureRecognizerState.Began : GestureRecognizerState.Executing, p);
+                        if (verb == "drag") Raise<LongPressGestureRecognizer>(GestureRecognizerState.Executing, p);
+                        if (i == 1) ev.pointerDrag = Send(pin, ev, ExecuteEvents.beginDragHandler) ?? Handler<IDragHandler>(pin);
+                        ev.dragging = ev.pointerDrag != null;
+                        ExecuteEvents.Execute(ev.pointerDrag, ev, ExecuteEvents.dragHandler);
+                        yield return null;
+                    }
+                }
+                Input.SetMouseButton(0, false);
+                var end = ev.position;
+                Send(pin, ev, ExecuteEvents.pointerUpHandler);
+                if (verb is "tap") { Send(pin, ev, ExecuteEvents.pointerClickHandler); Raise<TapGestureRecognizer>(GestureRecognizerState.Ended, end, 1); }
+                if (verb is "doubletap") Raise<TapGestureRecognizer>(GestureRecognizerState.Ended, end, 2);
+                if (verb is "longpress" or "drag") Raise<LongPressGestureRecognizer>(GestureRecognizerState.Ended, end);
+                if (verb is "pan" or "drag") { Raise<PanGestureRecognizer>(GestureRecognizerState.Ended, end); ExecuteEvents.Execute(ev.pointerDrag, ev, ExecuteEvents.endDragHandler); }
+                Send(pin, ev, ExecuteEvents.pointerExitHandler);
+                yield return null;
+            }
+            finally { _running--; }
+        }
+
+        static IEnumerable<T> Gestures<T>() where T : GestureRecognizer => FingersScript.Instance.Gestures.OfType<T>().ToList();
+
+        static void Raise<T>(GestureRecognizerState state, Vector2 p, int taps = 0) where T : GestureRecognizer
+        {
+            foreach (var g in Gestures<T>())
+                if (taps == 0 || ((TapGestureRecognizer)(object)g).NumberOfTapsRequired == taps) g.Simulate(state, p.x, p.y);
+        }
+
+        /// <summary>The first object of the pin (itself, then its children) that takes the event.</summary>
+        static GameObject Handler<T>(GameObject pin) where T : IEventSystemHandler =>
+            pin ? pin.GetComponentsInChildren<Transform>(false).Select(t => t.gameObject).FirstOrDefault(ExecuteEvents.CanHandleEvent<T>) : null;
+
+        static GameObject Send<T>(GameObject pin, PointerEventData ev, ExecuteEvents.EventFunction<T> f) where T : IEventSystemHandler
+        {
+            var target = Handler<T>(pin);
+            return ExecuteEvents.Execute(target, ev, f) ? target : null;
+        }
     }
 }

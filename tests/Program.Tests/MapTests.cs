@@ -28,19 +28,21 @@ namespace Program.Tests
             return spawner;
         }
 
-        /// <summary>A finger held on the map at these coordinates (the long press that drops a pin).</summary>
-        internal static void LongPress(double lng, double lat)
+        /// <summary>A finger on the map, as the player's line (tap, longpress, doubletap lng lat; pan, drag lng lat lng lat).</summary>
+        internal static void Touch(string line)
         {
-            var p = OnlineMaps.instance.control.GetScreenPosition(lng, lat);
-            Input.SetMousePosition(p);
-            FingersScript.Instance.Gestures.OfType<LongPressGestureRecognizer>().First().Simulate(GestureRecognizerState.Ended, p.x, p.y);
+            var words = line.Split(' ', 2);
+            Player.Finger.Touch(words[0], words[1]);
+            Assert.True(App.Run(() => !Player.Finger.Touching, 10), line);
         }
+
+        /// <summary>A finger held on the map at these coordinates (the long press that drops a pin).</summary>
+        internal static void LongPress(double lng, double lat) => Touch(FormattableString.Invariant($"longpress {lng} {lat}"));
 
         /// <summary>A tap on a pin.</summary>
         static void Tap(Marker3d marker)
         {
-            Input.SetMousePosition(OnlineMaps.instance.control.GetScreenPosition(marker.data.longitude, marker.data.latitude));
-            marker.button.onClick.Invoke();
+            Touch(FormattableString.Invariant($"tap {marker.data.longitude} {marker.data.latitude}"));
             App.Run(() => false, 0.5f);
         }
 

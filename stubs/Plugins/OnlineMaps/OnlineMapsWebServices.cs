@@ -277,8 +277,8 @@ public class OnlineMapsGoogleDirections : OnlineMapsTextWebService
     }
 }
 
-/// <summary>Device location. A desktop has no location device: TryStartLocationService fails and, with
-/// findLocationByIP, asks an IP-location service (offline here, so nothing is found).</summary>
+/// <summary>Device location: position follows Input.location while it runs (OnLocationInited at its first fix). Without a
+/// fix TryStartLocationService fails and, with findLocationByIP, asks an IP-location service (offline here, so nothing is found).</summary>
 public class OnlineMapsLocationService : MonoBehaviour
 {
     public bool requestPermissionRuntime = true;
@@ -290,6 +290,15 @@ public class OnlineMapsLocationService : MonoBehaviour
 
     public Action OnFindLocationByIPComplete, OnLocationInited;
     public Action<float> OnCompassChanged;
+
+    private bool _inited;
+
+    private void Update()
+    {
+        if (Input.location.status != LocationServiceStatus.Running) return;
+        position = new Vector2(Input.location.lastData.longitude, Input.location.lastData.latitude);
+        if (!_inited) { _inited = true; OnLocationInited?.Invoke(); }
+    }
 
     public bool TryStartLocationService()
     {

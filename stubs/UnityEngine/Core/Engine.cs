@@ -110,6 +110,7 @@ namespace UnityEngine
             while (s_Posted.TryDequeue(out _)) { }
             Time.Reset();
             ManualTime = false; QuitRequested = false;
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; Input.location.Stop();
             s_LastReal = s_Clock.Elapsed.TotalSeconds;
             SceneManager.ResetState();
             Resources.Clear();

@@ -1,4 +1,4 @@
-// Stand-in of Unity: Input (a desktop without touch, GPS or compass), KeyCode, Touch, LocationService, Compass.
+// Stand-in of Unity: Input (a desktop without touch or compass; GPS only through LocationService.SetFix), KeyCode, Touch, LocationService, Compass.
 // Stand-in only: Input.SetKey, Input.SetMouseButton, Input.SetMousePosition, Input.SetTouches, Input.SetInputString
 // let the player and tests simulate input; a key/button pressed this way reads as "Down" for one frame.
 using System;
@@ -51,12 +51,17 @@ namespace UnityEngine
         public double timestamp { get; set; }
     }
 
-    // No location hardware: the user has not enabled it and the service stays stopped.
+    // No location hardware until the stand-in-only SetFix gives a position: then the service runs with it.
     public class LocationService
     {
-        public bool isEnabledByUser => false;
+        public bool isEnabledByUser => status == LocationServiceStatus.Running;
         public LocationServiceStatus status { get; private set; } = LocationServiceStatus.Stopped;
-        public LocationInfo lastData => default;
+        public LocationInfo lastData { get; private set; }
+        public void SetFix(float latitude, float longitude)
+        {
+            lastData = new LocationInfo { latitude = latitude, longitude = longitude, horizontalAccuracy = 5, timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0 };
+            status = LocationServiceStatus.Running;
+        }
         public void Start() { }
         public void Start(float desiredAccuracyInMeters) { }
         public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters) { }

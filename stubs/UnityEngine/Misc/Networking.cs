@@ -37,11 +37,13 @@ namespace UnityEngine.Networking
         public static void Remove(string host) { lock (s_Map) s_Map.Remove(host); }
         public static void Clear() { lock (s_Map) s_Map.Clear(); }
         public static bool IsMapped(string host) { lock (s_Map) return s_Map.ContainsKey(host); }
-        /// <summary>The URI to really contact, or null when the host is unknown (offline). Loopback hosts pass unchanged.</summary>
+        /// <summary>The URI to really contact, or null when the host is unknown or Application.internetReachability says offline.
+        /// Loopback hosts pass unchanged.</summary>
         public static Uri Resolve(Uri uri)
         {
             if (uri == null || !uri.IsAbsoluteUri) return null;
             if (uri.IsFile) return uri;
+            if (Application.internetReachability == NetworkReachability.NotReachable) return null;
             Uri target;
             lock (s_Map) s_Map.TryGetValue(uri.Host, out target);
             if (target == null) return uri.IsLoopback ? uri : null;

@@ -1,4 +1,4 @@
-// Stand-in of Unity: textures, sprites, render textures, materials, meshes and renderers.
+// Stand-in of Unity: textures, the webcam, sprites, render textures, materials, meshes and renderers.
 // Textures hold a real RGBA pixel buffer (origin bottom-left as in Unity); LoadImage reads the PNG/JPEG size and keeps
 // the bytes; EncodeToPNG writes a valid PNG of the buffer; EncodeToJPG returns the loaded JPEG bytes when the texture
 // is unchanged since LoadImage, otherwise it writes PNG bytes (no JPEG encoder). Rendering itself is not done.
@@ -144,6 +144,24 @@ namespace UnityEngine
         public byte[] EncodeToPNG() => m_Loaded != null && !m_LoadedIsJpeg ? (byte[])m_Loaded.Clone() : Png.Encode(this);
         public byte[] EncodeToJPG() => EncodeToJPG(75);
         public byte[] EncodeToJPG(int quality) => m_Loaded != null && m_LoadedIsJpeg ? (byte[])m_Loaded.Clone() : Png.Encode(this);
+    }
+
+    /// <summary>The device camera. Stand-in only: NextFrame names the picture file that the camera sees when it is next started;
+    /// with none, no camera is found (isPlaying stays false). Its frame has the picture's size.</summary>
+    public class WebCamTexture : Texture
+    {
+        public static string NextFrame;
+        public bool isPlaying { get; private set; }
+        public bool didUpdateThisFrame => isPlaying;
+        public void Play()
+        {
+            int w = 0, h = 0;
+            isPlaying = File.Exists(NextFrame) && ImageSize.TryRead(File.ReadAllBytes(NextFrame), out w, out h, out _);
+            if (isPlaying) { ResizeBuffer(w, h); Array.Fill(Pixels, new Color32(255, 255, 255, 255)); }
+            NextFrame = null;
+        }
+        public void Stop() => isPlaying = false;
+        public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
     }
 
     internal static class ImageSize
