@@ -223,12 +223,15 @@ namespace Player
             s_Host.StartCoroutine(s_Host.Run(verb, at, zoom ? (int)v[0] : 0));
         }
 
+        /// <summary>The finger moves between frames: after one frame's LateUpdate, before the next one's Update.</summary>
+        static readonly WaitForEndOfFrame NextFrame = new WaitForEndOfFrame();
+
         IEnumerator Run(string verb, List<Vector2> at, int notches)
         {
             try
             {
                 Input.SetMousePosition(at[0]);
-                for (int i = 0; i < Math.Abs(notches); i++) { Input.SetMouseScrollDelta(new Vector2(0, Math.Sign(notches))); yield return null; }
+                for (int i = 0; i < Math.Abs(notches); i++) { Input.SetMouseScrollDelta(new Vector2(0, Math.Sign(notches))); yield return NextFrame; }
                 Input.SetMouseScrollDelta(Vector2.zero);
                 if (notches != 0) yield break;
                 var pin = Engine.FindObjectsOfType<MonoBehaviour>(false).Where(m => m is Markers.Marker3dBase or Markers.AreaPoint)
@@ -237,22 +240,23 @@ namespace Player
                 var ev = new PointerEventData(EventSystem.current) { position = at[0], pressPosition = at[0] };
                 Input.SetMouseButton(0, true);
                 Send(pin, ev, ExecuteEvents.pointerDownHandler);
-                yield return null;
+                yield return NextFrame;
                 if (verb == "doubletap")
                 {
                     Input.SetMouseButton(0, false);
                     Send(pin, ev, ExecuteEvents.pointerUpHandler);
-                    yield return null;
+                    yield return NextFrame;
                     Input.SetMouseButton(0, true);
-                    yield return null;
+                    yield return NextFrame;
                 }
                 if (verb is "longpress" or "drag")
                 {
                     var control = OnlineMapsControlBase.instance;
                     var hold = Gestures<LongPressGestureRecognizer>().Select(g => g.MinimumDurationSeconds).Append(control ? control.longPressDelay : 0).Max();
                     yield return new WaitForSeconds(hold + 0.1f);
+                    yield return NextFrame;
                     Raise<LongPressGestureRecognizer>(GestureRecognizerState.Began, at[0]);
-                    if (verb == "drag") yield return new WaitForSeconds(0.5f);   // a lifted pin follows the finger once it is up
+                    if (verb == "drag") { yield return new WaitForSeconds(0.5f); yield return NextFrame; }   // a lifted pin follows the finger once it is up
                 }
                 if (verb is "pan" or "drag")
                 {
@@ -268,7 +272,7 @@ namespace Player
                         if (i == 1) ev.pointerDrag = Send(pin, ev, ExecuteEvents.beginDragHandler) ?? Handler<IDragHandler>(pin);
                         ev.dragging = ev.pointerDrag != null;
                         ExecuteEvents.Execute(ev.pointerDrag, ev, ExecuteEvents.dragHandler);
-                        yield return null;
+                        yield return NextFrame;
                     }
                 }
                 Input.SetMouseButton(0, false);
@@ -279,7 +283,7 @@ namespace Player
                 if (verb is "longpress" or "drag") Raise<LongPressGestureRecognizer>(GestureRecognizerState.Ended, end);
                 if (verb is "pan" or "drag") { Raise<PanGestureRecognizer>(GestureRecognizerState.Ended, end); ExecuteEvents.Execute(ev.pointerDrag, ev, ExecuteEvents.endDragHandler); }
                 Send(pin, ev, ExecuteEvents.pointerExitHandler);
-                yield return null;
+                yield return NextFrame;
             }
             finally { _running--; }
         }

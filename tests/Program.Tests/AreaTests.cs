@@ -25,12 +25,7 @@ namespace Program.Tests
             return spawner;
         }
 
-        static void DoubleTap(double lng, double lat)
-        {
-            Input.SetMousePosition(OnlineMaps.instance.control.GetScreenPosition(lng, lat));
-            OnlineMaps.instance.control.OnMapDoubleClick();
-            App.Run(() => false, 0.2f);
-        }
+        static void DoubleTap(double lng, double lat) => MapTests.Touch(FormattableString.Invariant($"doubletap {lng} {lat}"));
 
         static AreaInteraction Interaction => App.Get<AreaInteraction>();
 
@@ -39,8 +34,7 @@ namespace Program.Tests
         {
             if (!AreaInteraction.IsAreaMode) Player.Commands.Call("AreaInteraction.SwitchMode");
             App.Run(() => false, 0.5f);
-            Input.SetMousePosition(OnlineMaps.instance.control.GetScreenPosition(lng, lat));
-            OnlineMaps.instance.control.OnMapLongPress();
+            MapTests.Touch(FormattableString.Invariant($"longpress {lng} {lat}"));
             App.Run(() => false, 1);
         }
 
@@ -82,6 +76,7 @@ namespace Program.Tests
             Player.Commands.Call("AreaInteraction.SwitchMode");
             App.Run(() => false, 1);
             Player.Commands.Call("AreaInteraction.AddAdrea");
+            App.Run(() => false, 1);   // the map settles on the new area
             DoubleTap(-97.7440, 30.2640);
             DoubleTap(-97.7420, 30.2640);
             DoubleTap(-97.7420, 30.2625);

@@ -249,15 +249,7 @@ namespace Program.Tests
             using var app = new App();
             var spawner = OpenMap();
             var pin = spawner.EnabledMarkers["p-3"];
-            var from = OnlineMaps.instance.control.GetScreenPosition(-97.7431, 30.2672);
-            var to = OnlineMaps.instance.control.GetScreenPosition(-97.7420, 30.2660);
-            Input.SetMousePosition(from);
-            pin.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null) { position = from });
-            OnlineMaps.instance.control.OnMapLongPress(); // the map's long press lifts the pin under the finger
-            App.Run(() => false, 0.5f);
-            Input.SetMousePosition(to);
-            pin.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = to });
-            pin.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null) { position = to });
+            Touch("drag -97.7431 30.2672 -97.7420 30.2660");
             var stored = app.Backend.Store.Find("pins", "p-3");
             Assert.True(App.Run(() => Safe(() => Math.Abs(stored["latitude"].GetValue<double>() - 30.2660) < 0.00005 && Math.Abs(stored["longitude"].GetValue<double>() + 97.7420) < 0.00005), 10), stored.ToJsonString());
             Assert.Equal(-97.7420, stored["longitude"].GetValue<double>(), 4);

@@ -168,7 +168,7 @@ public class OnlineMapsControlBase : MonoBehaviour
     private OnlineMaps _map;
     private Vector2 _pressPosition;
     private float _pressTime, _lastClickTime = -10;
-    private bool _pressed, _longPressed;
+    private bool _pressed, _longPressed, _moved;
     private double _dragLng, _dragLat;
 
     public OnlineMaps map
@@ -245,21 +245,22 @@ public class OnlineMapsControlBase : MonoBehaviour
     public void InvokeBaseRelease() { isMapDrag = false; OnMapRelease?.Invoke(); }
 
     // Mouse/touch input read from UnityEngine.Input each frame: press, drag, long press, release, click, double click, wheel zoom.
+    // A press allows the map's drag (isMapDrag); code that clears isMapDrag during the press keeps the map still.
     protected virtual void Update()
     {
         if (map == null) return;
         Vector2 pos = GetInputPosition();
         if (Input.GetMouseButtonDown(0) && !IsCursorOnUIElement(pos))
         {
-            _pressed = true; _longPressed = false; isMapDrag = false;
+            _pressed = true; _longPressed = false; _moved = false; isMapDrag = allowUserControl;
             _pressPosition = pos; _pressTime = Time.time;
             GetCoordsInternal(pos, out _dragLng, out _dragLat);
             OnMapPress?.Invoke();
         }
         else if (_pressed && Input.GetMouseButton(0))
         {
-            if (!isMapDrag && (pos - _pressPosition).magnitude > 5) isMapDrag = true;
-            if (isMapDrag && allowUserControl)
+            if (!_moved && (pos - _pressPosition).magnitude > 5) _moved = true;
+            if (_moved && isMapDrag && allowUserControl)
             {
                 GetCoordsInternal(pos, out var lng, out var lat);
                 map.GetPosition(out var clng, out var clat);
@@ -267,7 +268,7 @@ public class OnlineMapsControlBase : MonoBehaviour
                 GetCoordsInternal(pos, out _dragLng, out _dragLat);
                 OnMapDrag?.Invoke();
             }
-            else if (!isMapDrag && !_longPressed && Time.time - _pressTime >= longPressDelay)
+            else if (!_moved && !_longPressed && Time.time - _pressTime >= longPressDelay)
             {
                 _longPressed = true;
                 OnMapLongPress?.Invoke();
@@ -276,7 +277,7 @@ public class OnlineMapsControlBase : MonoBehaviour
         else if (_pressed && Input.GetMouseButtonUp(0))
         {
             _pressed = false;
-            bool dragged = isMapDrag;
+            bool dragged = _moved;
             isMapDrag = false;
             OnMapRelease?.Invoke();
             if (!dragged && !_longPressed)
