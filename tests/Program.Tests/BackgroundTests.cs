@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using API;
@@ -7,7 +8,6 @@ using Sysalin.VersionControl;
 using UI;
 using UI.Effects;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -18,12 +18,8 @@ namespace Program.Tests
     {
         static string Screen => Player.Commands.Show();
 
-        /// <summary>Takes the company servers off the network (as a lost connection) or back on.</summary>
-        static void Online(App app, bool on)
-        {
-            foreach (var host in Server.Backend.Hosts)
-                if (on) HostMap.Set(host, app.Backend.BaseAddress); else HostMap.Remove(host);
-        }
+        /// <summary>The player's airplane mode: network off or on.</summary>
+        static void Online(App app, bool on) => new Player.Commands(TextWriter.Null).Run(on ? "network on" : "network off");
 
         static SysalinMarker NewPin(string name) => new SysalinMarker
         {

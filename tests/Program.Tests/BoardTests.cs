@@ -1,6 +1,5 @@
 using System.Linq;
 using Sysalin.JobBoard;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Program.Tests
@@ -21,16 +20,13 @@ namespace Program.Tests
         static string[] Cards(string status) => Column(status).GetComponentsInChildren<JobCard>()
             .Select(c => c.GetComponentsInChildren<TMPro.TMP_Text>().First(t => t.name == "_titleText").text).ToArray();
 
-        /// <summary>What the event system sends while the user drags a card from its column onto another one.</summary>
+        /// <summary>The player's line that drags a card by its title onto another column.</summary>
         static void Drag(string title, string fromStatus, string toStatus)
         {
-            var card = Column(fromStatus).GetComponentsInChildren<JobCard>().First(c => c.GetComponentsInChildren<TMPro.TMP_Text>().Any(t => t.text == title));
-            var drag = card.GetComponent<JobCardDragSupport>();
-            var ev = new PointerEventData(EventSystem.current);
-            ((IBeginDragHandler)drag).OnBeginDrag(ev);
-            ev.pointerCurrentRaycast = new RaycastResult { gameObject = Column(toStatus).GetComponentInChildren<JobCardDropArea>().gameObject };
-            ((IDragHandler)drag).OnDrag(ev);
-            ((IEndDragHandler)drag).OnEndDrag(ev);
+            const string drop = "JobsKanbanBoard/_boardColumnContainerRow/_boardColumnContainer/_boardColumnPrefab(Clone)/_dropArea";
+            var to = UnityEngine.Object.FindObjectsOfType<JobCardDropArea>().ToList().IndexOf(Column(toStatus).GetComponentInChildren<JobCardDropArea>());
+            Assert.Contains(title, Cards(fromStatus));
+            Player.Commands.DragUi($"{drop}/ContentArea/JobCard/_titleText: {title} onto {drop}#{to}");
         }
 
         [Fact]

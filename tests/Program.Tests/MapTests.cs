@@ -186,7 +186,7 @@ namespace Program.Tests
         {
             using var app = new App();
             var spawner = OpenMap();
-            UnityEngine.Networking.HostMap.Remove("server2.appserver.example"); // offline
+            new Player.Commands(System.IO.TextWriter.Null).Run("network off");
             LongPress(-97.7430, 30.2700);
             Piece(App.Get<MarkerPlacer>(), "Call Back").onClick.Invoke();
             App.Run(() => false, 20);
@@ -194,7 +194,7 @@ namespace Program.Tests
             Assert.Single(ApiBuffer.MarkersToCreate);
             Assert.Equal(5, spawner.EnabledMarkers.Count);
 
-            UnityEngine.Networking.HostMap.Set("server2.appserver.example", app.Backend.BaseAddress);
+            new Player.Commands(System.IO.TextWriter.Null).Run("network on");
             Player.Commands.Call("BufferUploader.Upload");
             Assert.True(Stored(app, 11, 15), "the buffered pin was not sent");
             Assert.Equal("CB", Field(app.Backend.Store.Items("pins").Last(), "status"));
