@@ -1,5 +1,5 @@
 // Stand-in of the Unity player: the user's touches and typing, read as lines.
-//   call Type.Method [args]   call a public method of a component in the scene (what a button wired to it does);
+//   call Type.Method [args]   call a public method of a component in the scene (what a button wired to it does; optional parameters may be left out);
 //                             Type#N picks the N-th active one, e.g. a list's item
 //   set Type.field value      set the text of an input, or the value of a toggle, dropdown or slider, that a component's field holds
 //   open Type | close Type    show or hide the screen that holds that component (a button wired to GameObject.SetActive)
@@ -92,13 +92,20 @@ namespace Player
         {
             var (c, name, args) = Target(text);
             var argv = args.Length == 0 ? new string[0] : args.Split(' ');
-            var m = c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                        .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == argv.Length)
-                    ?? throw new ArgumentException("no public " + name + "(" + argv.Length + " args) on " + c.GetType().Name);
-            var values = m.GetParameters().Select((p, i) => Convert.ChangeType(argv[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            // Of the overloads that take that many words (optional parameters left out), the first that the words convert to.
+            var (m, values) = c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                                  .Where(x => x.Name == name && argv.Length <= x.GetParameters().Length && argv.Length >= x.GetParameters().Count(p => !p.IsOptional))
+                                  .Select(x => (x, v: Values(x, argv))).FirstOrDefault(x => x.v != null);
+            if (m == null) throw new ArgumentException("no public " + name + "(" + argv.Length + " args) on " + c.GetType().Name + " that takes these words");
             var result = m.Invoke(c, values);
             if (result is System.Collections.IEnumerator routine && c is MonoBehaviour mb) mb.StartCoroutine(routine);
             return result;
+        }
+
+        static object[] Values(MethodInfo m, string[] argv)
+        {
+            try { return m.GetParameters().Select((p, i) => i < argv.Length ? Convert.ChangeType(argv[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture) : p.DefaultValue).ToArray(); }
+            catch (Exception e) when (e is InvalidCastException or FormatException or OverflowException) { return null; }
         }
 
         public static void Set(string text)

@@ -59,6 +59,26 @@ namespace Program.Tests
             Assert.Equal(2, app.Backend.Store.Items("attachments").Count());
         }
 
+        [Fact]
+        public void APhotoFromTheCameraIsUploadedAndNoCameraPictureCancels()
+        {
+            using var app = new App();
+            OpenAttachments("c-1");
+            App.Get<AttachmentSection>().UploadNewFile();
+            Player.Commands.Call("AttachmentPopup.OpenCamera");              // the camera sees nothing: a cancel
+            App.Run(() => false, 0.5f);
+            Assert.Empty(Ui.Lines("AttachmentPopup/uploadButton"));
+            var photo = Path.Combine(app.Data, "porch.png");
+            File.WriteAllBytes(photo, new UnityEngine.Texture2D(40, 30).EncodeToPNG());
+            new Player.Commands(TextWriter.Null).Run("photo " + photo);
+            Player.Commands.Call("AttachmentPopup.OpenCamera");
+            Assert.True(App.Run(() => Ui.Lines("AttachmentPopup/lableInputField").FirstOrDefault()?.StartsWith("[input] Photo-") == true, 5));
+            Player.Commands.Set("AttachmentPopup.tagsDropdown " + TypeIndex("Photos"));
+            Player.Commands.Call("AttachmentPopup.UploadButtonClicked");
+            Assert.True(App.Run(() => Ui.Lines("AttachmentListRecord/_fileNameText").Length == 2, 15));
+            Assert.Equal("photo", app.Backend.Store.Items("attachments").Last()["filecode"]?.ToString());
+        }
+
         [Theory]
         [InlineData("Utility bill", "", 0)]
         [InlineData("Photos", "", 1)]

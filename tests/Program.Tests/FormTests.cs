@@ -45,7 +45,7 @@ namespace Program.Tests
             Assert.Contains("Roof age (years) (Required)", Ui.Lines("formsHolder/prefab(Clone)/label"));
 
             Field<NumberForm>("Roof age").GetComponentInChildren<AdvancedInputField>().Text = "9";
-            Field<SwitchForm>("Heavy shading").GetComponentInChildren<Toggle>().isOn = true;
+            Player.Commands.Set("SwitchForm#0.checkBox true");                // a field of its base class
             App.Get<FormsController>().NextPage();
             Assert.Equal("Forms: Sign-off", Ui.Lines("FormsController/label")[0]);
             Assert.DoesNotContain("Roof type", Ui.Lines("formsHolder/prefab(Clone)/label"));   // page 1's fields are hidden
