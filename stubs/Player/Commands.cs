@@ -149,10 +149,13 @@ namespace Player
             return FieldOf(c, name) switch { Component f when f => f.gameObject, GameObject go when go => go, _ => throw new ArgumentException(text + " is no object") };
         }
 
-        /// <summary>A tap on the object: pointer down, up and click go to it or the nearest parent that takes them, as the event system sends them.</summary>
+        /// <summary>A tap on the object: pointer down, up and click go to it or the nearest parent that takes them, as the event system
+        /// sends them. A text that no button holds is taken as on the first button beside it (its row's or chip's).</summary>
         public static void Press(string text)
         {
             var go = Thing(text);
+            for (var t = go.transform; !ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) && t; t = t.parent)
+                go = t.GetComponentsInChildren<Transform>(false).Select(c => c.gameObject).FirstOrDefault(ExecuteEvents.CanHandleEvent<IPointerClickHandler>) ?? go;
             var ev = new PointerEventData(EventSystem.current) { pointerPressRaycast = new RaycastResult { gameObject = go } };
             ev.pointerCurrentRaycast = ev.pointerPressRaycast;
             ExecuteEvents.ExecuteHierarchy(go, ev, ExecuteEvents.pointerDownHandler);
