@@ -244,7 +244,7 @@ namespace Player
                 for (int i = 0; i < Math.Abs(notches); i++) { Input.SetMouseScrollDelta(new Vector2(0, Math.Sign(notches))); yield return NextFrame; }
                 Input.SetMouseScrollDelta(Vector2.zero);
                 if (notches != 0) yield break;
-                var pin = Engine.FindObjectsOfType<MonoBehaviour>(false).Where(m => m is Markers.Marker3dBase or Markers.AreaPoint)
+                var pin = Engine.FindObjectsOfType<MonoBehaviour>(false).Where(m => m is Markers.Marker3dBase and not Map.MapFollower or Markers.AreaPoint)
                     .Select(m => (m.gameObject, d: ((Vector2)Camera.main.WorldToScreenPoint(m.transform.position) - at[0]).magnitude))
                     .Where(m => m.d < 24).OrderBy(m => m.d).Select(m => m.gameObject).FirstOrDefault();
                 var ev = new PointerEventData(EventSystem.current) { position = at[0], pressPosition = at[0] };

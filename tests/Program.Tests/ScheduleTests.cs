@@ -35,6 +35,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TappingAnAppointmentPinOpensItsPopupAndItsCard()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            OnlineMaps.instance.SetPositionAndZoom(-97.7445, 30.268, 17);
+            App.Get<Core.ListController>().gameObject.SetActive(true);
+            Player.Commands.Call("ApptLoader.LoadData");
+            Assert.True(Until(() => App.Get<ApptSpawner>().AllAppts.ContainsKey("j-2")));
+            App.Run(() => false, 0.5f);
+            MapTests.Touch("tap -97.7455 30.269");
+            Assert.True(Until(() => Shows("Appt3dEdit/nameText") == "Chen,Jamie"));
+            Player.Commands.Call("Appt3dEdit.ShowActions");
+            Assert.True(Until(() => Shows("ActionScreen/subtitle") == "215 W 6th St, Austin"));
+        }
+
+        [Fact]
         public void MyDayListsTodaysAppointmentsAndTheChipsSwitchTheList()
         {
             using var app = new App();
