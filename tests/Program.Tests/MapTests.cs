@@ -108,11 +108,36 @@ namespace Program.Tests
         {
             using var app = new App();
             OpenMap();
-            App.Get<OnlineMapsLocationService>().position = new Vector2(-97.7600f, 30.2800f); // the device's fix
+            new Player.Commands(System.IO.TextWriter.Null).Run("gps -97.7600 30.2800"); // the device's fix
+            App.Run(() => false, 0.5f);
             Player.Commands.Call("LocationController.MoveToMyPosition");
             Assert.True(App.Run(() => OnlineMaps.instance.floatZoom == 18, 5));
             Assert.Equal(-97.76, OnlineMaps.instance.position.x, 3);
             Assert.Equal(30.28, OnlineMaps.instance.position.y, 3);
+        }
+
+        [Fact]
+        public void GpsFixesInARowMakeTheWalkedDistanceAndSteps()
+        {
+            using var app = new App();
+            OpenMap();
+            var player = new Player.Commands(System.IO.TextWriter.Null);
+            player.Run("gps -97.7445 30.2680");
+            App.Run(() => false, 6);
+            player.Run("gps -97.7445 30.2825");               // 1.6 km north
+            Assert.True(App.Run(() => Shown("TodayCardController/distanceCounter").EndsWith(": 1"), 10), Shown("TodayCardController"));
+            Assert.NotEqual("TodayCardController/stepsCounter: 0", Shown("TodayCardController/stepsCounter"));
+        }
+
+        [Fact]
+        public void PanningAndZoomingMoveTheMap()
+        {
+            using var app = new App();
+            OpenMap();
+            Touch("pan -97.7445 30.268 -97.7400 30.268");     // the point under the finger follows it east
+            Assert.Equal(-97.749, OnlineMaps.instance.position.x, 3);
+            Touch("zoom -2");
+            Assert.Equal(15, OnlineMaps.instance.floatZoom);
         }
 
         [Fact]
