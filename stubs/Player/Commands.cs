@@ -7,7 +7,7 @@
 //   wait seconds              let the frames run
 //   quit                      Application.Quit
 //   press Thing               a tap on a button or toggle (Thing: a line or path that show prints, Type.field, Type#N.field)
-//   tap|longpress|doubletap lng lat, pan|drag lng lat lng lat, zoom delta [lng lat]   a finger on the map
+//   tap|longpress|doubletap lng lat, pan|drag lng lat lng lat [...], zoom delta [lng lat]   a finger on the map
 //   dragui Thing onto Thing   drag one UI object onto another
 //   network off|on            airplane mode
 //   pick file [file...]       the file(s) the next file or gallery pick returns; photo file: what the camera takes next
@@ -63,7 +63,7 @@ namespace Player
                     case "photo": WebCamTexture.NextFrame = rest; break;
                     case "gps": var g = Finger.Numbers(rest); Input.location.SetFix((float)g[1], (float)g[0]); break;
                     default: _out.WriteLine("> commands: call Type.Method [args] | set Type.field value | open Type | close Type | show | wait seconds | quit"
-                                            + " | press Thing | tap|longpress|doubletap lng lat | pan|drag lng lat lng lat | zoom delta [lng lat] | dragui Thing onto Thing"
+                                            + " | press Thing | tap|longpress|doubletap lng lat | pan|drag lng lat lng lat [...] | zoom delta [lng lat] | dragui Thing onto Thing"
                                             + " | network off|on | pick file... | photo file | gps lng lat"); return;
                 }
                 _out.WriteLine("> ok");
@@ -218,8 +218,8 @@ namespace Player
         public static double[] Numbers(string text) =>
             text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => double.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 
-        /// <summary>tap|longpress|doubletap lng lat; pan|drag lng lat lng lat (drag holds first, as a pin is lifted); zoom delta [lng lat]
-        /// (wheel notches).</summary>
+        /// <summary>tap|longpress|doubletap lng lat; pan|drag lng lat lng lat [lng lat ...] along those points (drag holds first, as a pin
+        /// is lifted); zoom delta [lng lat] (wheel notches).</summary>
         public static void Touch(string verb, string text)
         {
             var v = Numbers(text);
@@ -227,7 +227,7 @@ namespace Player
             var zoom = verb == "zoom";
             var at = (zoom ? v.Skip(1) : v).Chunk(2).Select(c => control.GetScreenPosition(c[0], c[1])).ToList();
             if (zoom && at.Count == 0) at.Add(new Vector2(Screen.width, Screen.height) / 2);
-            if (at.Count != (verb is "pan" or "drag" ? 2 : 1)) throw new ArgumentException(verb + " takes " + (zoom ? "delta [lng lat]" : verb is "pan" or "drag" ? "lng lat lng lat" : "lng lat"));
+            if (verb is "pan" or "drag" ? at.Count < 2 : at.Count != 1) throw new ArgumentException(verb + " takes " + (zoom ? "delta [lng lat]" : verb is "pan" or "drag" ? "lng lat lng lat [lng lat ...]" : "lng lat"));
             if (!s_Host) { var go = new GameObject("Finger"); DontDestroyOnLoad(go); s_Host = go.AddComponent<Finger>(); }
             s_Host._running++;
             s_Host.StartCoroutine(s_Host.Run(verb, at, zoom ? (int)v[0] : 0));
@@ -271,9 +271,9 @@ namespace Player
                 if (verb is "pan" or "drag")
                 {
                     const int steps = 10;
-                    for (int i = 1; i <= steps; i++)
+                    for (int i = 1; i <= steps * (at.Count - 1); i++)
                     {
-                        var p = Vector2.Lerp(at[0], at[1], (float)i / steps);
+                        var p = Vector2.Lerp(at[(i - 1) / steps], at[(i - 1) / steps + 1], (float)((i - 1) % steps + 1) / steps);
                         ev.delta = p - ev.position;
                         ev.position = p;
                         Input.SetMousePosition(p);
