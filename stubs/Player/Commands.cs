@@ -163,14 +163,18 @@ namespace Player
             ExecuteEvents.ExecuteHierarchy(go, ev, ExecuteEvents.pointerClickHandler);
         }
 
-        /// <summary>Drags the first object onto the second: begin-drag and drag on the first, drop on the second, end-drag on the first.</summary>
+        /// <summary>Drags the first object onto the second (the finger moves from the one's position to the other's): begin-drag and
+        /// drag on the first, drop on the second, end-drag on the first.</summary>
         public static void DragUi(string text)
         {
             var words = text.Split(" onto ", 2);
             GameObject from = Thing(words[0].Trim()), to = Thing(words[1].Trim());
-            var ev = new PointerEventData(EventSystem.current) { pointerPressRaycast = new RaycastResult { gameObject = from }, dragging = true };
+            var ev = new PointerEventData(EventSystem.current)
+                { pointerPressRaycast = new RaycastResult { gameObject = from }, dragging = true, pressPosition = from.transform.position, position = from.transform.position };
             ev.pointerDrag = ExecuteEvents.ExecuteHierarchy(from, ev, ExecuteEvents.beginDragHandler) ?? from;
             ev.pointerCurrentRaycast = new RaycastResult { gameObject = to };
+            ev.position = to.transform.position;
+            ev.delta = ev.position - ev.pressPosition;
             ExecuteEvents.Execute(ev.pointerDrag, ev, ExecuteEvents.dragHandler);
             ExecuteEvents.ExecuteHierarchy(to, ev, ExecuteEvents.dropHandler);
             ExecuteEvents.Execute(ev.pointerDrag, ev, ExecuteEvents.endDragHandler);

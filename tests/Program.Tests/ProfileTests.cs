@@ -89,8 +89,8 @@ namespace Program.Tests
             var picture = Path.Combine(app.Data, "me.png");
             File.WriteAllBytes(picture, new Texture2D(32, 32).EncodeToPNG());
 
-            Crosstales.FB.FileBrowser.NextPaths = new[] { picture };
-            Named<Button>("profileUploadButton").onClick.Invoke();
+            new Player.Commands(TextWriter.Null).Run("pick " + picture);
+            Player.Commands.Press("IntroCardAttachment.profileUploadButton");
             Assert.True(Toast("Image Uploaded Successfully."), Toasts);
             Player.Commands.Call("IntroCardController.SaveIntroCard");
 
