@@ -259,8 +259,10 @@ namespace Player
                 {
                     Input.SetMouseButton(0, false);
                     Send(pin, ev, ExecuteEvents.pointerUpHandler);
+                    Send(pin, ev, ExecuteEvents.pointerClickHandler);
                     yield return NextFrame;
                     Input.SetMouseButton(0, true);
+                    Send(pin, ev, ExecuteEvents.pointerDownHandler);
                     yield return NextFrame;
                 }
                 if (verb is "longpress" or "drag")
@@ -292,7 +294,8 @@ namespace Player
                 Input.SetMouseButton(0, false);
                 var end = ev.position;
                 Send(pin, ev, ExecuteEvents.pointerUpHandler);
-                if (verb is "tap") { Send(pin, ev, ExecuteEvents.pointerClickHandler); Raise<TapGestureRecognizer>(GestureRecognizerState.Ended, end, 1); }
+                if (verb is not ("pan" or "drag")) Send(pin, ev, ExecuteEvents.pointerClickHandler);   // a touch that did not move clicks
+                if (verb is "tap") Raise<TapGestureRecognizer>(GestureRecognizerState.Ended, end, 1);
                 if (verb is "doubletap") Raise<TapGestureRecognizer>(GestureRecognizerState.Ended, end, 2);
                 if (verb is "longpress" or "drag") Raise<LongPressGestureRecognizer>(GestureRecognizerState.Ended, end);
                 if (verb is "pan" or "drag") { Raise<PanGestureRecognizer>(GestureRecognizerState.Ended, end); ExecuteEvents.Execute(ev.pointerDrag, ev, ExecuteEvents.endDragHandler); }
