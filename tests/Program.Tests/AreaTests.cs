@@ -200,9 +200,8 @@ namespace Program.Tests
             OpenMap();
             Player.Commands.Call("HailTraceController.OnHailTraceModeToggle");
             Assert.True(App.Run(() => Shown("HailTraceController/areasCount").EndsWith("1 events found"), 10), Shown("HailTraceController"));
-            var item = App.Get<HailTraceListItem>();
             Assert.EndsWith(DateTime.Today.AddDays(-30).ToString("MMMM dd, yyyy"), Shown("HailTraceController/mLoopListView/HailTraceListItem/date"));
-            ((UnityEngine.UI.Button)typeof(HailTraceListItem).GetField("selectButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(item)).onClick.Invoke();
+            Player.Commands.Press("HailTraceListItem.selectButton");
             Assert.True(App.Run(() => Engine.FindObjectsOfType<WeatherData>(false).Length == 1, 10), "the storm was not drawn");
             // the meteorologist's hail sizes switched off hide it
             Player.Commands.Set("HailTraceController.meteorologistToggle false");

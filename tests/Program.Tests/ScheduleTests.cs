@@ -58,8 +58,7 @@ namespace Program.Tests
             var dashboard = App.Get<MayDayDashboard>();
             Assert.True(Until(() => dashboard.GetComponentsInChildren<DashboardAppointmentsController>().Length == 2));
             Assert.Equal(new[] { "Alex Morgan", "Jamie Chen" }, Rows<DashboardAppointmentsController>(dashboard, Title));
-            var chip = dashboard.GetComponentsInChildren<My_Day.Widget.Chips.ChipController>().Single(c => Field<TMPro.TMP_Text>(c, "chipText").text == "NEEDS UPDATE");
-            Field<UnityEngine.UI.Button>(chip, "chipSelectButton").onClick.Invoke();
+            Player.Commands.Press("MayDayDashboard/chipManager/contentTransform/chipPrefab(Clone)/chipText: NEEDS UPDATE");
             Assert.True(Until(() => Shows("MayDayDashboard/titleText") == "NEEDS UPDATE" && dashboard.GetComponentsInChildren<DashboardAppointmentsController>().Length == 1));
             Assert.Equal(new[] { "Jordan Patel" }, Rows<DashboardAppointmentsController>(dashboard, Title));
         }

@@ -141,7 +141,7 @@ namespace Program.Tests
             Assert.Equal(("p-1", "solar", 1), ((string)stored["parentUuid"], (string)stored["type"], (int)stored["roofType"]));
             Assert.Contains("proposalViewPrefab(Clone)/label: Solar proposal", Screen);
 
-            Object.FindObjectsOfType<ProposalViewList>().FirstOrDefault().delete.onClick.Invoke();
+            Player.Commands.Press("ProposalViewList.delete");
             Player.Commands.Call("Confirmation.Confirm");
             Assert.True(App.Run(() => !app.Backend.Store.Items("proposals").Any(), 30));
             App.Run(() => false, 0.2f);
