@@ -28,19 +28,21 @@ namespace Program.Tests
             return spawner;
         }
 
-        /// <summary>A finger held on the map at these coordinates (the long press that drops a pin).</summary>
-        internal static void LongPress(double lng, double lat)
+        /// <summary>A finger on the map, as the player's line (tap, longpress, doubletap lng lat; pan, drag lng lat lng lat).</summary>
+        internal static void Touch(string line)
         {
-            var p = OnlineMaps.instance.control.GetScreenPosition(lng, lat);
-            Input.SetMousePosition(p);
-            FingersScript.Instance.Gestures.OfType<LongPressGestureRecognizer>().First().Simulate(GestureRecognizerState.Ended, p.x, p.y);
+            var words = line.Split(' ', 2);
+            Player.Finger.Touch(words[0], words[1]);
+            Assert.True(App.Run(() => !Player.Finger.Touching, 10), line);
         }
+
+        /// <summary>A finger held on the map at these coordinates (the long press that drops a pin).</summary>
+        internal static void LongPress(double lng, double lat) => Touch(FormattableString.Invariant($"longpress {lng} {lat}"));
 
         /// <summary>A tap on a pin.</summary>
         static void Tap(Marker3d marker)
         {
-            Input.SetMousePosition(OnlineMaps.instance.control.GetScreenPosition(marker.data.longitude, marker.data.latitude));
-            marker.button.onClick.Invoke();
+            Touch(FormattableString.Invariant($"tap {marker.data.longitude} {marker.data.latitude}"));
             App.Run(() => false, 0.5f);
         }
 
@@ -124,11 +126,36 @@ namespace Program.Tests
         {
             using var app = new App();
             OpenMap();
-            App.Get<OnlineMapsLocationService>().position = new Vector2(-97.7600f, 30.2800f); // the device's fix
+            new Player.Commands(System.IO.TextWriter.Null).Run("gps -97.7600 30.2800"); // the device's fix
+            App.Run(() => false, 0.5f);
             Player.Commands.Call("LocationController.MoveToMyPosition");
             Assert.True(App.Run(() => OnlineMaps.instance.floatZoom == 18, 5));
             Assert.Equal(-97.76, OnlineMaps.instance.position.x, 3);
             Assert.Equal(30.28, OnlineMaps.instance.position.y, 3);
+        }
+
+        [Fact]
+        public void GpsFixesInARowMakeTheWalkedDistanceAndSteps()
+        {
+            using var app = new App();
+            OpenMap();
+            var player = new Player.Commands(System.IO.TextWriter.Null);
+            player.Run("gps -97.7445 30.2680");
+            App.Run(() => false, 6);
+            player.Run("gps -97.7445 30.2825");               // 1.6 km north
+            Assert.True(App.Run(() => Shown("TodayCardController/distanceCounter").EndsWith(": 1"), 10), Shown("TodayCardController"));
+            Assert.NotEqual("TodayCardController/stepsCounter: 0", Shown("TodayCardController/stepsCounter"));
+        }
+
+        [Fact]
+        public void PanningAndZoomingMoveTheMap()
+        {
+            using var app = new App();
+            OpenMap();
+            Touch("pan -97.7445 30.268 -97.7400 30.268");     // the point under the finger follows it east
+            Assert.Equal(-97.749, OnlineMaps.instance.position.x, 3);
+            Touch("zoom -2");
+            Assert.Equal(15, OnlineMaps.instance.floatZoom);
         }
 
         [Fact]
@@ -202,7 +229,7 @@ namespace Program.Tests
         {
             using var app = new App();
             var spawner = OpenMap();
-            UnityEngine.Networking.HostMap.Remove("server2.appserver.example"); // offline
+            new Player.Commands(System.IO.TextWriter.Null).Run("network off");
             LongPress(-97.7430, 30.2700);
             Piece(App.Get<MarkerPlacer>(), "Call Back").onClick.Invoke();
             App.Run(() => false, 20);
@@ -210,7 +237,7 @@ namespace Program.Tests
             Assert.Single(ApiBuffer.MarkersToCreate);
             Assert.Equal(5, spawner.EnabledMarkers.Count);
 
-            UnityEngine.Networking.HostMap.Set("server2.appserver.example", app.Backend.BaseAddress);
+            new Player.Commands(System.IO.TextWriter.Null).Run("network on");
             Player.Commands.Call("BufferUploader.Upload");
             Assert.True(Stored(app, 11, 15), "the buffered pin was not sent");
             Assert.Equal("CB", Field(app.Backend.Store.Items("pins").Last(), "status"));
@@ -281,15 +308,7 @@ namespace Program.Tests
             using var app = new App();
             var spawner = OpenMap();
             var pin = spawner.EnabledMarkers["p-3"];
-            var from = OnlineMaps.instance.control.GetScreenPosition(-97.7431, 30.2672);
-            var to = OnlineMaps.instance.control.GetScreenPosition(-97.7420, 30.2660);
-            Input.SetMousePosition(from);
-            pin.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null) { position = from });
-            OnlineMaps.instance.control.OnMapLongPress(); // the map's long press lifts the pin under the finger
-            App.Run(() => false, 0.5f);
-            Input.SetMousePosition(to);
-            pin.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = to });
-            pin.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null) { position = to });
+            Touch("drag -97.7431 30.2672 -97.7420 30.2660");
             var stored = app.Backend.Store.Find("pins", "p-3");
             Assert.True(App.Run(() => Safe(() => Math.Abs(stored["latitude"].GetValue<double>() - 30.2660) < 0.00005 && Math.Abs(stored["longitude"].GetValue<double>() + 97.7420) < 0.00005), 10), stored.ToJsonString());
             Assert.Equal(-97.7420, stored["longitude"].GetValue<double>(), 4);
