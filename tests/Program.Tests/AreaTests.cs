@@ -151,7 +151,7 @@ namespace Program.Tests
             Assert.Contains("Delete current area?", Shown("Confirmation"));
             Player.Commands.Call("Confirmation.Confirm");
             Assert.True(App.Run(() => Safe(() => app.Backend.Store.Find("areas", "a-1") == null), 10), "the area was not deleted");
-            Assert.False(spawner.Areas.ContainsKey("a-1"));
+            Assert.True(App.Run(() => !spawner.Areas.ContainsKey("a-1"), 10), "the area stayed on the map");   // once the answer is read
             Assert.NotNull(app.Backend.Store.Find("areas", "a-2"));
         }
 

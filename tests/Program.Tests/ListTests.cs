@@ -100,14 +100,19 @@ namespace Program.Tests
             var list = App.Get<ListController>();
             string[] Rows(string text) => list.GetComponentsInChildren<SuperScrollView.LoopListViewItem2>().OrderBy(i => i.ItemIndex)
                 .SelectMany(i => i.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.name == text)).Select(t => t.text.Replace("First Name: ", "")).ToArray();
+            void Settle() => App.Run(() => UnityEngine.Networking.UnityWebRequest.InFlight == 0, 10);   // no earlier answer comes in after the switch
+            Settle();
             list.SetAscending();
             Assert.True(App.Run(() => Rows("firstName").SequenceEqual(new[] { "Taylor", "Jordan", "Alex", "Jamie", "Casey" }), 10));   // by creation
+            Settle();
             list.SetDescending();
             Assert.True(App.Run(() => Rows("firstName").SequenceEqual(new[] { "Casey", "Jamie", "Alex", "Jordan", "Taylor" }), 10));
 
             list.FillAreas();
+            Settle();
             list.SetAscending();
             Assert.True(App.Run(() => Rows("areaLabel").SequenceEqual(new[] { "Downtown North", "Clarksville" }), 10));
+            Settle();
             list.SetDescending();
             Assert.True(App.Run(() => Rows("areaLabel").SequenceEqual(new[] { "Clarksville", "Downtown North" }), 10));
         }
