@@ -15,7 +15,11 @@ namespace Program.Tests
             App.SignInToMap();
             App.Get<ListController>().gameObject.SetActive(true);
             App.Run(() => Ui.Lines("ListController/totalText").FirstOrDefault()?.StartsWith("Total ") == true, 10);
+            Settle();
         }
+
+        /// <summary>Lets the answers still on their way in, so none comes in after the next filter or order.</summary>
+        static void Settle() => App.Run(() => UnityEngine.Networking.UnityWebRequest.InFlight == 0, 10);
 
         static string[] FirstNames => Ui.Lines("MarkerRow/firstName");
 
@@ -100,8 +104,6 @@ namespace Program.Tests
             var list = App.Get<ListController>();
             string[] Rows(string text) => list.GetComponentsInChildren<SuperScrollView.LoopListViewItem2>().OrderBy(i => i.ItemIndex)
                 .SelectMany(i => i.GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.name == text)).Select(t => t.text.Replace("First Name: ", "")).ToArray();
-            void Settle() => App.Run(() => UnityEngine.Networking.UnityWebRequest.InFlight == 0, 10);   // no earlier answer comes in after the switch
-            Settle();
             list.SetAscending();
             Assert.True(App.Run(() => Rows("firstName").SequenceEqual(new[] { "Taylor", "Jordan", "Alex", "Jamie", "Casey" }), 10));   // by creation
             Settle();
