@@ -73,7 +73,7 @@ namespace Server
             builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
             b._app = builder.Build();
             b._app.Run(b.Dispatch);
-            b._app.StartAsync().GetAwaiter().GetResult();
+            Task.Run(() => b._app.StartAsync()).GetAwaiter().GetResult();   // off the caller's context (a test's frames)
             var addr = b._app.Services.GetService(typeof(Microsoft.AspNetCore.Hosting.Server.IServer)) is Microsoft.AspNetCore.Hosting.Server.IServer srv
                 ? srv.Features.Get<IServerAddressesFeature>()?.Addresses.FirstOrDefault() : null;
             b.Port = addr != null ? new Uri(addr).Port : port;
@@ -86,8 +86,8 @@ namespace Server
             var app = _app;
             _app = null;
             Store.CloseStreams();
-            app.StopAsync().GetAwaiter().GetResult();
-            app.DisposeAsync().AsTask().GetAwaiter().GetResult();
+            Task.Run(() => app.StopAsync()).GetAwaiter().GetResult();
+            Task.Run(() => app.DisposeAsync().AsTask()).GetAwaiter().GetResult();
         }
 
         public void Dispose() => Stop();

@@ -35,6 +35,14 @@ namespace Program.Tests
             FreshStatics();
             SceneManager.LoadScene(0);
             Run(() => Get<LoginController>() != null, 5);
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new Frames());
+        }
+
+        /// <summary>As on Unity's main thread, an await in what the test calls goes on in the frames, not on another thread.</summary>
+        sealed class Frames : System.Threading.SynchronizationContext
+        {
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => Engine.Post(() => d(state));
+            public override System.Threading.SynchronizationContext CreateCopy() => this;
         }
 
         /// <summary>A new process starts with the app's static map state empty (the last test's pins, queues and modes are gone).</summary>
@@ -78,6 +86,7 @@ namespace Program.Tests
 
         public void Dispose()
         {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             Engine.Reset();
             Backend.Stop();
             try { Directory.Delete(Data, true); } catch (IOException) { }

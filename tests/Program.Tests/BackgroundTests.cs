@@ -40,7 +40,8 @@ namespace Program.Tests
             ApiBuffer.AddMarkerToCreate(first);
             ApiBuffer.AddMarkerToCreate(second);
             var photo = new AttachmentData { uuid = Guid.NewGuid().ToString(), parentUuid = first.uuid, name = "porch", extension = ".png", label = "Porch", filecode = "photo" };
-            APIFileUploader.AddFileToQueue(photo, new Texture2D(8, 8).EncodeToPNG()).Wait();
+            var queued = APIFileUploader.AddFileToQueue(photo, new Texture2D(8, 8).EncodeToPNG());
+            App.Run(() => queued.IsCompleted, 5);
             Player.Commands.Call("BufferUploader.Upload");
             App.Run(() => false, 3);
 
@@ -71,7 +72,8 @@ namespace Program.Tests
             Online(app, true);
 
             var photo = new AttachmentData { uuid = Guid.NewGuid().ToString(), parentUuid = pin.uuid, name = "roof", extension = ".png", label = "Roof", filecode = "photo" };
-            APIFileUploader.AddFileToQueue(photo, new Texture2D(8, 8).EncodeToPNG()).Wait();
+            var queued = APIFileUploader.AddFileToQueue(photo, new Texture2D(8, 8).EncodeToPNG());
+            App.Run(() => queued.IsCompleted, 5);
             App.Run(() => false, 3);
             Assert.True(APIFileUploader.HasElement(photo.uuid));
             Assert.Null(app.Backend.Store.Find("attachments", photo.uuid));
