@@ -178,15 +178,14 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             var section = OpenCompetitions();
-            app.Backend.Store.Find("competitions", "cmp-2")["invites"].AsArray().Add("u-mgr");
-            section.ShowCompetitionScorebard("cmp-2"); // Appointment Duel: Morgan Hale's invite is pending
+            section.ShowCompetitionScorebard("cmp-2"); // Appointment Duel: the user's own invite is pending
             var board = section.scoreboardContainer;
             var invites = F<SuperScrollView.LoopListView2>(board, "_invitesScrollView");
             Assert.True(App.Run(() => F<TMP_Text>(board, "tournamentNameText").text == "Appointment Duel", 30));
             Assert.False(invites.gameObject.activeSelf); // the participants tab is open first
             F<UISectionController>(board, "_tabSectionController").sections[1].connectedButton.onClick.Invoke();
             Assert.True(App.Run(() => invites.GetComponentsInChildren<InviteStatusTab>().Length == 1, 30));
-            Assert.Equal("Morgan Hale", F<TMP_Text>(invites.GetComponentInChildren<InviteStatusTab>(), "usernameText").text);
+            Assert.Equal("Dana Reyes", F<TMP_Text>(invites.GetComponentInChildren<InviteStatusTab>(), "usernameText").text);
             Assert.True(App.Run(() => !F<SuperScrollView.LoopListView2>(board, "_participantScrollView").gameObject.activeSelf, 5));
         }
 

@@ -750,9 +750,9 @@ namespace UI.CompetitionSection
             }
 
             // The current user is treated as a participant when a rank of 0 or more is given, or
-            // when has_user_joined is present at all, even with a value of 0. A rank of 0 is
+            // when has_user_joined is 1 (a pending invitee is not one). A rank of 0 is
             // stored as 1.
-            if ((data.HasKey("rank") && data["rank"].AsInt >= 0) || data.HasKey("has_user_joined"))
+            if ((data.HasKey("rank") && data["rank"].AsInt >= 0) || has_user_joined)
             {
                 participants = new Dictionary<string, ParticipantData>();
                 var user = new ParticipantData
