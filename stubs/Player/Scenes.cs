@@ -215,6 +215,12 @@ namespace Player
             { "DateTimePicker.mainWindow", new[] { "-" } }, { "IntroCardController.introCardUI", new[] { "-" } }, { "EmployeePreviewCardController._uiModalTweenerController", new[] { "-" } },
             { "OwnerFilterController._uiModalTweenerController", new[] { "-" } }, { "CreateDesignRequestPopup._uiModalTweenerController", new[] { "-" } },
             { "CreateReceiptCapture._uiAnimationPlayer", new[] { "-" } },
+            { "NotesPopup._uIModalTweenerController", new[] { "-" } }, { "AttachmentSection._uiModalTweenerController", new[] { "-" } },
+            { "NotificationsController._uiModalTweenerController", new[] { "-" } },
+            { "AddNotificationController._uiModalTweenerController", new[] { "-" } }, { "OwnerInfoDisplayController.uIModalTweenerController", new[] { "-" } },
+            { "PermitDataDisplayController.uIModalTweenerController", new[] { "-" } }, { "AreaData.dataObject", new[] { "-" } },
+            { "GroupCheckinController.groupCheckinUI", new[] { "-" } }, { "NeedsUpdateEditor.updateScreen", new[] { "-" } }, { "FormListController.formsWindow", new[] { "-" } },
+            { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } }, { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
@@ -266,6 +272,17 @@ namespace Player
             { "IntroCardController", new[] { "<introCardUI" } }, { "EmployeePreviewCardController", new[] { "<_uiModalTweenerController" } },
             { "OwnerFilterController", new[] { "<_uiModalTweenerController" } }, { "CreateDesignRequestPopup", new[] { "<_uiModalTweenerController" } },
             { "CreateReceiptCapture", new[] { "<_uiAnimationPlayer" } }, { "CommonFiltersPopup", new[] { "-" } },
+            { "NotesPopup", new[] { "<_uIModalTweenerController" } }, { "AttachmentSection", new[] { "<_uiModalTweenerController" } },
+            { "NotificationsController", new[] { "<_uiModalTweenerController" } },
+            { "AddNotificationController", new[] { "<_uiModalTweenerController" } }, { "OwnerInfoDisplayController", new[] { "<uIModalTweenerController" } },
+            { "PermitDataDisplayController", new[] { "<uIModalTweenerController" } }, { "AreaData", new[] { "<dataObject" } },
+            { "GroupCheckinController", new[] { "<groupCheckinUI" } }, { "NeedsUpdateEditor", new[] { "<updateScreen" } }, { "FormListController", new[] { "<formsWindow" } },
+            { "PinWizard", new[] { "<bgScreem" } }, { "MenuListView", new[] { "<_uiModalTweenerController" } }, { "CustomerListView", new[] { "<_uiModalTweenerController" } },
+            { "SearchItemMenu", new[] { "<_uiModalTweenerController" } }, { "AdvanceFilterPopup", new[] { "<_uiModalTweenerController" } }, { "UserInfoSection", new[] { ">NavigationMenu/_uiModalTweenerController" } },
+            { "PinFeaturesSection", new[] { ">NavigationMenu/_uiModalTweenerController" } }, { "OtherFeaturesSection", new[] { ">NavigationMenu/_uiModalTweenerController" } },
+            // screens that a button shows (GameObject.SetActive) or that their own Open shows; the list's filter panel sits on the list page
+            { "TaskListVC", new[] { "-" } }, { "AddNewTaskVC", new[] { "-" } }, { "ChatChannelWindow", new[] { "-" } }, { "SettingsUI", new[] { "-" } },
+            { "FilterController", new[] { ">ListController" } },
         };
 
         /// <summary>What the scene sets in a serialized field ("DeclaringType.field"): a count N for an array or list (N fresh
@@ -278,7 +295,7 @@ namespace Player
             { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true,Page:{}},{Label:'Competition',Page:'@CompetitionSection'},{Label:'My Day',Page:'@MayDayDashboard'}," +
                 "{Label:'Leaderboard',Page:'@LeaderboardController'},{Label:'Learning',_onFeatureActive:'@LMSLauncher.Open'},{Label:'Chat',Page:'@ChatUserListHandler'}," +
                 "{Label:'Job Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openSalesBoard'},{Label:'Dispatch Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openJobBoard'}]" },
-            { "NavigationBar.sections", "3" },
+            { "NavigationBar.sections", "[{},{},{OnSectionSelected:'@NavigationMenu.OpenCustomSearch'}]" }, // the third button: quick search (shown by the setting)
             { "MenuListView.dropdown", "*" }, { "CustomerListView._searchTermsDropdown", "*" },
             // settings (X): the map providers (index 4 = Nearmap), the choices of the dropdowns (rotation lock in RotationLock's order)
             { "SettingsController.allMaps", "[{mapName:'Google',providerId:'google',MapTypes:['google.satellite','google.relief','google.terrain']}," +

@@ -165,8 +165,8 @@ namespace Program.Tests
             var row = spawner.Areas["a-1"].data.GetScrollData(); // the list screen's row of the area
             row.area = spawner.Areas["a-1"];
             App.Get<AreaData>().ShowAreaData(row); // as the list screen's row opens it
-            Assert.EndsWith("Downtown North", Shown("AreaData/areaName"));
-            Assert.EndsWith("Blocks north of 6th street", Shown("AreaData/areaDescription"));
+            Assert.True(App.Run(() => Shown("AreaData/dataObject/areaName").EndsWith("Downtown North"), 10));
+            Assert.EndsWith("Blocks north of 6th street", Shown("AreaData/dataObject/areaDescription"));
             Player.Commands.Set("AreaData.areaName Downtown Core");
             Player.Commands.Set("AreaData.areaDescription Lavaca to Congress");
             Player.Commands.Call("AreaData.Save");
@@ -240,6 +240,8 @@ namespace Program.Tests
         {
             using var app = new App();
             var spawner = OpenMap();
+            Player.Commands.Find("SettingsUI").gameObject.SetActive(true); // the settings screen's button
+            App.Run(() => false, 0.5f);
             Player.Commands.Set("SettingsUI.enableUsdaMapLayer true");
             Assert.True(Core.SettingsController.Instance.ShowUsdaLayer);
             App.Run(() => false, 3);

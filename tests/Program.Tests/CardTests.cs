@@ -176,10 +176,10 @@ namespace Program.Tests
             App.SignInToMap();
             OpenCustomer("c-1");
             Player.Commands.Call("ActionScreenQuickMenu.OpenGroupCheckin");
-            Assert.True(Until(() => Shows("GroupCheckinController/availableMemberContainer/userPrefab(Clone)/userName") != null));
+            Assert.True(Until(() => Shows("GroupCheckinController/groupCheckinUI/availableMemberContainer/userPrefab(Clone)/userName") != null));
             Player.Commands.Call("GroupCheckinController.CheckAll");
             Player.Commands.Call("GroupCheckinController.GroupCheckin");
-            Assert.True(Until(() => Shows("GroupCheckinController/checkedInMemberContainer/userPrefab(Clone)/userStatusText") == "Checked in at travel"));
+            Assert.True(Until(() => Shows("GroupCheckinController/groupCheckinUI/checkedInMemberContainer/userPrefab(Clone)/userStatusText") == "Checked in at travel"));
             var checkins = app.Backend.Store.Find("jobs", "j-1")["checkins"].AsObject();
             Assert.Equal(new[] { "u-demo", "u-mgr", "u-old", "u-sam" }, checkins.Select(c => c.Key).OrderBy(k => k));
             Assert.All(checkins, c => Assert.Equal("travel", (string)c.Value["type"]));

@@ -18,7 +18,7 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             App.Get<FormListController>().ShowAllForms("c-1");
-            Assert.True(App.Run(() => Ui.Lines("FormListController/addOptions").Any(l => l.Contains("Customer survey")), 10));
+            Assert.True(App.Run(() => Ui.Lines("FormListController/formsWindow/addOptions").Any(l => l.Contains("Customer survey")), 10));
             Assert.Equal(new[] { "Site inspection" }, Ui.Lines("formListPrefab(Clone)/title"));
 
             Player.Commands.Set("FormListController.addOptions 1");

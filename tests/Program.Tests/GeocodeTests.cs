@@ -70,8 +70,8 @@ namespace Program.Tests
             Assert.True(App.Run(() => CardTests.Shows("ActionScreen/title") == "Riley Kim" && CardTests.CardLoaded(), 10));
             Player.Commands.Call("ActionScreen.ShowHomeowerDetails");
             Assert.False(Field<GameObject>(App.Get<OwnerInfoDisplayController>(), "noDataWarning").activeSelf);
-            Assert.Equal("907 W 12TH ST, AUSTIN, TX 78703", CardTests.Shows("OwnerInfoDisplayController/address"));
-            Assert.StartsWith("<b>HOMEOWNER 1 SAMPLE</b>, aged <b>35</b>", CardTests.Shows("OwnerInfoDisplayController/summary"));
+            Assert.Equal("907 W 12TH ST, AUSTIN, TX 78703", CardTests.Shows("OwnerInfoDisplayController/uIModalTweenerController/address"));
+            Assert.StartsWith("<b>HOMEOWNER 1 SAMPLE</b>, aged <b>35</b>", CardTests.Shows("OwnerInfoDisplayController/uIModalTweenerController/summary"));
         }
 
         [Fact]

@@ -108,6 +108,7 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             var token = app.Backend.Sessions.All.First().Token;
+            if (from == "UserInfoSection") Player.Commands.Call("NavigationMenu.Toggle"); // the user's card sits in the menu
             Player.Commands.Call(from + ".Logout");
             Player.Commands.Call("Confirmation.Confirm");
             Assert.True(App.Run(() => App.Scene != "MapScene" && App.Get<LoginController>() != null, 60));
@@ -133,6 +134,7 @@ namespace Program.Tests
         {
             using var app = new App();
             if (from != "LoginController") App.SignInToMap();
+            if (from == "UserInfoSection") Player.Commands.Call("NavigationMenu.Toggle");
             Player.Commands.Call(from + ".Exit");
             App.Run(() => false, 1);
             Assert.False(Engine.QuitRequested);

@@ -26,7 +26,7 @@ namespace Program.Tests
         static void OpenMenu(string email = "demo@example.com", string pass = "demo123")
         {
             App.SignIn(email, pass);
-            Assert.True(App.Run(() => App.Scene == "MapScene" && SysalinAPI.IsReady && Entry<MenuFeatureButton>("CRM") != null, 60));
+            Assert.True(App.Run(() => App.Scene == "MapScene" && SysalinAPI.IsReady && Engine.FindObjectsOfType<MenuFeatureButton>(true).Length > 0, 60)); // the menu has loaded
             Player.Commands.Call("NavigationMenu.Toggle");
             App.Run(() => false, 1);
         }
@@ -47,9 +47,9 @@ namespace Program.Tests
             Assert.True(IsOpen<NavigationMenu>());
             Assert.Equal(new[] { "Canvassing", "Chat", "Competition", "CRM", "Design Request", "Dispatch Board", "Documents", "Job Board", "Leaderboard",
                 "Learning", "My Day", "Sales Metrics", "Time Clock" }, Texts<MenuFeatureButton>("_label"));
-            Assert.Equal("Dana Reyes", Shown("UserInfoSection/_userNameText"));
-            Assert.Equal("demo@example.com", Shown("UserInfoSection/_emailText"));
-            Assert.Equal("Role: sales", Shown("UserInfoSection/_roleText"));
+            Assert.Equal("Dana Reyes", Shown("NavigationMenu/_uiModalTweenerController/UserInfoSection/_userNameText"));
+            Assert.Equal("demo@example.com", Shown("NavigationMenu/_uiModalTweenerController/UserInfoSection/_emailText"));
+            Assert.Equal("Role: sales", Shown("NavigationMenu/_uiModalTweenerController/UserInfoSection/_roleText"));
             Assert.True(SysalinAPI.LastLoginDetails.IsMenuDataAvailable());
             Player.Commands.Call("NavigationMenu.Toggle");
             App.Run(() => false, 1);
@@ -109,13 +109,13 @@ namespace Program.Tests
             OpenMenu();
             OpenList("Customers");
             Assert.True(IsOpen<MenuListView>());
-            Assert.Equal("Customers", Shown("MenuListView/_titleLabel"));
+            Assert.Equal("Customers", Shown("MenuListView/_uiModalTweenerController/_titleLabel"));
             Assert.Equal(app.Backend.Store.Items("customers").Count(), Texts<MenuListRecord>().Length);
             Assert.Contains("Jamie Chen", Texts<MenuListRecord>());
             // search by last name (the second search field of the model)
             Player.Commands.Set("MenuListView.dropdown 1");
             Player.Commands.Call("MenuListView.OnSearchDropdownChanged 1"); // what the dropdown's event calls in the scene
-            App.Get<MenuListView>().transform.Find("searchText").GetComponentInChildren<AdvancedInputField>(true).Text = "Chen";
+            App.Get<MenuListView>().transform.Find("_uiModalTweenerController/searchText").GetComponentInChildren<AdvancedInputField>(true).Text = "Chen";
             Player.Commands.Call("MenuListView.OnSearchButtonClick");
             Assert.True(App.Run(() => Texts<MenuListRecord>().SequenceEqual(new[] { "Jamie Chen" }), 60));
             Entry<MenuListRecord>("Jamie Chen").EditCard();
@@ -180,8 +180,8 @@ namespace Program.Tests
             OpenMenu();
             Player.Commands.Call("NavigationMenu.OpenCustomSearch");
             Assert.True(App.Run(() => Engine.FindObjectsOfType<SearchRecord>(false).Length == app.Backend.Store.Items("customers").Count(), 60));
-            Assert.Equal("Customers", Shown("SearchItemMenu/_titleLabel"));
-            App.Get<SearchItemMenu>().transform.Find("searchText").GetComponentInChildren<AdvancedInputField>(true).Text = "Lavaca";
+            Assert.Equal("Customers", Shown("SearchItemMenu/_uiModalTweenerController/_titleLabel"));
+            App.Get<SearchItemMenu>().transform.Find("_uiModalTweenerController/searchText").GetComponentInChildren<AdvancedInputField>(true).Text = "Lavaca";
             Player.Commands.Call("SearchItemMenu.OnSearchButtonClick");
             Assert.True(App.Run(() => Texts<SearchRecord>().SequenceEqual(new[] { "Alex Morgan" }), 60));
         }

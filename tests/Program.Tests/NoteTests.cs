@@ -31,7 +31,7 @@ namespace Program.Tests
             var picker = popup.GetComponentInChildren<UserMultiPicker>(true);
             picker.GetComponentsInChildren<UserSelectToggle>(true).First(u => u.Item.uuid == "u-mgr").Toggle();
             picker.Close();
-            Assert.Equal("Call @Morgan Hale ", Ui.Lines("NotesPopup/_noteText")[0].Replace("[input] ", ""));
+            Assert.Equal("Call @Morgan Hale ", Ui.Lines("NotesPopup/_uIModalTweenerController/_noteText")[0].Replace("[input] ", ""));
             popup.SubmitNote();
 
             Assert.True(App.Run(() => Ui.Lines("NoteRecord/_descriptionText").Length == 3, 10));

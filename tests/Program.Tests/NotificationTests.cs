@@ -131,6 +131,7 @@ namespace Program.Tests
             App.SignInToMap();
             var before = app.Backend.Store.Items("notifications").Count();
             Player.Commands.Call("AddNotificationController.Open");
+            App.Run(() => false, 0.5f); // the popup opens
             if (user != null) Player.Commands.Set("AddNotificationController.dropdown " + (SysalinAPI.SalesAndSetterUsers.FindIndex(u => u.uuid == user) + 1));
             Player.Commands.Set("AddNotificationController.description " + text);
             Player.Commands.Call("AddNotificationController.SendNotification");

@@ -95,8 +95,8 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             App.Get<ActionScreenLoader>().LoadCustomerUpdate("c-4");
-            Assert.True(Until(() => Shows("NeedsUpdateEditor/dropdown")?.Length > 20));
-            Assert.Equal("[dropdown] *New | Contacted | Qualified | Appointment Set | Closed Won | Closed Lost", Shows("NeedsUpdateEditor/dropdown"));
+            Assert.True(Until(() => Shows("NeedsUpdateEditor/updateScreen/dropdown")?.Length > 20));
+            Assert.Equal("[dropdown] *New | Contacted | Qualified | Appointment Set | Closed Won | Closed Lost", Shows("NeedsUpdateEditor/updateScreen/dropdown"));
             Player.Commands.Set("NeedsUpdateEditor.dropdown 2");
             Player.Commands.Set("NeedsUpdateEditor.description Came back later");
             Player.Commands.Call("NeedsUpdateEditor.Save");

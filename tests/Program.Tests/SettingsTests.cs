@@ -22,6 +22,14 @@ namespace Program.Tests
             Engine.Post(() => OnlineMaps.instance.SetPositionAndZoom(-97.7447, 30.2668, 20));
             Assert.True(App.Run(() => Pins().Any(p => p.GetComponentsInChildren<TextMeshProUGUI>(false).Any()), 60));
             App.Run(() => false, 1);
+            OpenSettings();
+        }
+
+        /// <summary>The settings screen, as its button opens it (the player's "open SettingsUI").</summary>
+        static void OpenSettings()
+        {
+            Player.Commands.Find("SettingsUI").gameObject.SetActive(true);
+            App.Run(() => false, 0.5f);
         }
 
         [Fact]
@@ -52,6 +60,7 @@ namespace Program.Tests
             {
                 Assert.True(App.Run(() => App.Scene == "MapScene" && API.SysalinAPI.IsReady, 60));
                 App.Run(() => false, 2);
+                OpenSettings();
                 Assert.Equal("[toggle] False", Shown("SettingsUI/enablePinLabels"));
                 Assert.Equal("[toggle] False", Shown("SettingsUI/pinOutline"));
                 Assert.Equal("[toggle] False", Shown("SettingsUI/dropPinOnTap"));
@@ -69,6 +78,7 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
+            OpenSettings();
             var search = App.Get<NavigationBar>().sections[2].connectedButton.gameObject;
             Assert.False(search.activeSelf);
             Player.Commands.Set("SettingsUI._quickSearchToggle true");
@@ -86,6 +96,7 @@ namespace Program.Tests
             {
                 MapConfig.IsAppleMapsEnabled = false;
                 App.SignInToMap();
+                OpenSettings();
                 Assert.True(App.Run(() => Shown("SettingsUI/_mapProviderDropdown") == "[dropdown] *Google | ArcGIS | OpenStreetMap | Nearmap", 60));
                 App.Run(() => false, 1);
                 Player.Commands.Set("SettingsUI._mapProviderDropdown 3");

@@ -77,6 +77,7 @@ namespace Program.Tests
             Player.Commands.Call("TaskListVC.AddTaskClicked");
             var add = App.Get<AddNewTaskVC>();
             Assert.True(add.gameObject.activeSelf);
+            App.Run(() => false, 0.5f); // its Start fills the assignees
             Player.Commands.Set("AddNewTaskVC._tasknameLbl Call Bob & Sue #2");
             Player.Commands.Set("AddNewTaskVC.assigneUserDropDown " + (SysalinAPI.SalesAndSetterUsers.FindIndex(u => u.uuid == "u-sam") + 1));
             Field<DateInput>(add, "dueDateTVC").OnDatePicked(new DateTime(2031, 3, 7));
