@@ -220,7 +220,8 @@ namespace Player
             { "AddNotificationController._uiModalTweenerController", new[] { "-" } }, { "OwnerInfoDisplayController.uIModalTweenerController", new[] { "-" } },
             { "PermitDataDisplayController.uIModalTweenerController", new[] { "-" } }, { "AreaData.dataObject", new[] { "-" } },
             { "GroupCheckinController.groupCheckinUI", new[] { "-" } }, { "NeedsUpdateEditor.updateScreen", new[] { "-" } }, { "FormListController.formsWindow", new[] { "-" } },
-            { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } }, { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
+            { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } },
+            { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
@@ -282,7 +283,7 @@ namespace Player
             { "PinFeaturesSection", new[] { ">NavigationMenu/_uiModalTweenerController" } }, { "OtherFeaturesSection", new[] { ">NavigationMenu/_uiModalTweenerController" } },
             // screens that a button shows (GameObject.SetActive) or that their own Open shows; the list's filter panel sits on the list page
             { "TaskListVC", new[] { "-" } }, { "AddNewTaskVC", new[] { "-" } }, { "ChatChannelWindow", new[] { "-" } }, { "SettingsUI", new[] { "-" } },
-            { "FilterController", new[] { ">ListController" } },
+            { "FilterController", new[] { ">ListController" } }, { "CreateChat", new[] { "-" } }, { "FilterPopupOld", new[] { "-" } },
         };
 
         /// <summary>What the scene sets in a serialized field ("DeclaringType.field"): a count N for an array or list (N fresh

@@ -86,6 +86,7 @@ namespace Program.Tests
             OpenChats();
             var create = App.Get<CreateChat>();
             create.gameObject.SetActive(true);
+            App.Run(() => false, 0.5f); // the window opens
             Player.Commands.Call("CreateChat.OpenUserSelection");
             var picker = Field<UserMultiPicker>(create, "userPicker");
             Engine.FindObjectsOfType<UserSelectToggle>(false).Single(t => t.transform.IsChildOf(picker.transform) && t.Item?.uuid == "u-sam").Toggle();
@@ -109,6 +110,7 @@ namespace Program.Tests
             OpenChats();
             var create = App.Get<CreateChat>();
             create.gameObject.SetActive(true);
+            App.Run(() => false, 0.5f); // the window opens
             Player.Commands.Call("CreateChat.OpenUserSelection");
             var picker = Field<UserMultiPicker>(create, "userPicker");
             foreach (var t in Engine.FindObjectsOfType<UserSelectToggle>(false).Where(t => t.transform.IsChildOf(picker.transform) && (t.Item?.uuid == "u-sam" || t.Item?.uuid == "u-mgr"))) t.Toggle();

@@ -118,6 +118,8 @@ namespace Program.Tests
             using var app = new App();
             OpenList();
             var popup = App.Get<UI.FilterPopupOld>();
+            Player.Commands.Find("FilterPopupOld").gameObject.SetActive(true); // the filter button opens the popup
+            App.Run(() => false, 0.5f);
             TMPro.TMP_Dropdown Dropdown(string id) => CardTests.Field<TMPro.TMP_Dropdown>(popup.GetFilter(id), "dropdown");
             string Options(string id) => string.Join(" | ", Dropdown(id).options.Select(o => o.text));
             Dropdown("state").value = Dropdown("state").options.FindIndex(o => o.text == "TX");
