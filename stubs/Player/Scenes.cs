@@ -221,6 +221,7 @@ namespace Player
             { "PermitDataDisplayController.uIModalTweenerController", new[] { "-" } }, { "AreaData.dataObject", new[] { "-" } },
             { "GroupCheckinController.groupCheckinUI", new[] { "-" } }, { "NeedsUpdateEditor.updateScreen", new[] { "-" } }, { "FormListController.formsWindow", new[] { "-" } },
             { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } },
+            { "SwipeMenuVC.scrollbar", new[] { "UnityEngine.UI.Scrollbar" } }, // the announcements' pager snaps its scrollbar
             { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
         };
 

@@ -83,6 +83,8 @@ namespace Program.Tests
             Assert.False(search.activeSelf);
             Player.Commands.Set("SettingsUI._quickSearchToggle true");
             Assert.True(search.activeSelf);
+            Player.Commands.Press("NavigationBar/connectedButton#2"); // the button opens the quick search
+            Assert.True(App.Run(() => Engine.FindObjectsOfType<Sysalin.NavigationMenu.SearchRecord>(false).Any(), 30));
             Player.Commands.Set("SettingsUI._quickSearchToggle false");
             Assert.False(search.activeSelf);
         }
