@@ -344,6 +344,11 @@ namespace Player
             { "DesignRequestUsageSection._monthlyBillCalculationSection", "{sections:2}" },
             // events wired in the scene
             { "IntroCardController.profilePicture", "{onImageLoadded:'@IntroCardController.OnImageLoaded'}" },
+            // a loaded picture sets its aspect ratio to that of its sprite
+            { "IntroCardController.bannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" }, { "IntroCardController.QRbannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },
+            { "EmployeePreviewCardController.profileImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },
+            { "EmployeePreviewCardController.bannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },
+            { "EmployeePreviewCardController.QRBannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },
             { "Chart.users", "{excludeYourself:true}" }, // dashboard (Q4): the chart's picker offers the others (the user's own row is always there)
             { "IntroCardController.sectionDropdown", "{m_Options:[{m_Text:'Bio'},{m_Text:'Video'},{m_Text:'Slideshow'}]}" }, // the kinds of section a card adds
             { "DragEventHelperScript.parentPrefab", "'=..'" }, // a notification's swipe handle sits on its row
