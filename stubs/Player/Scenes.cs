@@ -222,7 +222,8 @@ namespace Player
             { "GroupCheckinController.groupCheckinUI", new[] { "-" } }, { "NeedsUpdateEditor.updateScreen", new[] { "-" } }, { "FormListController.formsWindow", new[] { "-" } },
             { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } },
             { "SwipeMenuVC.scrollbar", new[] { "UnityEngine.UI.Scrollbar" } }, // the announcements' pager snaps its scrollbar
-            { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
+            { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
+            { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
