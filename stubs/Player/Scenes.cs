@@ -223,6 +223,7 @@ namespace Player
             { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } },
             { "SwipeMenuVC.scrollbar", new[] { "UnityEngine.UI.Scrollbar" } }, // the announcements' pager snaps its scrollbar
             { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
+            { "LoadingScreenManager.loadingScreen", new[] { "/logo=Image", "/loadingText=TextMeshProUGUI" } }, // the loading screen's logo and text fade with it
             { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made
         };
 
@@ -344,6 +345,7 @@ namespace Player
             { "CreateDesignRequestPopup._uiSectionController", "{sections:[{associatedPage:'=../_detailsSection'},{associatedPage:'=../_usageSection'},{associatedPage:'=../_designerSection'},{associatedPage:'=../_notesSection'}]}" },
             { "DesignRequestUsageSection._monthlyBillCalculationSection", "{sections:2}" },
             // events wired in the scene
+            { "LoadingScreenManager.logo", "'=loadingScreen/logo'" }, { "LoadingScreenManager.loadingText", "'=loadingScreen/loadingText'" },
             { "IntroCardController.profilePicture", "{onImageLoadded:'@IntroCardController.OnImageLoaded'}" },
             // a loaded picture sets its aspect ratio to that of its sprite
             { "IntroCardController.bannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" }, { "IntroCardController.QRbannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },

@@ -165,7 +165,7 @@ namespace Program.Tests
             using (var app = Restart(first))
             {
                 app.Backend.Store.Find("users", "u-demo")["expired"] = true;
-                Assert.True(App.Run(() => LoadingScreenManager.Instance.IsScreenEnabled && Shown("LoadingScreenManager/loadingText") == "Your account has expired", 60));
+                Assert.True(App.Run(() => LoadingScreenManager.Instance.IsScreenEnabled && Shown("LoadingScreenManager/loadingScreen/loadingText") == "Your account has expired", 60));
                 Assert.True(App.Run(() => App.Scene != "MapScene" && App.Get<LoginController>() != null, 60));
                 App.Run(() => false, 2);
                 Assert.True(SysalinAPI.IsExpired);
