@@ -215,6 +215,16 @@ namespace Player
             { "DateTimePicker.mainWindow", new[] { "-" } }, { "IntroCardController.introCardUI", new[] { "-" } }, { "EmployeePreviewCardController._uiModalTweenerController", new[] { "-" } },
             { "OwnerFilterController._uiModalTweenerController", new[] { "-" } }, { "CreateDesignRequestPopup._uiModalTweenerController", new[] { "-" } },
             { "CreateReceiptCapture._uiAnimationPlayer", new[] { "-" } },
+            { "NotesPopup._uIModalTweenerController", new[] { "-" } }, { "AttachmentSection._uiModalTweenerController", new[] { "-" } },
+            { "NotificationsController._uiModalTweenerController", new[] { "-" } },
+            { "AddNotificationController._uiModalTweenerController", new[] { "-" } }, { "OwnerInfoDisplayController.uIModalTweenerController", new[] { "-" } },
+            { "PermitDataDisplayController.uIModalTweenerController", new[] { "-" } }, { "AreaData.dataObject", new[] { "-" } },
+            { "GroupCheckinController.groupCheckinUI", new[] { "-" } }, { "NeedsUpdateEditor.updateScreen", new[] { "-" } }, { "FormListController.formsWindow", new[] { "-" } },
+            { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } },
+            { "SwipeMenuVC.scrollbar", new[] { "UnityEngine.UI.Scrollbar" } }, // the announcements' pager snaps its scrollbar
+            { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
+            { "LoadingScreenManager.loadingScreen", new[] { "/logo=Image", "/loadingText=TextMeshProUGUI" } }, // the loading screen's logo and text fade with it
+            { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
@@ -266,6 +276,17 @@ namespace Player
             { "IntroCardController", new[] { "<introCardUI" } }, { "EmployeePreviewCardController", new[] { "<_uiModalTweenerController" } },
             { "OwnerFilterController", new[] { "<_uiModalTweenerController" } }, { "CreateDesignRequestPopup", new[] { "<_uiModalTweenerController" } },
             { "CreateReceiptCapture", new[] { "<_uiAnimationPlayer" } }, { "CommonFiltersPopup", new[] { "-" } },
+            { "NotesPopup", new[] { "<_uIModalTweenerController" } }, { "AttachmentSection", new[] { "<_uiModalTweenerController" } },
+            { "NotificationsController", new[] { "<_uiModalTweenerController" } },
+            { "AddNotificationController", new[] { "<_uiModalTweenerController" } }, { "OwnerInfoDisplayController", new[] { "<uIModalTweenerController" } },
+            { "PermitDataDisplayController", new[] { "<uIModalTweenerController" } }, { "AreaData", new[] { "<dataObject" } },
+            { "GroupCheckinController", new[] { "<groupCheckinUI" } }, { "NeedsUpdateEditor", new[] { "<updateScreen" } }, { "FormListController", new[] { "<formsWindow" } },
+            { "PinWizard", new[] { "<bgScreem" } }, { "MenuListView", new[] { "<_uiModalTweenerController" } }, { "CustomerListView", new[] { "<_uiModalTweenerController" } },
+            { "SearchItemMenu", new[] { "<_uiModalTweenerController" } }, { "AdvanceFilterPopup", new[] { "<_uiModalTweenerController" } }, { "UserInfoSection", new[] { ">NavigationMenu/_uiModalTweenerController" } },
+            { "PinFeaturesSection", new[] { ">NavigationMenu/_uiModalTweenerController" } }, { "OtherFeaturesSection", new[] { ">NavigationMenu/_uiModalTweenerController" } },
+            // screens that a button shows (GameObject.SetActive) or that their own Open shows; the list's filter panel sits on the list page
+            { "TaskListVC", new[] { "-" } }, { "AddNewTaskVC", new[] { "-" } }, { "ChatChannelWindow", new[] { "-" } }, { "SettingsUI", new[] { "-" } },
+            { "FilterController", new[] { ">ListController" } }, { "CreateChat", new[] { "-" } }, { "FilterPopupOld", new[] { "-" } },
         };
 
         /// <summary>What the scene sets in a serialized field ("DeclaringType.field"): a count N for an array or list (N fresh
@@ -278,7 +299,7 @@ namespace Player
             { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true,Page:{}},{Label:'Competition',Page:'@CompetitionSection'},{Label:'My Day',Page:'@MayDayDashboard'}," +
                 "{Label:'Leaderboard',Page:'@LeaderboardController'},{Label:'Learning',_onFeatureActive:'@LMSLauncher.Open'},{Label:'Chat',Page:'@ChatUserListHandler'}," +
                 "{Label:'Job Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openSalesBoard'},{Label:'Dispatch Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openJobBoard'}]" },
-            { "NavigationBar.sections", "3" },
+            { "NavigationBar.sections", "[{},{},{OnSectionSelected:'@NavigationMenu.OpenCustomSearch'}]" }, // the third button: quick search (shown by the setting)
             { "MenuListView.dropdown", "*" }, { "CustomerListView._searchTermsDropdown", "*" },
             // settings (X): the map providers (index 4 = Nearmap), the choices of the dropdowns (rotation lock in RotationLock's order)
             { "SettingsController.allMaps", "[{mapName:'Google',providerId:'google',MapTypes:['google.satellite','google.relief','google.terrain']}," +
@@ -324,7 +345,13 @@ namespace Player
             { "CreateDesignRequestPopup._uiSectionController", "{sections:[{associatedPage:'=../_detailsSection'},{associatedPage:'=../_usageSection'},{associatedPage:'=../_designerSection'},{associatedPage:'=../_notesSection'}]}" },
             { "DesignRequestUsageSection._monthlyBillCalculationSection", "{sections:2}" },
             // events wired in the scene
+            { "LoadingScreenManager.logo", "'=loadingScreen/logo'" }, { "LoadingScreenManager.loadingText", "'=loadingScreen/loadingText'" },
             { "IntroCardController.profilePicture", "{onImageLoadded:'@IntroCardController.OnImageLoaded'}" },
+            // a loaded picture sets its aspect ratio to that of its sprite
+            { "IntroCardController.bannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" }, { "IntroCardController.QRbannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },
+            { "EmployeePreviewCardController.profileImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },
+            { "EmployeePreviewCardController.bannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },
+            { "EmployeePreviewCardController.QRBannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },
             { "Chart.users", "{excludeYourself:true}" }, // dashboard (Q4): the chart's picker offers the others (the user's own row is always there)
             { "IntroCardController.sectionDropdown", "{m_Options:[{m_Text:'Bio'},{m_Text:'Video'},{m_Text:'Slideshow'}]}" }, // the kinds of section a card adds
             { "DragEventHelperScript.parentPrefab", "'=..'" }, // a notification's swipe handle sits on its row

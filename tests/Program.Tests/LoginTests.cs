@@ -108,6 +108,7 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             var token = app.Backend.Sessions.All.First().Token;
+            if (from == "UserInfoSection") Player.Commands.Call("NavigationMenu.Toggle"); // the user's card sits in the menu
             Player.Commands.Call(from + ".Logout");
             Player.Commands.Call("Confirmation.Confirm");
             Assert.True(App.Run(() => App.Scene != "MapScene" && App.Get<LoginController>() != null, 60));
@@ -133,6 +134,7 @@ namespace Program.Tests
         {
             using var app = new App();
             if (from != "LoginController") App.SignInToMap();
+            if (from == "UserInfoSection") Player.Commands.Call("NavigationMenu.Toggle");
             Player.Commands.Call(from + ".Exit");
             App.Run(() => false, 1);
             Assert.False(Engine.QuitRequested);
@@ -163,7 +165,7 @@ namespace Program.Tests
             using (var app = Restart(first))
             {
                 app.Backend.Store.Find("users", "u-demo")["expired"] = true;
-                Assert.True(App.Run(() => LoadingScreenManager.Instance.IsScreenEnabled && Shown("LoadingScreenManager/loadingText") == "Your account has expired", 60));
+                Assert.True(App.Run(() => LoadingScreenManager.Instance.IsScreenEnabled && Shown("LoadingScreenManager/loadingScreen/loadingText") == "Your account has expired", 60));
                 Assert.True(App.Run(() => App.Scene != "MapScene" && App.Get<LoginController>() != null, 60));
                 App.Run(() => false, 2);
                 Assert.True(SysalinAPI.IsExpired);
