@@ -286,6 +286,7 @@ namespace Player
                     if (_root && target.transform == _root) _sceneComponents.Add(c);
                     if (t.Assembly == App || brace >= 0) Fill(c, depth, brace < 0 ? null : JObject.Parse(name.Substring(brace)));
                 }
+                else if (brace >= 0 && FindType(name.Substring(0, brace)) is Type had) Fill(target.GetComponent(had), depth, JObject.Parse(name.Substring(brace))); // one it has: those fields set
             }
         }
 

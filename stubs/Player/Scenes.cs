@@ -215,6 +215,8 @@ namespace Player
             { "DateTimePicker.mainWindow", new[] { "-" } }, { "IntroCardController.introCardUI", new[] { "-" } }, { "EmployeePreviewCardController._uiModalTweenerController", new[] { "-" } },
             { "OwnerFilterController._uiModalTweenerController", new[] { "-" } }, { "CreateDesignRequestPopup._uiModalTweenerController", new[] { "-" } },
             { "CreateReceiptCapture._uiAnimationPlayer", new[] { "-" } },
+            { "SwipeMenuVC.scrollbar", new[] { "Scrollbar" } }, // the announcements' snapping scroll bar
+            { "AreaBuilder.drawArea", new[] { "RectTransform{m_AnchoredPosition:{x:540,y:960},m_SizeDelta:{x:1080,y:1920}}" } }, // areas (D2): the lasso draws anywhere on the screen
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
@@ -402,6 +404,7 @@ namespace Player
                 "{statId:'AppointmentsGoal',label:'Appointments goal',supportedPinTypes:[]}]" },
             // legacy screens (K4): the forms list opens its forms in the form window; the lead list reads the filter panel
             { "SimpleFormsListController.SimpleForms", "'@SysalinForms'" }, { "MainListScreen.FilterWindowReference", "'@FilterControllerr'" },
+            { "AreaBuilder.minDistBetweenPointsAtZoom21", "0.002" }, { "AreaBuilder.minDistBetweenPointsAtZoom17", "0.015" }, // areas (D2): a lasso corner every few metres (km)
         };
 
         // My Day rows: future, past and current hour

@@ -120,6 +120,34 @@ namespace Program.Tests
             else Assert.Equal(savedAs, Field(added.Single(), "label"));
         }
 
+        /// <summary>D2 by lasso: the finger held and drawn round a block; a stroke too short for 3 corners is refused.</summary>
+        [Theory]
+        [InlineData("drag -97.7440 30.2640 -97.7420 30.2640 -97.7420 30.2625 -97.7440 30.2625", true)]
+        [InlineData("drag -97.7440 30.2640 -97.74399 30.2640", false)]
+        public void ALassoDrawnWithTheFingerSavesItsCornersAndTooShortAStrokeIsRefused(string stroke, bool saved)
+        {
+            using var app = new App();
+            var spawner = OpenAsManager();
+            Player.Commands.Call("AreaInteraction.SwitchMode");
+            App.Run(() => false, 1);
+            Player.Commands.Call("AreaInteraction.AddAdrea");
+            App.Run(() => false, 1);
+            Player.Commands.Call("AreaBuilder.SwitchLasso");
+            MapTests.Touch(stroke);
+            Player.Commands.Set("AreaInteraction.areaLabelName Lasso Block");
+            Player.Commands.Call("AreaInteraction.ExitEditMode");
+            App.Run(() => false, 3);
+            var added = app.Backend.Store.Items("areas").Where(a => Field(a, "uuid") is not ("a-1" or "a-2")).ToList();
+            if (!saved)
+            {
+                Assert.Empty(added);
+                Assert.EndsWith("There must be at least 3 points.", Shown("Notification/messageTxt"));
+                return;
+            }
+            Assert.True(added.Single()["pins"].AsArray().Count >= 4);
+            Assert.True(spawner.Areas[Field(added.Single(), "uuid")].IsPointInside(-97.743, 30.263));
+        }
+
         [Fact]
         public void EditingAnAreaRenamesItAndAssignsItToATeam()
         {
