@@ -211,7 +211,7 @@ namespace Player
 {
     /// <summary>The user's finger on the map, as a device reports it: the touch as mouse button 0 at Input.mousePosition (which
     /// Online Maps and the app read each frame), the Fingers gestures that it makes, and the pointer events for the pin under it
-    /// (no geometry: a shown pin or area corner within 24 pixels of the finger; each event goes to the first object of the
+    /// (no geometry: a shown pin, homeowner or area corner within 24 pixels of the finger; each event goes to the first object of the
     /// pin, itself and then its children, that takes it).</summary>
     public sealed class Finger : MonoBehaviour
     {
@@ -249,7 +249,7 @@ namespace Player
                 Input.SetMouseScrollDelta(Vector2.zero);
                 if (notches != 0) yield break;
                 var pin = Engine.FindObjectsOfType<MonoBehaviour>(false).Where(m => m is Markers.Marker3dBase and not Map.MapFollower or Markers.AreaPoint)
-                    .Select(m => (m.gameObject, d: ((Vector2)Camera.main.WorldToScreenPoint(m.transform.position) - at[0]).magnitude))
+                    .Select(m => (m.gameObject, d: (OnScreen(m) - at[0]).magnitude))
                     .Where(m => m.d < 24).OrderBy(m => m.d).Select(m => m.gameObject).FirstOrDefault();
                 var ev = new PointerEventData(EventSystem.current) { position = at[0], pressPosition = at[0] };
                 Input.SetMouseButton(0, true);
@@ -304,6 +304,12 @@ namespace Player
             }
             finally { _running--; }
         }
+
+        /// <summary>Where the finger sees an object: a UI pin through the main camera; a sprite on the map's plane (a homeowner's
+        /// house) where the map shows its coordinates.</summary>
+        static Vector2 OnScreen(MonoBehaviour m) =>
+            m.GetComponentInChildren<SpriteRenderer>(true) && OnlineMapsTileSetControl.instance is { } map && map.GetCoordsByWorldPosition(m.transform.position, out var lng, out var lat)
+                ? map.GetScreenPosition(lng, lat) : Camera.main.WorldToScreenPoint(m.transform.position);
 
         static IEnumerable<T> Gestures<T>() where T : GestureRecognizer => FingersScript.Instance.Gestures.OfType<T>().ToList();
 

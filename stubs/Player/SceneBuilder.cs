@@ -247,7 +247,7 @@ namespace Player
         }
 
         /// <summary>"Name" adds that component (filled like the others), "/Name" a named child, "^Name" a parent row that holds that component,
-        /// "-" leaves the object inactive (as saved in the scene), "+Name=A,B" an item prefab of its LoopListView2, "/Name=A" a named child holding A,
+        /// "-" leaves the object inactive (as saved in the scene), "prefab" makes it a prefab asset (not in the scene), "+Name=A,B" an item prefab of its LoopListView2, "/Name=A" a named child holding A,
         /// ">Type" (of a scene component) puts it under the object of that scene component (a screen of that page), "<Name" puts its other
         /// children under its child Name (the window that shows them).</summary>
         void AddParts(GameObject go, string key, int depth, Dictionary<string, string[]> table = null)
@@ -258,6 +258,7 @@ namespace Player
                 var name = part.TrimStart('/', '^');
                 var target = go;
                 if (part == "-") { if (_root && go.transform == _root) _inactive.Add(go); else go.SetActive(false); continue; }
+                if (part == "prefab") { Engine.AsPrefab(go); continue; }
                 if (part[0] == '+') { AddItemPrefab(go, part.Substring(1), depth); continue; }
                 if (part[0] == '>') { if (_root && go.transform == _root) _late.Add(() => go.transform.SetParent(_sceneComponents.First(c => c.GetType().Name == name.Substring(1)).transform, false)); continue; }
                 if (part[0] == '<') { _late.Add(() => { foreach (var ch in go.transform.Cast<Transform>().Where(ch => ch.name != name.Substring(1)).ToList()) ch.SetParent(go.transform.Find(name.Substring(1)), false); }); continue; }

@@ -216,6 +216,8 @@ namespace Player
             { "OwnerFilterController._uiModalTweenerController", new[] { "-" } }, { "CreateDesignRequestPopup._uiModalTweenerController", new[] { "-" } },
             { "CreateReceiptCapture._uiAnimationPlayer", new[] { "-" } },
             { "SwipeMenuVC.scrollbar", new[] { "Scrollbar" } }, // the announcements' snapping scroll bar
+            { "OwnerPopup.permitDataButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@OwnerPopup.OnPermitDataButtonClick'}" } }, // homeowners (F2): the popup's permits button
+            { "AreaSpawner.areaPin", new[] { "prefab" } }, // areas (D): the corner that an area's points are made from (no corner lies in the scene at the screen's centre)
             { "AreaBuilder.drawArea", new[] { "RectTransform{m_AnchoredPosition:{x:540,y:960},m_SizeDelta:{x:1080,y:1920}}" } }, // areas (D2): the lasso draws anywhere on the screen
         };
 

@@ -36,11 +36,11 @@ namespace Program.Tests
         public void ClickingAnOwnerOpensItsPopupAndItsPermits()
         {
             using var app = new App();
-            var owner = OwnersOn();
-            owner.OnPointerClick(null); // what a tap on the house reaches
+            OwnersOn();
+            Touch("tap -97.7526 30.2769"); // on ho-1's house
             Assert.True(App.Run(() => App.Get<OwnerPopup>().HasActiveMenu, 5));
             Assert.Contains("nameText: HOMEOWNER 1 SAMPLE", Shown("OwnerPopup"));
-            Player.Commands.Call("OwnerPopup.OnPermitDataButtonClick");
+            Player.Commands.Press("OwnerPopup.permitDataButton");
             Assert.True(App.Run(() => Shown("PermitDataDisplayController").Contains("EP-2023-1108"), 5), Shown("PermitDataDisplayController"));
             Assert.Contains("Capital Solar", Shown("PermitDataDisplayController"));
         }
@@ -116,7 +116,7 @@ namespace Program.Tests
             using var app = new App();
             OpenMap();
             LongPress(-97.7430, 30.2700); // on Congress Ave, between 6th and 7th
-            Piece(App.Get<Markers.MarkerPlacer>(), "Not Home").onClick.Invoke();
+            Player.Commands.Press("exitToCollect3/radialMenu/piecesParent/piecePrefab(Clone): Not Home");
             Assert.True(App.Run(() => Safe(() => app.Backend.Store.Items("pins").Count() == 11) && API.ApiBuffer.MarkersToCreate.Count == 0, 30));
             var pin = app.Backend.Store.Items("pins").Last();
             Assert.Equal(("686 Congress Ave", "Austin", "TX", "78701"), (MapTests.Field(pin, "address1"), MapTests.Field(pin, "city"), MapTests.Field(pin, "state"), MapTests.Field(pin, "zip")));

@@ -289,6 +289,8 @@ namespace Program.Tests
         {
             using var app = new App();
             var spawner = OpenMap();
+            OnlineMaps.instance.SetPosition(-97.7476, 30.2766); // p-4 at the screen's centre
+            App.Run(() => false, 1);
             Tap(spawner.EnabledMarkers["p-4"]);
             Player.Commands.Call("MarkerEdit.ShowWheel");
             App.Run(() => false, 0.5f);
@@ -348,6 +350,8 @@ namespace Program.Tests
         {
             using var app = new App();
             var spawner = OpenMap();
+            OnlineMaps.instance.SetPosition(-97.7476, 30.2766); // p-4 at the screen's centre
+            App.Run(() => false, 1);
             Tap(spawner.EnabledMarkers["p-4"]);
             Player.Commands.Call("MarkerEdit.ShowWheel");
             App.Run(() => false, 0.5f);
