@@ -60,7 +60,7 @@ namespace SuperScrollView
         void OnBeginDragItem(PointerEventData eventData, object param)
         {
             var angle = Vector2.Angle(eventData.delta, Vector2.up);
-            if (angle > 45 && angle < 135)
+            if (angle < 45 || angle > 135)
             {
                 eventData.pointerDrag = loopListView.ScrollRect.gameObject;
                 loopListView.ScrollRect.OnBeginDrag(eventData);

@@ -170,7 +170,8 @@ namespace Player
             var words = text.Split(" onto ", 2);
             GameObject from = Thing(words[0].Trim()), to = Thing(words[1].Trim());
             var ev = new PointerEventData(EventSystem.current)
-                { pointerPressRaycast = new RaycastResult { gameObject = from }, dragging = true, pressPosition = from.transform.position, position = from.transform.position };
+                { pointerPressRaycast = new RaycastResult { gameObject = from }, dragging = true, pressPosition = from.transform.position, position = from.transform.position,
+                  delta = to.transform.position - from.transform.position };   // a drag begins once the finger has moved (that way)
             ev.pointerDrag = ExecuteEvents.ExecuteHierarchy(from, ev, ExecuteEvents.beginDragHandler) ?? from;
             ev.pointerCurrentRaycast = new RaycastResult { gameObject = to };
             ev.position = to.transform.position;

@@ -123,7 +123,7 @@ namespace Player
             { "DateTimePicker.yearScroll", new[] { "+WheelItem=ItemId" } },
             { "TasksDetailVC._loopListView2Detail", new[] { "+TaskItemPrebs 1=TaskItemTVC" } },
             { "ChatUserListHandler.chatContentWindow", new[] { "LoopListView2", "+Chat User Prefab=ChatUserListItemController" } }, // rows sit in the content
-            { "NotificationsController.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+NotificationsItemPrefab 1=NotificationsItem", "NotificationSwipeController" } },
+            { "NotificationsController.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+NotificationsItemPrefab 1=NotificationsItem", "NotificationSwipeController", "ScrollRect" } },
             { "NotificationsController.numberOfNotificatons", new[] { "^Image" } }, // the counter sits in a badge that hides at zero
             { "DragEventHelperScript.leftIcon", new[] { "-" } }, { "DragEventHelperScript.rightIcon", new[] { "-" } }, // a row's swipe icons show while it is dragged
             // records (I–M): list item prefabs
@@ -218,6 +218,8 @@ namespace Player
             { "SwipeMenuVC.scrollbar", new[] { "Scrollbar" } }, // the announcements' snapping scroll bar
             { "OwnerPopup.permitDataButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@OwnerPopup.OnPermitDataButtonClick'}" } }, // homeowners (F2): the popup's permits button
             { "AreaSpawner.areaPin", new[] { "prefab" } }, // areas (D): the corner that an area's points are made from (no corner lies in the scene at the screen's centre)
+            { "NotificationsItem.readBtn", new[] { "RectTransform{m_AnchoredPosition:{x:-400,y:0}}" } }, // notifications (P1): a row's read button at its left, delete at its right
+            { "NotificationsItem.deleteBtn", new[] { "RectTransform{m_AnchoredPosition:{x:400,y:0}}" } },
             { "AreaBuilder.drawArea", new[] { "RectTransform{m_AnchoredPosition:{x:540,y:960},m_SizeDelta:{x:1080,y:1920}}" } }, // areas (D2): the lasso draws anywhere on the screen
         };
 

@@ -21,6 +21,8 @@ namespace Program.Tests
 
         static NotificationsItem[] Rows() => Engine.FindObjectsOfType<NotificationsItem>(false);
         static NotificationsItem Row(string text) => Rows().FirstOrDefault(r => Field<TMPro.TMP_Text>(r, "message").text == text);
+        /// <summary>A part of the row that shows text, as the player's lines name it (NotificationsItem#N.field).</summary>
+        static string Of(string text, string field) => "NotificationsItem#" + Array.IndexOf(Rows(), Row(text)) + "." + field;
         static string Counter => Field<TMPro.TMP_Text>(App.Get<NotificationsController>(), "numberOfNotificatons").text;
 
         /// <summary>Signs in as the demo user and opens the notification centre (seed: two unread, one read).</summary>
@@ -50,7 +52,7 @@ namespace Program.Tests
             var row = Row("Morgan Hale mentioned you in a note");
             Assert.True(Field<GameObject>(row, "highlightObj").activeSelf);
 
-            row.readBtn.onClick.Invoke();
+            Player.Commands.Press(Of("Morgan Hale mentioned you in a note", "readBtn"));
             Assert.True(App.Run(() => (bool)app.Backend.Store.Find("notifications", "nt-1")["readFlag"], 10));
             Assert.Equal("1", Counter);
             Assert.False(Field<GameObject>(row, "highlightObj").activeSelf);
@@ -61,7 +63,7 @@ namespace Program.Tests
         {
             using var app = new App();
             OpenNotifications();
-            Row("Morgan Hale mentioned you in a note").deleteBtn.onClick.Invoke();
+            Player.Commands.Press(Of("Morgan Hale mentioned you in a note", "deleteBtn"));
             Player.Commands.Call("UI.Confirmation.Confirm");
             Assert.True(App.Run(() => app.Backend.Store.Find("notifications", "nt-1") == null, 10));
             Assert.True(App.Run(() => Rows().Length == 2 && Row("Morgan Hale mentioned you in a note") == null, 10));
@@ -103,8 +105,25 @@ namespace Program.Tests
         {
             using var app = new App();
             OpenNotifications();
-            Row("Morgan Hale mentioned you in a note").draggableItem.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+            Player.Commands.Press(Of("Morgan Hale mentioned you in a note", "draggableItem"));
             Assert.True(App.Run(() => (bool)app.Backend.Store.Find("notifications", "nt-1")["readFlag"], 10));
+        }
+
+        /// <summary>A row swiped left (onto its read button) is marked read, and swiped left again deleted; swiped right (onto its
+        /// delete button), deleted.</summary>
+        [Fact]
+        public void SwipingARowLeftReadsThenDeletesItAndRightDeletesIt()
+        {
+            using var app = new App();
+            OpenNotifications();
+            const string note = "Morgan Hale mentioned you in a note", appt = "New appointment: Jamie Chen today at 2:00 PM";
+            Player.Commands.DragUi(Of(note, "draggableItem") + " onto " + Of(note, "readBtn"));
+            Assert.True(App.Run(() => (bool)app.Backend.Store.Find("notifications", "nt-1")["readFlag"], 10));
+            Assert.NotNull(Row(note));
+            Player.Commands.DragUi(Of(note, "draggableItem") + " onto " + Of(note, "readBtn"));
+            Assert.True(App.Run(() => Row(note) == null && app.Backend.Store.Find("notifications", "nt-1") == null, 10));
+            Player.Commands.DragUi(Of(appt, "draggableItem") + " onto " + Of(appt, "deleteBtn"));
+            Assert.True(App.Run(() => Rows().Length == 1, 10));
         }
 
         [Fact]
@@ -116,7 +135,7 @@ namespace Program.Tests
             Player.Commands.Call("NotificationsController.Open");
             Assert.True(App.Run(() => Row("Morgan Hale assigned you Install checklist") != null, 10));
 
-            Row("Morgan Hale assigned you Install checklist").onRowClick.onClick.Invoke();
+            Player.Commands.Press(Of("Morgan Hale assigned you Install checklist", "onRowClick"));
             Assert.True(App.Run(() => Engine.FindObjectsOfType<TaskItemTVC>(false).Length == 3, 10));
             Assert.True(App.Get<TasksDetailVC>()._isFromNotification);
             Assert.True(App.Run(() => (bool)app.Backend.Store.Find("notifications", "nt-task")["readFlag"], 10));
