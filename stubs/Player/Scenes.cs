@@ -408,6 +408,10 @@ namespace Player
                 "{statId:'AppointmentsGoal',label:'Appointments goal',supportedPinTypes:[]}]" },
             // legacy screens (K4): the forms list opens its forms in the form window; the lead list reads the filter panel
             { "SimpleFormsListController.SimpleForms", "'@SysalinForms'" }, { "MainListScreen.FilterWindowReference", "'@FilterControllerr'" },
+            // profile (W2): the intro card reads a section's title, text and link from the section popup's own inputs
+            { "IntroCardController.bioTitleTextInputField", "'=introCardUI/bioSection/bioTitleINPT'" }, { "IntroCardController.bioDescriptionInputField", "'=introCardUI/bioSection/bioDescriptionINPT'" },
+            { "IntroCardController.videoTitleInputField", "'=introCardUI/videoSection/videoTitleINPT'" }, { "IntroCardController.videoLinkURLInputField", "'=introCardUI/videoSection/videoLinkINPT'" },
+            { "IntroCardController.slideTitleInputField", "'=introCardUI/slideshowSection/slideTitleINPT'" },
             { "AreaBuilder.minDistBetweenPointsAtZoom21", "0.002" }, { "AreaBuilder.minDistBetweenPointsAtZoom17", "0.015" }, // areas (D2): a lasso corner every few metres (km)
         };
 

@@ -89,10 +89,32 @@ namespace Program.Tests
             OpenIntroCard();
             Assert.True(App.Run(() => card.profilePicture.GetComponent<Image>().sprite?.name != "blank" && !card.loadingUI.activeSelf, 30));
 
-            DashboardTests.F<Button>(card, "addSectionButton").onClick.Invoke();
+            Player.Commands.Press("IntroCardController.addSectionButton");
             Player.Commands.Set("IntroCardController.sectionDropdown 2"); // a slideshow
             Player.Commands.Call("IntroCardController.SetSlideURL img/banner-u-demo.png");
             Assert.Single(DashboardTests.F<GameObject>(card, "slideshowSection").GetComponentsInChildren<Slides>(true));
+        }
+
+        /// <summary>W2: a bio section added through the card's add and save buttons, then renamed through its edit button.</summary>
+        [Fact]
+        public void ASectionIsAddedAndEditedThroughTheCardsButtons()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            OpenIntroCard();
+            string Sections() => string.Join("|", Screen.Split('\n').Where(l => l.StartsWith("IntroCardController/introCardUI/sectionsContainer/")).Select(l => l.Split(": ")[1]));
+            var before = Sections();
+            Player.Commands.Press("IntroCardController.addSectionButton");
+            Player.Commands.Set("IntroCardController.sectionDropdown 0"); // a bio
+            Player.Commands.Set("SectionPopupController.bioTitleINPT My story");
+            Player.Commands.Press("IntroCardController.saveSectionPopupButton");
+            Assert.Equal(before + "|My story", Sections());
+            var added = Engine.FindObjectsOfType<SectionItem>(false).ToList().FindIndex(i => CardTests.Field<TMPro.TMP_Text>(i, "title").text == "My story");
+            Player.Commands.Press("SectionItem#" + added + ".editButton");
+            Assert.Contains("bioSection/bioTitleINPT: [input] My story", Screen);
+            Player.Commands.Set("SectionPopupController.bioTitleINPT Our story");
+            Player.Commands.Press("IntroCardController.saveSectionPopupButton");
+            Assert.Equal(before + "|Our story", Sections());
         }
 
         [Fact]
