@@ -412,6 +412,7 @@ namespace Player
             { "IntroCardController.bioTitleTextInputField", "'=introCardUI/bioSection/bioTitleINPT'" }, { "IntroCardController.bioDescriptionInputField", "'=introCardUI/bioSection/bioDescriptionINPT'" },
             { "IntroCardController.videoTitleInputField", "'=introCardUI/videoSection/videoTitleINPT'" }, { "IntroCardController.videoLinkURLInputField", "'=introCardUI/videoSection/videoLinkINPT'" },
             { "IntroCardController.slideTitleInputField", "'=introCardUI/slideshowSection/slideTitleINPT'" },
+            { "UndoCardController.undoButton", "{m_OnClick:'@UndoCardController.UndoButton'}" }, // check-in (E4): the undo card's Undo
             { "AreaBuilder.minDistBetweenPointsAtZoom21", "0.002" }, { "AreaBuilder.minDistBetweenPointsAtZoom17", "0.015" }, // areas (D2): a lasso corner every few metres (km)
         };
 

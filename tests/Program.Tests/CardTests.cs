@@ -161,10 +161,10 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             OpenCustomer("c-2");
-            Field<UnityEngine.UI.Button>(App.Get<UndoCardController>(), "nextButton").onClick.Invoke();   // the job's next status
+            Player.Commands.Press("UndoCardController.nextButton");   // the job's next status
             App.Run(() => false, 1);
             Assert.Equal("Complete started", Shows("UndoCardController/detailText"));
-            if (undo) Player.Commands.Call("UndoCardController.UndoButton");
+            if (undo) Player.Commands.Press("UndoCardController.undoButton");
             App.Run(() => false, 4);
             Assert.Equal(stored, (string)app.Backend.Store.Find("jobs", "j-2")["checkin_mode"]);
         }
