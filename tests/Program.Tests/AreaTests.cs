@@ -175,6 +175,7 @@ namespace Program.Tests
             using var app = new App();
             var spawner = OpenAsManager();
             SelectAreaAt(-97.744, 30.269);
+            App.Run(() => false, 3); // the areas that the selection's move loads have come (they would bring the deleted one back)
             Player.Commands.Call("AreaInteraction.DeleteWithConfirmation");
             Assert.Contains("Delete current area?", Shown("Confirmation"));
             Player.Commands.Call("Confirmation.Confirm");
