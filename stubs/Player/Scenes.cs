@@ -123,7 +123,7 @@ namespace Player
             { "DateTimePicker.yearScroll", new[] { "+WheelItem=ItemId" } },
             { "TasksDetailVC._loopListView2Detail", new[] { "+TaskItemPrebs 1=TaskItemTVC" } },
             { "ChatUserListHandler.chatContentWindow", new[] { "LoopListView2", "+Chat User Prefab=ChatUserListItemController" } }, // rows sit in the content
-            { "NotificationsController.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+NotificationsItemPrefab 1=NotificationsItem", "NotificationSwipeController" } },
+            { "NotificationsController.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+NotificationsItemPrefab 1=NotificationsItem", "NotificationSwipeController", "ScrollRect" } },
             { "NotificationsController.numberOfNotificatons", new[] { "^Image" } }, // the counter sits in a badge that hides at zero
             { "DragEventHelperScript.leftIcon", new[] { "-" } }, { "DragEventHelperScript.rightIcon", new[] { "-" } }, // a row's swipe icons show while it is dragged
             // records (I–M): list item prefabs
@@ -225,6 +225,11 @@ namespace Player
             { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
             { "LoadingScreenManager.loadingScreen", new[] { "/logo=Image", "/loadingText=TextMeshProUGUI" } }, // the loading screen's logo and text fade with it
             { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made
+            { "OwnerPopup.permitDataButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@OwnerPopup.OnPermitDataButtonClick'}" } }, // homeowners (F2): the popup's permits button
+            { "AreaSpawner.areaPin", new[] { "prefab" } }, // areas (D): the corner that an area's points are made from (no corner lies in the scene at the screen's centre)
+            { "NotificationsItem.readBtn", new[] { "RectTransform{m_AnchoredPosition:{x:-400,y:0}}" } }, // notifications (P1): a row's read button at its left, delete at its right
+            { "NotificationsItem.deleteBtn", new[] { "RectTransform{m_AnchoredPosition:{x:400,y:0}}" } },
+            { "AreaBuilder.drawArea", new[] { "RectTransform{m_AnchoredPosition:{x:540,y:960},m_SizeDelta:{x:1080,y:1920}}" } }, // areas (D2): the lasso draws anywhere on the screen
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
@@ -429,6 +434,12 @@ namespace Player
                 "{statId:'AppointmentsGoal',label:'Appointments goal',supportedPinTypes:[]}]" },
             // legacy screens (K4): the forms list opens its forms in the form window; the lead list reads the filter panel
             { "SimpleFormsListController.SimpleForms", "'@SysalinForms'" }, { "MainListScreen.FilterWindowReference", "'@FilterControllerr'" },
+            // profile (W2): the intro card reads a section's title, text and link from the section popup's own inputs
+            { "IntroCardController.bioTitleTextInputField", "'=introCardUI/bioSection/bioTitleINPT'" }, { "IntroCardController.bioDescriptionInputField", "'=introCardUI/bioSection/bioDescriptionINPT'" },
+            { "IntroCardController.videoTitleInputField", "'=introCardUI/videoSection/videoTitleINPT'" }, { "IntroCardController.videoLinkURLInputField", "'=introCardUI/videoSection/videoLinkINPT'" },
+            { "IntroCardController.slideTitleInputField", "'=introCardUI/slideshowSection/slideTitleINPT'" },
+            { "UndoCardController.undoButton", "{m_OnClick:'@UndoCardController.UndoButton'}" }, // check-in (E4): the undo card's Undo
+            { "AreaBuilder.minDistBetweenPointsAtZoom21", "0.002" }, { "AreaBuilder.minDistBetweenPointsAtZoom17", "0.015" }, // areas (D2): a lasso corner every few metres (km)
         };
 
         // My Day rows: future, past and current hour
