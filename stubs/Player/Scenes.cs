@@ -360,7 +360,7 @@ namespace Player
             { "Chart.users", "{excludeYourself:true}" }, // dashboard (Q4): the chart's picker offers the others (the user's own row is always there)
             { "IntroCardController.sectionDropdown", "{m_Options:[{m_Text:'Bio'},{m_Text:'Video'},{m_Text:'Slideshow'}]}" }, // the kinds of section a card adds
             { "DragEventHelperScript.parentPrefab", "'=..'" }, // a notification's swipe handle sits on its row
-            { "NotificationsController.swipeController", "'=mLoopListView'" },
+            { "NotificationsController.swipeController", "'=_uiModalTweenerController/mLoopListView'" }, // the list, in the window
             { "VersionUpdateController.windowsUpdateURL", "'https://server2.appserver.example/sysalin/portal/downloads/program-setup.exe'" },
             // shifts (T): the week's working days, Monday first (Saturday and Sunday get no shift)
             { "TimeController.workDays", "[{day:1},{day:2},{day:3},{day:4},{day:5},{day:6},{day:0}]" },

@@ -31,6 +31,7 @@ namespace Program.Tests
             App.SignInToMap();
             Player.Commands.Call("NotificationsController.Open");
             Assert.True(App.Run(() => Rows().Length == 3, 10));
+            App.Run(() => false, 1);   // the window has opened
         }
 
         static void AddNotification(App app, string uuid, string type, string text, string reference, int hoursAgo) =>
@@ -134,6 +135,7 @@ namespace Program.Tests
             App.SignInToMap();
             Player.Commands.Call("NotificationsController.Open");
             Assert.True(App.Run(() => Row("Morgan Hale assigned you Install checklist") != null, 10));
+            App.Run(() => false, 1);   // the window has opened
 
             Player.Commands.Press(Of("Morgan Hale assigned you Install checklist", "onRowClick"));
             Assert.True(App.Run(() => Engine.FindObjectsOfType<TaskItemTVC>(false).Length == 3, 10));
