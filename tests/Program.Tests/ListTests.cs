@@ -19,7 +19,11 @@ namespace Program.Tests
         }
 
         /// <summary>Lets the answers still on their way in, so none comes in after the next filter or order.</summary>
-        static void Settle() => App.Run(() => UnityEngine.Networking.UnityWebRequest.InFlight == 0, 10);
+        static void Settle()
+        {
+            App.Run(() => false, 0.5f);   // a load that waits a frame or two before it asks
+            App.Run(() => UnityEngine.Networking.UnityWebRequest.InFlight == 0, 10);
+        }
 
         static string[] FirstNames => Ui.Lines("MarkerRow/firstName");
 
