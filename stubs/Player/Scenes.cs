@@ -168,7 +168,7 @@ namespace Player
             { "IntroCardController.bannerImage", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardController.QRbannerImage", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardController.profilePicture", new[] { "AutoAspectRatioFitter" } },
-            { "IntroCardController.sectionItemPrefab", new[] { "SectionItem" } },
+            { "IntroCardController.sectionItemPrefab", new[] { "SectionItem", "DraggableSectionItem" } }, // a section is dragged to reorder it
             { "IntroCardController.bioSection", new[] { "SectionPopupController", "-" } }, { "IntroCardController.videoSection", new[] { "SectionPopupController", "-" } },
             { "IntroCardController.slideshowSection", new[] { "SectionPopupController", "-" } }, { "SectionPopupController.imagePrefab", new[] { "Slides" } }, { "IntroCardController.addSectionUI", new[] { "ContentSizeFitter", "-" } },
             { "IntroCardAttachment.profilePicture", new[] { "AutoAspectRatioFitter" } },
@@ -278,7 +278,7 @@ namespace Player
             // pickers open when asked; the date and time picker's wheels sit in its window
             { "UserMultiPicker", new[] { "-" } }, { "CustomDate", new[] { "-" } }, { "DateTimePicker", new[] { "<mainWindow" } },
             // popups and cards whose window opens them (their contents sit in it; closed at start)
-            { "IntroCardController", new[] { "<introCardUI" } }, { "EmployeePreviewCardController", new[] { "<_uiModalTweenerController" } },
+            { "IntroCardController", new[] { "<introCardUI", "Canvas" } }, { "EmployeePreviewCardController", new[] { "<_uiModalTweenerController" } },
             { "OwnerFilterController", new[] { "<_uiModalTweenerController" } }, { "CreateDesignRequestPopup", new[] { "<_uiModalTweenerController" } },
             { "CreateReceiptCapture", new[] { "<_uiAnimationPlayer" } }, { "CommonFiltersPopup", new[] { "-" } },
             { "NotesPopup", new[] { "<_uIModalTweenerController" } }, { "AttachmentSection", new[] { "<_uiModalTweenerController" } },

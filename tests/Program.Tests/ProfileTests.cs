@@ -115,6 +115,14 @@ namespace Program.Tests
             Player.Commands.Set("SectionPopupController.bioTitleINPT Our story");
             Player.Commands.Press("IntroCardController.saveSectionPopupButton");
             Assert.Equal(before + "|Our story", Sections());
+
+            // dragged below the others (nothing lays them out here), a section goes last and takes the last order
+            var items = Engine.FindObjectsOfType<SectionItem>(false);
+            var first = items.OrderBy(i => i.transform.GetSiblingIndex()).First();
+            Player.Commands.DragUi("SectionItem#" + System.Array.IndexOf(items, first) + " onto SectionItem#" + added);
+            App.Run(() => false, 0.1f);   // the placeholder goes at the frame's end
+            Assert.Equal(first.transform.parent.childCount - 1, first.transform.GetSiblingIndex());
+            Assert.Equal(items.Length - 1, first.Order);
         }
 
         [Fact]
