@@ -86,6 +86,8 @@ namespace Program.Tests
 
         public void Dispose()
         {
+            Run(() => UnityWebRequest.InFlight == 0, 10);   // no answer of this run comes in during the next
+            Run(() => false, 0.1f);                          // and what the last answers posted has run
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             Engine.Reset();
             Backend.Stop();
