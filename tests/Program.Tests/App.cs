@@ -29,7 +29,7 @@ namespace Program.Tests
             Engine.ManualStep = 0.05f;
             SysalinAPI.IsInitialized = SysalinAPI.IsLoggedIn = SysalinAPI.IsReady = SysalinAPI.IsManualLogin = SysalinAPI.IsExpired = SysalinAPI.AreaManager = false;
             // A new process starts with no handlers on the API's static events (the last test's objects are gone).
-            foreach (var e in typeof(SysalinAPI).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+            foreach (var e in new[] { typeof(SysalinAPI), typeof(SysalinListAPI) }.SelectMany(t => t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)))
                 if (typeof(Delegate).IsAssignableFrom(e.FieldType)) e.SetValue(null, null);
             UnityWebRequest.ClearCookieCache();
             FreshStatics();
@@ -48,6 +48,9 @@ namespace Program.Tests
         /// <summary>A new process starts with the app's static map state empty (the last test's pins, queues and modes are gone).</summary>
         static void FreshStatics()
         {
+            SysalinListAPI.totalRows = 0;
+            foreach (var rows in SysalinListAPI.dataList?.Values ?? Enumerable.Empty<System.Collections.Generic.List<IScrollData>>()) rows.Clear();
+            SysalinListAPI.appts?.Clear(); SysalinListAPI.apptsAll?.Clear(); SysalinListAPI.myDay?.Clear();
             SysalinAPI.currentPins.Clear(); SysalinAPI.currentAreas.Clear(); SysalinAPI.sysalinMapUsers.Clear(); SysalinAPI.clusters.Clear();
             foreach (var f in typeof(ApiBuffer).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
                 if (f.GetValue(null) is { } v) v.GetType().GetMethod("Clear", Type.EmptyTypes)?.Invoke(v, null);

@@ -14,7 +14,7 @@ namespace Program.Tests
         {
             App.SignInToMap();
             App.Get<ListController>().gameObject.SetActive(true);
-            App.Run(() => Ui.Lines("ListController/totalText").FirstOrDefault()?.StartsWith("Total ") == true, 10);
+            App.Run(() => API.SysalinListAPI.totalRows > 0 && Ui.Lines("ListController/totalText").FirstOrDefault()?.StartsWith("Total ") == true, 10);
             Settle();
         }
 
