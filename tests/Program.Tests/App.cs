@@ -29,7 +29,7 @@ namespace Program.Tests
             Engine.ManualStep = 0.05f;
             SysalinAPI.IsInitialized = SysalinAPI.IsLoggedIn = SysalinAPI.IsReady = SysalinAPI.IsManualLogin = SysalinAPI.IsExpired = SysalinAPI.AreaManager = false;
             // A new process starts with no handlers on the API's static events (the last test's objects are gone).
-            foreach (var e in new[] { typeof(SysalinAPI), typeof(SysalinListAPI) }.SelectMany(t => t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)))
+            foreach (var e in typeof(SysalinAPI).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
                 if (typeof(Delegate).IsAssignableFrom(e.FieldType)) e.SetValue(null, null);
             UnityWebRequest.ClearCookieCache();
             FreshStatics();

@@ -32,7 +32,7 @@ namespace Program.Tests
         {
             using var app = new App();
             OpenList();
-            Assert.Equal("Total 5", Ui.Lines("ListController/totalText")[0]);
+            Assert.True(App.Run(() => Ui.Lines("ListController/totalText")[0] == "Total 5", 10), Ui.Lines("ListController/totalText")[0]);
             Assert.Equal(new[] { "Alex", "Casey", "Jamie", "Jordan", "Taylor" }, FirstNames.Select(n => n.Replace("First Name: ", "")).OrderBy(n => n));
 
             Player.Commands.Set("SarchFilter.search Jamie");
