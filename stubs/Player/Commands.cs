@@ -155,7 +155,7 @@ namespace Player
         {
             var go = Thing(text);
             for (var t = go.transform; !ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) && t; t = t.parent)
-                go = t.GetComponentsInChildren<Transform>(false).Select(c => c.gameObject).FirstOrDefault(ExecuteEvents.CanHandleEvent<IPointerClickHandler>) ?? go;
+                go = Finger.Handler<IPointerClickHandler>(t.gameObject) ?? go;
             var ev = new PointerEventData(EventSystem.current) { pointerPressRaycast = new RaycastResult { gameObject = go } };
             ev.pointerCurrentRaycast = ev.pointerPressRaycast;
             ExecuteEvents.ExecuteHierarchy(go, ev, ExecuteEvents.pointerDownHandler);
@@ -321,7 +321,7 @@ namespace Player
         }
 
         /// <summary>The first object of the pin (itself, then its children) that takes the event.</summary>
-        static GameObject Handler<T>(GameObject pin) where T : IEventSystemHandler =>
+        internal static GameObject Handler<T>(GameObject pin) where T : IEventSystemHandler =>
             pin ? pin.GetComponentsInChildren<Transform>(false).Select(t => t.gameObject).FirstOrDefault(ExecuteEvents.CanHandleEvent<T>) : null;
 
         static GameObject Send<T>(GameObject pin, PointerEventData ev, ExecuteEvents.EventFunction<T> f) where T : IEventSystemHandler
