@@ -354,10 +354,11 @@ namespace API
             int rp,
             long pin_dateStart, long pin_dateEnd,
             long appt_dateStart, long appt_dateEnd,
-            string sort = "create_ts", bool ascending = false, string query = "", string qtype = "")
+            string sort = "create_ts", bool ascending = false, string query = "", string qtype = "",
+            string state = "", string county = "", string city = "")
         {
             // Passes the whole-world corners, so no bounds are added to the query.
-            yield return LoadAppt(new Vector2(-180,-90), new Vector2(180, 90), apptStats, jobStats, myDay, setters, sales, pinTypes, page, rp, pin_dateStart, pin_dateEnd, appt_dateStart, appt_dateEnd, sort, ascending, query, qtype);
+            yield return LoadAppt(new Vector2(-180,-90), new Vector2(180, 90), apptStats, jobStats, myDay, setters, sales, pinTypes, page, rp, pin_dateStart, pin_dateEnd, appt_dateStart, appt_dateEnd, sort, ascending, query, qtype, state, county, city);
         }
 
         /// <summary>
@@ -375,7 +376,8 @@ namespace API
             int page = 1, int rp = 333, 
             long pin_dateStart = -1, long pin_dateEnd = -1, 
             long appt_dateStart = -1, long appt_dateEnd = -1,
-            string sort = "create_ts", bool ascending = false, string query = "", string qtype = "")
+            string sort = "create_ts", bool ascending = false, string query = "", string qtype = "",
+            string state = "", string county = "", string city = "")
         {
             yield return null;
 
@@ -432,6 +434,9 @@ namespace API
                 address += "&query=" + query;
                 address += "&qtype=" + qtype;
             }
+            address += string.IsNullOrWhiteSpace(state) ? "" : "&state=" + state;
+            address += string.IsNullOrWhiteSpace(county) ? "" : "&county=" + county;
+            address += string.IsNullOrWhiteSpace(city) ? "" : "&city=" + city;
 
             var body = new JSONObject();
             if(isFilter)

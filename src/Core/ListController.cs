@@ -1390,7 +1390,8 @@ namespace Core
                     filterPopupOld.GetFilterValue("sortname"),
                     _acending,
                     filterController.GetFilter("search").GetFirstValue(),
-                    string.IsNullOrWhiteSpace(filterController.GetFilter("search").GetFirstValue()) ? string.Empty : searchOptions[searchType.value].value));
+                    string.IsNullOrWhiteSpace(filterController.GetFilter("search").GetFirstValue()) ? string.Empty : searchOptions[searchType.value].value,
+                    filterPopupOld.GetFilterValue("state"), filterPopupOld.GetFilterValue("county"), filterPopupOld.GetFilterValue("city")));
             }
             else if (_listMode == ListMode.Area)
             {

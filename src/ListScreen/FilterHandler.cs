@@ -11,6 +11,13 @@ namespace ListScreen
     {
         [SerializeField] FilterPopupOld popupOld;
 
+        static readonly string[] States =
+        {
+            "AL", "AK", "AZ", "AR", "CA", "CO", "CT", "DE", "FL", "GA", "HI", "ID", "IL", "IN", "IA", "KS", "KY", "LA", "ME", "MD", "MA",
+            "MI", "MN", "MS", "MO", "MT", "NE", "NV", "NH", "NJ", "NM", "NY", "NC", "ND", "OH", "OK", "OR", "PA", "RI", "SC", "SD", "TN",
+            "TX", "UT", "VT", "VA", "WA", "WV", "WI", "WY",
+        };
+
         /// <summary>
         /// Sort options are set after the API is ready; each label maps to the field the server
         /// sorts by.
@@ -23,6 +30,13 @@ namespace ListScreen
             // The key "Name " has a trailing space and is shown as given.
             sortByFilter.TryAdd("Name ", "label");
             popupOld.GetFilter("sortname").SetData(sortByFilter);
+            // The state filter sends the chosen state's code; "All" sends none.
+            var stateFilter = new Dictionary<string, string> { { "All", string.Empty } };
+            foreach (var state in States)
+            {
+                stateFilter.TryAdd(state, state);
+            }
+            popupOld.GetFilter("state").SetData(stateFilter);
             // The state's choice loads its counties and the county's its cities.
             popupOld.GetFilter("state").OnValueChange += LoadCounties;
             popupOld.GetFilter("county").OnValueChange += LoadCities;

@@ -333,10 +333,9 @@ namespace Player
             { "DateTimePicker.hourMode", "12" }, { "DateTimePicker.minuteMode", "60" },
             { "DateTimePicker.hoursScroll", "{mSnapSlot:1}" }, { "DateTimePicker.minuteScroll", "{mSnapSlot:1}" },
             { "DateTimePicker.monthScroll", "{mSnapSlot:1}" }, { "DateTimePicker.daysScroll", "{mSnapSlot:1}" }, { "DateTimePicker.yearScroll", "{mSnapSlot:1}" },
-            // list screen (I): the old filter popup's sort filter and place filters, which the filter handler fills (states: all of them)
+            // list screen (I): the old filter popup's sort filter and place filters, which the filter handler fills
             { "FilterPopupOld.arrayOfAvailableFilters", "[{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'Sort by',filterId:'sortname'},dropdown:{m_Options:[{m_Text:'Date'},{m_Text:'Name '}]}}," +
-                "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'State',filterId:'state'},dropdown:{m_Options:[" + string.Join(",", ("All AL AK AZ AR CA CO CT DE FL GA HI ID IL IN IA KS KY LA ME MD MA MI MN MS MO MT NE NV NH NJ NM NY NC ND OH OK OR PA RI SC SD " +
-                "TN TX UT VT VA WA WV WI WY").Split(' ').Select(o => $"{{m_Text:'{o}'}}")) + "]}}," +
+                "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'State',filterId:'state'},dropdown:{m_Options:[{m_Text:'All'}]}}," +
                 "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'County',filterId:'county'},dropdown:{m_Options:[{m_Text:'All'}]}}," +
                 "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'City',filterId:'city'},dropdown:{m_Options:[{m_Text:'All'}]}}]" },
             // quick filters (I4): the common filter popup's filters (a chosen one shows as a chip)

@@ -496,7 +496,7 @@ namespace Server
             c = r.S.Add("customers", new JsonObject
             {
                 ["uuid"] = Store.NewId(), ["pinUuid"] = S(p, "uuid"), ["firstname"] = S(p, "firstname"), ["lastname"] = S(p, "lastname"),
-                ["address"] = S(p, "address1"), ["city"] = S(p, "city"), ["state"] = S(p, "state"), ["zip"] = S(p, "zip"),
+                ["address"] = S(p, "address1"), ["city"] = S(p, "city"), ["county"] = S(p, "county"), ["state"] = S(p, "state"), ["zip"] = S(p, "zip"),
                 ["phone"] = S(p, "phone"), ["email"] = "", ["status"] = "New", ["createTime"] = S(p, "createTime"),
                 ["latitude"] = D(p, "latitude", 0), ["longitude"] = D(p, "longitude", 0),
                 ["setterUuid"] = S(p, "createUserUuid"), ["salesRepUuid"] = S(p, "assignedUuid"),
@@ -616,6 +616,8 @@ namespace Server
                 if (reps.Count > 0 && !reps.Contains(S(j, "salesRepUuid"))) return false;
                 if (pinTypes.Count > 0 && !pinTypes.Contains(S(r.S.Find("pins", S(c, "pinUuid")), "status"))) return false;
                 if (!InRange(S(c, "createTime"), pinRange) || !InRange(S(j, "apptTime"), apptRange)) return false;
+                foreach (var k in new[] { "state", "county", "city" })
+                    if (r.Q(k) != "" && !S(c, k).Equals(r.Q(k), StringComparison.OrdinalIgnoreCase)) return false;
                 var qt = r.Q("qtype");
                 return Matches(c, r.Q("query"), qt == "" ? new[] { "firstname", "lastname", "address", "city", "phone", "email" } : new[] { qt == "address1" ? "address" : qt });
             }).Select(x => ApptItem(r, x.job, x.cust)).ToList();

@@ -139,6 +139,13 @@ namespace Program.Tests
             Assert.True(App.Run(() => Options("city") == "All | Austin", 10));
             Dropdown("city").value = 1;
             Assert.Equal("Austin", popup.GetFilter("city").GetValue());
+            Settle();
+            popup.OnSearchButtonClicked();
+            Assert.True(App.Run(() => Ui.Lines("ListController/totalText")[0] == "Total 5", 10));   // the list filters by them
+            Settle();
+            Dropdown("state").value = Dropdown("state").options.FindIndex(o => o.text == "CA");
+            popup.OnSearchButtonClicked();
+            Assert.True(App.Run(() => Ui.Lines("ListController/totalText")[0] == "Total 0", 10));
         }
 
         [Fact]
