@@ -50,7 +50,7 @@ namespace Player
                 {
                     case "call": Call(rest); break;
                     case "set": Set(rest); break;
-                    case "open": Find(rest).gameObject.SetActive(true); break;
+                    case "open": var o = Find(rest).transform; while (o.gameObject.activeSelf && o.parent) o = o.parent; o.gameObject.SetActive(true); break; // its closed page
                     case "close": Find(rest).gameObject.SetActive(false); break;
                     case "show": _out.Write(Show()); break;
                     case "wait": _waitUntil = Time.realtimeSinceStartup + float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture); return;

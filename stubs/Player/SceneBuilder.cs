@@ -248,7 +248,7 @@ namespace Player
 
         /// <summary>"Name" adds that component (filled like the others), "/Name" a named child, "^Name" a parent row that holds that component,
         /// "-" leaves the object inactive (as saved in the scene), "prefab" makes it a prefab asset (not in the scene), "+Name=A,B" an item prefab of its LoopListView2, "/Name=A" a named child holding A,
-        /// ">Type" (of a scene component) puts it under the object of that scene component (a screen of that page; ">Type/Name": under its child Name), "<Name" puts its other
+        /// ">Type" (of a scene component, or of a field's object in an Extras row) puts it under the object of that scene component (a screen of that page; ">Type/Name": under its child Name), "<Name" puts its other
         /// children under its child Name (the window that shows them).</summary>
         void AddParts(GameObject go, string key, int depth, Dictionary<string, string[]> table = null)
         {
@@ -260,7 +260,7 @@ namespace Player
                 if (part == "-") { if (_root && go.transform == _root) _inactive.Add(go); else go.SetActive(false); continue; }
                 if (part == "prefab") { Engine.AsPrefab(go); continue; }
                 if (part[0] == '+') { AddItemPrefab(go, part.Substring(1), depth); continue; }
-                if (part[0] == '>') { var at = name.Substring(1).Split('/', 2); if (_root && go.transform == _root) _late.Add(() => go.transform.SetParent(At(_sceneComponents.First(c => c.GetType().Name == at[0]).transform, at.Length > 1 ? at[1] : ""), false)); continue; }
+                if (part[0] == '>') { var at = name.Substring(1).Split('/', 2); if (_root && go.transform == _root || table == _extras) _late.Add(() => go.transform.SetParent(At(_sceneComponents.First(c => c.GetType().Name == at[0]).transform, at.Length > 1 ? at[1] : ""), false)); continue; }
                 if (part[0] == '<') { _late.Add(() => { foreach (var ch in go.transform.Cast<Transform>().Where(ch => ch.name != name.Substring(1)).ToList()) ch.SetParent(go.transform.Find(name.Substring(1)), false); }); continue; }
                 if (part[0] == '/')
                 {
@@ -270,7 +270,8 @@ namespace Player
                     var child = new GameObject(kv[0].Substring(slash + 1));
                     child.transform.SetParent(slash < 0 ? go.transform : go.transform.Find(kv[0].Substring(0, slash)), false);
                     foreach (var n in kv.Length > 1 ? kv[1].Split(',') : new string[0])
-                        if (FindType(n) is Type ct && child.AddComponent(ct) is var cc && ct.Assembly == App) Fill(cc, depth);
+                        if (n == "-") child.SetActive(false); // "/Name=-": a page that starts closed
+                        else if (FindType(n) is Type ct && child.AddComponent(ct) is var cc && ct.Assembly == App) Fill(cc, depth);
                     continue;
                 }
                 if (part[0] == '^' && go.transform.parent && go.transform.parent.name == go.name + "Row") target = go.transform.parent.gameObject;

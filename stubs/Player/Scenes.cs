@@ -223,6 +223,13 @@ namespace Player
             { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } },
             { "SwipeMenuVC.scrollbar", new[] { "UnityEngine.UI.Scrollbar" } }, // the announcements' pager snaps its scrollbar
             { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
+            // gameplan (R2): its page holds the rep and date pickers, the loader and the panel (tiles and goal panels) that the app shows
+            // once the data are in (the pickers sit beside the panel: its Hide switches its children off before a picker could start);
+            // the profile's financial goal sits in the gameplan's goal panel (shown for the signed-in rep)
+            { "GameplanDataManager.gameplanPanel", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.loader", new[] { ">GameplanParentEnableManager" } },
+            { "GameplanDataManager.userDropdown", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.userDropdownLabel", new[] { ">GameplanParentEnableManager" } },
+            { "GameplanDataManager.monthDropdown", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.dateInput", new[] { ">GameplanParentEnableManager" } },
+            { "ProfileManager.financialGoalsGameplan", new[] { ">GameplanParentEnableManager/gameplanPanel/financialGoalPanel" } },
             { "LoadingScreenManager.loadingScreen", new[] { "/logo=Image", "/loadingText=TextMeshProUGUI" } }, // the loading screen's logo and text fade with it
             { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made
             { "OwnerPopup.permitDataButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@OwnerPopup.OnPermitDataButtonClick'}" } }, // homeowners (F2): the popup's permits button
@@ -275,6 +282,12 @@ namespace Player
             { "ActiveCompeitionContainer", new[] { ">CompetitionSection" } }, { "HistoryContainer", new[] { ">CompetitionSection" } },
             { "InvitesContainer", new[] { ">CompetitionSection" } }, { "UpcomingTournamentContainer", new[] { ">CompetitionSection" } },
             { "ScoreboardContainer", new[] { ">CompetitionSection" } }, { "CreateCompetitionPanel", new[] { ">CompetitionSection" } },
+            { "MyDaySchedule", new[] { ">MayDayDashboard" } }, // My Day (H4): the day schedule is on the My Day page
+            // profile (W1): the profile page (closed; its button opens it) holds the profile's fields and the rep's schedules, while the
+            // manager loads the profile at start; gameplan (R2): its page (closed; its button opens it, and it reloads on each opening)
+            { "ProfileManager", new[] { "/profilePage=-", "<profilePage" } }, { "KnockingSchedule", new[] { ">ProfileManager/profilePage" } },
+            { "CalendarAvailability", new[] { ">ProfileManager/profilePage" } }, { "GameplanParentEnableManager", new[] { "-" } },
+            { "GameplanDataManager", new[] { "<gameplanPanel" } }, { "MetricsContainerPanelManager", new[] { ">GameplanParentEnableManager" } },
             // pickers open when asked; the date and time picker's wheels sit in its window
             { "UserMultiPicker", new[] { "-" } }, { "CustomDate", new[] { "-" } }, { "DateTimePicker", new[] { "<mainWindow" } },
             // popups and cards whose window opens them (their contents sit in it; closed at start)

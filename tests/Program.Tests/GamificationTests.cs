@@ -262,6 +262,7 @@ namespace Program.Tests
             using var app = new App();
             Activity(app, ("u-demo", 0, "appointments", 2), ("u-sam", 0, "appointments", 5));
             App.SignInToMap();
+            App.Get<GameplanParentEnableManager>().gameObject.SetActive(true); // the gameplan's button opens its page
             var plan = App.Get<GameplanDataManager>();
             string DayActual(int tile) => plan.listOfGameplanDataTiles[tile].dayActualText.text;
             Assert.True(App.Run(() => plan.listOfGameplanDataObjects.Count == 6 && DayActual(3) == "2", 30));

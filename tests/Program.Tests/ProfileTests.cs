@@ -31,10 +31,11 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
-            Assert.True(App.Run(() => Screen.Contains("ProfileManager/financialGoals/currentSlider: $ 60,000"), 30));
+            Player.Commands.Find("KnockingSchedule").transform.parent.gameObject.SetActive(true); // the profile page's button opens it
+            Assert.True(App.Run(() => Screen.Contains("ProfileManager/profilePage/financialGoals/currentSlider: $ 60,000"), 30));
             var screen = Screen;
-            Assert.Contains("ProfileManager/expSelection1: [toggle] True", screen);
-            Assert.Contains("ProfileManager/speedSelection1: [toggle] True", screen);
+            Assert.Contains("ProfileManager/profilePage/expSelection1: [toggle] True", screen);
+            Assert.Contains("ProfileManager/profilePage/speedSelection1: [toggle] True", screen);
 
             // The user picks the third experience level (the toggle group switches the second off) and moves the goal up two steps.
             Named<Toggle>("expSelection1").isOn = false;

@@ -110,6 +110,7 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
+            Player.Commands.Call("NavigationMenu.OpenPage 2"); // the menu's My Day page holds the schedule
             var schedule = App.Get<MyDaySchedule>();
             Assert.True(Until(() => schedule.GetComponentsInChildren<ScheduleItemController>().Length == 2));
             Assert.Equal(new[] { "j-1", "j-2" }, Rows<ScheduleItemController>(schedule, r => r.name));
@@ -117,7 +118,7 @@ namespace Program.Tests
             if (tomorrow == null) return; // today is Saturday: tomorrow is in the next week
             Field<UnityEngine.UI.Button>(tomorrow, "button").onClick.Invoke();
             Assert.True(Until(() => Rows<ScheduleItemController>(schedule, r => r.name).SequenceEqual(new[] { "j-5" })));
-            Assert.Equal(DateTime.Today.AddDays(1).ToLongDateString(), Shows("MyDaySchedule/datePlacement"));
+            Assert.Equal(DateTime.Today.AddDays(1).ToLongDateString(), Shows("MayDayDashboard/MyDaySchedule/datePlacement"));
         }
 
         [Fact]
@@ -126,7 +127,8 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             var availability = App.Get<CalendarAvailability>();
-            Assert.True(Until(() => Shows("CalendarAvailability/baseTimes/shifts0/startTime") == "[input] 08:00 AM"));
+            availability.transform.parent.gameObject.SetActive(true); // the profile page's button opens it
+            Assert.True(Until(() => Shows("ProfileManager/profilePage/CalendarAvailability/baseTimes/shifts0/startTime") == "[input] 08:00 AM"));
             var days = Field<System.Collections.Generic.List<UnityEngine.UI.Toggle>>(availability, "daysToggle");
             days[1].isOn = days[3].isOn = true;
             Player.Commands.Call("CalendarAvailability.SaveAvailability");
