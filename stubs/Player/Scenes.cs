@@ -288,6 +288,7 @@ namespace Player
             { "ProfileManager", new[] { "/profilePage=-", "<profilePage" } }, { "KnockingSchedule", new[] { ">ProfileManager/profilePage" } },
             { "CalendarAvailability", new[] { ">ProfileManager/profilePage" } }, { "GameplanParentEnableManager", new[] { "-" } },
             { "GameplanDataManager", new[] { "<gameplanPanel" } }, { "MetricsContainerPanelManager", new[] { ">GameplanParentEnableManager" } },
+            { "BarGraphsManager", new[] { ">GoalsWidgetManager/goalsPanel" } }, // the goals widget's graphs show in its panel once its data are in
             // pickers open when asked; the date and time picker's wheels sit in its window
             { "UserMultiPicker", new[] { "-" } }, { "CustomDate", new[] { "-" } }, { "DateTimePicker", new[] { "<mainWindow" } },
             // popups and cards whose window opens them (their contents sit in it; closed at start)
