@@ -223,13 +223,15 @@ namespace Player
             { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } },
             { "SwipeMenuVC.scrollbar", new[] { "UnityEngine.UI.Scrollbar" } }, // the announcements' pager snaps its scrollbar
             { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
-            // gameplan (R2): its page holds the rep and date pickers, the loader and the panel (tiles and goal panels) that the app shows
-            // once the data are in (the pickers sit beside the panel: its Hide switches its children off before a picker could start);
-            // the profile's financial goal sits in the gameplan's goal panel (shown for the signed-in rep)
+            // gameplan (R2): its page holds the panel of tiles that the app shows once the data are in, and beside it the rep and date
+            // pickers, the loader and the goal and profile panels that the app switches (the panel's Hide switches its children off
+            // before a picker could start, its Show switches them all on again); the profile's financial goal is in the goal panel
             { "GameplanDataManager.gameplanPanel", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.loader", new[] { ">GameplanParentEnableManager" } },
             { "GameplanDataManager.userDropdown", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.userDropdownLabel", new[] { ">GameplanParentEnableManager" } },
             { "GameplanDataManager.monthDropdown", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.dateInput", new[] { ">GameplanParentEnableManager" } },
-            { "ProfileManager.financialGoalsGameplan", new[] { ">GameplanParentEnableManager/gameplanPanel/financialGoalPanel" } },
+            { "GameplanDataManager.hasProfilePanel", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.noProfilePanel", new[] { ">GameplanParentEnableManager" } },
+            { "GameplanDataManager.noSetterPanel", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.financialGoalPanel", new[] { ">GameplanParentEnableManager" } },
+            { "ProfileManager.financialGoalsGameplan", new[] { ">GameplanParentEnableManager/financialGoalPanel" } },
             { "LoadingScreenManager.loadingScreen", new[] { "/logo=Image", "/loadingText=TextMeshProUGUI" } }, // the loading screen's logo and text fade with it
             { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made
             { "OwnerPopup.permitDataButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@OwnerPopup.OnPermitDataButtonClick'}" } }, // homeowners (F2): the popup's permits button
