@@ -247,7 +247,7 @@ namespace Player
         }
 
         /// <summary>"Name" adds that component (filled like the others), "/Name" a named child, "^Name" a parent row that holds that component,
-        /// "-" leaves the object inactive (as saved in the scene), "prefab" makes it a prefab asset (not in the scene), "+Name=A,B" an item prefab of its LoopListView2, "/Name=A" a named child holding A,
+        /// "-" leaves the object inactive (as saved in the scene), "prefab" makes it a prefab asset (not in the scene), "+Name=A,B" an item prefab of its LoopListView2, "/Name=A" a named child holding A ("/Name=-": one that starts closed),
         /// ">Type" (of a scene component, or of a field's object in an Extras row) puts it under the object of that scene component (a screen of that page; ">Type/Name": under its child Name), "<Name" puts its other
         /// children under its child Name (the window that shows them).</summary>
         void AddParts(GameObject go, string key, int depth, Dictionary<string, string[]> table = null)
