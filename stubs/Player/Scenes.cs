@@ -223,6 +223,15 @@ namespace Player
             { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } },
             { "SwipeMenuVC.scrollbar", new[] { "UnityEngine.UI.Scrollbar" } }, // the announcements' pager snaps its scrollbar
             { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
+            // gameplan (R2): its page holds the panel of tiles that the app shows once the data are in, and beside it the rep and date
+            // pickers, the loader and the goal and profile panels that the app switches (the panel's Hide switches its children off
+            // before a picker could start, its Show switches them all on again); the profile's financial goal is in the goal panel
+            { "GameplanDataManager.gameplanPanel", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.loader", new[] { ">GameplanParentEnableManager" } },
+            { "GameplanDataManager.userDropdown", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.userDropdownLabel", new[] { ">GameplanParentEnableManager" } },
+            { "GameplanDataManager.monthDropdown", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.dateInput", new[] { ">GameplanParentEnableManager" } },
+            { "GameplanDataManager.hasProfilePanel", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.noProfilePanel", new[] { ">GameplanParentEnableManager" } },
+            { "GameplanDataManager.noSetterPanel", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.financialGoalPanel", new[] { ">GameplanParentEnableManager" } },
+            { "ProfileManager.financialGoalsGameplan", new[] { ">GameplanParentEnableManager/financialGoalPanel" } },
             { "LoadingScreenManager.loadingScreen", new[] { "/logo=Image", "/loadingText=TextMeshProUGUI" } }, // the loading screen's logo and text fade with it
             { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made
             { "OwnerPopup.permitDataButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@OwnerPopup.OnPermitDataButtonClick'}" } }, // homeowners (F2): the popup's permits button
@@ -275,6 +284,13 @@ namespace Player
             { "ActiveCompeitionContainer", new[] { ">CompetitionSection" } }, { "HistoryContainer", new[] { ">CompetitionSection" } },
             { "InvitesContainer", new[] { ">CompetitionSection" } }, { "UpcomingTournamentContainer", new[] { ">CompetitionSection" } },
             { "ScoreboardContainer", new[] { ">CompetitionSection" } }, { "CreateCompetitionPanel", new[] { ">CompetitionSection" } },
+            { "MyDaySchedule", new[] { ">MayDayDashboard" } }, // My Day (H4): the day schedule is on the My Day page
+            // profile (W1): the profile page (closed; its button opens it) holds the profile's fields and the rep's schedules, while the
+            // manager loads the profile at start; gameplan (R2): its page (closed; its button opens it, and it reloads on each opening)
+            { "ProfileManager", new[] { "/profilePage=-", "<profilePage" } }, { "KnockingSchedule", new[] { ">ProfileManager/profilePage" } },
+            { "CalendarAvailability", new[] { ">ProfileManager/profilePage" } }, { "GameplanParentEnableManager", new[] { "-" } },
+            { "GameplanDataManager", new[] { "<gameplanPanel" } }, { "MetricsContainerPanelManager", new[] { ">GameplanParentEnableManager" } },
+            { "BarGraphsManager", new[] { ">GoalsWidgetManager/goalsPanel" } }, // the goals widget's graphs show in its panel once its data are in
             // pickers open when asked; the date and time picker's wheels sit in its window
             { "UserMultiPicker", new[] { "-" } }, { "CustomDate", new[] { "-" } }, { "DateTimePicker", new[] { "<mainWindow" } },
             // popups and cards whose window opens them (their contents sit in it; closed at start)
