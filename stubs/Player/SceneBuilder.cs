@@ -113,10 +113,11 @@ namespace Player
                 var dot = ((string)call).LastIndexOf('.');
                 bool Named(Component c) => c.GetType().Name == ((string)call).Substring(1, dot - 1);
                 var to = (owner ? owner.GetComponents<Component>().FirstOrDefault(Named) : null) ?? _sceneComponents.First(Named);
-                var m = to.GetType().GetMethods().First(x => x.Name == ((string)call).Substring(dot + 1));
+                var m = to.GetType().GetMethods().FirstOrDefault(x => x.Name == ((string)call).Substring(dot + 1));
                 var add = type.GetMethod("AddPersistentListener");
                 var dt = add.GetParameters()[0].ParameterType;
-                add.Invoke(e, new object[] { dt.GetMethod("Invoke").GetParameters().Length == m.GetParameters().Length ? Delegate.CreateDelegate(dt, to, m)
+                // "@Type.SetActive": the event shows that component's object (GameObject.SetActive(true) wired in the scene).
+                add.Invoke(e, new object[] { m == null ? (UnityEngine.Events.UnityAction)(() => to.gameObject.SetActive(true)) : dt.GetMethod("Invoke").GetParameters().Length == m.GetParameters().Length ? Delegate.CreateDelegate(dt, to, m)
                     : (UnityEngine.Events.UnityAction)(() => m.Invoke(to, m.GetParameters().Select(p => (object)owner.GetComponent(p.ParameterType)).ToArray())) });
                 return e;
             }
@@ -249,7 +250,8 @@ namespace Player
         /// <summary>"Name" adds that component (filled like the others), "/Name" a named child, "^Name" a parent row that holds that component,
         /// "-" leaves the object inactive (as saved in the scene), "prefab" makes it a prefab asset (not in the scene), "+Name=A,B" an item prefab of its LoopListView2, "/Name=A" a named child holding A,
         /// ">Type" (of a scene component) puts it under the object of that scene component (a screen of that page; ">Type/Name": under its child Name), "<Name" puts its other
-        /// children under its child Name (the window that shows them).</summary>
+        /// children under its child Name (the window that shows them; "<Name,Other": Other stays beside it);
+        /// ">Name" in an Extras row puts the field's object under its sibling Name (a path).</summary>
         void AddParts(GameObject go, string key, int depth, Dictionary<string, string[]> table = null)
         {
             if (!(table ?? _parts).TryGetValue(key, out var parts)) return;
@@ -260,8 +262,9 @@ namespace Player
                 if (part == "-") { if (_root && go.transform == _root) _inactive.Add(go); else go.SetActive(false); continue; }
                 if (part == "prefab") { Engine.AsPrefab(go); continue; }
                 if (part[0] == '+') { AddItemPrefab(go, part.Substring(1), depth); continue; }
-                if (part[0] == '>') { var at = name.Substring(1).Split('/', 2); if (_root && go.transform == _root) _late.Add(() => go.transform.SetParent(At(_sceneComponents.First(c => c.GetType().Name == at[0]).transform, at.Length > 1 ? at[1] : ""), false)); continue; }
-                if (part[0] == '<') { _late.Add(() => { foreach (var ch in go.transform.Cast<Transform>().Where(ch => ch.name != name.Substring(1)).ToList()) ch.SetParent(go.transform.Find(name.Substring(1)), false); }); continue; }
+                if (part[0] == '>') { var at = name.Substring(1).Split('/', 2); if (_root && go.transform == _root) _late.Add(() => go.transform.SetParent(At(_sceneComponents.First(c => c.GetType().Name == at[0]).transform, at.Length > 1 ? at[1] : ""), false));
+                    else if (table != null) _late.Add(() => go.transform.SetParent(go.transform.parent.Find(name.Substring(1)), false)); continue; }
+                if (part[0] == '<') { var keep = name.Substring(1).Split(','); _late.Add(() => { foreach (var ch in go.transform.Cast<Transform>().Where(ch => !keep.Contains(ch.name)).ToList()) ch.SetParent(go.transform.Find(keep[0]), false); }); continue; }
                 if (part[0] == '/')
                 {
                     // "/Name=A,B": a named child holding those components (found by transform.Find); "/P/Name": under the child P made before.

@@ -219,6 +219,23 @@ namespace Player
             { "NotificationsController._uiModalTweenerController", new[] { "-" } },
             { "AddNotificationController._uiModalTweenerController", new[] { "-" } }, { "OwnerInfoDisplayController.uIModalTweenerController", new[] { "-" } },
             { "PermitDataDisplayController.uIModalTweenerController", new[] { "-" } }, { "AreaData.dataObject", new[] { "-" } },
+            // map side: the estimate's body and its loading sign, the search box, the attachment popup
+            { "SunroofEstimator.body", new[] { "-" } }, { "SunroofEstimator.loading", new[] { "-" } },
+            { "SearchPanel.searchPanel", new[] { "-" } }, { "AttachmentPopup._uiModalTweenerController", new[] { "-" } }, { "AttachmentPopup.tagsDropdown", new[] { "^HorizontalLayoutGroup" } },
+            { "AnnocementVC.announcementHoldertvc", new[] { "prefab" } }, // an announcement card is made from it
+            // areas (D): the edit panel's name, description and team switch sit in the fades that edit mode shows (the rep and team dropdowns
+            // stay started: a dropdown that starts later applies its first value last, and the area's reps would be lost on the first edit)
+            { "AreaInteraction.areaLabelEditAlpha", new[] { "-" } }, { "AreaInteraction.areaDescrEditAlpha", new[] { "-" } }, { "AreaInteraction.teamToggleAlpha", new[] { "-" } },
+            { "AreaInteraction.areaLabelName", new[] { ">areaLabelEditAlpha" } }, { "AreaInteraction.areaDescrEdit", new[] { ">areaDescrEditAlpha" } },
+            { "AreaInteraction.teamToggle", new[] { ">teamToggleAlpha" } },
+            // weather (G1): the weather mode's panel (flipped on by the mode) holds the filters; the settings (dates, sliders) open from it
+            { "HailTraceController.objectsToToggle", new[] { "-" } },
+            { "HailTraceController.meteorologistToggle", new[] { ">objectsToToggle0" } }, { "HailTraceController.algorithmToggle", new[] { ">objectsToToggle0" } },
+            { "HailTraceController.windSpeedToggle", new[] { ">objectsToToggle0" } }, { "HailTraceController.tornadoToggle", new[] { ">objectsToToggle0" } },
+            { "HailTraceController.startDate", new[] { ">objectsToToggle0", "-" } }, { "HailTraceController.endDate", new[] { ">objectsToToggle0", "-" } },
+            { "HailTraceController.radiusSlider", new[] { ">objectsToToggle0", "-" } }, { "HailTraceController.hailSizeSlider", new[] { ">objectsToToggle0", "-" } },
+            { "HailTraceController.radius", new[] { ">objectsToToggle0/radiusSlider" } }, { "HailTraceController.radiusText", new[] { ">objectsToToggle0/radiusSlider" } },
+            { "HailTraceController.minHailSize", new[] { ">objectsToToggle0/hailSizeSlider" } }, { "HailTraceController.hailSizeText", new[] { ">objectsToToggle0/hailSizeSlider" } },
             { "GroupCheckinController.groupCheckinUI", new[] { "-" } }, { "NeedsUpdateEditor.updateScreen", new[] { "-" } }, { "FormListController.formsWindow", new[] { "-" } },
             { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } },
             { "SwipeMenuVC.scrollbar", new[] { "UnityEngine.UI.Scrollbar" } }, // the announcements' pager snaps its scrollbar
@@ -285,6 +302,8 @@ namespace Player
             { "NotificationsController", new[] { "<_uiModalTweenerController" } },
             { "AddNotificationController", new[] { "<_uiModalTweenerController" } }, { "OwnerInfoDisplayController", new[] { "<uIModalTweenerController" } },
             { "PermitDataDisplayController", new[] { "<uIModalTweenerController" } }, { "AreaData", new[] { "<dataObject" } },
+            { "SunroofEstimator", new[] { "<body,loading" } }, { "SearchPanel", new[] { "<searchPanel,searchUIButton" } },
+            { "AttachmentPopup", new[] { "<_uiModalTweenerController" } }, { "AnnocementVC", new[] { "<_annoucnementHolder" } }, { "ChannelInfo", new[] { "-" } }, // its button in the chat window opens it
             { "GroupCheckinController", new[] { "<groupCheckinUI" } }, { "NeedsUpdateEditor", new[] { "<updateScreen" } }, { "FormListController", new[] { "<formsWindow" } },
             { "PinWizard", new[] { "<bgScreem" } }, { "MenuListView", new[] { "<_uiModalTweenerController" } }, { "CustomerListView", new[] { "<_uiModalTweenerController" } },
             { "SearchItemMenu", new[] { "<_uiModalTweenerController" } }, { "AdvanceFilterPopup", new[] { "<_uiModalTweenerController" } }, { "UserInfoSection", new[] { ">NavigationMenu/_uiModalTweenerController" } },
@@ -369,6 +388,7 @@ namespace Player
             { "ProfileManager.expSelection", "3" }, { "ProfileManager.speedSelection", "3" },
             { "DayTime.isEnabled", "{m_IsOn:true}" }, // a schedule day counts as working until its toggle is switched off
             { "ChatUserListHandler.mLoopListView", "'=chatContentWindow'" }, // chat (O): the conversation list fills the content window
+            { "ChatChannelWindow.channelInfoButton", "{m_OnClick:'@ChannelInfo.SetActive'}" }, // chat (O): the info button shows the channel's info screen
             // notifications (P): an icon per notification type
             { "NotificationsController.icons", "[{id:'MSG'},{id:'NOTE'},{id:'APPT'},{id:'TASK'},{id:'AREA'},{id:'COMPETITION'}]" },
             // background (Y): a release build checks the server's versions (no test reply)
@@ -381,6 +401,7 @@ namespace Player
             { "HailTraceController.radius", "{m_MinValue:1,m_MaxValue:20}" }, { "HailTraceController.minHailSize", "{m_MinValue:0.75,m_MaxValue:4}" },
             { "HailTraceController.meteorologistToggle", "{m_IsOn:true}" }, { "HailTraceController.algorithmToggle", "{m_IsOn:true}" },
             { "HailTraceController.windSpeedToggle", "{m_IsOn:true}" }, { "HailTraceController.tornadoToggle", "{m_IsOn:true}" },
+            { "HailTraceController.objectsToToggle", "1" }, // the weather mode's panel
             { "WeatherManager.meteorlogistHailSizeColors", Scale(6) }, { "WeatherManager.algorithmHailSizeColors", Scale(14) },
             { "WeatherManager.meteorlogistWindSpeedColors", Scale(10) }, { "WeatherManager.meteorlogistTornadoColors", Scale(3) },
             { "WeatherManager.mapContainer", "{m_SizeDelta:{x:1080,y:1920}}" },

@@ -154,8 +154,8 @@ namespace Program.Tests
             using var app = new App();
             OpenAsManager();
             SelectAreaAt(-97.744, 30.269);
-            Assert.Equal("Downtown North", Shown("AreaInteraction/areaLabelName").Split("[input] ").Last());
             Player.Commands.Call("AreaInteraction.SetEditMode");
+            Assert.True(App.Run(() => Shown("AreaInteraction/areaLabelEditAlpha/areaLabelName").Split("[input] ").Last() == "Downtown North", 2));
             Player.Commands.Set("AreaInteraction.areaLabelName Downtown North East");
             Player.Commands.Set("AreaInteraction.areaDescrEdit North of 6th, east of Congress");
             Player.Commands.Set("AreaInteraction.teamToggle true");

@@ -33,7 +33,7 @@ namespace Program.Tests
             App.Get<AttachmentSection>().UploadNewFile();
             Crosstales.FB.FileBrowser.NextPaths = new[] { file };
             App.Get<AttachmentPopup>().OpenFileManager();
-            App.Run(() => Ui.Lines("AttachmentPopup/lableInputField").FirstOrDefault() == "[input] quote", 5);
+            App.Run(() => Ui.Lines("AttachmentPopup/_uiModalTweenerController/lableInputField").FirstOrDefault() == "[input] quote", 5);
             Player.Commands.Set("AttachmentPopup.tagsDropdown " + TypeIndex("Contract"));
             App.Get<AttachmentPopup>().UploadButtonClicked();
 
@@ -55,7 +55,7 @@ namespace Program.Tests
             App.Get<AttachmentPopup>().OpenFileManager();
             App.Run(() => false, 1);
 
-            Assert.Empty(Ui.Lines("AttachmentPopup/uploadButton"));   // the upload button stays hidden
+            Assert.Empty(Ui.Lines("AttachmentPopup/_uiModalTweenerController/uploadButton"));   // the upload button stays hidden
             Assert.Equal(2, app.Backend.Store.Items("attachments").Count());
         }
 
@@ -67,12 +67,12 @@ namespace Program.Tests
             App.Get<AttachmentSection>().UploadNewFile();
             Player.Commands.Call("AttachmentPopup.OpenCamera");              // the camera sees nothing: a cancel
             App.Run(() => false, 0.5f);
-            Assert.Empty(Ui.Lines("AttachmentPopup/uploadButton"));
+            Assert.Empty(Ui.Lines("AttachmentPopup/_uiModalTweenerController/uploadButton"));
             var photo = Path.Combine(app.Data, "porch.png");
             File.WriteAllBytes(photo, new UnityEngine.Texture2D(40, 30).EncodeToPNG());
             new Player.Commands(TextWriter.Null).Run("photo " + photo);
             Player.Commands.Call("AttachmentPopup.OpenCamera");
-            Assert.True(App.Run(() => Ui.Lines("AttachmentPopup/lableInputField").FirstOrDefault()?.StartsWith("[input] Photo-") == true, 5));
+            Assert.True(App.Run(() => Ui.Lines("AttachmentPopup/_uiModalTweenerController/lableInputField").FirstOrDefault()?.StartsWith("[input] Photo-") == true, 5));
             Player.Commands.Set("AttachmentPopup.tagsDropdown " + TypeIndex("Photos"));
             Player.Commands.Call("AttachmentPopup.UploadButtonClicked");
             Assert.True(App.Run(() => Ui.Lines("AttachmentListRecord/_fileNameText").Length == 2, 15));
@@ -108,7 +108,7 @@ namespace Program.Tests
             App.Get<AttachmentPopup>().Close();
             App.Run(() => false, 0.5f);
             row.OnEditAttachmentClicked();
-            Assert.Equal("Edit Attachment", Ui.Lines("AttachmentPopup/title")[0]);
+            Assert.Equal("Edit Attachment", Ui.Lines("AttachmentPopup/_uiModalTweenerController/title")[0]);
             App.Get<AttachmentPopup>().DeleteFile();
             Confirmation.Instance.Confirm();
 

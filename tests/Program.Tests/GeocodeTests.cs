@@ -80,6 +80,7 @@ namespace Program.Tests
             using var app = new App();
             OpenMap();
             var before = OnlineMaps.instance.position;
+            Player.Commands.Call("SearchPanel.SwitchView"); // the search button opens the search box
             Player.Commands.Set("SearchPanel.inputField 408");
             Player.Commands.Call("SearchPanel.Search");
             App.Run(() => false, 3);

@@ -373,12 +373,13 @@ namespace Program.Tests
             OpenMap();
             var before = OnlineMaps.instance.position;
             SysalinAPI.RadarApiKey = "prj_test_pk_wrong";
+            Player.Commands.Call("SearchPanel.SwitchView"); // the search button opens the search box
             Player.Commands.Set("SearchPanel.inputField 101 Lavaca St, Austin");
             Player.Commands.Call("SearchPanel.Search"); // Radar refuses the key, and the fallback (Google) is out of reach
             App.Run(() => false, 5);
             Assert.Equal(before, OnlineMaps.instance.position);
             Assert.Equal(17, OnlineMaps.instance.floatZoom);
-            Assert.EndsWith("101 Lavaca St, Austin", Shown("SearchPanel/inputField"));
+            Assert.EndsWith("101 Lavaca St, Austin", Shown("SearchPanel/searchPanel/inputField"));
         }
 
         [Theory]

@@ -161,7 +161,7 @@ namespace Sysalin.Attachments
 
             _isInitialized = true;
 
-            uploadButtonText = uploadButton.GetComponentInChildren<TMP_Text>();
+            uploadButtonText = uploadButton.GetComponentInChildren<TMP_Text>(true);
             UpdateTagDropdownOptions();
 
             lableInputField.OnValueChanged.AddListener((string typed) =>
