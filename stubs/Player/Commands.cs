@@ -187,7 +187,7 @@ namespace Player
             var sb = new StringBuilder();
             foreach (var c in Engine.FindObjectsOfType<Component>(false))
             {
-                var v = Shown(c);
+                var v = Faded(c.transform) ? null : Shown(c);
                 if (!string.IsNullOrEmpty(v)) sb.Append(Path(c.transform)).Append(": ").AppendLine(v);
             }
             return sb.ToString();
@@ -203,6 +203,9 @@ namespace Player
             TMPro.TMP_Dropdown d => "[dropdown] " + string.Join(" | ", d.options.Select((o, i) => (i == d.value ? "*" : "") + o.text)),
             _ => null
         };
+
+        /// <summary>Under a canvas group at alpha 0 (a window saved faded out, that its fade shows): nothing is seen.</summary>
+        static bool Faded(Transform t) => t && (t.GetComponent<CanvasGroup>() is { alpha: 0 } || Faded(t.parent));
 
         static string Path(Transform t) => t.parent ? Path(t.parent) + "/" + t.name : t.name;
     }

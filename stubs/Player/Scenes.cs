@@ -99,6 +99,7 @@ namespace Player
             { "MarkerData.notInterested", new[] { "^LabelSetter" } },
             { "MarkerData.status", new[] { "^HorizontalLayoutGroup" } }, { "MarkerData.pinType", new[] { "^HorizontalLayoutGroup" } },
             { "MarkerData.notes", new[] { "^HorizontalLayoutGroup" } },
+            { "MarkerData.dataObject", new[] { "CanvasGroup{m_Alpha:0}", "UiFadeAlpha{canvasGroup:'='}" } }, // the pin's window, saved faded out (its dropdowns start with the scene), which its fade shows
             { "CustomField.inputField", new[] { "^HorizontalLayoutGroup" } },
             // map and pins (C, D, G)
             { "BufferUploader.loadNumber", new[] { "^Image" } },
@@ -223,11 +224,13 @@ namespace Player
             { "SunroofEstimator.body", new[] { "-" } }, { "SunroofEstimator.loading", new[] { "-" } },
             { "SearchPanel.searchPanel", new[] { "-" } }, { "AttachmentPopup._uiModalTweenerController", new[] { "-" } }, { "AttachmentPopup.tagsDropdown", new[] { "^HorizontalLayoutGroup" } },
             { "AnnocementVC.announcementHoldertvc", new[] { "prefab" } }, // an announcement card is made from it
-            // areas (D): the edit panel's name, description and team switch sit in the fades that edit mode shows (the rep and team dropdowns
-            // stay started: a dropdown that starts later applies its first value last, and the area's reps would be lost on the first edit)
+            // areas (D): the edit panel's name, description, team switch, rep and team sit in the fades that edit mode shows (the rep and
+            // team fades are saved faded out, so that their dropdowns start with the scene and apply the area's reps on its first edit)
             { "AreaInteraction.areaLabelEditAlpha", new[] { "-" } }, { "AreaInteraction.areaDescrEditAlpha", new[] { "-" } }, { "AreaInteraction.teamToggleAlpha", new[] { "-" } },
             { "AreaInteraction.areaLabelName", new[] { ">areaLabelEditAlpha" } }, { "AreaInteraction.areaDescrEdit", new[] { ">areaDescrEditAlpha" } },
-            { "AreaInteraction.teamToggle", new[] { ">teamToggleAlpha" } },
+            { "AreaInteraction.teamToggle", new[] { ">teamToggleAlpha" } }, { "AreaInteraction.salesRepEdit", new[] { ">areaSalesEditAlpha" } },
+            { "AreaInteraction.teamEdit", new[] { ">teamEditAlpha" } }, { "AreaInteraction.areaSalesEditAlpha", new[] { "CanvasGroup{m_Alpha:0}", "UiFadeAlpha{canvasGroup:'='}" } },
+            { "AreaInteraction.teamEditAlpha", new[] { "CanvasGroup{m_Alpha:0}", "UiFadeAlpha{canvasGroup:'='}" } },
             // weather (G1): the weather mode's panel (flipped on by the mode) holds the filters; the settings (dates, sliders) open from it
             { "HailTraceController.objectsToToggle", new[] { "-" } },
             { "HailTraceController.meteorologistToggle", new[] { ">objectsToToggle0" } }, { "HailTraceController.algorithmToggle", new[] { ">objectsToToggle0" } },
@@ -317,7 +320,7 @@ namespace Player
             { "NotesPopup", new[] { "<_uIModalTweenerController" } }, { "AttachmentSection", new[] { "<_uiModalTweenerController" } },
             { "NotificationsController", new[] { "<_uiModalTweenerController" } },
             { "AddNotificationController", new[] { "<_uiModalTweenerController" } }, { "OwnerInfoDisplayController", new[] { "<uIModalTweenerController" } },
-            { "PermitDataDisplayController", new[] { "<uIModalTweenerController" } }, { "AreaData", new[] { "<dataObject" } },
+            { "PermitDataDisplayController", new[] { "<uIModalTweenerController" } }, { "AreaData", new[] { "<dataObject" } }, { "MarkerData", new[] { "<dataObject" } },
             { "SunroofEstimator", new[] { "<body,loading" } }, { "SearchPanel", new[] { "<searchPanel,searchUIButton" } },
             { "AttachmentPopup", new[] { "<_uiModalTweenerController" } }, { "AnnocementVC", new[] { "<_annoucnementHolder" } }, { "ChannelInfo", new[] { "-" } }, // its button in the chat window opens it
             { "GroupCheckinController", new[] { "<groupCheckinUI" } }, { "NeedsUpdateEditor", new[] { "<updateScreen" } }, { "FormListController", new[] { "<formsWindow" } },
@@ -475,6 +478,7 @@ namespace Player
             { "IntroCardController.videoTitleInputField", "'=introCardUI/videoSection/videoTitleINPT'" }, { "IntroCardController.videoLinkURLInputField", "'=introCardUI/videoSection/videoLinkINPT'" },
             { "IntroCardController.slideTitleInputField", "'=introCardUI/slideshowSection/slideTitleINPT'" },
             { "UndoCardController.undoButton", "{m_OnClick:'@UndoCardController.UndoButton'}" }, // check-in (E4): the undo card's Undo
+            { "AreaInteraction.areaSalesEditAlpha", "{$type:'UiFadeAlpha'}" }, { "AreaInteraction.teamEditAlpha", "{$type:'UiFadeAlpha'}" }, // areas (D): fades
             { "AreaBuilder.minDistBetweenPointsAtZoom21", "0.002" }, { "AreaBuilder.minDistBetweenPointsAtZoom17", "0.015" }, // areas (D2): a lasso corner every few metres (km)
         };
 

@@ -13,6 +13,9 @@ namespace Program.Tests
         static void OpenList()
         {
             App.SignInToMap();
+            // the home screen's My Areas pages the list API's rows and total too: its answer is in before the user opens the list
+            App.Run(() => Ui.Lines("MyAreasWidget/areasCount")[0] != "0", 10);
+            Settle();
             App.Get<ListController>().gameObject.SetActive(true);
             App.Run(() => API.SysalinListAPI.totalRows > 0 && Ui.Lines("ListController/totalText").FirstOrDefault()?.StartsWith("Total ") == true, 10);
             Settle();

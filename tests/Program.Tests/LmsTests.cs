@@ -44,6 +44,7 @@ namespace Program.Tests
             Assert.False(UI.LoadingView.Instance.gameObject.activeSelf);
             var screen = Screen;
             Tab(LMS.Instance.mainView, "_sectionController", 1);
+            App.Run(() => Screen.Contains("_inprogressCourseLoopListView2/EnrolledCourseButton"), 5); // the page fades in
             screen += Screen;
             Assert.Contains("courseDisplayButton(Clone)/courseName: Solar Basics", screen);
             Assert.Contains("courseDisplayButton(Clone)/totalLectureCount: 2 Lectures", screen);

@@ -256,7 +256,7 @@ namespace Program.Tests
             Assert.Contains("Sales Rep: Dana Reyes", popup);
 
             Player.Commands.Call("MarkerEdit.EditMarkerData");
-            Assert.True(App.Run(() => Shown("MarkerData/lastName").EndsWith("Morgan"), 5));
+            Assert.True(App.Run(() => Shown("MarkerData/dataObject/lastName").EndsWith("Morgan"), 5));
             Player.Commands.Set("MarkerData.firstName Alexis");
             Player.Commands.Set("MarkerData.notes Has a dog");
             Player.Commands.Call("MarkerData.Save");
@@ -276,7 +276,7 @@ namespace Program.Tests
             Tap(spawner.EnabledMarkers["p-1"]);
             app.Backend.Store.Remove("pins", "p-1");   // deleted meanwhile by someone else
             Player.Commands.Call("MarkerEdit.EditMarkerData");
-            Assert.True(App.Run(() => Shown("MarkerData/lastName").EndsWith("Morgan"), 5));
+            Assert.True(App.Run(() => Shown("MarkerData/dataObject/lastName") != "", 5)); // the window opens (the pin's fetch finds nothing)
             Player.Commands.Set("MarkerData.firstName Alexis");
             Player.Commands.Call("MarkerData.Save");
             App.Run(() => false, 3);

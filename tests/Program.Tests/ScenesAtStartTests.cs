@@ -14,7 +14,8 @@ namespace Program.Tests
             Assert.True(App.Run(() => Player.Commands.Show().Contains("StatRatio/"), 30)); // the home screen's widgets have loaded
             var shown = Player.Commands.Show().Split('\n');
             foreach (var screen in new[] { "ProfileManager", "GameplanParentEnableManager", "MayDayDashboard", "SunroofEstimator/", "SearchPanel/", "AttachmentPopup/",
-                "ChannelInfo/", "HailTraceController/objectsToToggle0/", "AreaInteraction/areaLabelEditAlpha/", "AreaInteraction/areaDescrEditAlpha/", "AreaInteraction/teamToggleAlpha/" })
+                "ChannelInfo/", "HailTraceController/objectsToToggle0/", "AreaInteraction/areaLabelEditAlpha/", "AreaInteraction/areaDescrEditAlpha/", "AreaInteraction/teamToggleAlpha/",
+                "AreaInteraction/areaSalesEditAlpha/", "AreaInteraction/teamEditAlpha/", "MarkerData/" })
                 Assert.DoesNotContain(shown, l => l.StartsWith(screen));
             Assert.True(App.Get<UI.Profile.ProfileManager>().isActiveAndEnabled); // it loads the profile at start all the same
 

@@ -90,7 +90,7 @@ namespace Program.Tests
 
             Object.FindObjectsOfType<SolarRequestRecord>().FirstOrDefault().Edit();
             Assert.True(App.Run(() => Screen.Contains("CreateDesignRequestPopup/_uiModalTweenerController/_popupHeading: Edit Design Request"), 30));
-            Assert.Contains("_detailsSection/_panelDropdown: [dropdown] *Helios 400 W", Screen);
+            Assert.True(App.Run(() => Screen.Contains("_detailsSection/_panelDropdown: [dropdown] *Helios 400 W"), 5)); // once its page fades in
             Assert.Contains("_usageSection/_januUsageInfo: [input] 840", Screen);
             Player.Commands.Call("CreateDesignRequestPopup." + action);
 
