@@ -9,6 +9,10 @@ namespace Player
 {
     public static class Scenes
     {
+        /// <summary>A fade's window saved faded out (its canvas group at alpha 0, which the fade raises): its contents start with the
+        /// scene but are not seen until the fade shows them.</summary>
+        static readonly string[] FadedOut = { "CanvasGroup{m_Alpha:0}", "UiFadeAlpha{canvasGroup:'='}" };
+
         public static readonly string[] Login =
         {
             "EventSystem", "NativeKeyboardManager", "LoadingScreenManager", "Notification", "UI.Confirmation", "ResourceManager",
@@ -99,7 +103,7 @@ namespace Player
             { "MarkerData.notInterested", new[] { "^LabelSetter" } },
             { "MarkerData.status", new[] { "^HorizontalLayoutGroup" } }, { "MarkerData.pinType", new[] { "^HorizontalLayoutGroup" } },
             { "MarkerData.notes", new[] { "^HorizontalLayoutGroup" } },
-            { "MarkerData.dataObject", new[] { "CanvasGroup{m_Alpha:0}", "UiFadeAlpha{canvasGroup:'='}" } }, // the pin's window, saved faded out (its dropdowns start with the scene), which its fade shows
+            { "MarkerData.dataObject", FadedOut }, // the pin's window (its dropdowns start with the scene)
             { "CustomField.inputField", new[] { "^HorizontalLayoutGroup" } },
             // map and pins (C, D, G)
             { "BufferUploader.loadNumber", new[] { "^Image" } },
@@ -229,8 +233,8 @@ namespace Player
             { "AreaInteraction.areaLabelEditAlpha", new[] { "-" } }, { "AreaInteraction.areaDescrEditAlpha", new[] { "-" } }, { "AreaInteraction.teamToggleAlpha", new[] { "-" } },
             { "AreaInteraction.areaLabelName", new[] { ">areaLabelEditAlpha" } }, { "AreaInteraction.areaDescrEdit", new[] { ">areaDescrEditAlpha" } },
             { "AreaInteraction.teamToggle", new[] { ">teamToggleAlpha" } }, { "AreaInteraction.salesRepEdit", new[] { ">areaSalesEditAlpha" } },
-            { "AreaInteraction.teamEdit", new[] { ">teamEditAlpha" } }, { "AreaInteraction.areaSalesEditAlpha", new[] { "CanvasGroup{m_Alpha:0}", "UiFadeAlpha{canvasGroup:'='}" } },
-            { "AreaInteraction.teamEditAlpha", new[] { "CanvasGroup{m_Alpha:0}", "UiFadeAlpha{canvasGroup:'='}" } },
+            { "AreaInteraction.teamEdit", new[] { ">teamEditAlpha" } }, { "AreaInteraction.areaSalesEditAlpha", FadedOut },
+            { "AreaInteraction.teamEditAlpha", FadedOut },
             // weather (G1): the weather mode's panel (flipped on by the mode) holds the filters; the settings (dates, sliders) open from it
             { "HailTraceController.objectsToToggle", new[] { "-" } },
             { "HailTraceController.meteorologistToggle", new[] { ">objectsToToggle0" } }, { "HailTraceController.algorithmToggle", new[] { ">objectsToToggle0" } },

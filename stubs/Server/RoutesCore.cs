@@ -349,8 +349,7 @@ namespace Server
                 if (pinFilters.Count > 0 && !pinFilters.Contains(S(p, "status"))) return false;
                 if (r.Q("uuid_user") != "" && S(p, "createUserUuid") != r.Q("uuid_user")) return false;
                 if (r.Q("rep") != "" && S(p, "assignedUuid") != r.Q("rep")) return false;
-                foreach (var k in new[] { "state", "county", "city" })
-                    if (r.Q(k) != "" && !S(p, k).Equals(r.Q(k), StringComparison.OrdinalIgnoreCase)) return false;
+                if (!InPlace(r, p)) return false;
                 if (!DateIn(S(p, "createTime"), r.Q("start_date"), r.Q("end_date"))) return false;
                 if (!DateIn(S(p, "apptTime"), r.Q("appt_start_date"), r.Q("appt_end_date"))) return false;
                 var qt = r.Q("qtype");
@@ -616,8 +615,7 @@ namespace Server
                 if (reps.Count > 0 && !reps.Contains(S(j, "salesRepUuid"))) return false;
                 if (pinTypes.Count > 0 && !pinTypes.Contains(S(r.S.Find("pins", S(c, "pinUuid")), "status"))) return false;
                 if (!InRange(S(c, "createTime"), pinRange) || !InRange(S(j, "apptTime"), apptRange)) return false;
-                foreach (var k in new[] { "state", "county", "city" })
-                    if (r.Q(k) != "" && !S(c, k).Equals(r.Q(k), StringComparison.OrdinalIgnoreCase)) return false;
+                if (!InPlace(r, c)) return false;
                 var qt = r.Q("qtype");
                 return Matches(c, r.Q("query"), qt == "" ? new[] { "firstname", "lastname", "address", "city", "phone", "email" } : new[] { qt == "address1" ? "address" : qt });
             }).Select(x => ApptItem(r, x.job, x.cust)).ToList();
@@ -627,6 +625,10 @@ namespace Server
             var (page, max) = Page(rows, r.Int("page", 1), r.Int("rp", 10));
             return Reply.Json(new JsonObject { ["items"] = Util.Arr(page), ["maxPages"] = max, ["totalRows"] = rows.Count });
         }
+
+        /// <summary>Whether a record lies in the state, county and city that the request asks for (any, where one is not given).</summary>
+        private static bool InPlace(Req r, JsonObject o) =>
+            new[] { "state", "county", "city" }.All(k => r.Q(k) == "" || S(o, k).Equals(r.Q(k), StringComparison.OrdinalIgnoreCase));
 
         private static DateTime DayOf(Req r) => ParseDate(r.Q("date")) is var d && d != DateTime.MinValue ? d.Date : DateTime.Today;
 
