@@ -150,12 +150,12 @@ namespace Player
         }
 
         /// <summary>A tap on the object: pointer down, up and click go to it or the nearest parent that takes them, as the event system
-        /// sends them. A text that no button holds is taken as on the first button beside it (its row's or chip's).</summary>
+        /// sends them; an object that no button holds is taken as on the first button inside it, and one with none fails.</summary>
         public static void Press(string text)
         {
             var go = Thing(text);
-            for (var t = go.transform; !ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) && t; t = t.parent)
-                go = Finger.Handler<IPointerClickHandler>(t.gameObject) ?? go;
+            if (!ExecuteEvents.GetEventHandler<IPointerClickHandler>(go))
+                go = Finger.Handler<IPointerClickHandler>(go) ?? throw new ArgumentException("no button at " + text);
             var ev = new PointerEventData(EventSystem.current) { pointerPressRaycast = new RaycastResult { gameObject = go } };
             ev.pointerCurrentRaycast = ev.pointerPressRaycast;
             ExecuteEvents.ExecuteHierarchy(go, ev, ExecuteEvents.pointerDownHandler);

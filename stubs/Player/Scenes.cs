@@ -88,7 +88,7 @@ namespace Player
             { "NavigationBar.connectedButton", new[] { "ObjectHighlightOnHover" } },
             { "NavigationMenu._uiModalTweenerController", new[] { "-" } }, { "MenuListView._uiModalTweenerController", new[] { "-" } }, // closed at start
             { "CustomerListView._uiModalTweenerController", new[] { "-" } }, { "SearchItemMenu._uiModalTweenerController", new[] { "-" } },
-            { "NavigationController._noInternetBar", new[] { "-" } },
+            { "NavigationController._noInternetBar", new[] { "-", "TextMeshProUGUI{m_text:'No internet connection'}" } }, // the banner's text
             { "MenuListView._loopListView2", new[] { "+LoadingListItem=LoadItem", "+ListViewRecord=MenuListRecord" } },
             { "SearchItemMenu._loopListView2", new[] { "+LoadingListItem=LoadItem", "+SearchRecord=SearchRecord" } },
             { "CustomerListView._loopListView2", new[] { "+CustomerRecord=CustomerRecord" } },
@@ -226,7 +226,7 @@ namespace Player
             { "PermitDataDisplayController.uIModalTweenerController", new[] { "-" } }, { "AreaData.dataObject", new[] { "-" } },
             // map side: the estimate's body and its loading sign, the search box, the attachment popup
             { "SunroofEstimator.body", new[] { "-" } }, { "SunroofEstimator.loading", new[] { "-" } },
-            { "SearchPanel.searchPanel", new[] { "-" } }, { "AttachmentPopup._uiModalTweenerController", new[] { "-" } }, { "AttachmentPopup.tagsDropdown", new[] { "^HorizontalLayoutGroup" } },
+            { "SearchPanel.searchPanel", new[] { "-" } }, { "SearchPanel.searchUIButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@SearchPanel.SwitchView'}" } }, { "AttachmentPopup._uiModalTweenerController", new[] { "-" } }, { "AttachmentPopup.tagsDropdown", new[] { "^HorizontalLayoutGroup" } },
             { "AnnocementVC.announcementHoldertvc", new[] { "prefab" } }, // an announcement card is made from it
             // areas (D): the edit panel's name, description, team switch, rep and team sit in the fades that edit mode shows (the rep and
             // team fades are saved faded out, so that their dropdowns start with the scene and apply the area's reps on its first edit)
@@ -237,6 +237,7 @@ namespace Player
             { "AreaInteraction.teamEditAlpha", FadedOut },
             // weather (G1): the weather mode's panel (flipped on by the mode) holds the filters; the settings (dates, sliders) open from it
             { "HailTraceController.objectsToToggle", new[] { "-" } },
+            { "ChipController.chipText", new[] { ">chipSelectButton" } }, // a chip's label sits on its button
             { "HailTraceController.meteorologistToggle", new[] { ">objectsToToggle0" } }, { "HailTraceController.algorithmToggle", new[] { ">objectsToToggle0" } },
             { "HailTraceController.windSpeedToggle", new[] { ">objectsToToggle0" } }, { "HailTraceController.tornadoToggle", new[] { ">objectsToToggle0" } },
             { "HailTraceController.startDate", new[] { ">objectsToToggle0", "-" } }, { "HailTraceController.endDate", new[] { ">objectsToToggle0", "-" } },
@@ -321,7 +322,8 @@ namespace Player
             { "IntroCardController", new[] { "<introCardUI", "Canvas" } }, { "EmployeePreviewCardController", new[] { "<_uiModalTweenerController" } },
             { "OwnerFilterController", new[] { "<_uiModalTweenerController" } }, { "CreateDesignRequestPopup", new[] { "<_uiModalTweenerController" } },
             { "CreateReceiptCapture", new[] { "<_uiAnimationPlayer" } }, { "CommonFiltersPopup", new[] { "-" } },
-            { "NotesPopup", new[] { "<_uIModalTweenerController" } }, { "AttachmentSection", new[] { "<_uiModalTweenerController" } },
+            { "NotesPopup", new[] { "<_uIModalTweenerController" } }, { "Confirmation", new[] { "<_uIModalTweenerController" } },
+            { "ActionScreen", new[] { "<_uiModalAnimationController" } }, { "MainScheduler", new[] { "<_uiModalTweenerController" } }, { "AttachmentSection", new[] { "<_uiModalTweenerController" } },
             { "NotificationsController", new[] { "<_uiModalTweenerController" } },
             { "AddNotificationController", new[] { "<_uiModalTweenerController" } }, { "OwnerInfoDisplayController", new[] { "<uIModalTweenerController" } },
             { "PermitDataDisplayController", new[] { "<uIModalTweenerController" } }, { "AreaData", new[] { "<dataObject" } }, { "MarkerData", new[] { "<dataObject" } },
@@ -346,7 +348,8 @@ namespace Player
             { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true,Page:{}},{Label:'Competition',Page:'@CompetitionSection'},{Label:'My Day',Page:'@MayDayDashboard'}," +
                 "{Label:'Leaderboard',Page:'@LeaderboardController'},{Label:'Learning',_onFeatureActive:'@LMSLauncher.Open'},{Label:'Chat',Page:'@ChatUserListHandler'}," +
                 "{Label:'Job Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openSalesBoard'},{Label:'Dispatch Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openJobBoard'}]" },
-            { "NavigationBar.sections", "[{},{},{OnSectionSelected:'@NavigationMenu.OpenCustomSearch'}]" }, // the third button: quick search (shown by the setting)
+            // the bottom bar: home (the default screen), the notification centre, quick search (shown by the setting)
+            { "NavigationBar.sections", "[{OnSectionSelected:'@NavigationBar.OpenHome'},{OpenAlways:true,OnSectionSelected:'@NotificationsController.Open'},{OnSectionSelected:'@NavigationMenu.OpenCustomSearch'}]" },
             { "MenuListView.dropdown", "*" }, { "CustomerListView._searchTermsDropdown", "*" },
             // settings (X): the map providers (index 4 = Nearmap), the choices of the dropdowns (rotation lock in RotationLock's order)
             { "SettingsController.allMaps", "[{mapName:'Google',providerId:'google',MapTypes:['google.satellite','google.relief','google.terrain']}," +
@@ -410,7 +413,8 @@ namespace Player
             { "ProfileManager.expSelection", "3" }, { "ProfileManager.speedSelection", "3" },
             { "DayTime.isEnabled", "{m_IsOn:true}" }, // a schedule day counts as working until its toggle is switched off
             { "ChatUserListHandler.mLoopListView", "'=chatContentWindow'" }, // chat (O): the conversation list fills the content window
-            { "ChatChannelWindow.channelInfoButton", "{m_OnClick:'@ChannelInfo.SetActive'}" }, // chat (O): the info button shows the channel's info screen
+            { "ChatChannelWindow.channelInfoButton", "{m_OnClick:'@ChannelInfo.SetActive'}" },
+            { "NotesPopup._noteText", "{OnValueChanged:'@NotesPopup.TrackUserSelection'}" }, // notes (L2): typing "@" opens the user picker // chat (O): the info button shows the channel's info screen
             // notifications (P): an icon per notification type
             { "NotificationsController.icons", "[{id:'MSG'},{id:'NOTE'},{id:'APPT'},{id:'TASK'},{id:'AREA'},{id:'COMPETITION'}]" },
             // background (Y): a release build checks the server's versions (no test reply)

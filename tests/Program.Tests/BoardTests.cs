@@ -40,7 +40,7 @@ namespace Program.Tests
 
             Drag("Alex Morgan", "SURVEY", "DESIGN");
             App.Run(() => false, 0.5f);
-            Assert.Equal(new[] { "DESIGN" }, Ui.Lines("ChangeJobStatusPopup/chipManager/contentTransform/chipPrefab(Clone)/chipText"));
+            Assert.Equal(new[] { "DESIGN" }, Ui.Lines("ChangeJobStatusPopup/chipManager/contentTransform/chipPrefab(Clone)/chipSelectButton/chipText"));
             App.Get<ChangeJobStatusPopup>().OnSave();
 
             Assert.True(App.Run(() => Cards("DESIGN").Length == 2, 10));

@@ -38,7 +38,7 @@ namespace Program.Tests
         static void OpenPin(string uuid)
         {
             Player.Commands.Call("ActionScreenLoader.LoadCardPin " + uuid);
-            Assert.True(Until(() => Shows("ActionScreen/title") != "Customer" && Shows("ActionScreenQuickMenu/_jobStatusInputField") == "[input] None" && CardLoaded()));
+            Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/title") != "Customer" && Shows("ActionScreenQuickMenu/_jobStatusInputField") == "[input] None" && CardLoaded()));
         }
 
         static SchedulerSelect FreeSlot(int column) =>
@@ -50,8 +50,8 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             OpenCustomer("c-1");
-            Assert.Equal("Alex Morgan", Shows("ActionScreen/title"));
-            Assert.Equal("101 Lavaca St,Austin,TX,78701", Shows("ActionScreen/subtitle"));
+            Assert.Equal("Alex Morgan", Shows("ActionScreen/_uiModalAnimationController/title"));
+            Assert.Equal("101 Lavaca St,Austin,TX,78701", Shows("ActionScreen/_uiModalAnimationController/subtitle"));
             Assert.Equal("[input] SURVEY", Shows("ActionScreenQuickMenu/jobCardjobStatus"));
             Assert.Equal("[dropdown]  | Travel | On site | Complete", Shows("ActionScreenQuickMenu/checkinDropdown"));
             Assert.Equal("Checked roof age: 6 years, good for install.", Shows("ActionScreenQuickMenu/_loopListView2/SavedNotes/noteString"));
@@ -65,7 +65,7 @@ namespace Program.Tests
             App.SignInToMap();
             Player.Commands.Call("ActionScreenLoader.LoadJob j-1");
             Assert.True(Until(() => Shows("ActionScreenQuickMenu/_appointmentTimeInput/timeInput") == "[input] 10:00 AM" && CardLoaded()));
-            Assert.Equal("Morgan solar 7.2 kW", Shows("ActionScreen/title"));
+            Assert.Equal("Morgan solar 7.2 kW", Shows("ActionScreen/_uiModalAnimationController/title"));
             Assert.Equal("[input] " + DateTime.Today.ToString("MM-dd-yyyy"), Shows("ActionScreenQuickMenu/_appointmentDateInput/dateInput"));
             Assert.Contains("*Scheduled", Shows("ActionScreenQuickMenu/_dealStageDropdown"));
         }
@@ -249,7 +249,7 @@ namespace Program.Tests
             Player.Commands.Call("ActionScreenQuickMenu.OpenAppointmentScheduler");
             Assert.True(Until(() => App.Get<MainScheduler>().GetComponentsInChildren<SchedulerRow>().Length == 5));
             Assert.Equal(new[] { "9:00 AM", "11:00 AM", "1:00 PM", "3:00 PM", "5:00 PM" }, App.Get<MainScheduler>().GetComponentsInChildren<SchedulerRow>().Select(r => r.time.text));
-            Assert.Equal("Dana Reyes", Shows("MainScheduler/assignedLabel"));
+            Assert.Equal("Dana Reyes", Shows("MainScheduler/_uiModalTweenerController/assignedLabel"));
             FreeSlot(1).button.onClick.Invoke(); // 9:00 tomorrow
             Assert.Equal("[input] " + DateTime.Today.AddDays(1).ToString("MM-dd-yyyy"), Shows("ActionScreenQuickMenu/_appointmentDateInput/dateInput"));
             Assert.Equal("[input] 09:00 AM", Shows("ActionScreenQuickMenu/_appointmentTimeInput/timeInput"));

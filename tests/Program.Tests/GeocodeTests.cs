@@ -67,7 +67,7 @@ namespace Program.Tests
             using var app = new App();
             OwnersOn();
             Player.Commands.Call("ActionScreenLoader.LoadCardPin p-6"); // 907 W 12th St
-            Assert.True(App.Run(() => CardTests.Shows("ActionScreen/title") == "Riley Kim" && CardTests.CardLoaded(), 10));
+            Assert.True(App.Run(() => CardTests.Shows("ActionScreen/_uiModalAnimationController/title") == "Riley Kim" && CardTests.CardLoaded(), 10));
             Player.Commands.Call("ActionScreen.ShowHomeowerDetails");
             Assert.False(Field<GameObject>(App.Get<OwnerInfoDisplayController>(), "noDataWarning").activeSelf);
             Assert.Equal("907 W 12TH ST, AUSTIN, TX 78703", CardTests.Shows("OwnerInfoDisplayController/uIModalTweenerController/address"));
@@ -80,7 +80,7 @@ namespace Program.Tests
             using var app = new App();
             OpenMap();
             var before = OnlineMaps.instance.position;
-            Player.Commands.Call("SearchPanel.SwitchView"); // the search button opens the search box
+            Player.Commands.Press("SearchPanel.searchUIButton"); // the search button opens the search box
             Player.Commands.Set("SearchPanel.inputField 408");
             Player.Commands.Call("SearchPanel.Search");
             App.Run(() => false, 3);

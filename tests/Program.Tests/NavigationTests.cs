@@ -119,7 +119,7 @@ namespace Program.Tests
             Player.Commands.Call("MenuListView.OnSearchButtonClick");
             Assert.True(App.Run(() => Texts<MenuListRecord>().SequenceEqual(new[] { "Jamie Chen" }), 60));
             Entry<MenuListRecord>("Jamie Chen").EditCard();
-            Assert.True(App.Run(() => Shown("ActionScreen/title") == "Jamie Chen", 60));
+            Assert.True(App.Run(() => Shown("ActionScreen/_uiModalAnimationController/title") == "Jamie Chen", 60));
         }
 
         /// <summary>The advanced filters of the model (here the status) narrow the list at the server.</summary>
@@ -211,10 +211,11 @@ namespace Program.Tests
             App.SignInToMap();
             var bar = App.Get<NavigationBar>();
             Assert.True(bar.sections[0].associatedPage.IsActive());
-            bar.SelectSectionAt(1);
+            Player.Commands.Press("NavigationBar/connectedButton#1"); // the second button: the notification centre
             App.Run(() => false, 1);
             Assert.False(bar.sections[0].associatedPage.IsActive());
             Assert.True(bar.sections[1].associatedPage.IsActive());
+            Assert.True(App.Get<Notifications.NotificationsController>().transform.Find("_uiModalTweenerController").gameObject.activeSelf);
             var badge = App.Get<NavigationController>().transform.Find("_notificationIndicator").gameObject;
             NavigationController.Instance.SetNotificationCount(3);
             Assert.True(badge.activeSelf);
@@ -226,6 +227,7 @@ namespace Program.Tests
                 Application.internetReachability = NetworkReachability.NotReachable;
                 NetworkManager.GetRequest(SysalinAPI.BaseUrl + "/mobile/menu.jsp", _ => { });
                 Assert.True(App.Run(() => App.Get<NavigationController>().transform.Find("_noInternetBar").GetComponent<UIModalTweenerController>().IsActive(), 60));
+                Assert.Equal("No internet connection", Shown("NavigationController/_noInternetBar"));
             }
             finally { Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
             Assert.True(App.Run(() => !App.Get<NavigationController>().transform.Find("_noInternetBar").GetComponent<UIModalTweenerController>().IsActive(), 60));

@@ -26,8 +26,7 @@ namespace Program.Tests
 
             App.Get<NotesController>().AddNote();
             var popup = App.Get<NotesPopup>();
-            Player.Commands.Set("NotesPopup._noteText Call @");
-            popup.TrackUserSelection("Call @");                          // the input's value-changed event: "@" opens the picker
+            Player.Commands.Set("NotesPopup._noteText Call @");          // typing "@" opens the picker
             var picker = popup.GetComponentInChildren<UserMultiPicker>(true);
             picker.GetComponentsInChildren<UserSelectToggle>(true).First(u => u.Item.uuid == "u-mgr").Toggle();
             picker.Close();
@@ -49,7 +48,7 @@ namespace Program.Tests
             OpenNotes("c-1");
             App.Get<NotesController>().AddNote();
             var popup = App.Get<NotesPopup>();
-            popup.TrackUserSelection("@");
+            Player.Commands.Set("NotesPopup._noteText @");
             var picker = popup.GetComponentInChildren<UserMultiPicker>(true);
             picker.GetComponentsInChildren<UserSelectToggle>(true).First(u => u.Item.uuid == "u-sam").Toggle();
             picker.Close();

@@ -47,7 +47,7 @@ namespace Program.Tests
             MapTests.Touch("tap -97.7455 30.269");
             Assert.True(Until(() => Shows("Appt3dEdit/nameText") == "Chen,Jamie"));
             Player.Commands.Call("Appt3dEdit.ShowActions");
-            Assert.True(Until(() => Shows("ActionScreen/subtitle") == "215 W 6th St, Austin"));
+            Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/subtitle") == "215 W 6th St, Austin"));
         }
 
         [Fact]
@@ -59,7 +59,7 @@ namespace Program.Tests
             var dashboard = App.Get<MayDayDashboard>();
             Assert.True(Until(() => dashboard.GetComponentsInChildren<DashboardAppointmentsController>().Length == 2));
             Assert.Equal(new[] { "Alex Morgan", "Jamie Chen" }, Rows<DashboardAppointmentsController>(dashboard, Title));
-            Player.Commands.Press("MayDayDashboard/chipManager/contentTransform/chipPrefab(Clone)/chipText: NEEDS UPDATE");
+            Player.Commands.Press("MayDayDashboard/chipManager/contentTransform/chipPrefab(Clone)/chipSelectButton/chipText: NEEDS UPDATE");
             Assert.True(Until(() => Shows("MayDayDashboard/titleText") == "NEEDS UPDATE" && dashboard.GetComponentsInChildren<DashboardAppointmentsController>().Length == 1));
             Assert.Equal(new[] { "Jordan Patel" }, Rows<DashboardAppointmentsController>(dashboard, Title));
         }
@@ -86,7 +86,7 @@ namespace Program.Tests
             var dashboard = App.Get<MayDayDashboard>();
             Assert.True(Until(() => dashboard.GetComponentsInChildren<DashboardAppointmentsController>().Length == 2));
             Field<UnityEngine.UI.Button>(dashboard.GetComponentsInChildren<DashboardAppointmentsController>()[1], "button").onClick.Invoke();
-            Assert.True(Until(() => Shows("ActionScreen/title") == "Jamie Chen" && Shows("ActionScreenQuickMenu/jobCardjobStatus") == "[input] SOLD" && CardLoaded()));
+            Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/title") == "Jamie Chen" && Shows("ActionScreenQuickMenu/jobCardjobStatus") == "[input] SOLD" && CardLoaded()));
         }
 
         [Fact]
