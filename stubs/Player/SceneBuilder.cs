@@ -105,14 +105,14 @@ namespace Player
             // "=path": an object the scene already holds at that path under the owner (e.g. a parent row an Extras "^" made; "../x": a sibling).
             if (spec is JValue { Type: JTokenType.String } at && ((string)at).StartsWith("=") && owner && At(owner.transform, ((string)at).Substring(1)) is Transform found)
                 return type == typeof(GameObject) ? found.gameObject : found.GetComponent(type);
-            // "@Type.Method" in an event: a listener that the scene wires to that method of that component, the one beside the event's owner
-            // if there is one, else the scene's (a parameter that the event doesn't pass gets the owner's own component of that type).
+            // "@Type.Method" in an event: a listener that the scene wires to that method of that component, the one beside or above the event's
+            // owner if there is one, else the scene's (a parameter that the event doesn't pass gets the owner's own component of that type).
             if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type) && spec is JValue { Type: JTokenType.String } call && ((string)call).StartsWith("@"))
             {
                 var e = Activator.CreateInstance(type);
                 var dot = ((string)call).LastIndexOf('.');
                 bool Named(Component c) => c.GetType().Name == ((string)call).Substring(1, dot - 1);
-                var to = (owner ? owner.GetComponents<Component>().FirstOrDefault(Named) : null) ?? _sceneComponents.First(Named);
+                var to = (owner ? owner.GetComponentsInParent<Component>(true).FirstOrDefault(Named) : null) ?? _sceneComponents.First(Named);
                 var m = to.GetType().GetMethods().FirstOrDefault(x => x.Name == ((string)call).Substring(dot + 1));
                 var add = type.GetMethod("AddPersistentListener");
                 var dt = add.GetParameters()[0].ParameterType;
@@ -267,14 +267,15 @@ namespace Player
                 if (part[0] == '<') { var keep = name.Substring(1).Split(','); _late.Add(() => { foreach (var ch in go.transform.Cast<Transform>().Where(ch => !keep.Contains(ch.name)).ToList()) ch.SetParent(go.transform.Find(keep[0]), false); }); continue; }
                 if (part[0] == '/')
                 {
-                    // "/Name=A,B": a named child holding those components (found by transform.Find); "/P/Name": under the child P made before.
+                    // "/Name=A,B": a named child holding those components (found by transform.Find; "A{json}": with those fields set); "/P/Name": under the child P made before.
                     var kv = name.Split('=', 2);
                     var slash = kv[0].LastIndexOf('/');
                     var child = new GameObject(kv[0].Substring(slash + 1));
                     child.transform.SetParent(slash < 0 ? go.transform : go.transform.Find(kv[0].Substring(0, slash)), false);
                     foreach (var n in kv.Length > 1 ? kv[1].Split(',') : new string[0])
                         if (n == "-") child.SetActive(false); // "/Name=-": a page that starts closed
-                        else if (FindType(n) is Type ct && child.AddComponent(ct) is var cc && ct.Assembly == App) Fill(cc, depth);
+                        else if (FindType(n.Split('{')[0]) is Type ct && child.AddComponent(ct) is var cc && (ct.Assembly == App || n.Contains('{')))
+                            Fill(cc, depth, n.Contains('{') ? JObject.Parse(n.Substring(n.IndexOf('{'))) : null);
                     continue;
                 }
                 if (part[0] == '^' && go.transform.parent && go.transform.parent.name == go.name + "Row") target = go.transform.parent.gameObject;
