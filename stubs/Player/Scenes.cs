@@ -178,9 +178,15 @@ namespace Player
             { "IntroCardController.slideshowSection", new[] { "SectionPopupController", "-" } }, { "SectionPopupController.imagePrefab", new[] { "Slides" } }, { "IntroCardController.addSectionUI", new[] { "ContentSizeFitter", "-" } },
             { "IntroCardAttachment.profilePicture", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardAttachment.bannerPicture", new[] { "AutoAspectRatioFitter" } },
-            // version check (Y): the update dialog and badge start hidden
-            { "VersionUpdateController.updatePopup", new[] { "-" } }, { "VersionUpdateController.updateAvailable", new[] { "-" } },
-            // LMS (S): list item prefabs
+            // version check (Y): the update dialog (its text and buttons) and the badge (its button opens the dialog) start hidden
+            { "VersionUpdateController.updatePopup", new[] { "-", "/text=TextMeshProUGUI{m_text:'A new version of the app is available.'}",
+                "/updateButton=UnityEngine.UI.Button{m_OnClick:'@VersionUpdateController.UpdateApp'}", "/updateButton/label=TextMeshProUGUI{m_text:'Update'}",
+                "/laterButton=UnityEngine.UI.Button{m_OnClick:'@VersionUpdateController.Later'}", "/laterButton/label=TextMeshProUGUI{m_text:'Later'}",
+                "/closeButton=UnityEngine.UI.Button{m_OnClick:'@VersionUpdateController.Close'}", "/closeButton/label=TextMeshProUGUI{m_text:'Close'}" } },
+            { "VersionUpdateController.updateAvailable", new[] { "-", "UnityEngine.UI.Button{m_OnClick:'@VersionUpdateController.ShowUpdateDialog'}", "/label=TextMeshProUGUI{m_text:'Update available'}" } },
+            // LMS (S): list item prefabs; a search bar's typing and reset button
+            { "LMSMainView.courseDisplayButton", new[] { "prefab" } }, { "LMSMainView._courseEnrolledButton", new[] { "prefab" } },
+            { "Searchbar.inputField", new[] { "AdvancedInputField{OnValueChanged:'@Searchbar.OnTyping'}" } }, { "Searchbar.resetButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@Searchbar.OnReset'}" } },
             { "LMSMainView._inprogressCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton", "-" } },
             { "LMSMainView._completedCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton", "-" } },
             { "ReviewContainer._loopListView2", new[] { "+ReviewDisplayUnit=ReviewDisplayUnit" } },
@@ -259,6 +265,7 @@ namespace Player
             { "LoadingScreenManager.loadingScreen", new[] { "/logo=Image", "/loadingText=TextMeshProUGUI" } }, // the loading screen's logo and text fade with it
             { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made
             { "OwnerPopup.permitDataButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@OwnerPopup.OnPermitDataButtonClick'}" } }, // homeowners (F2): the popup's permits button
+            { "OwnerPopup.ownerMenu", new[] { "/dropPinButton=UnityEngine.UI.Button{m_OnClick:'@MarkerPlacer.ShowMenuFromOwners'}", "/dropPinButton/label=TextMeshProUGUI{m_text:'Drop a pin'}" } }, // and its wheel's pin button
             { "AreaSpawner.areaPin", new[] { "prefab" } }, // areas (D): the corner that an area's points are made from (no corner lies in the scene at the screen's centre)
             { "NotificationsItem.readBtn", new[] { "RectTransform{m_AnchoredPosition:{x:-400,y:0}}" } }, // notifications (P1): a row's read button at its left, delete at its right
             { "NotificationsItem.deleteBtn", new[] { "RectTransform{m_AnchoredPosition:{x:400,y:0}}" } },
@@ -295,6 +302,8 @@ namespace Player
             { "ChangeJobStatusPopup", new[] { "-" } }, { "AdvancedFilterPopup", new[] { "-" } },
             { "ReviewPopup", new[] { "-" } }, { "ReviewContainer", new[] { ">CourseViewUI", "-" } }, { "StudentContainer", new[] { ">CourseViewUI", "-" } },
             { "LessonsContainer", new[] { "LoopListView2", "+LessonButton=LessonButton", ">CourseViewUI" } },
+            { "CatalogCourseButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@CatalogCourseButton.OnClick'}" } }, // a course's or lesson's row opens it
+            { "EnrolledCourseButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@EnrolledCourseButton.Resume'}" } }, { "LessonButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@LessonButton.OnClick'}" } },
             { "RadialMenu", new[] { "MapFollower", "-" } },
             { "UIHover", new[] { "Image", "TextMeshProUGUI" } },
             // dashboard (Q): widget cards sit in a layout; progress and completion live on the home page, closed at start
@@ -311,10 +320,11 @@ namespace Player
             { "MyDaySchedule", new[] { ">MayDayDashboard" } }, // My Day (H4): the day schedule is on the My Day page
             // profile (W1): the profile page (closed; its button opens it) holds the profile's fields and the rep's schedules, while the
             // manager loads the profile at start; gameplan (R2): its page (closed; its button opens it, and it reloads on each opening)
-            { "ProfileManager", new[] { "/profilePage=-", "<profilePage" } }, { "KnockingSchedule", new[] { ">ProfileManager/profilePage" } },
+            { "ProfileManager", new[] { "/profilePage=-", "/expGroup=ToggleGroup", "/speedGroup=ToggleGroup", "<profilePage" } }, { "KnockingSchedule", new[] { ">ProfileManager/profilePage" } },
             { "CalendarAvailability", new[] { ">ProfileManager/profilePage" } }, { "GameplanParentEnableManager", new[] { "-" } },
             { "GameplanDataManager", new[] { "<gameplanPanel" } }, { "MetricsContainerPanelManager", new[] { ">GameplanParentEnableManager" } },
             { "BarGraphsManager", new[] { ">GoalsWidgetManager/goalsPanel" } }, // the goals widget's graphs show in its panel once its data are in
+            { "GoalsUIManager", new[] { ">GoalsWidgetManager" } }, // gamification (R1): the widget's goals, achievements and badges switch
             // pickers open when asked; the date and time picker's wheels sit in its window
             { "UserMultiPicker", new[] { "-" } }, { "CustomDate", new[] { "-" } }, { "DateTimePicker", new[] { "<mainWindow" } },
             // popups and cards whose window opens them (their contents sit in it; closed at start)
@@ -344,7 +354,7 @@ namespace Player
         {
             // navigation (B): the menu's built-in pages (index 0 = the default screen, the map), the bottom bar's sections
             { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true,Page:{}},{Label:'Competition',Page:'@CompetitionSection'},{Label:'My Day',Page:'@MayDayDashboard'}," +
-                "{Label:'Leaderboard',Page:'@LeaderboardController'},{Label:'Learning',_onFeatureActive:'@LMSLauncher.Open'},{Label:'Chat',Page:'@ChatUserListHandler'}," +
+                "{Label:'Leaderboard',Page:'@LeaderboardController'},{Label:'Learning',_onFeatureActive:'@LMSLauncher.Open'},{Label:'Chat',Page:'@ChatUserListHandler',_onFeatureActive:'@ChatUserListHandler.LoadUsers'}," +
                 "{Label:'Job Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openSalesBoard'},{Label:'Dispatch Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openJobBoard'}]" },
             { "NavigationBar.sections", "[{},{},{OnSectionSelected:'@NavigationMenu.OpenCustomSearch'}]" }, // the third button: quick search (shown by the setting)
             { "MenuListView.dropdown", "*" }, { "CustomerListView._searchTermsDropdown", "*" },
@@ -387,6 +397,7 @@ namespace Player
             // section tabs: each controller's pages (the scoreboard's invites page loads the invites when chosen)
             { "ScoreboardContainer._tabSectionController", "{sections:[{associatedPage:'=../_participantScrollView'},{associatedPage:'=../_invitesScrollView',OnSectionSelected:'@ScoreboardContainer.UpdateInviteBoard'}]}" },
             { "CourseViewUI._uiSectionController", "{sections:[{associatedPage:'@LessonsContainer'},{associatedPage:'@ReviewContainer'},{associatedPage:'@StudentContainer'}]}" },
+            { "LMSMainView._searchbar", "{OnTypingSearch:'@LMSMainView.OnSearchTyping',OnResetSearch:'@LMSMainView.OnSearchReset'}" }, // LMS (S2): the catalogue search
             { "LMSMainView._sectionController", "{sections:[{associatedPage:'=../courseCatalogParent'},{associatedPage:'=../_inprogressCourseLoopListView2'},{associatedPage:'=../_completedCourseLoopListView2'}]}" },
             { "CreateDesignRequestPopup._uiSectionController", "{sections:[{associatedPage:'=../_detailsSection'},{associatedPage:'=../_usageSection'},{associatedPage:'=../_designerSection'},{associatedPage:'=../_notesSection'}]}" },
             { "DesignRequestUsageSection._monthlyBillCalculationSection", "{sections:2}" },
@@ -407,7 +418,8 @@ namespace Player
             { "TimeController.workDays", "[{day:1},{day:2},{day:3},{day:4},{day:5},{day:6},{day:0}]" },
             // background (Y): what the exit manager saves on pause and quit
             { "ExitManager.exitToCollect", "['@ViewLoader','@TimeController','@StatManager','@MarkerPlacer']" },
-            { "ProfileManager.expSelection", "3" }, { "ProfileManager.speedSelection", "3" },
+            { "ProfileManager.expSelection", "[{m_Group:'=../expGroup'},{m_Group:'=../expGroup'},{m_Group:'=../expGroup'}]" }, // profile (W1): each set in its toggle group
+            { "ProfileManager.speedSelection", "[{m_Group:'=../speedGroup'},{m_Group:'=../speedGroup'},{m_Group:'=../speedGroup'}]" },
             { "DayTime.isEnabled", "{m_IsOn:true}" }, // a schedule day counts as working until its toggle is switched off
             { "ChatUserListHandler.mLoopListView", "'=chatContentWindow'" }, // chat (O): the conversation list fills the content window
             { "ChatChannelWindow.channelInfoButton", "{m_OnClick:'@ChannelInfo.SetActive'}" }, // chat (O): the info button shows the channel's info screen
@@ -465,7 +477,7 @@ namespace Player
             { "BarGraphsManager.graphTilesList", "[{graphTileType:0},{graphTileType:1},{graphTileType:2},{graphTileType:3},{graphTileType:4},{graphTileType:5},{graphTileType:6}]" },
             { "GraphTileManager.graphsList", "[{graphType:0},{graphType:1},{graphType:2}]" }, { "DataBriefPanelManager.briefTextsList", "5" },
             { "BarsManager.verticalDataManager", "'=../verticalDataManager'" }, { "BarsManager.GraphManager", "'=..'" }, { "HorizontalDataManager.GraphManager", "'=..'" },
-            { "GoalsUIManager.uiStatesDropdown", "{m_Options:[{m_Text:'Goals'},{m_Text:'Achievements'},{m_Text:'Badges'}]}" },
+            { "GoalsUIManager.uiStatesDropdown", "{m_Options:[{m_Text:'Goals'},{m_Text:'Achievements'},{m_Text:'Badges'}]}" }, { "GoalsUIManager.goalsPanel", "'=../goalsPanel'" },
             { "CreateCompetitionPanel.stats", "[{label:'Doors knocked',value:'doors'},{label:'Appointments',value:'appt'},{label:'Sits',value:'sits'},{label:'Sales',value:'sales'},{label:'Points',value:'points'}]" },
             { "CreateCompetitionPanel.scope", "[{label:'Public',value:'public'},{label:'Private',value:'private'}]" },
             { "CreateCompetitionPanel.type", "[{label:'Tournament',value:'tournament'},{label:'Challenge',value:'challenge'}]" },
@@ -481,6 +493,7 @@ namespace Player
             { "IntroCardController.bioTitleTextInputField", "'=introCardUI/bioSection/bioTitleINPT'" }, { "IntroCardController.bioDescriptionInputField", "'=introCardUI/bioSection/bioDescriptionINPT'" },
             { "IntroCardController.videoTitleInputField", "'=introCardUI/videoSection/videoTitleINPT'" }, { "IntroCardController.videoLinkURLInputField", "'=introCardUI/videoSection/videoLinkINPT'" },
             { "IntroCardController.slideTitleInputField", "'=introCardUI/slideshowSection/slideTitleINPT'" },
+            { "IntroCardController.videoPlayerGameObject", "'=introCardUI/videoSection/videoPlayer'" }, // profile (W6): the video section's player
             { "UndoCardController.undoButton", "{m_OnClick:'@UndoCardController.UndoButton'}" }, // check-in (E4): the undo card's Undo
             { "AreaInteraction.areaSalesEditAlpha", "{$type:'UiFadeAlpha'}" }, { "AreaInteraction.teamEditAlpha", "{$type:'UiFadeAlpha'}" }, // areas (D): fades
             { "AreaBuilder.minDistBetweenPointsAtZoom21", "0.002" }, { "AreaBuilder.minDistBetweenPointsAtZoom17", "0.015" }, // areas (D2): a lasso corner every few metres (km)

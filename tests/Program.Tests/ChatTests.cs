@@ -22,8 +22,7 @@ namespace Program.Tests
         static void OpenChats()
         {
             App.SignInToMap();
-            Player.Commands.Call("NavigationMenu.OpenPage 5"); // Chat
-            Player.Commands.Call("ChatUserListHandler.LoadUsers");
+            Player.Commands.Call("NavigationMenu.OpenPage 5"); // Chat (its page loads the conversations)
             Assert.True(App.Run(() => Row("ch-1") != null && Row("ch-2") != null, 10));
         }
 

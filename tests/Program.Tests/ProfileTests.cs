@@ -38,7 +38,6 @@ namespace Program.Tests
             Assert.Contains("ProfileManager/profilePage/speedSelection1: [toggle] True", screen);
 
             // The user picks the third experience level (the toggle group switches the second off) and moves the goal up two steps.
-            Named<Toggle>("expSelection1").isOn = false;
             Named<Toggle>("expSelection2").isOn = true;
             var slider = App.Get<UI.Profile.ProfileManager>().GetComponentsInChildren<Slider>(true).First(x => x.transform.parent.name == "financialGoals");
             slider.value += 2;
