@@ -106,7 +106,8 @@ namespace Player
             if (spec is JValue { Type: JTokenType.String } at && ((string)at).StartsWith("=") && owner && At(owner.transform, ((string)at).Substring(1)) is Transform found)
                 return type == typeof(GameObject) ? found.gameObject : found.GetComponent(type);
             // "@Type.Method" in an event: a listener that the scene wires to that method of that component, the one beside or above the event's
-            // owner if there is one, else the scene's (a parameter that the event doesn't pass gets the owner's own component of that type).
+            // owner if there is one, else the scene's (a parameter that the event doesn't pass gets the owner's own component of that type; a
+            // value that the event passes and the method doesn't take is dropped).
             if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type) && spec is JValue { Type: JTokenType.String } call && ((string)call).StartsWith("@"))
             {
                 var e = Activator.CreateInstance(type);
@@ -118,6 +119,8 @@ namespace Player
                 var dt = add.GetParameters()[0].ParameterType;
                 // "@Type.SetActive": the event shows that component's object (GameObject.SetActive(true) wired in the scene).
                 add.Invoke(e, new object[] { m == null ? (UnityEngine.Events.UnityAction)(() => to.gameObject.SetActive(true)) : dt.GetMethod("Invoke").GetParameters().Length == m.GetParameters().Length ? Delegate.CreateDelegate(dt, to, m)
+                    : m.GetParameters().Length == 0 && dt.IsGenericType ? typeof(SceneBuilder).GetMethod(nameof(Dropping), BindingFlags.NonPublic | BindingFlags.Static)
+                        .MakeGenericMethod(dt.GetGenericArguments()).Invoke(null, new object[] { (Action)(() => m.Invoke(to, null)) })
                     : (UnityEngine.Events.UnityAction)(() => m.Invoke(to, m.GetParameters().Select(p => (object)owner.GetComponent(p.ParameterType)).ToArray())) });
                 return e;
             }
@@ -160,6 +163,8 @@ namespace Player
             }
             return spec.ToObject(type);
         }
+
+        static UnityEngine.Events.UnityAction<T> Dropping<T>(Action call) => _ => call();
 
         /// <summary>An app class that holds scene references (JSON alone can't make it).</summary>
         static bool Refs(Type t) => t.Assembly == App && t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(f => typeof(Object).IsAssignableFrom(f.FieldType));

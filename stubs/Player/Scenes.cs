@@ -481,7 +481,7 @@ namespace Player
             { "BarGraphsManager.graphTilesList", "[{graphTileType:0},{graphTileType:1},{graphTileType:2},{graphTileType:3},{graphTileType:4},{graphTileType:5},{graphTileType:6}]" },
             { "GraphTileManager.graphsList", "[{graphType:0},{graphType:1},{graphType:2}]" }, { "DataBriefPanelManager.briefTextsList", "5" },
             { "BarsManager.verticalDataManager", "'=../verticalDataManager'" }, { "BarsManager.GraphManager", "'=..'" }, { "HorizontalDataManager.GraphManager", "'=..'" },
-            { "GoalsUIManager.uiStatesDropdown", "{m_Options:[{m_Text:'Goals'},{m_Text:'Achievements'},{m_Text:'Badges'}]}" }, { "GoalsUIManager.goalsPanel", "'=../goalsPanel'" },
+            { "GoalsUIManager.uiStatesDropdown", "{m_Options:[{m_Text:'Goals'},{m_Text:'Achievements'},{m_Text:'Badges'}],m_OnValueChanged:'@GoalsUIManager.SwitchUIPanels'}" }, { "GoalsUIManager.goalsPanel", "'=../goalsPanel'" },
             { "CreateCompetitionPanel.stats", "[{label:'Doors knocked',value:'doors'},{label:'Appointments',value:'appt'},{label:'Sits',value:'sits'},{label:'Sales',value:'sales'},{label:'Points',value:'points'}]" },
             { "CreateCompetitionPanel.scope", "[{label:'Public',value:'public'},{label:'Private',value:'private'}]" },
             { "CreateCompetitionPanel.type", "[{label:'Tournament',value:'tournament'},{label:'Challenge',value:'challenge'}]" },

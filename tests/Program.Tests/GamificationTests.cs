@@ -69,7 +69,7 @@ namespace Program.Tests
             Assert.True(goals.appointmentsMaxData > 2 * 2);
             Assert.True(appts.graphsList[1].gameObject.activeSelf && !appts.graphsList[0].gameObject.activeSelf);
 
-            Player.Commands.Call("GoalsUIManager.SwitchToBadgesPanel");
+            Player.Commands.Set("GoalsUIManager.uiStatesDropdown 2"); // Badges
             var ui = App.Get<GoalsUIManager>();
             Assert.True(ui.badgesPanel.activeSelf);
             Assert.False(ui.goalsPanel.activeSelf);
