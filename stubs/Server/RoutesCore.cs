@@ -580,7 +580,8 @@ namespace Server
 
         private static JsonObject ApptItem(Req r, JsonObject j, JsonObject c) => new()
         {
-            ["uuid"] = S(j, "uuid"), ["title"] = $"{S(c, "lastname")},{S(c, "firstname")}", ["subtitle"] = $"{S(c, "address")}, {S(c, "city")}",
+            // an appointment's row is opened as its customer's pin (the list's CRM and edit buttons), a job's as the job
+            ["uuid"] = S(j, "type") == "appt" ? S(c, "pinUuid") : S(j, "uuid"), ["title"] = $"{S(c, "lastname")},{S(c, "firstname")}", ["subtitle"] = $"{S(c, "address")}, {S(c, "city")}",
             ["email"] = S(c, "email"), ["click"] = "index.jsp?page=modules/crm/job.jsp%3Fkey=" + S(j, "uuid"), ["status"] = S(j, "status"),
             ["appt_status"] = S(j, "appt_status"), ["phone"] = S(c, "phone"), ["address"] = S(c, "address"), ["state"] = S(c, "state"),
             ["region"] = S(c, "county"), ["zipcode"] = S(c, "zip"), ["service_status"] = S(j, "service_status"),

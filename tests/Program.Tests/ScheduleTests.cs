@@ -31,7 +31,7 @@ namespace Program.Tests
             App.Get<Core.ListController>().gameObject.SetActive(true);
             Player.Commands.Call("ApptLoader.LoadData");
             Assert.True(Until(() => App.Get<ApptSpawner>().AllAppts.Count > 0));
-            Assert.Equal(new[] { "j-1", "j-2", "j-3", "j-4", "j-5" }, App.Get<ApptSpawner>().AllAppts.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { "j-3", "p-1", "p-2", "p-4", "p-5" }, App.Get<ApptSpawner>().AllAppts.Keys.OrderBy(k => k));   // appointments by their pins, the job by itself
         }
 
         [Fact]
@@ -42,7 +42,7 @@ namespace Program.Tests
             OnlineMaps.instance.SetPositionAndZoom(-97.7445, 30.268, 17);
             App.Get<Core.ListController>().gameObject.SetActive(true);
             Player.Commands.Call("ApptLoader.LoadData");
-            Assert.True(Until(() => App.Get<ApptSpawner>().AllAppts.ContainsKey("j-2")));
+            Assert.True(Until(() => App.Get<ApptSpawner>().AllAppts.ContainsKey("p-2")));
             App.Run(() => false, 0.5f);
             MapTests.Touch("tap -97.7455 30.269");
             Assert.True(Until(() => Shows("Appt3dEdit/nameText") == "Chen,Jamie"));
