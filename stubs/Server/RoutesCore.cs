@@ -536,7 +536,9 @@ namespace Server
                 }),
                 ["links"] = new JsonArray(new JsonObject { ["itemLabel"] = "Open in CRM", ["itemValue"] = "index.jsp?page=modules/crm/customer.jsp%3Fkey=" + S(c, "uuid") }),
             };
-            if (S(j, "apptTime") != "") v["appt_time"] = S(j, "apptTime");
+            // the appointment booked on the card is saved with the pin (UpdatePin's apptTime)
+            var appt = S(r.S.Find("pins", S(c, "pinUuid")), "apptTime") is var pt && pt != "" ? pt : S(j, "apptTime");
+            if (appt != "") v["appt_time"] = appt;
             if (S(j, "sitesurvey_time") != "") v["sitesurvey_time"] = S(j, "sitesurvey_time");
             if (job && j != null) { v["name"] = S(j, "name") == "" ? CustName(c) : S(j, "name"); v["status"] = S(j, "status"); }
             return v;
