@@ -741,8 +741,9 @@ namespace Server
         private static Reply JobSummary(Req r)
         {
             var job = r.S.Find("jobs", r.Q("key"));
-            var types = (r.S.Doc("checkinTypes") as JsonArray)?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>();
+            var types = ((r.S.Doc("checkinTypes") as JsonArray)?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>()).ToList();
             var mode = S(job, "checkin_mode");
+            var at = types.FindIndex(t => S(t, "value") == mode);   // -1 before the first check-in
             return Reply.Json(new JsonObject
             {
                 ["check_in_types"] = Arr(types.Select(t => (JsonNode)new JsonObject
@@ -750,7 +751,8 @@ namespace Server
                     ["label"] = S(t, "label"), ["value"] = S(t, "value"), ["start"] = "", ["end"] = "", ["time"] = S(t, "value") == mode ? S(job, "checkin_time") : "",
                     ["status"] = S(t, "value") == mode ? "active" : "", ["color"] = S(t, "color") == "" ? "#4CAF50" : S(t, "color"),
                 })),
-                ["booking"] = new JsonObject { ["status"] = mode == "" ? "Not started" : mode, ["next_status"] = "Complete" },
+                // the app finds the status by its value and the next one by its label (the last one stays the next: the app's undo card needs one)
+                ["booking"] = new JsonObject { ["status"] = at < 0 ? "" : mode, ["next_status"] = S(types.ElementAtOrDefault(Math.Min(at + 1, types.Count - 1)), "label") },
             });
         }
 

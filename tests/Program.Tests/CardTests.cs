@@ -155,7 +155,7 @@ namespace Program.Tests
 
         [Theory]
         [InlineData(true, null)]
-        [InlineData(false, "complete")]
+        [InlineData(false, "travel")]
         public void TheUndoCardSendsTheNextStatusOnlyWhenNotUndone(bool undo, string stored)
         {
             using var app = new App();
@@ -163,7 +163,7 @@ namespace Program.Tests
             OpenCustomer("c-2");
             Player.Commands.Press("UndoCardController.nextButton");   // the job's next status
             App.Run(() => false, 1);
-            Assert.Equal("Complete started", Shows("UndoCardController/detailText"));
+            Assert.Equal("Travel started", Shows("UndoCardController/detailText"));
             if (undo) Player.Commands.Press("UndoCardController.undoButton");
             App.Run(() => false, 4);
             Assert.Equal(stored, (string)app.Backend.Store.Find("jobs", "j-2")["checkin_mode"]);
