@@ -83,6 +83,9 @@ namespace Server
                 var c = EnsureCustomer(r, r.Q("key"));
                 if (c == null) return Reply.Json(new JsonObject { ["status"] = false, ["message"] = "Unknown customer" });
                 c["status"] = r.Q("status");
+                // the needs-update rule reads the appointment's status: the job the editor's card shows
+                var j = r.S.Find("jobs", r.Q("key")) ?? r.S.Items("jobs").LastOrDefault(x => S(x, "customerUuid") == S(c, "uuid"));
+                if (j != null) j["appt_status"] = r.Q("status");
                 AddNote(r, S(c, "uuid"), "Status changed to " + r.Q("status") + (r.Q("comments") == "" ? "" : ": " + r.Q("comments")), "S");
                 return Reply.Ok();
             });
