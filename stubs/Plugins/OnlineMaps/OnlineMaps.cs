@@ -40,6 +40,8 @@ public class OnlineMapsProjection
 public class OnlineMaps : MonoBehaviour
 {
     public const int MAXZOOM = 20;
+    /// <summary>The zoom limit beyond the tiles' own (the map scales the last tiles up).</summary>
+    public const int MAXZOOM_EXT = 24;
     public static OnlineMaps instance;
 
     /// <summary>The view's size in pixels: the map fills the screen.</summary>
@@ -76,7 +78,7 @@ public class OnlineMaps : MonoBehaviour
         get => _floatZoom;
         set
         {
-            float z = Mathf.Clamp(value, 1, MAXZOOM);
+            float z = Mathf.Clamp(value, 1, MAXZOOM_EXT);
             if (Math.Abs(z - _floatZoom) < float.Epsilon) return;
             _floatZoom = z;
             _needRedraw = true;
