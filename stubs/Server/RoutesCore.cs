@@ -83,6 +83,9 @@ namespace Server
                 var c = EnsureCustomer(r, r.Q("key"));
                 if (c == null) return Reply.Json(new JsonObject { ["status"] = false, ["message"] = "Unknown customer" });
                 c["status"] = r.Q("status");
+                // the needs-update rule reads the appointment's status: the job the editor's card shows
+                var j = r.S.Find("jobs", r.Q("key")) ?? r.S.Items("jobs").LastOrDefault(x => S(x, "customerUuid") == S(c, "uuid"));
+                if (j != null) j["appt_status"] = r.Q("status");
                 AddNote(r, S(c, "uuid"), "Status changed to " + r.Q("status") + (r.Q("comments") == "" ? "" : ": " + r.Q("comments")), "S");
                 return Reply.Ok();
             });
@@ -536,7 +539,9 @@ namespace Server
                 }),
                 ["links"] = new JsonArray(new JsonObject { ["itemLabel"] = "Open in CRM", ["itemValue"] = "index.jsp?page=modules/crm/customer.jsp%3Fkey=" + S(c, "uuid") }),
             };
-            if (S(j, "apptTime") != "") v["appt_time"] = S(j, "apptTime");
+            // the appointment booked on the card is saved with the pin (UpdatePin's apptTime)
+            var appt = S(r.S.Find("pins", S(c, "pinUuid")), "apptTime") is var pt && pt != "" ? pt : S(j, "apptTime");
+            if (appt != "") v["appt_time"] = appt;
             if (S(j, "sitesurvey_time") != "") v["sitesurvey_time"] = S(j, "sitesurvey_time");
             if (job && j != null) { v["name"] = S(j, "name") == "" ? CustName(c) : S(j, "name"); v["status"] = S(j, "status"); }
             return v;
@@ -580,7 +585,8 @@ namespace Server
 
         private static JsonObject ApptItem(Req r, JsonObject j, JsonObject c) => new()
         {
-            ["uuid"] = S(j, "uuid"), ["title"] = $"{S(c, "lastname")},{S(c, "firstname")}", ["subtitle"] = $"{S(c, "address")}, {S(c, "city")}",
+            // an appointment's row is opened as its customer's pin (the list's CRM and edit buttons), a job's as the job
+            ["uuid"] = S(j, "type") == "appt" ? S(c, "pinUuid") : S(j, "uuid"), ["title"] = $"{S(c, "lastname")},{S(c, "firstname")}", ["subtitle"] = $"{S(c, "address")}, {S(c, "city")}",
             ["email"] = S(c, "email"), ["click"] = "index.jsp?page=modules/crm/job.jsp%3Fkey=" + S(j, "uuid"), ["status"] = S(j, "status"),
             ["appt_status"] = S(j, "appt_status"), ["phone"] = S(c, "phone"), ["address"] = S(c, "address"), ["state"] = S(c, "state"),
             ["region"] = S(c, "county"), ["zipcode"] = S(c, "zip"), ["service_status"] = S(j, "service_status"),
@@ -738,8 +744,9 @@ namespace Server
         private static Reply JobSummary(Req r)
         {
             var job = r.S.Find("jobs", r.Q("key"));
-            var types = (r.S.Doc("checkinTypes") as JsonArray)?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>();
+            var types = ((r.S.Doc("checkinTypes") as JsonArray)?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>()).ToList();
             var mode = S(job, "checkin_mode");
+            var at = types.FindIndex(t => S(t, "value") == mode);   // -1 before the first check-in
             return Reply.Json(new JsonObject
             {
                 ["check_in_types"] = Arr(types.Select(t => (JsonNode)new JsonObject
@@ -747,7 +754,8 @@ namespace Server
                     ["label"] = S(t, "label"), ["value"] = S(t, "value"), ["start"] = "", ["end"] = "", ["time"] = S(t, "value") == mode ? S(job, "checkin_time") : "",
                     ["status"] = S(t, "value") == mode ? "active" : "", ["color"] = S(t, "color") == "" ? "#4CAF50" : S(t, "color"),
                 })),
-                ["booking"] = new JsonObject { ["status"] = mode == "" ? "Not started" : mode, ["next_status"] = "Complete" },
+                // the app finds the status by its value and the next one by its label (the last one stays the next: the app's undo card needs one)
+                ["booking"] = new JsonObject { ["status"] = at < 0 ? "" : mode, ["next_status"] = S(types.ElementAtOrDefault(Math.Min(at + 1, types.Count - 1)), "label") },
             });
         }
 
