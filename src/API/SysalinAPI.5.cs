@@ -290,6 +290,8 @@ namespace API
                 else if (request.downloadHandler != null)
                 {
                     Debug.Log(request.downloadHandler.text);
+                    DbAreaSaver.RemoveArea(area.uuid);
+                    currentAreas.Remove(area.uuid);
                     LastLoginDetails.LastUsageTime = DateTime.Now.ToString("MM/dd/yyyy hh:mm tt");
                 }
             }
