@@ -113,7 +113,7 @@ namespace Markers
                             }
                             else
                             {
-                                yield return CreateMarker();
+                                yield return CreateMarker(_newMarkerData);
                             }
                         }
 
@@ -334,17 +334,17 @@ namespace Markers
             }
             
             
-            yield return CreateMarker();
+            yield return CreateMarker(_newMarkerData);
         }
 
         /// <summary>
         /// Shows the pin at once and then runs one of two flows. Open types, or codes listed in
         /// allData, force the details form and remove the pin if the form is not confirmed. Other
         /// types show a cancel countdown and remove the pin if it is cancelled. Only a kept pin
-        /// goes to ApiBuffer and raises OnPinCreated. _newMarkerData is null again on every exit
-        /// path.
+        /// goes to ApiBuffer and raises OnPinCreated. The pin's data is its own parameter, so a
+        /// second drop during the countdown does not replace it.
         /// </summary>
-        private IEnumerator CreateMarker()
+        private IEnumerator CreateMarker(SysalinMarker _newMarkerData)
         {
             _currentData = null;
             if(_newMarkerData == null ||_newMarkerData.pinType == null)
@@ -411,7 +411,6 @@ namespace Markers
 
                     yield return null;
                     placer.ShowMarkers();
-                    _newMarkerData = null;
                     yield break;
                 }
             }
@@ -438,7 +437,6 @@ namespace Markers
                         placer.DeleteMarkerComplete(_newMarkerData.uuid);
                     }
 
-                    _newMarkerData = null;
                     yield break;
                 }
             }
@@ -470,8 +468,6 @@ namespace Markers
             {
                 placer.ShowMarkers();
             }
-
-            _newMarkerData = null;
         }
 
         protected override IEnumerator ShowMenuAtCoords()
