@@ -147,7 +147,7 @@ namespace Core
             var provider = GetCurrentMapProvider();
             var type = PlayerPrefs.GetString(MapTypeKey, "");
             if (type == "" && provider.MapTypes.Count > 0) type = provider.MapTypes[0];
-            OnlineMaps.instance.mapType = new OnlineMapsProvider.MapType { id = type.Substring(type.IndexOf('.') + 1), provider = new OnlineMapsProvider(provider.providerId) };
+            OnlineMaps.instance.mapType = type;
         }
 
         public void SetMapResolution(int option)

@@ -13,7 +13,7 @@ namespace Program.Tests
     public class SettingsTests
     {
         static Marker3d[] Pins() => Engine.FindObjectsOfType<Marker3d>(false);
-        static string MapType() => OnlineMaps.instance.mapType.provider.id + "/" + OnlineMaps.instance.mapType.id;
+        static string MapType() => OnlineMaps.instance.mapType;
 
         /// <summary>Signs in and shows the seed's pins at street level (labels show above zoom 19).</summary>
         static void SignInToPins()
@@ -55,7 +55,7 @@ namespace Program.Tests
             Assert.Equal(1, PlayerPrefs.GetInt("Theme_Index"));
             Player.Commands.Set("SettingsUI._mapProviderDropdown 1");
             Player.Commands.Set("SettingsUI._mapTypeDropdown 1");
-            Assert.Equal("arcgis/worldstreetmap", MapType());
+            Assert.Equal("arcgis.worldstreetmap", MapType());
             using (Restart(first))
             {
                 Assert.True(App.Run(() => App.Scene == "MapScene" && API.SysalinAPI.IsReady, 60));
@@ -69,7 +69,7 @@ namespace Program.Tests
                 Assert.Equal("[dropdown] Auto | Portrait | *Landscape", Shown("SettingsUI/rotationLock"));
                 Assert.Equal("[dropdown] Light | *Dark", Shown("SettingsUI/_themeDropdown"));
                 Assert.Equal(1.5f, SettingsController.Instance.PinSize);
-                Assert.Equal("arcgis/worldstreetmap", MapType());
+                Assert.Equal("arcgis.worldstreetmap", MapType());
             }
         }
 

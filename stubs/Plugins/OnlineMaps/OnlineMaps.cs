@@ -86,9 +86,9 @@ public class OnlineMaps : MonoBehaviour
 
     public int zoom { get => (int)_floatZoom; set => floatZoom = value; }
 
-    private OnlineMapsProvider.MapType _mapType;
-    /// <summary>The tiles' provider and type, kept as given; a change redraws the map.</summary>
-    public OnlineMapsProvider.MapType mapType { get => _mapType; set { _mapType = value; _needRedraw = true; } }
+    private string _mapType;
+    /// <summary>The tiles' provider and type as "provider.type", kept as given; a change redraws the map.</summary>
+    public string mapType { get => _mapType; set { _mapType = value; _needRedraw = true; } }
 
     public Vector2 topLeftPosition { get { GetCorners(out var tl, out _); return tl; } }
     public Vector2 bottomRightPosition { get { GetCorners(out _, out var br); return br; } }
