@@ -24,6 +24,9 @@ namespace Data
             {"WA", "Washington"}, {"WV", "West Virginia"}, {"WI", "Wisconsin"}, {"WY", "Wyoming"}
         };
 
+        /// <summary>The postal abbreviations.</summary>
+        public static IEnumerable<string> Codes => Names.Keys;
+
         /// <summary>"tx" gives "Texas"; an unknown abbreviation gives an empty string.</summary>
         public static string GetName(string abbreviation)
         {

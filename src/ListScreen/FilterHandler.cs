@@ -11,13 +11,6 @@ namespace ListScreen
     {
         [SerializeField] FilterPopupOld popupOld;
 
-        static readonly string[] States =
-        {
-            "AL", "AK", "AZ", "AR", "CA", "CO", "CT", "DE", "FL", "GA", "HI", "ID", "IL", "IN", "IA", "KS", "KY", "LA", "ME", "MD", "MA",
-            "MI", "MN", "MS", "MO", "MT", "NE", "NV", "NH", "NJ", "NM", "NY", "NC", "ND", "OH", "OK", "OR", "PA", "RI", "SC", "SD", "TN",
-            "TX", "UT", "VT", "VA", "WA", "WV", "WI", "WY",
-        };
-
         /// <summary>
         /// Sort options are set after the API is ready; each label maps to the field the server
         /// sorts by.
@@ -32,7 +25,7 @@ namespace ListScreen
             popupOld.GetFilter("sortname").SetData(sortByFilter);
             // The state filter sends the chosen state's code; "All" sends none.
             var stateFilter = new Dictionary<string, string> { { "All", string.Empty } };
-            foreach (var state in States)
+            foreach (var state in Data.States.Codes)
             {
                 stateFilter.TryAdd(state, state);
             }
