@@ -845,7 +845,7 @@ public class IntroCardController : MonoBehaviour
 
     /// <summary>
     /// Rebuilds the list in hierarchy order and renumbers it from 0 with no gaps. Children without
-    /// a SectionItem are skipped and take no number.
+    /// a SectionItem, and deleted (hidden) sections, are skipped and take no number.
     /// </summary>
     public void UpdateListSequence()
     {
@@ -854,7 +854,7 @@ public class IntroCardController : MonoBehaviour
         foreach(Transform child in sectionsContainer)
         {
             SectionItem item = child.GetComponent<SectionItem>();
-            if (item != null)
+            if (item != null && child.gameObject.activeSelf)
             {
                 _sectionItems.Add(item);
                 item.Order = order;
