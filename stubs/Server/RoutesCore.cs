@@ -84,7 +84,7 @@ namespace Server
                 if (c == null) return Reply.Json(new JsonObject { ["status"] = false, ["message"] = "Unknown customer" });
                 c["status"] = r.Q("status");
                 // the needs-update rule reads the appointment's status: the job the editor's card shows
-                var j = r.S.Find("jobs", r.Q("key")) ?? r.S.Items("jobs").LastOrDefault(x => S(x, "customerUuid") == S(c, "uuid"));
+                var j = r.S.Find("jobs", r.Q("key")) ?? LatestJob(r, c);
                 if (j != null) j["appt_status"] = r.Q("status");
                 AddNote(r, S(c, "uuid"), "Status changed to " + r.Q("status") + (r.Q("comments") == "" ? "" : ": " + r.Q("comments")), "S");
                 return Reply.Ok();
@@ -263,8 +263,11 @@ namespace Server
         private static JsonObject JobOfPin(Req r, JsonObject p)
         {
             var c = r.S.Find("customers", S(p, "cid")) ?? r.S.Find("customers", S(p, "uuid"), "pinUuid");
-            return c == null ? null : r.S.Items("jobs").LastOrDefault(j => S(j, "customerUuid") == S(c, "uuid"));
+            return LatestJob(r, c);
         }
+
+        /// <summary>The customer's latest job (none without a customer).</summary>
+        private static JsonObject LatestJob(Req r, JsonObject c) => c == null ? null : r.S.Items("jobs").LastOrDefault(j => S(j, "customerUuid") == S(c, "uuid"));
 
         private static JsonObject PinView(Req r, JsonObject p)
         {
@@ -517,7 +520,7 @@ namespace Server
         {
             var c = EnsureCustomer(r, key);
             if (c == null) return new JsonArray();
-            var j = r.S.Find("jobs", key) ?? r.S.Items("jobs").LastOrDefault(x => S(x, "customerUuid") == S(c, "uuid"));
+            var j = r.S.Find("jobs", key) ?? LatestJob(r, c);
             var v = new JsonObject
             {
                 ["name"] = CustName(c), ["address"] = S(c, "address"), ["city"] = S(c, "city"), ["state"] = S(c, "state"), ["zip"] = S(c, "zip"),
@@ -551,7 +554,7 @@ namespace Server
         {
             var c = EnsureCustomer(r, r.Q("uuid"));
             if (c == null) return Reply.Json(new JsonObject { ["status"] = false, ["message"] = "Unknown customer" });
-            var j = r.S.Find("jobs", r.Q("uuid")) ?? r.S.Items("jobs").LastOrDefault(x => S(x, "customerUuid") == S(c, "uuid"));
+            var j = r.S.Find("jobs", r.Q("uuid")) ?? LatestJob(r, c);
             if (r.Q("lead_status") != "") c["status"] = r.Q("lead_status");
             if (r.Q("appt_status") != "")
             {
@@ -802,7 +805,7 @@ namespace Server
                 case "site_survey":
                 {
                     var c = EnsureCustomer(r, r.Q("customer_uuid"));
-                    var j = r.S.Find("jobs", r.Q("parentUuid")) ?? (c == null ? null : r.S.Items("jobs").LastOrDefault(x => S(x, "customerUuid") == S(c, "uuid")));
+                    var j = r.S.Find("jobs", r.Q("parentUuid")) ?? LatestJob(r, c);
                     if (j == null) return Reply.Json(new JsonObject { ["status"] = false, ["message"] = "No job for the survey" });
                     j["sitesurvey_time"] = ParseDate(r.Q("startTime")).ToString(DateTimeFormat, Us);
                     return Reply.Ok("Site survey updated");
