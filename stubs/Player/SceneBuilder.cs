@@ -117,11 +117,18 @@ namespace Player
                 var m = to.GetType().GetMethods().FirstOrDefault(x => x.Name == ((string)call).Substring(dot + 1));
                 var add = type.GetMethod("AddPersistentListener");
                 var dt = add.GetParameters()[0].ParameterType;
-                // "@Type.SetActive": the event shows that component's object (GameObject.SetActive(true) wired in the scene).
-                add.Invoke(e, new object[] { m == null ? (UnityEngine.Events.UnityAction)(() => to.gameObject.SetActive(true)) : dt.GetMethod("Invoke").GetParameters().Length == m.GetParameters().Length ? Delegate.CreateDelegate(dt, to, m)
-                    : m.GetParameters().Length == 0 && dt.IsGenericType ? typeof(SceneBuilder).GetMethod(nameof(Dropping), BindingFlags.NonPublic | BindingFlags.Static)
-                        .MakeGenericMethod(dt.GetGenericArguments()).Invoke(null, new object[] { (Action)(() => m.Invoke(to, null)) })
-                    : (UnityEngine.Events.UnityAction)(() => m.Invoke(to, m.GetParameters().Select(p => (object)owner.GetComponent(p.ParameterType)).ToArray())) });
+                object Listener()
+                {
+                    // "@Type.SetActive": the event shows that component's object (GameObject.SetActive(true) wired in the scene).
+                    if (m == null) return (UnityEngine.Events.UnityAction)(() => to.gameObject.SetActive(true));
+                    var taken = m.GetParameters();
+                    if (dt.GetMethod("Invoke").GetParameters().Length == taken.Length) return Delegate.CreateDelegate(dt, to, m);
+                    if (taken.Length == 0 && dt.IsGenericType)
+                        return typeof(SceneBuilder).GetMethod(nameof(Dropping), BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(dt.GetGenericArguments())
+                            .Invoke(null, new object[] { (Action)(() => m.Invoke(to, null)) });
+                    return (UnityEngine.Events.UnityAction)(() => m.Invoke(to, taken.Select(p => (object)owner.GetComponent(p.ParameterType)).ToArray()));
+                }
+                add.Invoke(e, new[] { Listener() });
                 return e;
             }
             // "@Type": the component of that type that the scene holds (its object, for a GameObject field).
