@@ -150,12 +150,14 @@ namespace Player
         }
 
         /// <summary>A tap on the object: pointer down, up and click go to it or the nearest parent that takes them, as the event system
-        /// sends them; an object that no button holds is taken as on the first button inside it, and one with none fails.</summary>
+        /// sends them; an object that no button holds is taken as on the first button inside it, else (a row's text) the first
+        /// in its parent, and one with none fails.</summary>
         public static void Press(string text)
         {
             var go = Thing(text);
             if (!ExecuteEvents.GetEventHandler<IPointerClickHandler>(go))
-                go = Finger.Handler<IPointerClickHandler>(go) ?? throw new ArgumentException("no button at " + text);
+                go = Finger.Handler<IPointerClickHandler>(go) ?? Finger.Handler<IPointerClickHandler>(go.transform.parent ? go.transform.parent.gameObject : null)
+                     ?? throw new ArgumentException("no button at " + text);
             var ev = new PointerEventData(EventSystem.current) { pointerPressRaycast = new RaycastResult { gameObject = go } };
             ev.pointerCurrentRaycast = ev.pointerPressRaycast;
             ExecuteEvents.ExecuteHierarchy(go, ev, ExecuteEvents.pointerDownHandler);

@@ -174,8 +174,10 @@ namespace Player
             { "IntroCardController.QRbannerImage", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardController.profilePicture", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardController.sectionItemPrefab", new[] { "SectionItem", "DraggableSectionItem" } }, // a section is dragged to reorder it
-            { "IntroCardController.bioSection", new[] { "SectionPopupController", "-" } }, { "IntroCardController.videoSection", new[] { "SectionPopupController", "-" } },
-            { "IntroCardController.slideshowSection", new[] { "SectionPopupController", "-" } }, { "SectionPopupController.imagePrefab", new[] { "Slides" } }, { "IntroCardController.addSectionUI", new[] { "ContentSizeFitter", "-" } },
+            // the section forms and their dropdown sit in the add-section popup, and it in the popups' window (that CloseAllPopups hides)
+            { "IntroCardController.bioSection", new[] { "SectionPopupController", "-", ">addSectionUI" } }, { "IntroCardController.videoSection", new[] { "SectionPopupController", "-", ">addSectionUI" } },
+            { "IntroCardController.slideshowSection", new[] { "SectionPopupController", "-", ">addSectionUI" } }, { "SectionPopupController.imagePrefab", new[] { "Slides" } },
+            { "IntroCardController.addSectionUI", new[] { "ContentSizeFitter", "-", ">popupUI" } }, { "IntroCardController.sectionDropdown", new[] { ">addSectionUI" } },
             { "IntroCardAttachment.profilePicture", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardAttachment.bannerPicture", new[] { "AutoAspectRatioFitter" } },
             // version check (Y): the update dialog (its text and buttons) and the badge (its button opens the dialog) start hidden
@@ -309,7 +311,7 @@ namespace Player
             { "UIHover", new[] { "Image", "TextMeshProUGUI" } },
             // dashboard (Q): widget cards sit in a layout; progress and completion live on the home page, closed at start
             { "WidgetViewManager", new[] { "^VerticalLayoutGroup" } }, { "Goals", new[] { "^VerticalLayoutGroup" } },
-            { "ProgressWidgetController", new[] { "-" } }, { "CompletionController", new[] { "-" } }, { "ActionScreenQuickMenu", new[] { "-" } }, { "AddProposalPopup", new[] { "-" } }, { "OAuthController", new[] { "-" } }, { "WidgetBase", new[] { "WidgetViewManager" } },
+            { "ProgressWidgetController", new[] { "-" } }, { "CompletionController", new[] { "-" } }, { "AddProposalPopup", new[] { "-" } }, { "OAuthController", new[] { "-" } }, { "WidgetBase", new[] { "WidgetViewManager" } },
             { "CompetitionSection", new[] { "-" } }, // competitions (R): the menu's "Competition" page, closed at start
             // legacy screens (K4): closed until opened (the lead list and the filter panel load when they open)
             { "SimpleFormsListController", new[] { "-" } }, { "AttachmentsController", new[] { "-" } }, { "MainListScreen", new[] { "-" } }, { "FilterControllerr", new[] { "-" } },
@@ -334,6 +336,10 @@ namespace Player
             { "CreateReceiptCapture", new[] { "<_uiAnimationPlayer" } }, { "CommonFiltersPopup", new[] { "-" } },
             { "NotesPopup", new[] { "<_uIModalTweenerController" } }, { "Confirmation", new[] { "<_uIModalTweenerController" } },
             { "ActionScreen", new[] { "<_uiModalAnimationController" } }, { "MainScheduler", new[] { "<_uiModalTweenerController" } }, { "AttachmentSection", new[] { "<_uiModalTweenerController" } },
+            { "ActionScreenQuickMenu", new[] { "-", ">ActionScreen/_uiModalAnimationController" } }, { "EnrollCourseView", new[] { "<drawer" } }, // the card's quick menu sits in the card, a course's header in the enrol drawer
+            // the map's popups: a pin's, an appointment's and an owner's texts sit in their wheels (the other wheels, and the owner list's parts, beside them)
+            { "MarkerEdit", new[] { "<editMenu,radialMenu,subDispositionMenu" } }, { "Appt3dEdit", new[] { "<apptRadialMenu" } },
+            { "OwnerPopup", new[] { "<ownerMenu,ownerListMenu,ownerPrefab,ownerListContent,openHomeOwnerInfoPopupButton,homeOwnerInfoPopupButtonText,buisnessName,buisnessGameObject" } },
             { "NotificationsController", new[] { "<_uiModalTweenerController" } },
             { "AddNotificationController", new[] { "<_uiModalTweenerController" } }, { "OwnerInfoDisplayController", new[] { "<uIModalTweenerController" } },
             { "PermitDataDisplayController", new[] { "<uIModalTweenerController" } }, { "AreaData", new[] { "<dataObject" } }, { "MarkerData", new[] { "<dataObject" } },
@@ -425,8 +431,9 @@ namespace Player
             { "ProfileManager.speedSelection", "[{m_Group:'=../speedGroup'},{m_Group:'=../speedGroup'},{m_Group:'=../speedGroup'}]" },
             { "DayTime.isEnabled", "{m_IsOn:true}" }, // a schedule day counts as working until its toggle is switched off
             { "ChatUserListHandler.mLoopListView", "'=chatContentWindow'" }, // chat (O): the conversation list fills the content window
+            // chat (O): the info button shows the channel's info screen
             { "ChatChannelWindow.channelInfoButton", "{m_OnClick:'@ChannelInfo.SetActive'}" },
-            { "NotesPopup._noteText", "{OnValueChanged:'@NotesPopup.TrackUserSelection'}" }, // notes (L2): typing "@" opens the user picker // chat (O): the info button shows the channel's info screen
+            { "NotesPopup._noteText", "{OnValueChanged:'@NotesPopup.TrackUserSelection'}" }, // notes (L2): typing "@" opens the user picker
             // notifications (P): an icon per notification type
             { "NotificationsController.icons", "[{id:'MSG'},{id:'NOTE'},{id:'APPT'},{id:'TASK'},{id:'AREA'},{id:'COMPETITION'}]" },
             // background (Y): a release build checks the server's versions (no test reply)
@@ -494,10 +501,10 @@ namespace Player
             // legacy screens (K4): the forms list opens its forms in the form window; the lead list reads the filter panel
             { "SimpleFormsListController.SimpleForms", "'@SysalinForms'" }, { "MainListScreen.FilterWindowReference", "'@FilterControllerr'" },
             // profile (W2): the intro card reads a section's title, text and link from the section popup's own inputs
-            { "IntroCardController.bioTitleTextInputField", "'=introCardUI/bioSection/bioTitleINPT'" }, { "IntroCardController.bioDescriptionInputField", "'=introCardUI/bioSection/bioDescriptionINPT'" },
-            { "IntroCardController.videoTitleInputField", "'=introCardUI/videoSection/videoTitleINPT'" }, { "IntroCardController.videoLinkURLInputField", "'=introCardUI/videoSection/videoLinkINPT'" },
-            { "IntroCardController.slideTitleInputField", "'=introCardUI/slideshowSection/slideTitleINPT'" },
-            { "IntroCardController.videoPlayerGameObject", "'=introCardUI/videoSection/videoPlayer'" }, // profile (W6): the video section's player
+            { "IntroCardController.bioTitleTextInputField", "'=introCardUI/popupUI/addSectionUI/bioSection/bioTitleINPT'" }, { "IntroCardController.bioDescriptionInputField", "'=introCardUI/popupUI/addSectionUI/bioSection/bioDescriptionINPT'" },
+            { "IntroCardController.videoTitleInputField", "'=introCardUI/popupUI/addSectionUI/videoSection/videoTitleINPT'" }, { "IntroCardController.videoLinkURLInputField", "'=introCardUI/popupUI/addSectionUI/videoSection/videoLinkINPT'" },
+            { "IntroCardController.slideTitleInputField", "'=introCardUI/popupUI/addSectionUI/slideshowSection/slideTitleINPT'" },
+            { "IntroCardController.videoPlayerGameObject", "'=introCardUI/popupUI/addSectionUI/videoSection/videoPlayer'" }, // profile (W6): the video section's player
             { "UndoCardController.undoButton", "{m_OnClick:'@UndoCardController.UndoButton'}" }, // check-in (E4): the undo card's Undo
             { "AreaInteraction.areaSalesEditAlpha", "{$type:'UiFadeAlpha'}" }, { "AreaInteraction.teamEditAlpha", "{$type:'UiFadeAlpha'}" }, // areas (D): fades
             { "AreaBuilder.minDistBetweenPointsAtZoom21", "0.002" }, { "AreaBuilder.minDistBetweenPointsAtZoom17", "0.015" }, // areas (D2): a lasso corner every few metres (km)

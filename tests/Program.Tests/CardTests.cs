@@ -32,13 +32,13 @@ namespace Program.Tests
         static void OpenCustomer(string uuid)
         {
             Player.Commands.Call("ActionScreenLoader.LoadCustomer " + uuid);
-            Assert.True(Until(() => Shows("ActionScreenQuickMenu/_loopListView2/SavedNotes/noteString") != null && CardLoaded() || Toast == "No card found"));
+            Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_loopListView2/SavedNotes/noteString") != null && CardLoaded() || Toast == "No card found"));
         }
 
         static void OpenPin(string uuid)
         {
             Player.Commands.Call("ActionScreenLoader.LoadCardPin " + uuid);
-            Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/title") != "Customer" && Shows("ActionScreenQuickMenu/_jobStatusInputField") == "[input] None" && CardLoaded()));
+            Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/title") != "Customer" && Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_jobStatusInputField") == "[input] None" && CardLoaded()));
         }
 
         static SchedulerSelect FreeSlot(int column) =>
@@ -52,9 +52,9 @@ namespace Program.Tests
             OpenCustomer("c-1");
             Assert.Equal("Alex Morgan", Shows("ActionScreen/_uiModalAnimationController/title"));
             Assert.Equal("101 Lavaca St,Austin,TX,78701", Shows("ActionScreen/_uiModalAnimationController/subtitle"));
-            Assert.Equal("[input] SURVEY", Shows("ActionScreenQuickMenu/jobCardjobStatus"));
-            Assert.Equal("[dropdown]  | Travel | On site | Complete", Shows("ActionScreenQuickMenu/checkinDropdown"));
-            Assert.Equal("Checked roof age: 6 years, good for install.", Shows("ActionScreenQuickMenu/_loopListView2/SavedNotes/noteString"));
+            Assert.Equal("[input] SURVEY", Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/jobCardjobStatus"));
+            Assert.Equal("[dropdown]  | Travel | On site | Complete", Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/checkinDropdown"));
+            Assert.Equal("Checked roof age: 6 years, good for install.", Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_loopListView2/SavedNotes/noteString"));
             Assert.True(App.Get<ActionScreenQuickMenu>().jobCardEnabled);
         }
 
@@ -64,10 +64,10 @@ namespace Program.Tests
             using var app = new App();
             App.SignInToMap();
             Player.Commands.Call("ActionScreenLoader.LoadJob j-1");
-            Assert.True(Until(() => Shows("ActionScreenQuickMenu/_appointmentTimeInput/timeInput") == "[input] 10:00 AM" && CardLoaded()));
+            Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_appointmentTimeInput/timeInput") == "[input] 10:00 AM" && CardLoaded()));
             Assert.Equal("Morgan solar 7.2 kW", Shows("ActionScreen/_uiModalAnimationController/title"));
-            Assert.Equal("[input] " + DateTime.Today.ToString("MM-dd-yyyy"), Shows("ActionScreenQuickMenu/_appointmentDateInput/dateInput"));
-            Assert.Contains("*Scheduled", Shows("ActionScreenQuickMenu/_dealStageDropdown"));
+            Assert.Equal("[input] " + DateTime.Today.ToString("MM-dd-yyyy"), Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_appointmentDateInput/dateInput"));
+            Assert.Contains("*Scheduled", Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_dealStageDropdown"));
         }
 
         [Fact]
@@ -101,8 +101,8 @@ namespace Program.Tests
             Player.Commands.Call("ActionScreen.Close");
             App.Run(() => false, 0.5f);
             OpenPin("p-6");
-            Assert.Equal("[input] " + followUp.ToString("MM-dd-yyyy"), Shows("ActionScreenQuickMenu/_appointmentFollowUpDateInput/dateInput"));
-            Assert.Equal("[input] 02:30 PM", Shows("ActionScreenQuickMenu/_appointmentFollowUpTimeInput/timeInput"));
+            Assert.Equal("[input] " + followUp.ToString("MM-dd-yyyy"), Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_appointmentFollowUpDateInput/dateInput"));
+            Assert.Equal("[input] 02:30 PM", Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_appointmentFollowUpTimeInput/timeInput"));
         }
 
         [Fact]
@@ -150,7 +150,7 @@ namespace Program.Tests
             Player.Commands.Set("ActionScreenQuickMenu.checkinDropdown 0");
             App.Run(() => false, 0.2f);
             Assert.Equal("Can't select no CheckInType", Toast);
-            Assert.Contains("*Travel", Shows("ActionScreenQuickMenu/checkinDropdown"));
+            Assert.Contains("*Travel", Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/checkinDropdown"));
         }
 
         [Theory]
@@ -251,8 +251,8 @@ namespace Program.Tests
             Assert.Equal(new[] { "9:00 AM", "11:00 AM", "1:00 PM", "3:00 PM", "5:00 PM" }, App.Get<MainScheduler>().GetComponentsInChildren<SchedulerRow>().Select(r => r.time.text));
             Assert.Equal("Dana Reyes", Shows("MainScheduler/_uiModalTweenerController/assignedLabel"));
             FreeSlot(1).button.onClick.Invoke(); // 9:00 tomorrow
-            Assert.Equal("[input] " + DateTime.Today.AddDays(1).ToString("MM-dd-yyyy"), Shows("ActionScreenQuickMenu/_appointmentDateInput/dateInput"));
-            Assert.Equal("[input] 09:00 AM", Shows("ActionScreenQuickMenu/_appointmentTimeInput/timeInput"));
+            Assert.Equal("[input] " + DateTime.Today.AddDays(1).ToString("MM-dd-yyyy"), Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_appointmentDateInput/dateInput"));
+            Assert.Equal("[input] 09:00 AM", Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_appointmentTimeInput/timeInput"));
         }
 
         [Fact]
@@ -279,7 +279,7 @@ namespace Program.Tests
             Player.Commands.Call("ActionScreenQuickMenu.Save");
             Assert.True(Until(() => Toast == "Site survey updated."));
             Assert.Equal(DateTime.Today.AddDays(2).ToString("MM/dd/yyyy") + " 09:00 AM", (string)app.Backend.Store.Find("jobs", "j-1")["sitesurvey_time"]);
-            Assert.Equal("[input] 09:00 AM", Shows("ActionScreenQuickMenu/_siteSurveyTimeInput/timeInput"));
+            Assert.Equal("[input] 09:00 AM", Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_siteSurveyTimeInput/timeInput"));
         }
 
         [Fact]

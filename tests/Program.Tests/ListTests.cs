@@ -63,6 +63,21 @@ namespace Program.Tests
             Assert.Equal(new[] { option }, filter.GetValue());
         }
 
+        /// <summary>I2: once the list has moved to a tapped appointment's row, a filter that leaves fewer rows than that index still shows them.</summary>
+        [Fact]
+        public void AFilterAfterTheListMovedToATappedPinShowsItsRows()
+        {
+            using var app = new App();
+            OpenList();
+            OnlineMaps.instance.SetPositionAndZoom(-97.7445, 30.268, 17);
+            Player.Commands.Call("ApptLoader.LoadData");
+            Assert.True(App.Run(() => App.Get<ApptSpawner>().AllAppts.ContainsKey("p-1"), 10));
+            App.Run(() => false, 0.5f);
+            MapTests.Touch("tap -97.7447 30.2668");   // Alex Morgan's appointment
+            App.Get<ListScreen.FilterController>().GetFilter("myDay").GetComponentsInChildren<TaskFilter>(true).First(o => o.FilterID == "Appointments").OnClicked();
+            Assert.True(App.Run(() => API.SysalinListAPI.totalRows == 2 && FirstNames.Length == 2, 10), string.Join("|", FirstNames));
+        }
+
         [Fact]
         public void TheMyDayTabCountsTodaysAppointmentsFollowUpsAndStaleStatuses()
         {

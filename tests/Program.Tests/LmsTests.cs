@@ -80,7 +80,7 @@ namespace Program.Tests
             OpenLms();
 
             Shown<CatalogCourseButton>(b => b.GetData()?.uuid == "co-2").OnClick();
-            Assert.Contains("EnrollCourseView/courseDisplayHeader/courseName: Solar Basics", Screen);
+            Assert.True(App.Run(() => Screen.Contains("EnrollCourseView/drawer/courseDisplayHeader/courseName: Solar Basics"), 5));   // the drawer fades in
             Player.Commands.Call("EnrollCourseView.EnrolledCourse");
             Assert.True(App.Run(() => Lesson(2) != null, 30));
 

@@ -329,6 +329,7 @@ namespace Program.Tests
             Assert.True(App.Run(() => !spawner.EnabledMarkers.ContainsKey("p-2"), 10), "the pin stayed on the map");
             Assert.Null(app.Backend.Store.Find("pins", "p-2"));
             Assert.Empty(ApiBuffer.MarkersToDelete);
+            Assert.DoesNotContain("Jamie", Shown("MarkerEdit"));   // the popup closed with its texts
         }
 
         [Fact]

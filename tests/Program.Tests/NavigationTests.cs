@@ -79,7 +79,7 @@ namespace Program.Tests
             using var app = new App();
             OpenMenu();
             Assert.Equal("Canvassing", Shown("NavigationMenu/_headingText"));
-            Entry<MenuFeatureButton>("Competition").Click();
+            Player.Commands.Press("NavigationMenu/_uiModalTweenerController/OtherFeaturesSection/_buttonsContainer/_featureButtonPrefab(Clone)/_label: Competition"); // the entry's label, beside its button
             App.Run(() => false, 1);
             Assert.Equal("Competition", Shown("NavigationMenu/_headingText"));
             Assert.False(IsOpen<NavigationMenu>());

@@ -149,8 +149,7 @@ namespace Program.Tests
             App.SignInToMap();
             OpenIntroCard();
             var popup = DashboardTests.F<GameObject>(App.Get<IntroCardController>(), "videoSection").GetComponent<SectionPopupController>();
-            popup.gameObject.SetActive(true);   // the section being edited
-            popup.SetVideosValuesUI("Meet Dana", "https://server2.appserver.example/sysalin/files/v-1/intro.mp4", "");
+            App.Get<IntroCardController>().OpenEditSectionPopup(null, TypesOfSection.Video, "Meet Dana", "", "https://server2.appserver.example/sysalin/files/v-1/intro.mp4", "");   // a video section's edit button
             var intro = (IntroVideoPlayerController)typeof(SectionPopupController).GetField("videoPlayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(popup);
             intro.replyBtn.onClick.Invoke();   // Play
             var video = intro.VideoPlayer.GetComponentInChildren<UnityEngine.Video.VideoPlayer>(true);

@@ -45,7 +45,7 @@ namespace Program.Tests
             Assert.True(Until(() => App.Get<ApptSpawner>().AllAppts.ContainsKey("p-2")));
             App.Run(() => false, 0.5f);
             MapTests.Touch("tap -97.7455 30.269");
-            Assert.True(Until(() => Shows("Appt3dEdit/nameText") == "Chen,Jamie"));
+            Assert.True(Until(() => Shows("Appt3dEdit/apptRadialMenu/nameText") == "Chen,Jamie"));
             Player.Commands.Call("Appt3dEdit.ShowActions");
             Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/subtitle") == "215 W 6th St, Austin"));
         }
@@ -54,6 +54,8 @@ namespace Program.Tests
         public void MyDayListsTodaysAppointmentsAndTheChipsSwitchTheList()
         {
             using var app = new App();
+            var tonight = DateTime.Today.AddMinutes(23 * 60 + 59).ToString("MM/dd/yyyy hh:mm tt", System.Globalization.CultureInfo.InvariantCulture);
+            foreach (var job in new[] { "j-1", "j-2" }) app.Backend.Store.Find("jobs", job)["apptTime"] = tonight;   // today's, not yet past at any hour of the run
             App.SignInToMap();
             Player.Commands.Call("NavigationMenu.OpenPage 2"); // My Day
             var dashboard = App.Get<MayDayDashboard>();
@@ -86,7 +88,7 @@ namespace Program.Tests
             var dashboard = App.Get<MayDayDashboard>();
             Assert.True(Until(() => dashboard.GetComponentsInChildren<DashboardAppointmentsController>().Length == 2));
             Field<UnityEngine.UI.Button>(dashboard.GetComponentsInChildren<DashboardAppointmentsController>()[1], "button").onClick.Invoke();
-            Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/title") == "Jamie Chen" && Shows("ActionScreenQuickMenu/jobCardjobStatus") == "[input] SOLD" && CardLoaded()));
+            Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/title") == "Jamie Chen" && Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/jobCardjobStatus") == "[input] SOLD" && CardLoaded()));
         }
 
         [Fact]

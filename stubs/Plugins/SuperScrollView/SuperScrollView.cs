@@ -1,8 +1,8 @@
 // Stand-in of SuperScrollView (namespace SuperScrollView): LoopListView2 and its item, DragEventHelperEx,
 // ClickEventListener. The list builds its items through the app's callback: it shows a window of at most
 // LoopListView2.VisibleItemCount consecutive item indexes starting at the first shown index (0 after init/reset,
-// the target of MovePanelToItemIndex), stopping where the callback returns null or the item count ends; each frame
-// a window with room asks for the next items again.
+// the target of MovePanelToItemIndex, moved back when a new count leaves fewer items from it than the view holds),
+// stopping where the callback returns null or the item count ends; each frame a window with room asks for the next items again.
 // Items are instantiated from the prefab registered under a name (the prefab GameObject's name) under the
 // ScrollRect's content, and recycled (deactivated and reused) when no longer shown.
 using System;
@@ -90,6 +90,7 @@ namespace SuperScrollView
         {
             mItemTotalCount = itemCount;
             if (resetPos) mFirstIndex = 0;
+            else if (itemCount >= 0) mFirstIndex = Mathf.Min(mFirstIndex, Mathf.Max(0, itemCount - VisibleItemCount)); // the content shrinks back to fill the view
             Rebuild();
         }
 
