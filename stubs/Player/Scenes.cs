@@ -13,6 +13,9 @@ namespace Player
         /// scene but are not seen until the fade shows them.</summary>
         static readonly string[] FadedOut = { "CanvasGroup{m_Alpha:0}", "UiFadeAlpha{canvasGroup:'='}" };
 
+        /// <summary>One of the intro card's section forms (bio, video, slideshow): closed at start, in the add-section popup.</summary>
+        static readonly string[] SectionForm = { "SectionPopupController", "-", ">addSectionUI" };
+
         public static readonly string[] Login =
         {
             "EventSystem", "NativeKeyboardManager", "LoadingScreenManager", "Notification", "UI.Confirmation", "ResourceManager",
@@ -175,8 +178,8 @@ namespace Player
             { "IntroCardController.profilePicture", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardController.sectionItemPrefab", new[] { "SectionItem", "DraggableSectionItem" } }, // a section is dragged to reorder it
             // the section forms and their dropdown sit in the add-section popup, and it in the popups' window (that CloseAllPopups hides)
-            { "IntroCardController.bioSection", new[] { "SectionPopupController", "-", ">addSectionUI" } }, { "IntroCardController.videoSection", new[] { "SectionPopupController", "-", ">addSectionUI" } },
-            { "IntroCardController.slideshowSection", new[] { "SectionPopupController", "-", ">addSectionUI" } }, { "SectionPopupController.imagePrefab", new[] { "Slides" } },
+            { "IntroCardController.bioSection", SectionForm }, { "IntroCardController.videoSection", SectionForm }, { "IntroCardController.slideshowSection", SectionForm },
+            { "SectionPopupController.imagePrefab", new[] { "Slides" } },
             { "IntroCardController.addSectionUI", new[] { "ContentSizeFitter", "-", ">popupUI" } }, { "IntroCardController.sectionDropdown", new[] { ">addSectionUI" } },
             { "IntroCardAttachment.profilePicture", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardAttachment.bannerPicture", new[] { "AutoAspectRatioFitter" } },
