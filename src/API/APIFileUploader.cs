@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using SimpleJSON;
 using Sysalin.Attachments;
@@ -19,6 +20,7 @@ namespace API
     {
         private static Dictionary<string, AttachmentData> _uploadQueue = new();
         private static bool IsInitialized;
+        private static readonly SemaphoreSlim _saveLock = new(1, 1);
         private static string dataPath => Path.Combine(directoryPath, "ApiFilesBuffer.json");
         private static string directoryPath => Path.Combine(Application.persistentDataPath, "files");
         public static int FilesCount => _uploadQueue.Count;
@@ -43,10 +45,10 @@ namespace API
             // A clone is stored, so later changes to the caller's object do not reach the queue.
             _uploadQueue[metaData.uuid] = metaData.Clone();
 
-            // With no bytes the queue changes but is not saved here, so the entry lives only in
-            // memory until the next SaveData.
+            // With no bytes only the metadata is saved.
             if (newData is null || newData.Length == 0)
             {
+                await SaveData();
                 OnFileAdded?.Invoke(); 
                 return;
             }
@@ -63,10 +65,10 @@ namespace API
             
             string path = Path.Combine(directoryPath, metaData.uuid);
 
-            // Append mode adds to any file already held for this uuid instead of replacing it.
+            // Create mode replaces any file already held for this uuid.
             await using var sourceStream = new FileStream(
                 path, 
-                FileMode.Append, 
+                FileMode.Create, 
                 FileAccess.Write, 
                 FileShare.None, 
                 bufferSize: 4096, 
@@ -85,6 +87,9 @@ namespace API
         /// </summary>
         public static async Task SaveData()
         {
+            await _saveLock.WaitAsync();
+            try
+            {
             var json = new JSONObject();
 
             foreach (var (uuid, attachmentData) in _uploadQueue)
@@ -112,6 +117,11 @@ namespace API
             
             using var writer = new StreamWriter( dataPath);
             await writer.WriteAsync(json.ToString());
+            }
+            finally
+            {
+                _saveLock.Release();
+            }
         }
 
         public static async Task LoadData()
@@ -257,6 +267,7 @@ namespace API
         
         public static void ClearAll()
         {
+            _uploadQueue.Clear();
             Helper.ClearAllInFolder(directoryPath);
         }
     }
