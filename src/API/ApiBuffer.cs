@@ -349,17 +349,20 @@ namespace API
             
             json.Add("markersToUpdate", markersToUpdate);
 
-            // Forms and notes are written under one key each, so several entries share the same
-            // name.
+            // Forms and notes are written as one array under one key each.
+            var formsToCreate = new JSONArray();
             foreach (var form in _formsToCreate)
             {
-                json.Add("formsToCreate", JsonUtility.ToJson(form));
+                formsToCreate.Add(JSON.Parse(JsonUtility.ToJson(form)));
             }
+            json.Add("formsToCreate", formsToCreate);
             
+            var notesToCreate = new JSONArray();
             foreach (var noteData in _notesToCreate)
             {
-                json.Add("notesToCreate", noteData.GetJson());
+                notesToCreate.Add(noteData.GetJson());
             }
+            json.Add("notesToCreate", notesToCreate);
 
             foreach (var parentForms in forms)
             {
@@ -473,11 +476,11 @@ namespace API
                         var users = new List<string>();
                         // The date is parsed from the saved text with the fixed culture used on
                         // save; on failure TryParse writes DateTime.MinValue into note.date.
-                        DateTime.TryParse(noteToCreate.Value["date"], Helper.UsCulture, DateTimeStyles.None, out note.date);
+                        DateTime.TryParse(noteJson["date"], Helper.UsCulture, DateTimeStyles.None, out note.date);
 
                         foreach (var user in noteJson["users"].AsArray)
                         {
-                            users.Add(user.Value.ToString());
+                            users.Add(user.Value.Value);
                         }
                         note.users = users;
                         

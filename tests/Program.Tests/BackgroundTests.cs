@@ -62,6 +62,31 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void EveryNoteQueuedOfflineComesBackFromTheBufferFileWithItsDateAndUsers()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            Online(app, false);
+            var when = new DateTime(2031, 3, 7, 9, 30, 0);
+            var notes = new[] { "First", "Second" }.Select(t => new NoteData { uuid = Guid.NewGuid().ToString(), parentUuid = "c-1", title = t, date = when, users = new System.Collections.Generic.List<string> { "u-sam" } }).ToList();
+            foreach (var note in notes) ApiBuffer.AddNote(note);
+            var saved = ApiBuffer.Save();
+            App.Run(() => saved.IsCompleted, 5);
+
+            // As after a restart: only the buffer file holds them.
+            foreach (var note in notes) ApiBuffer.RemoveNote(note.uuid);
+            ApiBuffer.LoadData();
+            Assert.True(App.Run(() => ApiBuffer.IsInitialized, 5));
+            foreach (var note in notes)
+            {
+                var loaded = ApiBuffer.NotesToCreate.SingleOrDefault(n => n.uuid == note.uuid);
+                Assert.NotNull(loaded);
+                Assert.Equal(when, loaded.date);
+                Assert.Equal(new[] { "u-sam" }, loaded.users);
+            }
+        }
+
+        [Fact]
         public void AFileWhosePinIsStillQueuedWaitsForThePin()
         {
             using var app = new App();
