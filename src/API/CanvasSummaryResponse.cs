@@ -95,9 +95,16 @@ namespace API
                 }
                 else
                 {
-                    // Plain values must be whole numbers; "3.5" or text throws FormatException
-                    // here.
-                    return int.Parse(Value);
+                    // Plain values are read as whole numbers, then as decimals; other text gives
+                    // 0.
+                    if (int.TryParse(Value.Trim(), out int plainValue))
+                    {
+                        return plainValue;
+                    }
+                    else if (double.TryParse(Value.Trim(), out double plainValue2))
+                    {
+                        return plainValue2;
+                    }
                 }
 
                 return 0;
