@@ -28,6 +28,7 @@ namespace API
 		private string _oldLogin;
 		private bool _isRemeberActive;
 		private bool _isPreviousUserDetailAvailable;
+		private bool _isSigningIn;
 		
 		public void Exit()
 		{
@@ -98,6 +99,8 @@ namespace API
 
 		public void SignIn()
 		{
+			if (_isSigningIn)
+				return;
 			StartCoroutine(TryLogin());
 		}
 
@@ -115,7 +118,9 @@ namespace API
 				yield break;
 			}
 
+			_isSigningIn = true;
 			yield return LoginToSysalin();
+			_isSigningIn = false;
 		}
 
 		private IEnumerator LoginToSysalin()
