@@ -525,6 +525,8 @@ public class MetricsListVC : MonoBehaviour{
     private IEnumerator FetchMoreMetricsData()
     {
         yield return FetchSalesMetricsData(false); // false for additional pages
+        // A failed page puts the API's page back, so the same page is asked for again.
+        _currentPage = SalesMetricsAPI.currentPage;
         _isNewDataLoading = false;
     }
 }

@@ -87,8 +87,9 @@ namespace API
                     yield break;
                 }
             }
-            // currentPage moves forward before the request, so a failed request is not retried by
-            // asking for the same page again.
+            // currentPage moves forward before the request and is restored if the request fails,
+            // so the same page can be asked for again.
+            int previousPage = currentPage;
             currentPage = page;
             // Create the URL with parameters
             string url = SysalinAPI.BaseUrl + "/" + cmd + "&tframe=" + selectedDateType.ToLower();
@@ -111,6 +112,8 @@ namespace API
             if (request.result != UnityWebRequest.Result.Success)
             {
                 Debug.Log("API Request Failed: " + request.error);
+                currentPage = previousPage;
+                callback?.Invoke();
             }
             else
             {
@@ -171,7 +174,7 @@ namespace API
                             labels.Count > 4 && data.Metrics.ContainsKey(labels[4]) ? data.Metrics[labels[4]] : ""));
                     }
 
-                    // The callback is not invoked on failure, so callers waiting for it are never
+                    // The callback is also invoked on failure, so callers waiting for it are always
                     // notified.
                     callback?.Invoke();
                 }
