@@ -212,6 +212,7 @@ namespace API
                 }
 
                 var rawHOs = new List<SysalinHomeOwners>();
+                var rawNodes = new Dictionary<SysalinHomeOwners, SimpleJSON.JSONNode>();
                 var counter = 0;
                 foreach (var node in bodies.AsArray.Values)
                 {
@@ -236,6 +237,7 @@ namespace API
                     };
 
                     rawHOs.Add(homeOwner);
+                    rawNodes[homeOwner] = node;
                     counter += 1;
                     if (counter % 30 != 0) continue;
                     yield return null;
@@ -257,8 +259,10 @@ namespace API
                     }
 
                     var nameParts = source.fullName.Split(' ');
-                    var syntheticOwner = new SysalinHomeOwners(null);
-                    syntheticOwner = source;
+                    var syntheticOwner = new SysalinHomeOwners(rawNodes[source]);
+                    syntheticOwner.latitude = source.latitude;
+                    syntheticOwner.longitude = source.longitude;
+                    syntheticOwner.coordinatesKey = source.coordinatesKey;
                     syntheticOwner.first = string.Join(" ", nameParts.Take(nameParts.Length - 1).ToArray());
                     syntheticOwner.last = nameParts.Last();
                     syntheticOwner.isTheOwner = true;
