@@ -484,7 +484,7 @@ namespace API
 
                     // Oversized icons are scaled to maxIconSize on both sides before caching, so
                     // the cache only ever holds icons within that size.
-                    if (texture.width > maxIconSize || texture.height > maxIconSize)
+                    if (texture && (texture.width > maxIconSize || texture.height > maxIconSize))
                     {
                         texture = NativeAccess.RescaleTexture(texture, maxIconSize, maxIconSize);
                     }
