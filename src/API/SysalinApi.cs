@@ -134,9 +134,21 @@ namespace API
                 if (webRequest.downloadHandler != null)
                 {
                     string text = webRequest.downloadHandler.text;
-                    // The success message is shown for any 200 with a body, without checking the
-                    // body's content.
-                    Notification.Instance.ShowMessage("Proposal Deleted Successfully");
+                    // The server can answer 200 with an error text in the body, or with a false
+                    // status, so both are checked before the success message is shown.
+                    var parseJson = text.TrimStart().StartsWith("{") ? JSON.Parse(text) : null;
+                    if (text.ToLower().Contains("error"))
+                    {
+                        Notification.Instance.ShowError(text.Replace("Error:", "").Trim());
+                    }
+                    else if (parseJson != null && parseJson.HasKey("status") && !parseJson["status"].AsBool)
+                    {
+                        Notification.Instance.ShowError(global::Data.ErrorMessages.TryAgain);
+                    }
+                    else
+                    {
+                        Notification.Instance.ShowMessage("Proposal Deleted Successfully");
+                    }
                     Debug.Log(text);
                     LastLoginDetails.LastUsageTime = DateTime.Now.ToString("MM/dd/yyyy hh:mm tt");
                 }
@@ -321,7 +333,7 @@ namespace API
             {
                 Debug.Log(webRequest.error);
                 // This board call is the only one here that tells the user about a failed request.
-                Notification.Instance.ShowError(ErrorMessages.TryAgain);
+                Notification.Instance.ShowError(global::Data.ErrorMessages.TryAgain);
             }
         }
 
