@@ -135,7 +135,10 @@ namespace API
             teamUuid = areaData.team;
             // Clearing first also empties the list object held by any earlier AreaScroll, before
             // the reference is replaced by the incoming list.
-            _assignedUserUuids.Clear();
+            if (!ReferenceEquals(_assignedUserUuids, areaData.userId))
+            {
+                _assignedUserUuids.Clear();
+            }
             _assignedUserUuids = areaData.userId;
         }
 
