@@ -207,7 +207,7 @@ namespace API
                     //Check if we get true or false from server
                     if ((parseJson.HasKey("success") && parseJson["success"].AsBool) 
                         || (parseJson.HasKey("status") && parseJson["status"].AsBool) 
-                        || !json.ToLower().Contains("error"))
+                        || (!parseJson.HasKey("success") && !parseJson.HasKey("status") && !json.ToLower().Contains("error")))
                     {
                         APIFileUploader.RemoveFileFromQueue(fileKey);
                         yield return null;
