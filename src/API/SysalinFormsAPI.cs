@@ -254,7 +254,8 @@ namespace API
         {
             if (ApiBuffer.AddForms(parentUuid, formUuid, formsResult))
             {
-                yield return new WaitUntil(() => ApiBuffer.Save().IsCompleted);
+                var addSaveTask = ApiBuffer.Save();
+                yield return new WaitUntil(() => addSaveTask.IsCompleted);
             }
 
             // While the form's creation is still queued the server has no record to save into, so
@@ -288,7 +289,7 @@ namespace API
                 request.timeout = 60;
                 yield return request.SendWebRequest();
                 
-                if (request.responseCode != 200)
+                if (request.responseCode != 200 || (request.downloadHandler != null && request.downloadHandler.text.ToLower().Contains("error")))
                 {
                     Debug.Log(request.error);
                     yield break;
@@ -297,7 +298,8 @@ namespace API
                 //Remove ApiBuff FormResult
                 if (ApiBuffer.RemoveForms(parentUuid, formUuid))
                 {
-                    yield return new WaitUntil(() => ApiBuffer.Save().IsCompleted);
+                    var removeSaveTask = ApiBuffer.Save();
+                    yield return new WaitUntil(() => removeSaveTask.IsCompleted);
                 }
             }
         }
@@ -369,7 +371,8 @@ namespace API
         {
             if (ApiBuffer.AddFormInsert(insertData))
             {
-                yield return new WaitUntil(() => ApiBuffer.Save().IsCompleted);
+                var addSaveTask = ApiBuffer.Save();
+                yield return new WaitUntil(() => addSaveTask.IsCompleted);
             }
 
             // Returns early when the buffer still holds a creation key for this parent, leaving
@@ -394,7 +397,7 @@ namespace API
                 request.timeout = 60;
                 yield return request.SendWebRequest();
 
-                if (request.responseCode != 200)
+                if (request.responseCode != 200 || (request.downloadHandler != null && request.downloadHandler.text.ToLower().Contains("error")))
                 {
                     Debug.Log(request.error);
                 }
@@ -403,7 +406,8 @@ namespace API
                     //Remove insert
                     if (ApiBuffer.RemoveFormInsert(insertData))
                     {
-                        yield return new WaitUntil(() => ApiBuffer.Save().IsCompleted);
+                        var removeSaveTask = ApiBuffer.Save();
+                        yield return new WaitUntil(() => removeSaveTask.IsCompleted);
                     }
 
                     SysalinAPI.LastLoginDetails.LastUsageTime = DateTime.Now.ToString("MM/dd/yyyy hh:mm tt");
