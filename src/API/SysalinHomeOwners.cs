@@ -162,7 +162,7 @@ namespace API
 
         public string GetCreditRating()
         {
-            if (CreditRatingMap.ContainsKey(creditRating))
+            if (creditRating != null && CreditRatingMap.ContainsKey(creditRating))
             {
                 return CreditRatingMap[creditRating];
             }
@@ -200,7 +200,7 @@ namespace API
 
         public string GetNetworth()
         {
-            if (NetworthMap.ContainsKey(networth))
+            if (networth != null && NetworthMap.ContainsKey(networth))
             {
                 return NetworthMap[networth];
             }
@@ -247,7 +247,7 @@ namespace API
 
         public string GetIncome()
         {
-            if (IncomeMap.ContainsKey(income))
+            if (income != null && IncomeMap.ContainsKey(income))
             {
                 return IncomeMap[income];
             }
