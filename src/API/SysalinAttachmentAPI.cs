@@ -106,7 +106,7 @@ namespace API
 
             if (!string.IsNullOrWhiteSpace(searchQuery))
             {
-                additionalParameters += "&qtype=" + searchType + "&query=" + searchQuery;
+                additionalParameters += "&qtype=" + searchType + "&query=" + System.Uri.EscapeDataString(searchQuery);
             }
 
             // The UI's "None" choice means no filter and must not reach the server as a file code.

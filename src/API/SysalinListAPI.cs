@@ -103,8 +103,8 @@ namespace API
             address += string.IsNullOrWhiteSpace(appt_end_date) ? "" : "&appt_end_date=" + appt_end_date;
             address += string.IsNullOrWhiteSpace(uuid_user) ? "" : "&uuid_user=" + uuid_user;
             address += string.IsNullOrWhiteSpace(rep) ? "" : "&rep=" + rep;
-            address += string.IsNullOrWhiteSpace(appt_start_date) ? "" : "&appt_start_date=" + apt_start_date;
-            address += string.IsNullOrWhiteSpace(appt_end_date) ? "" : "&appt_end_date=" + apt_end_date;
+            address += string.IsNullOrWhiteSpace(apt_start_date) ? "" : "&apt_start_date=" + apt_start_date;
+            address += string.IsNullOrWhiteSpace(apt_end_date) ? "" : "&apt_end_date=" + apt_end_date;
             address += string.IsNullOrWhiteSpace(state) ? "" : "&state=" + state;
             address += string.IsNullOrWhiteSpace(county) ? "" : "&county=" + county;
             address += string.IsNullOrWhiteSpace(city) ? "" : "&city=" + city;
@@ -124,7 +124,7 @@ namespace API
 				sortname = "lastname";
 			}
 			body["sortname"] = string.IsNullOrWhiteSpace(sortname) ? "createTime" : sortname;
-			body["sortorder"] = ascending ? "desc" : "asc";
+			body["sortorder"] = ascending ? "asc" : "desc";
 			body["query"] = query;
 			body["qtype"] = string.IsNullOrWhiteSpace(qtype) ? "firstname" : qtype;
 
@@ -431,7 +431,7 @@ namespace API
             // qtype is sent only when there is query text.
             if (!string.IsNullOrWhiteSpace(query))
             {
-                address += "&query=" + query;
+                address += "&query=" + Uri.EscapeDataString(query);
                 address += "&qtype=" + qtype;
             }
             address += string.IsNullOrWhiteSpace(state) ? "" : "&state=" + state;
