@@ -88,6 +88,7 @@ public class AccordeonElement : MonoBehaviour
 
         if (isExpanded)
         {
+            isExpanded = false;
             Expand();
         }
         else
