@@ -35,7 +35,7 @@ public class ActualDataTileManager : MonoBehaviour
         else
         {
             trendImage.color = negativeTrendColor;
-            trendImage.transform.localRotation = new Quaternion(0f, 0f, 0f, 0f);
+            trendImage.transform.localRotation = Quaternion.identity;
             percentageDataText.color = negativeTrendColor;
         }
     }
