@@ -77,8 +77,8 @@ public class AddNewTaskVC : MonoBehaviour
         Debug.Log("ValueTuple changed");
         Debug.Log(_users[index]);
         Debug.Log(assigneUserDropDown.options[index].text);
-        // Stores the option text, not the uuid from _users.
-        _selectedUser = assigneUserDropDown.options[index].text;
+        // Stores the uuid from _users, not the option text.
+        _selectedUser = _users[index];
     }
 
     public void CloseClicked()
