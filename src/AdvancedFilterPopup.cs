@@ -117,8 +117,8 @@ public class AdvancedFilterPopup : MonoBehaviour
     }
 
     /// <summary>
-    /// Adds to the existing map, so entries from earlier calls stay until ResetFilters; a dropdown
-    /// value of "None" counts as no selection.
+    /// Adds to the existing map; a dropdown or chip group with no selection removes its entry, and
+    /// a dropdown value of "None" counts as no selection.
     /// </summary>
     public Dictionary<string, string> GetFilterData()
     {
@@ -129,6 +129,10 @@ public class AdvancedFilterPopup : MonoBehaviour
                 filterMap[userDropdownInput.GetWidgetCode()] = userDropdownInput.GetValue();
 
             }
+            else
+            {
+                filterMap.Remove(userDropdownInput.GetWidgetCode());
+            }
         }
         
         foreach (ChipsContentPrefab chipsContentPrefab in ContentWindow.gameObject.GetComponentsInChildren<ChipsContentPrefab>())
@@ -138,6 +142,10 @@ public class AdvancedFilterPopup : MonoBehaviour
                 filterMap[chipsContentPrefab.GetWidgetCode()] = chipsContentPrefab.GetValue();
 
             } 
+            else
+            {
+                filterMap.Remove(chipsContentPrefab.GetWidgetCode());
+            }
         }
      return filterMap;
     }
