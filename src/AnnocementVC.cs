@@ -85,6 +85,7 @@ public class AnnocementVC : MonoBehaviour
         // added again each time and pile up.
         termsAndCondition.onValueChanged.AddListener(UpdateValue);
         scrollRect.onValueChanged.AddListener(OnScroll);
+        _currentIndex = 0;
         SetDataAccordingToIndex(0);
     }
     
