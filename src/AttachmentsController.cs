@@ -25,8 +25,8 @@ public class AttachmentsController : MonoBehaviour
 
     public void OpenAttachments(string uuid)
     {
-        // TryAdd keeps earlier values, so a second open before exit reuses the first uuid.
-        parameters.TryAdd("parent_uuid", uuid);
+        // The uuid is always set, so a second open before exit uses the new record.
+        parameters["parent_uuid"] = uuid;
         parameters.TryAdd("page", "1");
         // The query is rebuilt from the base each time so parameters do not pile up.
         ATTACHMENTS_URL = ATTACHMENTS_BASE_URL;
