@@ -182,7 +182,7 @@ public class ChangeJobStatusPopup : MonoBehaviour
             userInput["apptEndTime"] = AppointmentEndTime.GetValue();
         }
        
-        if (!string.IsNullOrEmpty(SalesRep.GetValue()) && SalesRep.GetValue() != "None" )
+        if (SalesRep != null && !string.IsNullOrEmpty(SalesRep.GetValue()) && SalesRep.GetValue() != "None" )
         {
             userInput["assigned"] = SalesRep.GetValue();
         }
