@@ -18,13 +18,15 @@ public class ChildScrollRect : MonoBehaviour, IBeginDragHandler, IEventSystemHan
     public void OnInitializePotentialDrag(PointerEventData eventData)
     {
         _scrollRect.OnInitializePotentialDrag(eventData);
-        _parentScroll.OnInitializePotentialDrag(eventData);
+        if (_parentScroll != null)
+            _parentScroll.OnInitializePotentialDrag(eventData);
     }
 
     public void OnBeginDrag(PointerEventData eventData)
     {
         _scrollRect.OnBeginDrag(eventData);
-        _parentScroll.OnBeginDrag(eventData);
+        if (_parentScroll != null)
+            _parentScroll.OnBeginDrag(eventData);
     }
 
     public void OnDrag(PointerEventData eventData)
