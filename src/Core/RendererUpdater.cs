@@ -34,6 +34,7 @@ namespace Core
             }
             
             _minFps = minFps;
+            _fps = targetFps;
             _frameInterval = targetFps / minFps;
             QualitySettings.vSyncCount = 0;
             Application.targetFrameRate = targetFps;
