@@ -394,16 +394,19 @@ namespace Core
                     if (statJson.Value.HasKey("supportedPinTypes"))
                     {
                         List<string> supportedPinTypes = new List<string>();
+                        foreach (var t in statJson.Value["supportedPinTypes"].Children) supportedPinTypes.Add(t.Value);
                         stat.supportedPinTypes = supportedPinTypes.ToArray();
                     }
                     if (statJson.Value.HasKey("excludePinTypes"))
                     {
                         List<string> excludePinTypes = new List<string>();
+                        foreach (var t in statJson.Value["excludePinTypes"].Children) excludePinTypes.Add(t.Value);
                         stat.excludePinTypes = excludePinTypes.ToArray();
                     }
                     if (statJson.Value.HasKey("pinIds"))
                     {
                         List<string> pinIds = new List<string>();
+                        foreach (var t in statJson.Value["pinIds"].Children) pinIds.Add(t.Value);
                         stat.pinIds = pinIds;
                     }
                     
