@@ -64,6 +64,7 @@ namespace Core
 		public TimeSpan _workedToday;
 		private TimeSpan _lastPinDropTime;
 		public bool workingHoursCalculated = false;
+		private Coroutine _statisticsCall;
 
 		private void Awake()
 		{
@@ -104,7 +105,7 @@ namespace Core
 			UpdateLocalSave();
 
 			InitTime();
-			TimeInField = SysalinStatisticsAPI.StatisticsData.IsNull() ? TimeSpan.Zero : SysalinStatisticsAPI.StatisticsData.Time;
+			SetTimeInField(SysalinStatisticsAPI.StatisticsData.IsNull() ? TimeSpan.Zero : SysalinStatisticsAPI.StatisticsData.Time);
 
 			dormantSeconds = AppConfig.TimeExclusionInSecond;
 
@@ -114,7 +115,11 @@ namespace Core
 		}
 		private void OnDestroy()
 		{
+			if (Instance != this)
+				return;
+
 			StatManager.OnStatsUpdated -= ResetDormant;
+			ShiftControls.onPause.RemoveListener(SwitchPlayback);
 
 			SaveData();
 		}
@@ -294,7 +299,7 @@ namespace Core
 			if (_lastPinDropTime == TimeSpan.Zero)
 			{
 				_startTime = Time.unscaledTime;
-				StartCoroutine(DoStatisticsCall());
+				_statisticsCall = StartCoroutine(DoStatisticsCall());
 				return;
 			}
 
@@ -303,6 +308,11 @@ namespace Core
 		}
 		private void PauseTime()
 		{
+			if (_statisticsCall != null)
+			{
+				StopCoroutine(_statisticsCall);
+				_statisticsCall = null;
+			}
 			_isStopped = true;
 			TimeSinceLastInput = TimeSpan.Zero;
 
@@ -365,8 +375,10 @@ namespace Core
 				_lastPinDropTime = currentTime;
 			}
 
-			// Times of day, so an update across midnight gives a negative delta.
+			// Times of day, so an update across midnight wraps around to the next day.
 			TimeSpan delta = currentTime - _lastPinDropTime;
+			if (delta < TimeSpan.Zero)
+				delta += TimeSpan.FromDays(1);
 
 			// Fallback for when delta is problematic
 			if (dormantSeconds > 0 && delta.TotalSeconds > dormantSeconds)
