@@ -194,7 +194,7 @@ public class GameplanDataManager : MonoBehaviour
 
         experience = ReturnExperienceString();
         // float.Parse throws on a non-numeric string; GetYearStatistics replaces blank
-        // appointments and sits with "0", but sales gets no such default.
+        // appointments, sits and sales with "0".
         GameplanDataObject appointments = ReturnGameplanDataObject(APPOINTMENTS, experience,
             float.Parse(yearStatisticsRootObject.appointments), distribution.appointments.total,
             todayStats.Count > 0 ? todayStats[0].metrics.appointments : 0, distribution.appointments.perDay,
@@ -343,15 +343,14 @@ public class GameplanDataManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Always fetches the default user's year, not the selected rep's; apiCallFinished is set true
-    /// even when the request fails.
+    /// Fetches the selected rep's year; apiCallFinished is set true even when the request fails.
     /// </summary>
     public IEnumerator GetYearStatistics()
     {
         apiCallFinished = false;
         yield return new WaitUntil(() => SysalinAPI.IsReady);
 
-        string url = SysalinAPI.BaseUrl + statisticsUrl + "?tframe=year&userId=" + SysalinAPI.DefaultUser.uuid;
+        string url = SysalinAPI.BaseUrl + statisticsUrl + "?tframe=year&userId=" + uuid;
         using (UnityWebRequest request = UnityWebRequest.Get(url))
         {
             yield return request.SendWebRequest();
@@ -374,6 +373,10 @@ public class GameplanDataManager : MonoBehaviour
                 if (string.IsNullOrWhiteSpace(yearStatisticsRootObject.sits))
                 {
                     yearStatisticsRootObject.sits = "0";
+                }
+                if (string.IsNullOrWhiteSpace(yearStatisticsRootObject.sales))
+                {
+                    yearStatisticsRootObject.sales = "0";
                 }
             }
             apiCallFinished = true;

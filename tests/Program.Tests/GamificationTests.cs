@@ -257,6 +257,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void GameplanYearTotalsAreThePickedRepsOwn()
+        {
+            using var app = new App();
+            Activity(app, ("u-demo", 0, "appointments", 2), ("u-sam", 0, "appointments", 5));
+            App.SignInToMap();
+            App.Get<GameplanParentEnableManager>().gameObject.SetActive(true);
+            var plan = App.Get<GameplanDataManager>();
+            Assert.True(App.Run(() => plan.listOfGameplanDataObjects.Count == 6 && plan.listOfGameplanDataObjects[3].totalCurrent == 2, 30));
+
+            Player.Commands.Set("GameplanDataManager.userDropdown 2"); // Sam
+            Assert.True(App.Run(() => plan.uuid == "u-sam" && plan.listOfGameplanDataObjects.Count == 6 && plan.listOfGameplanDataObjects[3].totalCurrent == 5, 30));
+        }
+
+        [Fact]
         public void GameplanShowsThePickedRepsDayAgainstTheirTargets()
         {
             using var app = new App();
