@@ -56,7 +56,7 @@ public class GameplanDataTileManager : MonoBehaviour
         }
         else
         {
-            trendImage.transform.localRotation = new Quaternion(0, 0, 0, 0);
+            trendImage.transform.localRotation = Quaternion.identity;
             trendImage.color = negativeTrendColor;
             trendPercentageText.color = negativeTrendColor;
         }       
