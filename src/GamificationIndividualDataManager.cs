@@ -101,7 +101,7 @@ public class GamificationIndividualDataManager : MonoBehaviour
     private string endTime;
 
     public bool noProfileData = false;
-    public int userType; // 0 for Closer, 1 for Setter, 2 for Canvasser
+    public int userType; // as ReturnUserTypeCheck gives it: 0 unknown, 1 Setter, 2 Closer
     #endregion
 
 
@@ -324,7 +324,7 @@ public class GamificationIndividualDataManager : MonoBehaviour
         //Time in field calculator
         double calculatedTimeInField;
 
-        //Closer and Setter
+        //Setter
         if (userType < 2)
         {
             double calculatedTimeInField_Part1 =
@@ -337,11 +337,11 @@ public class GamificationIndividualDataManager : MonoBehaviour
             // sits produced per hour.
             calculatedTimeInField = calculatedTimeInField_Part1 * calculatedTimeInField_Part2;
         }
-        //Canvasser
+        //Closer
         else
         {
             double calculatedTimeInField_Part1 =
-                ((salesRatio) * (compensationPerSale) * (canvasserSalePercentage));
+                ((salesRatio) * (compensationPerSale) * (closerSalePercentage));
 
             double calculatedTimeInField_Part2 =
                 (decisionMakersRatio) * (appointmentsRatio) * sitsRatio * (doorsKnockedPerHour);
@@ -415,9 +415,9 @@ public class GamificationIndividualDataManager : MonoBehaviour
 
         //Sales compensated calculator
         distributionResult.salesCompensation = new IndividualField();
-        // The canvasser percentage is applied for every user type, matching the hours formula;
-        // closerSalePercentage is not used.
-        distributionResult.salesCompensation.total = distributionResult.sales.total * compensationPerSale * canvasserSalePercentage;
+        // Closers (type 2, sales users in ReturnUserTypeCheck) use the closer percentage and setters
+        // the canvasser percentage, matching the hours formula.
+        distributionResult.salesCompensation.total = distributionResult.sales.total * compensationPerSale * (userType >= 2 ? closerSalePercentage : canvasserSalePercentage);
         distributionResult.salesCompensation.perDay = Mathf.Ceil(distributionResult.salesCompensation.total / dayDivisor);
         distributionResult.salesCompensation.perWeek = Mathf.Ceil(distributionResult.salesCompensation.total / weekDivisor);
         distributionResult.salesCompensation.perMonth = Mathf.Ceil(distributionResult.salesCompensation.total / monthDivisor);
