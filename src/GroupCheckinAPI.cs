@@ -106,6 +106,7 @@ public class GroupCheckinAPI : MonoBehaviour
             if (www.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError($"GroupCheckin Error: {www.error}");
+                isSuccess?.Invoke(false);
             }
 
             else
@@ -119,10 +120,15 @@ public class GroupCheckinAPI : MonoBehaviour
                     {
                         isSuccess?.Invoke((bool)resultArr["status"]);
                     }
+                    else
+                    {
+                        isSuccess?.Invoke(false);
+                    }
                 }
                 else
                 {
                     Debug.LogError("Check-in Response doesn't contain expected data.");
+                    isSuccess?.Invoke(false);
                 }
             }
         }
@@ -130,7 +136,7 @@ public class GroupCheckinAPI : MonoBehaviour
 
     public static IEnumerator GroupCheckOut(string jobType, string jobUUID, List<string> userUUIDs, Action<bool> isSuccess)
     {
-        string finalURL = $"{SysalinAPI.BaseUrl}{groupCheckOutCMD}&jobType={jobType}&key={jobUUID}&time={1725443669000}";
+        string finalURL = $"{SysalinAPI.BaseUrl}{groupCheckOutCMD}&jobType={jobType}&key={jobUUID}&time={DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()}";
         foreach (string userUUID in userUUIDs)
         {
             finalURL += "&user=" + userUUID;
@@ -143,6 +149,7 @@ public class GroupCheckinAPI : MonoBehaviour
             if (www.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError($"Group CheckOut Error: {www.error}");
+                isSuccess?.Invoke(false);
             }
 
             else
@@ -156,10 +163,15 @@ public class GroupCheckinAPI : MonoBehaviour
                     {
                         isSuccess?.Invoke((bool)resultArr["status"]);
                     }
+                    else
+                    {
+                        isSuccess?.Invoke(false);
+                    }
                 }
                 else
                 {
                     Debug.LogError("Group Check-Out Response doesn't contain expected data.");
+                    isSuccess?.Invoke(false);
                 }
             }
         }
