@@ -146,7 +146,7 @@ namespace HailTrace
 
         /// <summary>
         /// Coroutine that replaces WeatherData with one day's storm shapes. On a non-200 response
-        /// WeatherData keeps the previous day's data.
+        /// WeatherData is left empty with null shapes.
         /// </summary>
         public static IEnumerator SearchWeatherEventByDate(DateTime date)
         {
@@ -159,6 +159,7 @@ namespace HailTrace
             if (request.responseCode != 200)
             {
                 Debug.LogError(request.error);
+                weatherData = new HailData();
             }
             else
             {
