@@ -55,6 +55,7 @@ public class HolderGameplanManager : MonoBehaviour
                 break;
             case false:
 
+                trendImage.transform.localRotation = Quaternion.identity;
                 trendImage.color = negativeTrendColor;
                 trendText.color = negativeTrendColor;
 
