@@ -22,6 +22,10 @@ public class IntroCardAttachment : MonoBehaviour
     private Texture2D selectedSlideImage;
     private Texture2D selectedBannerImage;
 
+    //target and type for the pending gallery selection
+    private Image pendingImageToChange;
+    private TypeOfAttachement pendingType;
+
     [SerializeField] private IntroCardController introCardController;
 
     private void Start()
@@ -40,6 +44,8 @@ public class IntroCardAttachment : MonoBehaviour
     private void UploadImage(Texture2D textureToUpload, Image imageToChange, TypeOfAttachement type)
     {
         // Removing before adding keeps one handler even when upload is tapped more than once.
+        pendingImageToChange = imageToChange;
+        pendingType = type;
         Sysalin.NativeAccess.OnActionCompleted -= OnImageSelectedFromGallery;
         Sysalin.NativeAccess.OnActionCompleted += OnImageSelectedFromGallery;
         Sysalin.NativeAccess.GetImage(
@@ -66,11 +72,11 @@ public class IntroCardAttachment : MonoBehaviour
             }
         );
 
-        // Local handler captures this call's target image and type, and unsubscribes itself after
-        // it runs once.
+        // Local handler reads the latest target image and type from fields, and unsubscribes itself
+        // after it runs once.
         void OnImageSelectedFromGallery(string[] paths)
         {
-            OnImageSelected(paths, imageToChange, type);
+            OnImageSelected(paths, pendingImageToChange, pendingType);
             Sysalin.NativeAccess.OnActionCompleted -= OnImageSelectedFromGallery;  // Clean up.
         }
     }
