@@ -102,13 +102,14 @@ namespace Leaderboard
         }
 
         /// <summary>
-        /// Unsubscribes and releases the cached image when hidden; OnEnable reloads it if it was
-        /// still pending.
+        /// Unsubscribes and releases the cached image when hidden; OnEnable reloads it because it
+        /// is marked as pending.
         /// </summary>
         void OnDisable()
         {
             Core.ImageLoadManager.Instance.onImageLoaded -= OnImageLoaded;
             Offline.DbImageSaver.TryUnloadImage(url);
+            needToLoad = true;
         }
 
         public void SetDefaultImage()
