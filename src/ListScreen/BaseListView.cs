@@ -23,7 +23,7 @@ namespace ListScreen
         [SerializeField] protected ListMode _listMode;
         [SerializeField] private int _itemsPerPage = 30;
         private int _currentPage;
-        private bool _canLoadNext;
+        private bool _canLoadNext = true;
         protected string _searchField;
         private bool _needUpdate;
 
