@@ -48,7 +48,7 @@ namespace ListScreen
                 if (totalSize > totalWidth)
                 {
                     newRow = Instantiate(filterParentPrefab, thisElement).transform;
-                    filterButton.transform.SetParent(newRow);
+                    filterButton.transform.SetParent(newRow, false);
 
                     totalSize = filterButton.GetWidth;
                     totalSize += 80;
@@ -58,7 +58,7 @@ namespace ListScreen
                 }
                 else
                 {
-                    filterButton.transform.SetParent(newRow);
+                    filterButton.transform.SetParent(newRow, false);
                 }
 
                 totalSize += filterParentPrefab.spacing;
