@@ -69,16 +69,13 @@ namespace Map
         }
 
         /// <summary>
-        /// True only when a corner of other lies in this rectangle, so an overlap with no corner
-        /// inside is not found.
+        /// True when the two rectangles overlap; edges count as inside, so touching borders intersect.
         /// </summary>
         public bool Intersects(MapBounds other)
         {
             return
-                Contains(other.left, other.bottom) ||
-                Contains(other.left, other.top) ||
-                Contains(other.right, other.bottom) ||
-                Contains(other.right, other.top);
+                other.left <= right && other.right >= left &&
+                other.bottom <= top && other.top >= bottom;
         }
     }
 }
