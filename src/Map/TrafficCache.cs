@@ -147,9 +147,23 @@ namespace Map
             _isRunnung = true;
             while (_tiles.Count > 0)
             {
+                byte[] bytes;
+                try
+                {
+                    bytes = System.IO.File.ReadAllBytes(_tiles[0].path);
+                }
+                catch (System.IO.IOException)
+                {
+                    // The cached file is gone (the cache may have been cleared), so the tile is downloaded instead.
+                    _fileExistes.Remove(_tiles[0].path);
+                    OnlineMapsTileManager.StartLoadingTrafficTile(_tiles[0].tile);
+                    _tiles.RemoveAt(0);
+                    continue;
+                }
+
                 // The size given here is replaced by the size of the loaded image.
                 Texture2D texture = new Texture2D(256, 256, TextureFormat.RGB24, false);
-                texture.LoadImage(System.IO.File.ReadAllBytes(_tiles[0].path));
+                texture.LoadImage(bytes);
                 texture.wrapMode = TextureWrapMode.Clamp;
                 _tiles[0].tile.trafficTexture = texture;
 
