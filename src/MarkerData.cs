@@ -315,6 +315,11 @@ public class MarkerData : MonoBehaviour
     /// </summary>
     void SetFromFetch(SysalinMarker obj)
     {
+        if (obj.uuid != _currentMarker?.uuid)
+        {
+            return;
+        }
+
         if (SkipFetching)
         {
             SkipFetching = false;
@@ -642,7 +647,8 @@ public class MarkerData : MonoBehaviour
         var pinType = SysalinAPI.TryGetPinTypeOrUnknown(status.GetValue());
         // A pin shown as "sold" keeps its type and code. The status dropdown is hidden for codes
         // it does not contain.
-        if (pinType != null && this.pinType.Text.ToLower() != "sold")
+        if (pinType != null && this.pinType.Text.ToLower() != "sold" &&
+            status.transform.parent.gameObject.activeSelf)
         {
             _currentMarker.label = pinType.label;
             _currentMarker.code = pinType.code;
@@ -855,6 +861,9 @@ public class MarkerData : MonoBehaviour
     {
         if (string.IsNullOrWhiteSpace(code))
         {
+            status.SetValue(0);
+            status.transform.parent.gameObject.SetActive(true);
+            pinType.transform.parent.gameObject.SetActive(false);
             SetType(0);
         }
         else if (status.ContainsValue(code))

@@ -268,6 +268,20 @@ namespace Program.Tests
             Assert.Equal("Alexis", spawner.EnabledMarkers["p-1"].data.firstname);
         }
 
+        /// <summary>Another pin's details fetched while a pin's form is open leave that form as it is.</summary>
+        [Fact]
+        public void AnotherPinsFetchLeavesTheOpenFormAsItIs()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            Tap(spawner.EnabledMarkers["p-1"]);
+            Player.Commands.Call("MarkerEdit.EditMarkerData");
+            Assert.True(App.Run(() => Shown("MarkerData/dataObject/lastName").EndsWith("Morgan"), 5));
+            Player.Commands.Call("ActionScreenLoader.LoadCardPin p-2");
+            App.Run(() => false, 3);
+            Assert.EndsWith("Morgan", Shown("MarkerData/dataObject/lastName"));
+        }
+
         [Fact]
         public void AnEditOfAPinGoneFromTheServerIsRefusedAndKeptToSendAgain()
         {
