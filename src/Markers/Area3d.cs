@@ -276,7 +276,7 @@ namespace Markers
 
         /// <summary>
         /// Sets the target alpha at once, with no fade: 0.3 when toggled, 0.9 otherwise, and 0 when
-        /// disabled. The enable flag is passed as the toggled argument to SetColors.
+        /// disabled. The toggled flag is passed as the toggled argument to SetColors.
         /// </summary>
         private void SetInternal(bool enable, bool toggled)
         {
@@ -288,7 +288,7 @@ namespace Markers
             _endColor.a = a;
 
             _enable = enable;
-            _toggled = enable;
+            _toggled = toggled;
             SetColors(_toggled, _endColor);
         }
 
@@ -328,7 +328,7 @@ namespace Markers
             var deltaVal = 0.0f;
 
             _enable = enable;
-            _toggled = enable;
+            _toggled = toggled;
             while (deltaVal < maxVal - 0.001f)
             {
                 deltaVal += Time.deltaTime * 3f;
