@@ -124,7 +124,11 @@ namespace Markers
 
             if (!_currentArea) return;
 
-            if (!drawArea.IsMouseOver()) return;
+            if (!drawArea.IsMouseOver() && !Controls.EndTouch())
+            {
+                if (Controls.StartTouch()) _skipUntilUp = true;
+                return;
+            }
 
             // A touch that began on UI is ignored until it ends. If the stroke then leaves fewer
             // than three points, they are reverted.
@@ -351,7 +355,7 @@ namespace Markers
 
             _label = _currentArea.data.label;
             _descript = _currentArea.data.descript;
-            _userUuids = _currentArea.data.assignedUserUuids;
+            _userUuids = _currentArea.data.assignedUserUuids?.ToList();
             _teamUuid = _currentArea.data.teamUuid;
             _showLater = leftWidget.IsShowed;
             useLassoBtn.Show();
@@ -427,7 +431,7 @@ namespace Markers
 
         /// <summary>
         /// Restores the original coordinates before ResetPoints, so the bounds are computed from
-        /// the old shape. The users are merged in through TryAddUsers, not replaced.
+        /// the old shape. The users are cleared and added again through TryAddUsers.
         /// </summary>
         public void Cancel()
         {
@@ -440,6 +444,7 @@ namespace Markers
             _currentArea.ResetPoints(_basePoints);
             _currentArea.data.label = _label;
             _currentArea.data.descript = _descript;
+            _currentArea.data.assignedUserUuids?.Clear();
             _currentArea.data.TryAddUsers(_userUuids);
             _currentArea.data.teamUuid = _teamUuid;
             FinishBuilding();
