@@ -88,7 +88,7 @@ namespace Markers
 
                 // The point is placed one last time before IsDragging is cleared, because that is
                 // the last call that refreshes the current area.
-                AreaSpawner.Instance.MovePointInViewPort(rectTransform, Camera.main.ScreenToViewportPoint(Input.mousePosition), true);
+                AreaSpawner.Instance.MovePointInViewPort(rectTransform, Input.mousePosition, true);
                 IsDragging = false;
             }
 
