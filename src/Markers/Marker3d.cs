@@ -161,13 +161,16 @@ public class Marker3d : Marker3dBaseGeneric<SysalinMarker>, IPointerDownHandler,
             if (spriteIcon)
             {
                 spriteIcon.color = Color.white;
-                spriteIcon.sprite = _pinType.img == null ? undIconBlock : _pinType.img;
+                spriteIcon.sprite = _pinType == null || _pinType.img == null ? undIconBlock : _pinType.img;
             }
 
             if (image)
             {
                 image.sprite = bgImageBlock;
-                image.color = _pinType.color;
+                if (_pinType != null)
+                {
+                    image.color = _pinType.color;
+                }
             }
 
             return;
