@@ -421,13 +421,17 @@ namespace Markers
                 yield return new WaitForSeconds(1);
                 cancelButton.Show();
                 yield return new WaitUntil(() => !cancelButton.IsActive);
-                if (_cancel && marker)
+                if (_cancel)
                 {
                     yield return null;
-                    marker.SetActive(false);
-                    marker.TryEnable();
-                    // Deletion waits until the marker has actually gone inactive.
-                    yield return new WaitUntil(() => !marker.gameObject.activeSelf);
+                    if (marker)
+                    {
+                        marker.SetActive(false);
+                        marker.TryEnable();
+                        // Deletion waits until the marker has actually gone inactive.
+                        yield return new WaitUntil(() => !marker.gameObject.activeSelf);
+                    }
+
                     if (marker)
                     {
                         placer.DeleteMarker(marker);
