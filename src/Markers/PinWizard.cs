@@ -234,9 +234,9 @@ namespace Markers
                 
                 screens[i].Close();
                 // Back sets i back by two so the loop's i++ reopens the previous screen: from
-                // screen 2, i goes to 0 and then to 1. Back on the first screen gives -1, so
+                // screen 2, i goes to 0 and then to 1. Back on the first screen sets i to -1, so
                 // screen 0 opens again.
-                if(_back) i -= 2;
+                if(_back) i = Math.Max(i - 2, -1);
             }
 
             yield return null;
