@@ -98,7 +98,8 @@ public class MetricsItemListTVC : MonoBehaviour
     {
         // A Button is reused if present; removing listeners first keeps a reused header row from
         // firing once per SetData call.
-        var button = label.GetComponent<Button>() ?? label.gameObject.AddComponent<Button>();
+        var button = label.GetComponent<Button>();
+        if (button == null) button = label.gameObject.AddComponent<Button>();
         button.onClick.RemoveAllListeners(); // Ensure no duplicate listeners
         button.onClick.AddListener(() => OnHeaderClicked(columnIndex));
     }
