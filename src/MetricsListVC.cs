@@ -297,7 +297,7 @@ public class MetricsListVC : MonoBehaviour{
         try
         {
             // Parse the input date string
-            DateTime parsedDate = DateTime.ParseExact(inputDate, "MM/dd/yyyy", null);
+            DateTime parsedDate = DateTime.ParseExact(inputDate, "MM/dd/yyyy", CultureInfo.InvariantCulture);
 
             // Convert the parsed date to the desired format
             return parsedDate.ToString("yyyy-MM-dd");
@@ -375,6 +375,7 @@ public class MetricsListVC : MonoBehaviour{
                 _listOfData.Add(data);
             }
         }
+        _isMetricListDataLoaded = _listOfData.Count > 0;
 
             // First API call
             if (SalesMetricsAPI.currentPage == 1)
@@ -504,6 +505,8 @@ public class MetricsListVC : MonoBehaviour{
             _selectedmetricsType = _metricTypeArr[row].Id;
             // Changing the category drops the current column sort state before the new data loads.
             MetricsItemListTVC.ResetSorting();
+            _sortby = "";
+            _sortType = "asc";
             _metricTypeLoopList.RefreshAllShownItem(); //update the UI
             ClearList();
           
