@@ -105,21 +105,22 @@ namespace Notifications
             FirebaseMessaging.SubscribeAsync(endpoint).ContinueWithOnMainThread(
             task =>
             {
-                LogTaskCompletion(task, "SubscribeAsync");
+                if (LogTaskCompletion(task, "SubscribeAsync"))
+                {
+                    IsSubscribed = true;
+                    Debug.Log($">> FirebaseInit | Subscribed to: {endpoint}");
+                }
 
                 FirebaseMessaging.GetTokenAsync().ContinueWithOnMainThread(
                     task1 =>
                     {
-                        LogTaskCompletion(task1, task1.Result);
+                        LogTaskCompletion(task1, task1.Status == TaskStatus.RanToCompletion ? task1.Result : "GetTokenAsync");
 
                         FirebaseMessaging.RequestPermissionAsync().ContinueWithOnMainThread(permissionTask => {
                                                          LogTaskCompletion(permissionTask, "RequestPermissionAsync");
                                                        });
                     });
             });
-            
-            IsSubscribed = true;
-            Debug.Log($">> FirebaseInit | Subscribed to: {endpoint}");
         }
 
         protected bool LogTaskCompletion(Task task, string operation) 
@@ -169,6 +170,11 @@ namespace Notifications
 
             Debug.Log($">> FirebaseInit | POST request of --> {request}");
             yield return request.SendWebRequest();
+
+            if (request.result != UnityWebRequest.Result.Success)
+            {
+                Debug.LogError($">> FirebaseInit | POST request failed: {request.error}");
+            }
         }
     }
 }
