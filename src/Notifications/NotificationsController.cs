@@ -31,6 +31,7 @@ namespace Notifications
         [SerializeField] private int pageSize = 40;
         private bool _isLeftSwipe;
         private bool _isRunnung;
+        private Coroutine _loadRoutine;
 
 
 
@@ -81,6 +82,7 @@ namespace Notifications
             swipeController.OnRightSwipe -= OnRightSwipe;
             swipeController.OnClick -= OnClick;
             OrientationManager.OnOrientationChangeDealyed -= OnOrientationChange;
+            _isRunnung = false;
         }
 
         /// <summary>
@@ -200,16 +202,19 @@ namespace Notifications
                 return;
             }
 
-            // Stops every coroutine on this component, including pending delayed refreshes,
-            // deletes and mark-as-read calls.
-            StopAllCoroutines();
-            StartCoroutine(UpdateNotificationsRoutine());
+            // Stops only a previous page load; pending delayed refreshes, deletes and
+            // mark-as-read calls keep running.
+            if (_loadRoutine != null)
+            {
+                StopCoroutine(_loadRoutine);
+            }
+            _loadRoutine = StartCoroutine(UpdateNotificationsRoutine());
         }
 
         public IEnumerator UpdateNotificationsRoutine()
         {
-            // The flag is only cleared at the end; if this coroutine is stopped midway, later
-            // TryLoadPage calls keep returning early.
+            // The flag is cleared at the end, or in OnDisable if this coroutine is stopped midway
+            // by the object being disabled.
             _isRunnung = true;
 
             yield return SysalinNotificationsAPI.GetNotificationsCount();
@@ -298,11 +303,11 @@ namespace Notifications
 
             // Matching is by substring in order: area, then task, then the competition invite
             // text, and anything else opens as a customer.
-            if (selectedType.typeCode.Contains("area", System.StringComparison.InvariantCultureIgnoreCase))
+            if (selectedType.typeCode?.Contains("area", System.StringComparison.InvariantCultureIgnoreCase) == true)
             {
                 myAreasWidget.UpdateAndGoToArea(key);
             }
-            else if (selectedType.typeCode.Contains("task", System.StringComparison.InvariantCultureIgnoreCase))
+            else if (selectedType.typeCode?.Contains("task", System.StringComparison.InvariantCultureIgnoreCase) == true)
             {
                 tasksDetailVC.gameObject.SetActive(true);
                 tasksDetailVC.open(key);
