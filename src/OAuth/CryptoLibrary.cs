@@ -67,15 +67,18 @@ namespace OAuth
             {
                 byte[] encrypted = Convert.FromBase64String(str);
                 byte[] raw;
+                int total = 0;
                 using (MemoryStream memoryStream = new MemoryStream(encrypted))
                 {
                     using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
                         raw = new byte[encrypted.Length];
-                        cryptoStream.Read(raw, 0, raw.Length);
+                        int read;
+                        while (total < raw.Length && (read = cryptoStream.Read(raw, total, raw.Length - total)) > 0)
+                            total += read;
                     }
                 }
-                return encoder.GetString(raw);
+                return encoder.GetString(raw, 0, total);
             }
             catch (Exception e)
             {
