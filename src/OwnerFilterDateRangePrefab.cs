@@ -38,6 +38,11 @@ public class OwnerFilterDateRangePrefab : IOwnerFilterPrefab
         OnOrientationChange(OrientationManager.CurrentOrientation);
     }
 
+    private void OnDestroy()
+    {
+        OrientationManager.OnOrientationChange -= OnOrientationChange;
+    }
+
     public override void SetFilterId(string id)
     {
         filterId = id;

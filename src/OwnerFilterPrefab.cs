@@ -44,6 +44,11 @@ public class OwnerFilterPrefab : IOwnerFilterPrefab
         OnOrientationChange(OrientationManager.CurrentOrientation);
     }
 
+    private void OnDestroy()
+    {
+        OrientationManager.OnOrientationChange -= OnOrientationChange;
+    }
+
     public override void SetFilterId(string id)
     {
         filterId = id;

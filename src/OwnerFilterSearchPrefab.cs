@@ -43,6 +43,11 @@ public class OwnerFilterSearchPrefab : IOwnerFilterPrefab
 		OnOrientationChange(OrientationManager.CurrentOrientation);
 	}
 
+	private void OnDestroy()
+	{
+		OrientationManager.OnOrientationChange -= OnOrientationChange;
+	}
+
 	public override void SetFilterId(string id)
 	{
 		filterId = id;
