@@ -341,6 +341,7 @@ namespace Owners
             // Marked as done before the null check so waiting coroutines finish even when the
             // lookup fails.
             GeocodeRecived();
+            _isGeocodingInProgress = false;
 
             if (result == null)
             {
