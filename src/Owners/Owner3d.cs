@@ -118,6 +118,7 @@ namespace Owners
             else if(includeAllProperties)
             {
                 // single filter applied show color associated with filter
+                image.sprite = houseGroupSprite;
                 var firstAppliedFilter = appliedFiltersList.First(filters => filters.Count == 1);
 
                 var key = firstAppliedFilter.Keys.FirstOrDefault();
