@@ -268,6 +268,8 @@ namespace Owners
         {
             owner.SetData(homeOwner);
             CurrentOwner = owner;
+            if (ownerListMenu.gameObject.activeSelf)
+                ownerListMenu.Hide();
             ownerMenu.showFade = true;
             ownerMenu.GetComponent<MapFollower>().SetCoordsPosition(coords);
             UpdatePopup(owner.data);
