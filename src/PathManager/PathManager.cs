@@ -125,8 +125,10 @@ namespace PathManager
         {
             if(_startMarker != null)
                 OnlineMapsMarker3DManager.RemoveItem(_startMarker);
+            _startMarker = null;
             if(_endMarker != null)
                 OnlineMapsMarker3DManager.RemoveItem(_endMarker);
+            _endMarker = null;
             
             // Both the Shapes point list and the cached path are emptied so that the next map
             // change draws nothing.
@@ -263,8 +265,9 @@ namespace PathManager
             if (_startMarker.transform.childCount == 0) return;
 
             var dir = (_control.GetWorldPosition(points[0]) - _control.GetWorldPosition(points[1])).normalized;
-            // Adds 90 to a value in radians, then Quaternion.Euler reads the result as degrees.
-            float angleRad = Mathf.Atan2(dir.y, dir.x) + 90;
+            // Heading on the map plane (x/z) in degrees; Euler y turns clockwise seen from above,
+            // so the counter-clockwise Atan2 angle is negated before the 90 offset.
+            float angleRad = 90 - Mathf.Atan2(dir.z, dir.x) * Mathf.Rad2Deg;
 
             var target = _startMarker.transform.GetChild(0);
             // The existing x and z rotation of the child are kept; only the y angle is replaced.

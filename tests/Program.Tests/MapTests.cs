@@ -87,6 +87,24 @@ namespace Program.Tests
             Assert.Empty(path.GetComponent<Shapes.Polyline>().points);
         }
 
+        /// <summary>A trail drawn again after an empty day shows its start and end markers again (C11).</summary>
+        [Fact]
+        public void ATrailDrawnAgainAfterAnEmptyDayShowsItsStartAndEndMarkers()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            var path = App.Get<PathManager.PathManager>();
+            string Day(int days) => DateTime.Today.AddDays(days).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            Player.Commands.Call("PathManager.InitPath u-demo " + Day(0));
+            Assert.True(App.Run(() => path.IsPathDrawn, 10));
+            Player.Commands.Call("PathManager.InitPath u-demo " + Day(-1));
+            Assert.True(App.Run(() => !path.IsPathDrawn, 10));
+            Player.Commands.Call("PathManager.InitPath u-demo " + Day(0));
+            Assert.True(App.Run(() => path.IsPathDrawn, 10));
+            Assert.Contains(DashboardTests.F<OnlineMapsMarker3D>(path, "_startMarker"), OnlineMapsMarker3DManager.items);
+            Assert.Contains(DashboardTests.F<OnlineMapsMarker3D>(path, "_endMarker"), OnlineMapsMarker3DManager.items);
+        }
+
         [Fact]
         public void PinsInTheViewAndTeamMatesShowOnTheMapAndFollowIt()
         {
