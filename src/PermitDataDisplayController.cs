@@ -99,6 +99,8 @@ public class PermitDataDisplayController : MonoBehaviour
 		// Newest first by effective date, so index 0 is the most recent permit.
 		_allPermitData = homeOwner.permitData.OrderByDescending((SysalinPermitData p) => p.StatusEffectiveDate).ToList();
 		_currentPermitData = _allPermitData;
+		_selectedStatus = "All";
+		_selectedClassifier = "All";
 		InitializeChips(_allPermitData);
 		if (!isInitialized)
 		{
@@ -244,6 +246,10 @@ public class PermitDataDisplayController : MonoBehaviour
 
 	private void OnDropdownValueChanged(int index)
 	{
+		if (index < 0 || index >= _currentPermitData.Count)
+		{
+			return;
+		}
 		SysalinPermitData permitData = _currentPermitData[index];
 		UpdatePermitDataPopup(permitData);
 	}
