@@ -34,6 +34,7 @@ public class PopupController : MonoBehaviour
         Buttons.Find("text").GetComponent<Button>().onClick.AddListener(() =>
     {
     });
+        Buttons.Find("edit").GetComponent<Button>().onClick.RemoveAllListeners();
         Buttons.Find("edit").GetComponent<Button>().onClick.AddListener(() =>
     {
         WebViewReference.SetActive(true);
