@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Dashboard_Widgets.Prefabs;
 using Sysalin.Common.Dashboard_Widgets;
 using TMPro;
@@ -164,7 +165,7 @@ public class ProgressWidgetController : MonoBehaviour
                 foreach (var datas in data["data"][weeks].AsArray.Values)
                     if (datas["title"].Value.Equals("doors_knocked"))
                     {
-                        var expected = Convert.ToSingle(datas["expected"].Value);
+                        var expected = Convert.ToSingle(datas["expected"].Value, CultureInfo.InvariantCulture);
 
                         // A week whose value is not larger leaves max unchanged, and the inner
                         // loop stops either way.
@@ -186,8 +187,8 @@ public class ProgressWidgetController : MonoBehaviour
                         var progressBarItemPrefabItem = Instantiate(progressBarItemPrefab);
                         SetTransformAndResetScale(progressBarItemPrefabItem.transform, progressBarContentWindow);
                         progressBarItemPrefabItem.SetData(weeks,
-                                                          Convert.ToSingle(datas["actual"].Value),
-                                                          Convert.ToSingle(datas["expected"].Value),
+                                                          Convert.ToSingle(datas["actual"].Value, CultureInfo.InvariantCulture),
+                                                          Convert.ToSingle(datas["expected"].Value, CultureInfo.InvariantCulture),
                                                           max);
                         break;
                     }
