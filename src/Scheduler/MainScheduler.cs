@@ -37,6 +37,7 @@ namespace Scheduler
         private string _zip;
         private string _additionalQuery;
         private List<SchedulerSelect> _slots = new List<SchedulerSelect>();
+        private Coroutine _loadRoutine;
 
         #endregion
 
@@ -185,7 +186,7 @@ namespace Scheduler
             _zip = zip;
             _additionalQuery = additionalQuery;
 
-            StartCoroutine(LoadSlots(assigned, zip, _additionalQuery));
+            RestartLoad();
         }
         
         private void PopulateTopDates()
@@ -240,14 +241,21 @@ namespace Scheduler
             // Each page is a fixed 7 days from now; an offset of -1 shows last week, since nothing
             // stops paging into the past.
             _startDate = DateTime.Now + TimeSpan.FromDays(7) * _offset;
-            StartCoroutine(LoadSlots(_assigned, _zip, _additionalQuery));
+            RestartLoad();
         }
 
         public void PrevButton()
         {
             _offset--;
             _startDate = DateTime.Now + TimeSpan.FromDays(7) * _offset;
-            StartCoroutine(LoadSlots(_assigned, _zip, _additionalQuery));
+            RestartLoad();
+        }
+
+        private void RestartLoad()
+        {
+            if (_loadRoutine != null)
+                StopCoroutine(_loadRoutine);
+            _loadRoutine = StartCoroutine(LoadSlots(_assigned, _zip, _additionalQuery));
         }
 
         public void Close()
