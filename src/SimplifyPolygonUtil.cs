@@ -25,6 +25,8 @@ public static class SimplifyPolygonUtil
         // Walks the end back past points equal to the first, so a closed ring does not give a
         // zero-length base line. The original last index stays in the kept set.
         for (; pointSelector(pointList[firstPointIndex]) == pointSelector(pointList[lastPointIndex]); lastPointIndex--);
+        if (lastPointIndex != pointList.Count - 1)
+            pointIndexesToKeep.Add(lastPointIndex);
 
         DouglasPeuckerReduction(pointList, firstPointIndex, lastPointIndex, tolerance, pointIndexesToKeep, pointSelector);
         pointIndexesToKeep.Sort();
