@@ -143,7 +143,7 @@ namespace Sysalin.Attachments
                 {
                     var type = new AttachmentType(nodType);
                     //Remove the numeric attachment types.
-                    if (!int.TryParse(type.Label.Trim()[0].ToString(), out _)) Types.Add(type);
+                    if (string.IsNullOrWhiteSpace(type.Label) || !int.TryParse(type.Label.Trim()[0].ToString(), out _)) Types.Add(type);
                 }
 
                 Types.Insert(0, new AttachmentType("All", "None"));
