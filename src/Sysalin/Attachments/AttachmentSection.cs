@@ -55,6 +55,7 @@ namespace Sysalin.Attachments
         private List<AttachmentData> _listOfAttachmentData = new();
         private bool _isForm, _isNewDataLoading = true;
         private string _currentSelectedFilter, _currentSearchType, _currentSearchQuery;
+        private int _loadRequestId;
 
         public static event Action<string, Sprite> OnImageCached;
 
@@ -280,9 +281,10 @@ namespace Sysalin.Attachments
             // Set true so reaching the list end during the rebuild does not start a page request.
             _isNewDataLoading = true;
             _listOfAttachmentData = temp;
-            _loopListView2.SetListItemCount(newSize, false);
+            _loopListView2.SetListItemCount(_listOfAttachmentData.Count, false);
             _loopListView2.ResetListView(false);
             _loopListView2.RefreshAllShownItem();
+            _isNewDataLoading = false;
 
             _loadingObject.SetActive(false);
             CheckForEmptyView();
@@ -294,6 +296,7 @@ namespace Sysalin.Attachments
         /// </summary>
         public IEnumerator GetAttachmentData(int pageNo = 1, string filecode = "")
         {
+            var requestId = ++_loadRequestId;
             if (pageNo == 1) _listOfAttachmentData.Clear();
 
             // Types are fetched when absent, or options are rebuilt when the dropdown is still
@@ -309,6 +312,7 @@ namespace Sysalin.Attachments
 
             yield return SysalinAttachmentAPI.GetAttachmentsForPin(Uuid, pageNo, filecode, _currentSearchType,
                 _currentSearchQuery);
+            if (requestId != _loadRequestId) yield break;
             if (SysalinAttachmentAPI.CurrentAttachmentsJson != null)
                 foreach (var entry in SysalinAttachmentAPI.CurrentAttachmentsJson["items"].AsArray)
                 {
