@@ -37,9 +37,8 @@ namespace Sysalin.Common.Forms
                 }
             }
 
-            // With none selected, the first option's value is returned, so a required radio always
-            // passes; with no options this throws.
-            return options[0].Value;
+            // With none selected, or with no options, an empty value is returned.
+            return string.Empty;
         }
     }
 }
