@@ -319,16 +319,24 @@ namespace Sysalin.Common.Solar
 
                         carbonOffsetFactorKgPerMwh = jsonNode["solarPotential"]["carbonOffsetFactorKgPerMwh"].AsFloat;
 
-                        // Min and Max throw if every entry was skipped and finOptions is empty.
+                        // Min and Max need at least one entry, so an empty finOptions is reported
+                        // as an unanalyzed area.
+                        if (finOptions.Count == 0)
+                        {
+                            Notification.Instance.ShowMessage("Sorry, This area is not analyzed yet");
+                            body.SetActive(false);
+                            loading.SetActive(false);
+                            yield break;
+                        }
                         minBillValue = finOptions.Min(finCase => finCase.monthlyBill);
                         maxBillValue = finOptions.Max(finCase => finCase.monthlyBill);
 
                         monthlyBillInputField.PlaceHolderText = $"${minBillValue} - ${maxBillValue}";
                         
-                        monthlyBillInputField.Text = minBillValue.ToString();
+                        monthlyBillInputField.Text = minBillValue.ToString(Helper.UsCulture);
                         // Runs the first estimate at the lowest bill before the slider range is
                         // set.
-                        OnMonthlyBillValueChange(minBillValue.ToString());
+                        OnMonthlyBillValueChange(minBillValue.ToString(Helper.UsCulture));
 
                         monthlyBillSlider.minValue = minBillValue;
                         monthlyBillSlider.maxValue = maxBillValue;
@@ -361,7 +369,7 @@ namespace Sysalin.Common.Solar
             
             if (!float.TryParse(monthlyBillInputField.Text, NumberStyles.Any, Helper.UsCulture, out var inputValue)) return;
             
-            CalculateEstimates(selectedIndex, inputValue);
+            CalculateEstimates(selectedIndex, Mathf.Clamp(inputValue, minBillValue, maxBillValue));
         }
 
         public void OnSliderValueChanged()
@@ -370,8 +378,8 @@ namespace Sysalin.Common.Solar
             // overwrite the field.
             if (monthlyBillInputField.Selected) return;
 
-            monthlyBillInputField.Text = monthlyBillSlider.value.ToString();
-            OnMonthlyBillValueChange(monthlyBillSlider.value.ToString());
+            monthlyBillInputField.Text = monthlyBillSlider.value.ToString(Helper.UsCulture);
+            OnMonthlyBillValueChange(monthlyBillSlider.value.ToString(Helper.UsCulture));
         }
 
         public void OnMonthlyBillValueChange(string value)
