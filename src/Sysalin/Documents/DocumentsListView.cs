@@ -82,11 +82,18 @@ namespace Sysalin.Documents
             }
 
             yield return SysalinDocumentAPI.GetDocumentList(_uuid, pageNo);
-            // Only a failed first page shows an error. A failed later page falls through to
-            // reading items from a null result.
-            if (SysalinDocumentAPI.CurrentDocumentListJson == null && pageNo == 1)
+            // Only a failed first page shows an error. A failed later page ends quietly, so
+            // scrolling near the end can request it again.
+            if (SysalinDocumentAPI.CurrentDocumentListJson == null)
             {
-                Notification.Instance.ShowError("Network error. Please reopen document window.");
+                if (pageNo == 1)
+                {
+                    Notification.Instance.ShowError("Network error. Please reopen document window.");
+                    yield break;
+                }
+
+                _isNewDataLoading = false;
+                _loadingObject.SetActive(false);
                 yield break;
             }
 
