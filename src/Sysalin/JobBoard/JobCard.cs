@@ -206,12 +206,8 @@ namespace Sysalin.JobBoard
                 _stateBg.color = color;
             }
 
-            // The strip is only ever hidden here, never shown again, so a recycled card that once
-            // had no status stays without it.
-            if (!showSideBg)
-            {
-                _stateBg.gameObject.SetActive(false);
-            }
+            // The strip is shown or hidden on every call, so a recycled card follows its new data.
+            _stateBg.gameObject.SetActive(showSideBg);
         }
 
         public void SetIcon(string imageUrl)
