@@ -59,8 +59,11 @@ namespace Sysalin.LMS
 
         private void OnDestroy()
         {
-            Destroy(Instance);
-            Instance = null;
+            if (Instance == this)
+            {
+                Destroy(Instance);
+                Instance = null;
+            }
         }
         
         private void OnEnable()
