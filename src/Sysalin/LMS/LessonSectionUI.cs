@@ -206,10 +206,12 @@ namespace Sysalin.LMS
         /// </summary>
         public void MarkCurrentLessonComplete()
         {
-            // The loading layer stays up until the completion callback runs.
+            // The loading layer stays up until the completion callback runs or the request ends.
             LMS.Instance.LoadingLayer.SetActive(true);
-            StartCoroutine(_lessonData.MarkAsCompleted(delegate(bool success)
+            bool callbackRan = false;
+            StartCoroutine(HideLoadingWhenDone(_lessonData.MarkAsCompleted(delegate(bool success)
             {
+                callbackRan = true;
                 // Edits the cached course object held by the API, so the catalogue and course
                 // views see the new counts.
                 var currentCourseData = API.SysalinLMSAPI.GetCourse(LMS.Instance.CurrentCourse.uuid);
@@ -246,7 +248,16 @@ namespace Sysalin.LMS
                     //Next lesson available
                     _nextLessonButton.SetActive(true);
                 }
-            }));
+            }), () => callbackRan));
+        }
+
+        private IEnumerator HideLoadingWhenDone(IEnumerator routine, System.Func<bool> callbackRan)
+        {
+            yield return StartCoroutine(routine);
+            if (!callbackRan())
+            {
+                LMS.Instance.LoadingLayer.SetActive(false);
+            }
         }
 
         /// <summary>
