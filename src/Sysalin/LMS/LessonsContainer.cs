@@ -56,7 +56,9 @@ namespace Sysalin.LMS
                     yield return SysalinLMSAPI.GetLessons(data, page, canClear);
                     canClear = false;
                     page++;
-                } while (data.GetTotalLessonsCount() < data.ListOfLessons.Count);
+                    // A short or failed page ends the loop, so a request that adds nothing is not repeated.
+                } while (data.ListOfLessons.Count < data.GetTotalLessonsCount() &&
+                         data.ListOfLessons.Count >= (page - 1) * SysalinLMSAPI.EnteriesPerCall);
 
                 Open(SysalinLMSAPI.GetCourse(data.uuid));
             }
@@ -153,6 +155,11 @@ namespace Sysalin.LMS
         {
             _listOfData.Clear();
             _listOfData.AddRange(lessons);
+
+            if (emptyView != null)
+            {
+                emptyView.SetActive(_listOfData.Count == 0);
+            }
 
             _loopListView2.SetListItemCount(_listOfData.Count, false);
             _loopListView2.ResetListView(false);
