@@ -130,8 +130,8 @@ namespace Sysalin.Maps
         private float _rotateDelta;
 
         /// <summary>
-        /// Mirrors the value into the map control when it exists, so built-in dragging follows this
-        /// flag after Start.
+        /// Keeps the map control's own dragging off when it exists, since panning is driven by the
+        /// gesture code here.
         /// </summary>
         public bool CanDragMap
         {
@@ -140,7 +140,7 @@ namespace Sysalin.Maps
             {
                 _canDragMap = value;
                 if (control)
-                    control.isMapDrag = value;
+                    control.isMapDrag = false;
             }
         }
 
@@ -155,8 +155,8 @@ namespace Sysalin.Maps
         {
             map = OnlineMaps.instance;
             control = map.control;
-            // The setter enables the map's own drag, and the next line turns it off again, leaving
-            // panning to the gesture code here while _canDragMap stays true.
+            // The setter and the next line keep the map's own drag off, leaving panning to the
+            // gesture code here while _canDragMap stays true.
             CanDragMap = true;
             control.isMapDrag = false;
             cameraOrbit = map.GetComponent<OnlineMapsCameraOrbit>();
