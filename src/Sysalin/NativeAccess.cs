@@ -29,6 +29,7 @@ namespace Sysalin
 			Debug.Log("Open files");
 			var path = Crosstales.FB.FileBrowser.Instance.OpenFiles("Open files", "", "", extensions);
 			Crosstales.FB.FileBrowser.Instance.OnOpenFilesCompleted.AddListener((selected, singleFile, files) => {
+				Crosstales.FB.FileBrowser.Instance.OnOpenFilesCompleted.RemoveAllListeners();
 				OnActionCompleted?.Invoke(Crosstales.FB.FileBrowser.Instance.CurrentOpenFiles);
 			});
 		}
@@ -45,6 +46,7 @@ namespace Sysalin
 				Debug.Log("Selected folder: " + path);
 				var bytes = Crosstales.FB.FileBrowser.Instance.CurrentOpenSingleFileData;
 				if(bytes == null || bytes.Length == 0) {
+					Crosstales.FB.FileBrowser.Instance.OnOpenFilesCompleted.RemoveAllListeners();
 					OnCancel?.Invoke();
 					return;
 				}
@@ -94,6 +96,7 @@ namespace Sysalin
 			
 			Crosstales.FB.FileBrowser.Instance.OnOpenFilesCompleted.AddListener((selected, singleFile, files) => {
 				Debug.Log("Selected file address: " + path);
+				Crosstales.FB.FileBrowser.Instance.OnOpenFilesCompleted.RemoveAllListeners();
 
 				if(string.IsNullOrWhiteSpace(path)){
 					OnCancel?.Invoke();
@@ -110,6 +113,7 @@ namespace Sysalin
 			var path = Crosstales.FB.FileBrowser.Instance.OpenSingleFile("Open file", "", "", extensions);
 			
 			Crosstales.FB.FileBrowser.Instance.OnOpenFilesCompleted.AddListener((selected, singleFile, files) => {
+				Crosstales.FB.FileBrowser.Instance.OnOpenFilesCompleted.RemoveAllListeners();
 				if(string.IsNullOrWhiteSpace(path)){
 					OnCancel?.Invoke();
 					return;
