@@ -138,6 +138,22 @@ namespace Program.Tests
             Assert.True(App.Run(() => Texts<MenuListRecord>().Length == app.Backend.Store.Items("customers").Count(), 60));
         }
 
+        /// <summary>Reopening the advanced filters shows the status chosen before (a code with a space), so applying again keeps it.</summary>
+        [Fact]
+        public void ReopenedAdvancedFiltersKeepTheChosenStatus()
+        {
+            using var app = new App();
+            OpenMenu();
+            OpenList("Customers");
+            Player.Commands.Call("MenuListView.OpenAdvanceFilters");
+            var status = App.Get<AdvanceFilterPopup>().GetComponentsInChildren<TMP_Dropdown>(true).Single(d => d.options.Any(o => o.text == "Closed Won"));
+            status.value = status.options.FindIndex(o => o.text == "Closed Won");
+            Player.Commands.Call("AdvanceFilterPopup.Apply");
+            Assert.True(App.Run(() => Texts<MenuListRecord>().SequenceEqual(new[] { "Taylor Brooks" }), 60));
+            Player.Commands.Call("MenuListView.OpenAdvanceFilters");
+            Assert.Equal("Closed Won", status.options[status.value].text);
+        }
+
         /// <summary>Only an admin sees the delete button; deleting asks, removes the record at the server and reloads the list.</summary>
         [Theory]
         [InlineData("demo@example.com", "demo123", false)]

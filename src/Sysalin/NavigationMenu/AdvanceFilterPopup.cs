@@ -5,6 +5,8 @@ using UnityEngine.Events;
 
 using TMPro;
 using System;
+using System.Globalization;
+using System.Linq;
 
 namespace Sysalin.NavigationMenu
 {
@@ -131,11 +133,10 @@ namespace Sysalin.NavigationMenu
                             {
                                 if (filterItemData != null)
                                 {
-                                    // Option index minus one is used as an index into lookup. This
-                                    // only lines up when no lookup entry was skipped for a blank
-                                    // label.
+                                    // Option index minus one is used as an index into the lookup
+                                    // entries that have a label, matching how the options were built.
                                     _query[currentFilterItemName] =
-                                        Uri.EscapeDataString(filterItemData.lookup[index - 1].Code);
+                                        Uri.EscapeDataString(filterItemData.lookup.Where(l => !string.IsNullOrWhiteSpace(l.Label)).ElementAt(index - 1).Code);
                                 }
                             }
                         });
@@ -154,7 +155,7 @@ namespace Sysalin.NavigationMenu
                     _generatedUIObjects[currentFilterItemName + ",date"] = dateInput.gameObject;
                     // Dates go out as month/day/year, for example "03/07/2024", and SetUI feeds
                     // that same string back to the date input.
-                    dateInput.onDatePicked += (x) => { _query[currentFilterItemName] = x.ToString("MM/dd/yyyy"); };
+                    dateInput.onDatePicked += (x) => { _query[currentFilterItemName] = x.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture); };
                 }
             }
         }
@@ -208,12 +209,13 @@ namespace Sysalin.NavigationMenu
                     AdvancedSearchItemData data = _data.GetAdvanceSearchItem(fieldName);
                     string label = _query[data.Name];
                     int index = 0;
-                    // The stored value is the escaped code, so this match only succeeds for codes
-                    // that escaping leaves unchanged. Otherwise the control falls back to index 0,
-                    // "None".
-                    for (int i = 0; i < data.lookup.Count; i++)
+                    // The stored value is the escaped code, so each code is escaped before
+                    // comparing. Only entries with a label have an option. With no match the
+                    // control falls back to index 0, "None".
+                    var lookup = data.lookup.Where(l => !string.IsNullOrWhiteSpace(l.Label)).ToList();
+                    for (int i = 0; i < lookup.Count; i++)
                     {
-                        if (data.lookup[i].Code == label)
+                        if (Uri.EscapeDataString(lookup[i].Code) == label)
                         {
                             index = i + 1;
                             break;
@@ -288,9 +290,9 @@ namespace Sysalin.NavigationMenu
 
         public void OnQuickFilterValueChange(int index)
         {
-            // The dropdown index is used straight into quickfilter, which assumes no entry was
-            // dropped for a blank label.
-            _query["filter"] = _data.quickfilter[index].Name;
+            // The dropdown index is used into the quick filters that have a label, matching how
+            // the options were built.
+            _query["filter"] = _data.quickfilter.Where(q => !string.IsNullOrWhiteSpace(q.Label)).ElementAt(index).Name;
         }
 
         public void OnSortingValueChange(int index)
@@ -321,8 +323,9 @@ namespace Sysalin.NavigationMenu
             // scratch.
             _lastOpenFeatureName = "";
             _query.Clear();
-            // Controls are built again without ResetUI, so the controls already generated are not
-            // destroyed first.
+            // ResetUI destroys the controls already generated and seeds the fixed keys before the
+            // controls are built again.
+            ResetUI();
             GenerateUI();
             Apply();
         }
