@@ -49,6 +49,8 @@ namespace Sysalin.NavigationMenu
 
         private string _selectedSearchId = "";
         private string _selectedSortOrder = "";
+        private string _selectedSortName = "";
+        private int _listRequestId;
         private string _additionalQuery = "";
 
         private bool _isTask;
@@ -71,6 +73,9 @@ namespace Sysalin.NavigationMenu
         private void OnAdvanceFiltersApplied(string query)
         {
             _additionalQuery = query;
+            // The filter query carries its own sortname, so the model's default is not sent
+            // before it on this or later requests.
+            _selectedSortName = "";
             LoadListData(1, sortOrder: _selectedSortOrder, extraQuery: query);
         }
 
@@ -108,7 +113,8 @@ namespace Sysalin.NavigationMenu
 
         public void Refresh()
         {
-            LoadListData();
+            LoadListData(qType: _selectedSearchId, query: searchText.GetText(), sortName: _selectedSortName,
+                sortOrder: _selectedSortOrder, extraQuery: _additionalQuery);
         }
 
         private void ResetUI()
@@ -127,6 +133,7 @@ namespace Sysalin.NavigationMenu
             _isDataLoaded = false;
             _isModelLoaded = false;
             _selectedSortOrder = "";
+            _selectedSortName = "";
             _additionalQuery = "";
             _loadingCover.SetActive(true);
             NetworkManager.GetRequest($"{SysalinAPI.BaseUrl}/{_currentModelURL}&embed=1",
@@ -148,6 +155,7 @@ namespace Sysalin.NavigationMenu
             }
 
             _selectedSortOrder = _currentMenuModelData.sortorder;
+            _selectedSortName = qorderProp;
 
             SetupSearchDropdown(newMenuModelData);
             _advanceSearchFilterButton.SetActive(newMenuModelData.advsearchitems.Count > 0 ||
@@ -175,7 +183,7 @@ namespace Sysalin.NavigationMenu
 
             if (!string.IsNullOrWhiteSpace(query))
             {
-                queryString += $"&query={searchText.GetText()}";
+                queryString += $"&query={System.Uri.EscapeDataString(searchText.GetText())}";
             }
 
             if (!string.IsNullOrWhiteSpace(sortName))
@@ -191,12 +199,13 @@ namespace Sysalin.NavigationMenu
             // Recorded before sending. OnListDataReceived uses it to tell the first page, which
             // replaces the list, from later pages, which append.
             _currentPageIndexForCMD = pageNo;
+            var requestId = ++_listRequestId;
 
 
             NetworkManager.GetRequest(
                 $"{SysalinAPI.BaseUrl}/{_currentCmdURL}?cmd=list&mobile=1&embed=1" +
                 $"&page={pageNo}&rp={k_EnteriesPerPage}" + queryString + extraQuery,
-                OnListDataReceived, () =>
+                node => { if (requestId == _listRequestId) OnListDataReceived(node); }, () =>
                 {
                     Notification.Instance.ShowError("Network error.");
                     _loadingCover.SetActive(false);
@@ -275,13 +284,14 @@ namespace Sysalin.NavigationMenu
             if (searchText != null && !string.IsNullOrEmpty(searchText.GetText()))
             {
                 Debug.Log("Search Query: " + searchText.GetText());
-                LoadListData(qType: _selectedSearchId, query: searchText.GetText(), sortOrder: _selectedSortOrder);
+                LoadListData(qType: _selectedSearchId, query: searchText.GetText(), sortName: _selectedSortName,
+                    sortOrder: _selectedSortOrder, extraQuery: _additionalQuery);
             }
         }
         
         public void OnSearchReset()
         {
-            LoadListData(qType: _selectedSearchId, query: "", sortOrder: _selectedSortOrder,
+            LoadListData(qType: _selectedSearchId, query: "", sortName: _selectedSortName, sortOrder: _selectedSortOrder,
                 extraQuery: "&query=");
         }
 
@@ -311,19 +321,26 @@ namespace Sysalin.NavigationMenu
             }
 
             // Loads the next page when a row within 4 of the end is drawn and more pages remain.
-            // The flag blocks duplicate requests until a reply arrives. This request passes no
-            // error handler, so a failure leaves the flag set.
+            // The flag blocks duplicate requests until a reply arrives. A failure clears the flag
+            // and steps the page counter back.
             if (index >= _listOfData.Count - 4 && _currentPageIndexForCMD < _totalPagesForCMD && !_isNewDataLoading)
             {
                 _isNewDataLoading = true;
                 _currentPageIndexForCMD++;
+                var requestId = _listRequestId;
 
                 NetworkManager.GetRequest(
                     $"{SysalinAPI.BaseUrl}/{_currentCmdURL}?cmd=list&mobile=1&embed=1" +
                     $"&page={_currentPageIndexForCMD}&rp={k_EnteriesPerPage}" +
                     $"&sortorder={_selectedSortOrder}&qtype={_selectedSearchId}" +
-                    $"&query={searchText.GetText()}" + _additionalQuery,
-                    OnListDataReceived, null);
+                    (string.IsNullOrWhiteSpace(_selectedSortName) ? "" : $"&sortname={_selectedSortName}") +
+                    $"&query={System.Uri.EscapeDataString(searchText.GetText())}" + _additionalQuery,
+                    node => { if (requestId == _listRequestId) OnListDataReceived(node); }, () =>
+                    {
+                        if (requestId != _listRequestId) return;
+                        _currentPageIndexForCMD--;
+                        _isNewDataLoading = false;
+                    });
             }
 
             var itemResult = listItem.NewListViewItem("CustomerRecord");
