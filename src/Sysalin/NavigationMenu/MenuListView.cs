@@ -382,7 +382,7 @@ namespace Sysalin.NavigationMenu
             
             // Prefetch the next page once a row within the last four records is requested;
             // _isNewDataLoading keeps this to one request at a time and stays set until
-            // OnListDataReceived clears it.
+            // OnListDataReceived or a failure clears it.
             if (index >= _listOfData.Count - 4
                 && _currentPageIndexForCMD < _totalPagesForCMD
                 && !_isNewDataLoading)
@@ -391,7 +391,12 @@ namespace Sysalin.NavigationMenu
                 _currentPageIndexForCMD += 1;
                 SysalinMenuAPI.GetListData(_currentMenuElementData.Cmd, _currentPageIndexForCMD, false, 
                     _selectedSearchId, searchText.GetText(), _selectedSortName, 
-                    _selectedSortOrder, _additionalQuery, OnListDataReceived);
+                    _selectedSortOrder, _additionalQuery, OnListDataReceived,
+                    () => {
+                        Notification.Instance.ShowError("Network error.");
+                        _currentPageIndexForCMD -= 1;
+                        _isNewDataLoading = false;
+                    });
             }
             
             LoopListViewItem2 item = null;
@@ -408,7 +413,7 @@ namespace Sysalin.NavigationMenu
             item.GetComponent<MenuListRecord>().SetData(_listOfData[fixedIndex], _currentMenuModelData, _isAdmin);
             
             // Item size is remeasured after the frame ends, once the record layout has settled.
-            StartCoroutine(OnItemLoaded(fixedIndex));
+            StartCoroutine(OnItemLoaded(index));
             return item;
         }
 

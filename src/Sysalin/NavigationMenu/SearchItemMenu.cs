@@ -406,7 +406,12 @@ namespace Sysalin.NavigationMenu
 
                     // Get List Data
                     SysalinMenuAPI.GetListData(_currentMenuElementData.Cmd, _currentPageIndexForCMD, true, "", searchText.GetText(),
-                        _selectedSortName, _selectedSortOrder, _additionalQuery, OnListDataReceived, null);
+                        _selectedSortName, _selectedSortOrder, _additionalQuery, OnListDataReceived,
+                        () => {
+                            Notification.Instance.ShowError("Network error.");
+                            _currentPageIndexForCMD--;
+                            _isNewDataLoading = false;
+                        });
                 }
             }
 
