@@ -405,7 +405,7 @@ namespace Sysalin.NavigationMenu
             foreach (var item in node.AsArray)
             {
                 CreateDevelopUnit(ref dictOfButton, item.Value);
-                if (item.Value.HasKey("menu"))
+                if (item.Value.HasKey("menu") && DictOfFeatures.ContainsKey(item.Value["label"].Value.ToLower()))
                 {
                     foreach (var item2 in item.Value["menu"].AsArray)
                     {
