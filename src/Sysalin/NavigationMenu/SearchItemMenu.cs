@@ -196,14 +196,25 @@ namespace Sysalin.NavigationMenu
                     // The default match is case-insensitive; an empty default falls back to the
                     // first option, which requires at least one option.
                     string defaultValue = node["default"].Value.ToLower();
+                    if (options.Count == 0)
+                    {
+                        _emptyCover.SetActive(true);
+                        _loadingCover.SetActive(false);
+                        return;
+                    }
+
                     if (string.IsNullOrWhiteSpace(defaultValue))
                     {
                         defaultValue = options[0].text.ToLower();
                     }
 
-                    // If the default text matches no option, FindIndex gives -1 and the lookup on
-                    // the next line throws.
+                    // If the default text matches no option, FindIndex gives -1 and the first
+                    // option is used instead.
                     var index = options.FindIndex(x => x.text.ToLower() == defaultValue);
+                    if (index < 0)
+                    {
+                        index = 0;
+                    }
                     _currentMenuElementData = _listOfSearchableSections[index];
                     dropdown.SetValueWithoutNotify(index);
                     _isDropdownLoaded = true;
@@ -429,7 +440,7 @@ namespace Sysalin.NavigationMenu
                 item.GetComponent<SearchRecord>().SetData(_listOfData[i], _currentMenuModelData, _isAdmin);
                 // Row height depends on the description text, so the size is recomputed after
                 // layout at the end of the frame.
-                StartCoroutine(OnItemLoaded(i));
+                StartCoroutine(OnItemLoaded(index));
             }
 
             return item;
