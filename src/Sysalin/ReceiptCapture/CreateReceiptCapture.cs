@@ -260,10 +260,18 @@ namespace Sysalin.ReceiptCapture
 			}
 			receiptCaptureData.Label = _labelText.Text;
 			receiptCaptureData.ItemDate = _dateInput.GetDate();
-			// A blank amount becomes -1, the value that GetUploadForm leaves out. double.Parse
-			// depends on the current culture and throws on text that is not a number.
-			receiptCaptureData.Credit = (string.IsNullOrWhiteSpace(_creditAmountInput.Text) ? (-1.0) : double.Parse(_creditAmountInput.Text));
-			receiptCaptureData.Debit = (string.IsNullOrWhiteSpace(_debitAmountInput.Text) ? (-1.0) : double.Parse(_debitAmountInput.Text));
+			// A blank amount becomes -1, the value that GetUploadForm leaves out. double.TryParse
+			// depends on the current culture; text that is not a number stops the save.
+			double credit = -1.0;
+			double debit = -1.0;
+			if ((!string.IsNullOrWhiteSpace(_creditAmountInput.Text) && !double.TryParse(_creditAmountInput.Text, out credit)) || (!string.IsNullOrWhiteSpace(_debitAmountInput.Text) && !double.TryParse(_debitAmountInput.Text, out debit)))
+			{
+				Notification.Instance.ShowError("Amount must be a number.");
+				_loadingObject.SetActive(value: false);
+				return;
+			}
+			receiptCaptureData.Credit = credit;
+			receiptCaptureData.Debit = debit;
 			receiptCaptureData.Note = _notesInput.GetText();
 			if (_capturedTextured != null)
 			{
