@@ -87,15 +87,15 @@ namespace Sysalin.ReceiptCapture
 			if (ItemDate != System.DateTime.MinValue)
 			{
 				// The date is sent as month/day/year, for example 03/07/2024.
-				list.Add(new MultipartFormDataSection("itemDate", ItemDate.ToString("MM/dd/yyyy")));
+				list.Add(new MultipartFormDataSection("itemDate", ItemDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture)));
 			}
 			if (Credit != -1.0)
 			{
-				list.Add(new MultipartFormDataSection("credit", Credit.ToString() ?? ""));
+				list.Add(new MultipartFormDataSection("credit", Credit.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? ""));
 			}
 			if (Debit != -1.0)
 			{
-				list.Add(new MultipartFormDataSection("debit", Debit.ToString() ?? ""));
+				list.Add(new MultipartFormDataSection("debit", Debit.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? ""));
 			}
 			if (!string.IsNullOrWhiteSpace(Note))
 			{
