@@ -83,8 +83,8 @@ namespace Sysalin.SimpleVideoManager
 
         void Update()
         {
-            // The cooldown counts down only while the player reports playing; BeginSeek pauses it.
-            if (!_videoPlayer.isPlaying)
+            // The cooldown counts down while the player reports playing or a seek is in progress.
+            if (!_videoPlayer.isPlaying && !_IsInteracting)
                 return;
 
             if (_currentTimer > 0)
