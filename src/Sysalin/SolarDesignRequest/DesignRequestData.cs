@@ -112,20 +112,20 @@ namespace Sysalin.SolarDesignRequest
             if (node.HasKey("usage"))
             {
                 // The usage string must hold at least 12 comma-separated numbers; fewer throw
-                // IndexOutOfRange. float.Parse here uses the device culture, unlike the dates.
+                // IndexOutOfRange. float.Parse here uses the invariant culture, so '.' is the decimal separator.
                 var arr = node["usage"].Value.Split(',');
-                bulk_u1 = float.Parse(arr[0]);
-                bulk_u2 = float.Parse(arr[1]);
-                bulk_u3 = float.Parse(arr[2]);
-                bulk_u4 = float.Parse(arr[3]);
-                bulk_u5 = float.Parse(arr[4]);
-                bulk_u6 = float.Parse(arr[5]);
-                bulk_u7 = float.Parse(arr[6]);
-                bulk_u8 = float.Parse(arr[7]);
-                bulk_u9 = float.Parse(arr[8]);
-                bulk_u10 = float.Parse(arr[9]);
-                bulk_u11 = float.Parse(arr[10]);
-                bulk_u12 = float.Parse(arr[11]);
+                bulk_u1 = float.Parse(arr[0], CultureInfo.InvariantCulture);
+                bulk_u2 = float.Parse(arr[1], CultureInfo.InvariantCulture);
+                bulk_u3 = float.Parse(arr[2], CultureInfo.InvariantCulture);
+                bulk_u4 = float.Parse(arr[3], CultureInfo.InvariantCulture);
+                bulk_u5 = float.Parse(arr[4], CultureInfo.InvariantCulture);
+                bulk_u6 = float.Parse(arr[5], CultureInfo.InvariantCulture);
+                bulk_u7 = float.Parse(arr[6], CultureInfo.InvariantCulture);
+                bulk_u8 = float.Parse(arr[7], CultureInfo.InvariantCulture);
+                bulk_u9 = float.Parse(arr[8], CultureInfo.InvariantCulture);
+                bulk_u10 = float.Parse(arr[9], CultureInfo.InvariantCulture);
+                bulk_u11 = float.Parse(arr[10], CultureInfo.InvariantCulture);
+                bulk_u12 = float.Parse(arr[11], CultureInfo.InvariantCulture);
             }
 
             if (node.HasKey("#utilC")) utilC = node["#utilC"].Value.ToLower() == "no" ? false : true;
@@ -208,9 +208,9 @@ namespace Sysalin.SolarDesignRequest
 
         public string ToQuery()
         {
-            // designCompany is sent without escaping, unlike notes and projectName.
+            // designCompany is escaped, like notes and projectName.
             string design = API.SysalinSolarDesignRequestAPI.IsToShowDesignCompanyField
-                ? $"&designCompany={designCompany}"
+                ? $"&designCompany={EscapeValue(designCompany)}"
                 : "";
             string notesText = string.IsNullOrWhiteSpace(notes) ? "" : $"&notes={EscapeValue(notes)}";
             string revisionNoteText = string.IsNullOrWhiteSpace(revisionNotes) ? "" : $"&revisionNotes={EscapeValue(revisionNotes)}";
