@@ -41,9 +41,9 @@ namespace Sysalin.SolarDesignRequest
 
         private void OnEnable()
         {
-            // Reloads only when a different request is opened; reopening the same one keeps the
-            // loaded list.
-            if (DesignRequestUuid != LastOpenUuid)
+            // Reloads when a different request is opened or an earlier load did not finish;
+            // otherwise reopening the same one keeps the loaded list.
+            if (DesignRequestUuid != LastOpenUuid || _isNewDataLoading)
             {
                 ResetUI();
                 LastOpenUuid = DesignRequestUuid;
@@ -169,10 +169,15 @@ namespace Sysalin.SolarDesignRequest
             JSONNode data = SysalinNotesAPI.CurrentNotesJson; 
             if (data == null)
             {
-                // Only a failed first page shows an error. On that early exit _isNewDataLoading
-                // stays true and the loading cover stays on.
+                // Only a failed first page shows an error. On that early exit paging is allowed
+                // again and the loading cover is hidden.
                 if (pageNo == 1)
+                {
                     Notification.Instance.ShowError("Network error. Please try again.");
+                    LastOpenUuid = "";
+                }
+                _isNewDataLoading = false;
+                _loadingCover.SetActive(false);
                 yield break;
             }
 
