@@ -159,6 +159,10 @@ namespace Sysalin.UI.Animations
             _isActive = true;
             gameObject.SetActive(true);
 
+            StopAllCoroutines();
+            _contentArea.DOKill();
+            _canvasGroup.DOKill();
+
             _canvasGroup.alpha = 1;
             _canvasGroup.blocksRaycasts = true;
             _canvasGroup.interactable = true;
