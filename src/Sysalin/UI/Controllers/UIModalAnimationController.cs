@@ -98,6 +98,7 @@ namespace Sysalin.UI.Controllers
 
             _isActive = true;
 
+            StopAllCoroutines();
             _animator.enabled = false;
             gameObject.SetActive(true);
             _canvasGroup.alpha = 1f;
