@@ -74,8 +74,9 @@ namespace Sysalin.UI.DragDrop
 
         private void Start()
         {
-            // Binding uses a new instance made here, not the serialized one.
-            _scrollRectData = new ScrollRectData();
+            // Binding uses the serialized instance, or a new one when none is set.
+            if (_scrollRectData == null)
+                _scrollRectData = new ScrollRectData();
             SetScrollRect(GetComponent<ScrollRect>());
         }
 
