@@ -43,9 +43,9 @@ namespace Sysalin.UI {
             var minSize = Vector2.zero;
             var maxSize = canvasSize;
             var isOverlay = canvas.renderMode == RenderMode.ScreenSpaceOverlay;
-            bool cameraIsNull = canvas.renderMode == RenderMode.ScreenSpaceCamera && canvas.worldCamera == null;
+            bool cameraIsNull = !isOverlay && canvas.worldCamera == null;
 
-            // For an overlay canvas, or a camera canvas with no camera, the screen point is used
+            // For an overlay canvas, or a camera or world canvas with no camera, the screen point is used
             // as it is and clamped to 0..sizeDelta.
             if (isOverlay || cameraIsNull) {
                 worldPoint = screenPosition;
