@@ -120,9 +120,9 @@ namespace Sysalin.Widget.Leaderboard.API
 				if (www.downloadHandler != null)
 				{
 					var responseString = www.downloadHandler.text;
-					// Shares the "LeaderboardMetrics" key with the board list, so the cached value
-					// ends up holding this board's response.
-					PlayerPrefs.SetString("LeaderboardMetrics", www.downloadHandler.text);
+					// Cached under its own key, so the board list cached under "LeaderboardMetrics"
+					// is kept.
+					PlayerPrefs.SetString("LeaderboardData", www.downloadHandler.text);
 
 					if (!string.IsNullOrWhiteSpace(responseString))
 					{
