@@ -73,9 +73,8 @@ public class SysalinForms : MonoBehaviour
         string FormValuesString = "";
         foreach(KeyValuePair<string, string> item in FormValues)
         {
-            // Values are added without URL encoding, so an '&' or '=' inside a value alters the
-            // query.
-            FormValuesString += "&" + item.Key + "=" + item.Value;
+            // Keys and values are URL encoded so reserved characters stay inside their value.
+            FormValuesString += "&" + Uri.EscapeDataString(item.Key) + "=" + Uri.EscapeDataString(item.Value ?? "");
         }
         var result = JSON.Parse(await APIcaller.PostJsonString(SAVE_FORM + FormValuesString, ""));
         // Success means "status" equals the exact string "True".
