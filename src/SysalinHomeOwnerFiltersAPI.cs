@@ -14,7 +14,7 @@ public static class SysalinHomeOwnerFiltersAPI
     private static string homeOwnerFiltersUrl = @$"{SysalinAPI.HomeownerServerURL}/get_filters";
 
     /// <summary>
-    /// Shared across calls and never cleared.
+    /// Shared across calls and cleared before each successful fetch is loaded.
     /// </summary>
     public static Dictionary<string, SysalinHomeOwnerFilter> homeOwnerFilters = new();
     
@@ -34,6 +34,7 @@ public static class SysalinHomeOwnerFiltersAPI
             else if(request.downloadHandler != null)
             {
                 var response = SimpleJSON.JSON.Parse(request.downloadHandler.text);
+                homeOwnerFilters.Clear();
                 foreach (var key in response.Keys)
                 {
 	                // Add throws on a key already present, so a second successful call fails
