@@ -16,7 +16,7 @@ public class SysalinIntroCardAPI : MonoBehaviour
 {
     static string introCardURL = "/modules/zadmin/biz_cmd.jsp?cmd=load_profile";
     static string UploadURL = "sysalin/portal/support/post_file_bunny.jsp";
-    static string saveApiURL = "modules/zadmin/biz_cmd.jsp?cmd=save_profile&uuid=YOUR_PROFILE_UUID";
+    static string saveApiURL = "modules/zadmin/biz_cmd.jsp?cmd=save_profile";
     static string loadProfileURL = "modules/zadmin/biz_cmd.jsp?cmd=fetch_profile_url";
     static string saveProfilePictureURL = "modules/zadmin/biz_cmd.jsp?cmd=save_profile_url";
     public static IEnumerator IntroCardInit(Action<SysalinUserIntroCardDetails> userDetails, Action<SectionDetails> sectionDetails)
@@ -203,7 +203,7 @@ public class SysalinIntroCardAPI : MonoBehaviour
     public static IEnumerator SaveIntroCard(SysalinUserIntroCardDetails userDetails, SectionDetails sectionDetails, Action<bool, string> _status)
     {
         // 1. Construct the URL (plain string concatenation).
-        string url = API.SysalinAPI.BaseUrl + "/" + saveApiURL + "&schema=" + API.SysalinAPI.Schema;
+        string url = API.SysalinAPI.BaseUrl + "/" + saveApiURL + "&uuid=" + Uri.EscapeDataString(userDetails.uuid ?? "") + "&schema=" + API.SysalinAPI.Schema;
 
         // 2. Build the JSON object.
         JSONObject userDetailsJson = new JSONObject();
