@@ -14,8 +14,8 @@ public class SysalinNotes
     SysalinNotes(string _uuid, string _body, string _userID, string _date)
     {
         uuid = _uuid;
-        // Line breaks are turned into the short "<br>" form; a null body would throw here.
-        body = _body.Replace("<br/>", "<br>");
+        // Line breaks are turned into the short "<br>" form; a missing body stays null.
+        body = _body != null ? _body.Replace("<br/>", "<br>") : null;
         userID = _userID;
         date = _date;
     }
