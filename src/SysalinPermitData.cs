@@ -43,7 +43,7 @@ public class SysalinPermitData
         StatusEffectiveDate = isDateParsed ? result : DateTime.MinValue;
         
         // -1 means the roof age is unknown.
-        AgeOfRoof = node["AgeOfRoofYears"]?.AsInt ?? -1;
+        AgeOfRoof = node["AgeOfRoofYears"] == null ? -1 : node["AgeOfRoofYears"].AsInt;
 
         // Types come as one "|"-separated string, for example "Roof | Siding" gives ["Roof",
         // "Siding"]; blank text gives an empty list.
