@@ -71,6 +71,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AJobOpensAsAJobCardOfItsCustomer()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            Player.Commands.Call("ActionScreenLoader.LoadJob j-1");
+            Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_appointmentTimeInput/timeInput") == "[input] 10:00 AM" && CardLoaded()));
+            Assert.True(App.Get<ActionScreenQuickMenu>().jobCardEnabled);
+            Assert.Equal("c-1", SysalinPreviewCardAPI.SelectedCustomerUuid);
+        }
+
+        [Fact]
         public void SavingALeadCardStoresTheDealStageOnTheServer()
         {
             using var app = new App();

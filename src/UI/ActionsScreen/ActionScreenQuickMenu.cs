@@ -254,6 +254,8 @@ namespace UI.ActionsScreen
             {
                 // OnSiteSurveyFetched unsubscribes itself, so each job fetch is paired with one
                 // subscription.
+                _siteSurveyDateInput.SetValue("");
+                _siteSurveyTimeInput.SetValue("");
                 SysalinAPI.onJobFetch += OnSiteSurveyFetched;
                 SysalinPreviewCardAPI.SelectedJobUuid = _cardData.JobUuid;
 #pragma warning disable CS0618
@@ -377,7 +379,7 @@ namespace UI.ActionsScreen
             _cardData.JobUuid = _jobUuid;
             _cardData.Customer = customer;
 
-            SysalinPreviewCardAPI.SelectedCustomerUuid = customer.uuid;
+            SysalinPreviewCardAPI.SelectedCustomerUuid = _uuid;
 
             
             _nameText.text = _cardData.Customer.name;
@@ -400,6 +402,7 @@ namespace UI.ActionsScreen
             OnSiteSurveyFetched(customer);
 
             Debug.Log("UUID" + _cardData.JobUuid);
+            jobCardEnabled = true;
 
             EnableJobCardCardUI();
             
@@ -512,6 +515,12 @@ namespace UI.ActionsScreen
             {
                 _callFollowUpDateInput.SetValue(_cardData.CallFollowUpDateTime);
                 _callFollowUpTimeInput.SetValue(_cardData.CallFollowUpDateTime);
+            }
+
+            if (_cardData.SiteSurveyDateTime != DateTime.MinValue && _cardData.SiteSurveyDateTime != PreviewCardData.DefaultDateTime)
+            {
+                _siteSurveyDateInput.SetValue(_cardData.SiteSurveyDateTime.Date);
+                _siteSurveyTimeInput.SetValue(_cardData.SiteSurveyDateTime);
             }
 
             _loadingObject.SetActive(false);
@@ -1106,14 +1115,15 @@ namespace UI.ActionsScreen
                 notificationUI.ShowMessageGreen("Successfully saved note.");
                 notesInputField.Clear();
                 _oldText = "";
-                // Reloads the whole first page so the new note shows up. The save button stays
-                // locked after a network error.
+                // Reloads the whole first page so the new note shows up.
                 StartCoroutine(InitializeNotes());
                 saveNoteButton.interactable = true;
             }
             else
             {
                 notificationUI.ShowError("Network error.");
+                _loadingObject.SetActive(false);
+                saveNoteButton.interactable = true;
             }
         }
         
