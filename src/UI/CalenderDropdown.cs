@@ -75,12 +75,13 @@ namespace UI
         }
 
         /// <summary>
-        /// Runs from OnEnable, which comes before Start. On the first enable startYear is still 0,
-        /// so the year index computed there is not an offset from the real range.
+        /// Runs from OnEnable, which comes before Start, so the year range is built here before the
+        /// year index is computed as an offset from it.
         /// </summary>
         public void ResetToCurrentDate()
         {
             selectedTime = DateTime.Now;
+            UpdateYearsDropdown();
 
             monthDropDown.value = selectedTime.Month - 1;
 
