@@ -83,9 +83,9 @@ namespace Sysalin.SolarDesignRequest
                 if (_listOfData[i].Uuid == uuid)
                 {
                     _listOfData[i].Body = newText;
-                    // GetShownItemByIndex returns only items currently on screen, so this assumes
-                    // the updated note is visible.
-                    _loopListView2.GetShownItemByIndex(i).GetComponent<NoteRecord>().UpdateBodyText(newText);
+                    // GetShownItemByItemIndex returns only items currently on screen; an off-screen
+                    // note shows the new body when it is next shown.
+                    _loopListView2.GetShownItemByItemIndex(i)?.GetComponent<NoteRecord>().UpdateBodyText(newText);
                     break;
                 }
             }

@@ -47,9 +47,9 @@ namespace UI.CompetitionSection
                 if (_listOfData[i].uuid == competitionID)
                 {
                     // The panel is moved first so that the row at index i is on screen.
-                    // GetShownItemByIndex only finds rows that are currently shown.
+                    // GetShownItemByItemIndex only finds rows that are currently shown.
                     _loopListView2.MovePanelToItemIndex(i, 0);
-                    _loopListView2.GetShownItemByIndex(i).GetComponent<CompetitionTab>().OnClick();
+                    _loopListView2.GetShownItemByItemIndex(i)?.GetComponent<CompetitionTab>().OnClick();
                 }
             }
         }
@@ -97,7 +97,7 @@ namespace UI.CompetitionSection
                 {
                     // This only works for rows that are on screen. Use GetCompetitionData on
                     // InvitesContainer for rows that may be off screen.
-                    return _loopListView2.GetShownItemByIndexWithoutCheck(i).GetComponent<CompetitionTab>();
+                    return _loopListView2.GetShownItemByItemIndex(i)?.GetComponent<CompetitionTab>();
                 }
             }
 
