@@ -60,6 +60,7 @@ namespace UI.CompetitionSection
 
         private string _idToLoad;
         private bool _isDataLoaded;
+        private Coroutine _forceReloadCoroutine;
         public static string CurrentUserUUID { get { return API.SysalinAPI.DefaultUser.uuid; } }
 
         /// <summary>
@@ -88,7 +89,7 @@ namespace UI.CompetitionSection
 
             StartCoroutine(CheckInvitesRepeatedly());
 
-            StartCoroutine(DoForceReloadRepeatedly());
+            RestartForceReload();
 
             OrientationManager.OnOrientationChange += OnOrientationChange;
         }
@@ -100,7 +101,11 @@ namespace UI.CompetitionSection
             _isDataLoaded = false;
             
             StopCoroutine(CheckInvitesRepeatedly());
-            StopCoroutine(DoForceReloadRepeatedly());
+            if (_forceReloadCoroutine != null)
+            {
+                StopCoroutine(_forceReloadCoroutine);
+                _forceReloadCoroutine = null;
+            }
 
             if (!OrientationManager.IsLandscape)
             {
@@ -136,6 +141,15 @@ namespace UI.CompetitionSection
             StartCoroutine(UpdateDashboard(forceReload, onForceUpdateCompete));
         }
 
+        private void RestartForceReload()
+        {
+            if (_forceReloadCoroutine != null)
+            {
+                StopCoroutine(_forceReloadCoroutine);
+            }
+            _forceReloadCoroutine = StartCoroutine(DoForceReloadRepeatedly());
+        }
+
         /// <summary>
         /// Lists are fetched one after another, and a container is rebuilt only when its count
         /// changed or the reload is forced. Same-count changes, such as one competition swapped for
@@ -147,8 +161,7 @@ namespace UI.CompetitionSection
             {
                 // Restarting pushes the next automatic forced reload a full
                 // k_forceDashboardRefreshTime away from this manual one.
-                StopCoroutine(DoForceReloadRepeatedly());
-                StartCoroutine(DoForceReloadRepeatedly());
+                RestartForceReload();
             }
             yield return API.SysalinCompetitionAPI.GetListOfActiveCompetition();
             yield return API.SysalinCompetitionAPI.GetListOfHistoryCompetition();
@@ -220,7 +233,7 @@ namespace UI.CompetitionSection
 
         /// <summary>
         /// Keeps the loading layer up until the data arrives. On a missing competition or a network
-        /// error the layer is left active.
+        /// error the layer is hidden after the error is shown.
         /// </summary>
         public void ShowCompetitionScorebard(string competitionUuid)
         {
@@ -230,6 +243,7 @@ namespace UI.CompetitionSection
                 if (competitionData == null)
                 {
                     Notification.Instance.ShowError("Competition not found.");
+                    loadingBlockLayer.SetActive(false);
                     return;
                 }
                 if (!OrientationManager.IsLandscape)
@@ -244,6 +258,7 @@ namespace UI.CompetitionSection
             }), error =>
             {
                 Notification.Instance.ShowError("Network error. Please try again.");
+                loadingBlockLayer.SetActive(false);
             });
         }
 
@@ -301,6 +316,7 @@ namespace UI.CompetitionSection
         IEnumerator DoForceReloadRepeatedly()
         {
             yield return new WaitForSeconds(k_forceDashboardRefreshTime);
+            _forceReloadCoroutine = null;
             yield return UpdateDashboard(true); ;
         }
 
