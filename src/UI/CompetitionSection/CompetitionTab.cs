@@ -105,6 +105,7 @@ namespace UI.CompetitionSection
         public void SetPhase(CompetitionPhase phase)
         {
             _competitionData.CompetitionPhase = phase;
+            _isUpcoming = false;
             switch (phase)
             {
                 case CompetitionPhase.Invited:
@@ -233,8 +234,8 @@ namespace UI.CompetitionSection
 
         void ShowUpcomingLayout()
         {
-            // The flag is never reset, so a reused tab that was once upcoming keeps ignoring
-            // clicks.
+            // The flag is cleared by SetPhase, so it only holds while the tab is upcoming and
+            // ignoring clicks.
             _isUpcoming = true;
             positionHoldingObject.SetActive(false);
             rankHoldingObject.SetActive(false);
