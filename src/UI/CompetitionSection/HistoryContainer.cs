@@ -41,7 +41,7 @@ namespace UI.CompetitionSection
                 if (_listOfData[i].uuid == competitionID)
                 {
                     _loopListView2.MovePanelToItemIndex(i, 0);
-                    _loopListView2.GetShownItemByIndex(i).GetComponent<CompetitionTab>().OnClick();
+                    _loopListView2.GetShownItemByItemIndex(i).GetComponent<CompetitionTab>().OnClick();
                 }
             }
         }
@@ -83,7 +83,8 @@ namespace UI.CompetitionSection
                 if (_listOfData[i].uuid == id)
                 {
                     // This only finds rows that are currently on screen.
-                    return _loopListView2.GetShownItemByIndexWithoutCheck(i).GetComponent<CompetitionTab>();
+                    LoopListViewItem2 item = _loopListView2.GetShownItemByItemIndex(i);
+                    return item != null ? item.GetComponent<CompetitionTab>() : null;
                 }
             }
 
