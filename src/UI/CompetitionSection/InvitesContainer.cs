@@ -48,10 +48,11 @@ namespace UI.CompetitionSection
             do
             {
                 yield return API.SysalinCompetitionAPI.GetListOfInvitesCompetition(pageIndex);
+                int countBefore = _listOfData.Count;
                 AppendData(API.SysalinCompetitionAPI.InvitesCompetitionData);
 
-                // If a page comes back empty while the total is still above the loaded count, the
-                // loop keeps asking for further pages.
+                // If a page comes back empty, the loop stops asking for further pages.
+                if (_listOfData.Count == countBefore) yield break;
                 pageIndex++;
             }
             while (_listOfData.Count < API.SysalinCompetitionAPI.InvitesCompetitionCount);
@@ -68,7 +69,7 @@ namespace UI.CompetitionSection
                 if (_listOfData[i].uuid == competitionID)
                 {
                     _loopListView2.MovePanelToItemIndex(i, 0);
-                    _loopListView2.GetShownItemByIndex(i).GetComponent<CompetitionTab>().OnClick();
+                    _loopListView2.GetShownItemByItemIndex(i).GetComponent<CompetitionTab>().OnClick();
 
                     return true;
                 }
@@ -112,7 +113,8 @@ namespace UI.CompetitionSection
             {
                 if (_listOfData[i].uuid == id)
                 {
-                    return _loopListView2.GetShownItemByIndexWithoutCheck(i).GetComponent<CompetitionTab>();
+                    LoopListViewItem2 shownItem = _loopListView2.GetShownItemByItemIndex(i);
+                    return shownItem != null ? shownItem.GetComponent<CompetitionTab>() : null;
                 }
             }
 
