@@ -44,7 +44,7 @@ namespace UI.CompetitionSection
                 if (_listOfData[i].uuid == competitionID)
                 {
                     _loopListView2.MovePanelToItemIndex(i, 0);
-                    _loopListView2.GetShownItemByIndex(i).GetComponent<CompetitionTab>().OnClick();
+                    _loopListView2.GetShownItemByItemIndex(i).GetComponent<CompetitionTab>().OnClick();
                 }
             }
         }
@@ -87,7 +87,8 @@ namespace UI.CompetitionSection
                 {
                     // This only finds rows that are currently on screen. Off-screen matches do not
                     // work through this path.
-                    return _loopListView2.GetShownItemByIndexWithoutCheck(i).GetComponent<CompetitionTab>();
+                    LoopListViewItem2 shownItem = _loopListView2.GetShownItemByItemIndex(i);
+                    return shownItem == null ? null : shownItem.GetComponent<CompetitionTab>();
                 }
             }
 
