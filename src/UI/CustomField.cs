@@ -254,6 +254,8 @@ namespace UI
                             break;
                         }
 
+                        if (!grp && item.Value == fieldValue)
+                            index++;
                         if (grp || item.Value == fieldValue)
                             break;
                         index++;
