@@ -431,7 +431,7 @@ namespace UI
             _amPm = _initDate.Hour / 12;
             
             // Index 0 is the current year minus yearsOffset, so the offset is added back.
-            int yearIndex = (_year - DateTime.Now.Year) + yearsOffset;
+            int yearIndex = (_year - DateTime.Now.Year) + yearsOffset - 1;
             yearScroll.MovePanelToItemIndex(yearIndex, 0);
             
             // Positions are one slot before the value, since the snap target sits one item below

@@ -261,5 +261,20 @@ namespace Program.Tests
 
             Assert.Equal((hour, minute), (picked.Hour, picked.Minute));
         }
+
+        [Fact]
+        public void TheDatePickerGivesBackTheDateItWasOpenedOn()
+        {
+            using var app = new App();
+            App.SignInToMap();
+            var date = DateTime.Today.AddDays(3);
+            DateTime picked = default;
+            DateTimePicker.Instance.SelectDate(false, date, d => picked = d);
+            App.Run(() => false, 0.5f);
+
+            DateTimePicker.Instance.Apply();
+
+            Assert.Equal(date, picked.Date);
+        }
     }
 }
