@@ -43,7 +43,7 @@ namespace UI
         
         void Select(int id)
         {
-            for (int i = 0; i < _buttons.Count; i++)
+            for (int i = 0; i < (_buttons?.Count ?? 0); i++)
             {
                 if (i == id)
                 {
