@@ -40,7 +40,7 @@ namespace UI.Effect
             defaultChildIndex = rectTranform.transform.GetSiblingIndex();
             
             targetScale = list.Length > 1 ? (Vector2)list[1] : defaultScale;
-            zoomPosition = list.Length > 2 ? GetPositionAchorIndepended(targetScale,(Vector2)list[2]) : defaultPosition;
+            zoomPosition = list.Length > 2 ? GetPositionAchorIndepended(targetScale,(Vector2)list[2]) : (Vector2)rectTranform.position;
             newParent = list.Length > 3 ? (Transform)list[3] : defaultParent;
             blackTextureLayer = list.Length > 4 ? (Image)list[4] : null;
         }
@@ -68,13 +68,13 @@ namespace UI.Effect
 
         public void OnStart(Action action = null)
         {
-            rectTranform.localScale = defaultScale;
+            rectTranform.localScale = new Vector3(defaultScale.x, defaultScale.y, 1f);
             
             // Reparented before tweening so the move uses the new parent's layout.
             SetParentConfigration(newParent);
             blackTextureLayer?.DOColor(defaultColor, OpeningTime);
             rectTranform.DOMove(zoomPosition, OpeningTime).SetEase(Ease.InCubic);
-            rectTranform.DOScale(targetScale, OpeningTime).OnComplete(() => action?.Invoke())
+            rectTranform.DOScale(new Vector3(targetScale.x, targetScale.y, 1f), OpeningTime).OnComplete(() => action?.Invoke())
                 .SetEase(Ease.InCubic);
         }
 
@@ -82,7 +82,7 @@ namespace UI.Effect
         {
             blackTextureLayer?.DOColor(Color.clear, OpeningTime);
             rectTranform.DOLocalMove(defaultPosition, ClosingTime).SetEase(Ease.OutCubic);
-            rectTranform.DOScale(defaultScale, ClosingTime).OnComplete(() =>
+            rectTranform.DOScale(new Vector3(defaultScale.x, defaultScale.y, 1f), ClosingTime).OnComplete(() =>
             {
                 // Reparented only after the shrink ends, so the panel does not jump mid-animation.
                 SetParentConfigration(defaultParent,defaultChildIndex);
