@@ -32,7 +32,7 @@ namespace UI.Effect
       zoomSize = (Vector2)list[1];
       // An optional third entry is where the zoomed panel's centre should land. It is converted to
       // a pivot position, and the panel stays in place when the entry is absent.
-      zoomPosition = list.Length >= 3 ? GetPositionAchorIndepended(zoomSize, (Vector2)list[2]) : defaultPosition;
+      zoomPosition = list.Length >= 3 ? GetPositionAchorIndepended(zoomSize, (Vector2)list[2]) : (Vector2)rectTranform.position;
       newParent = list.Length >= 4 ? (Transform)list[3] : defaultParent;
       blackTextureLayer = list.Length >= 5 ? (Image)list[4] : null;
     }
