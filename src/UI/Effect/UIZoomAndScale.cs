@@ -32,10 +32,10 @@ namespace UI.Effect
       zoomSize = (Vector2)list[1];
       // The optional entries are read by count, in this order: position, parent, dim layer, scale.
       // Any later entry needs every earlier one.
-      zoomPosition = list.Length > 2 ? GetPositionAchorIndepended(zoomSize, (Vector2)list[2]) : defaultPosition;
+      zoomPosition = list.Length > 2 ? GetPositionAchorIndepended(zoomSize, (Vector2)list[2]) : (Vector2)rectTranform.position;
       newParent = list.Length > 3 ? (Transform)list[3] : defaultParent;
       blackTextureLayer = list.Length > 4 ? (Image)list[4] : null;
-      targetScale = list.Length > 5 ? (Vector2)list[5] : defaultScale;
+      targetScale = list.Length > 5 ? (list[5] is Vector2 s2 ? new Vector3(s2.x, s2.y, defaultScale.z) : (Vector3)list[5]) : defaultScale;
     }
 
 
