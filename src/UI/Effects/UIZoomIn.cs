@@ -21,6 +21,7 @@ namespace UI.Effects
 
         private Vector3 startZoom;
         private RectTransform rect;
+        private Tween zoomOutTween;
         
         public bool IsDirty;
         public bool IsZoomIn;
@@ -45,7 +46,7 @@ namespace UI.Effects
         
         public void ZoomIn()
         {
-            if (gameObject.activeSelf)
+            if (gameObject.activeSelf && !(zoomOutTween != null && zoomOutTween.IsActive()))
             {
                 return;
             }
@@ -93,7 +94,7 @@ namespace UI.Effects
             ResetScale();
             // Scale goes back to startZoom in Finish, so the next ZoomIn starts from a known
             // scale.
-            rect.DOScale(Vector3.zero, duration).SetEase(Ease.Linear).SetDelay(delay).OnComplete(Finish);
+            zoomOutTween = rect.DOScale(Vector3.zero, duration).SetEase(Ease.Linear).SetDelay(delay).OnComplete(Finish);
         }
 
         private void Finish()

@@ -35,6 +35,8 @@ namespace DG.Tweening
         internal abstract void Startup();
         internal abstract void Apply(float easedFraction);
 
+        public bool IsActive() => active;
+
         public void Play() { if (active) isPlaying = true; }
 
         public void Complete()
