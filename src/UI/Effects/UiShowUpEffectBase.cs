@@ -91,6 +91,7 @@ namespace UI.Effects
         public virtual void Hide()
         {
             _isShowing = false;
+            CancelInvoke(nameof(ShowEnd));
 
             onFadeOutBegin?.Invoke();
 
