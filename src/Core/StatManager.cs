@@ -200,6 +200,7 @@ namespace Core
         {
             MarkerPlacer.OnPinCreated -= OnPinCreated;
             MarkerData.OnMarkerSave -= OnPinUpdatedSave;
+            ShiftControls.onShiftEnded.RemoveListener(SendStats);
         }
 
         private bool ApptCheck(SysalinMarker marker)

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace UI
 {
     /// <summary>
-    /// Shows the screen whenever a shift ends; the listener is never removed.
+    /// Shows the screen whenever a shift ends; the listener is removed on destroy.
     /// </summary>
     public class EndShiftScreen : MonoBehaviour
     {
@@ -14,6 +14,11 @@ namespace UI
         void Start()
         {
             ShiftControls.onShiftEnded.AddListener(Show);
+        }
+
+        void OnDestroy()
+        {
+            ShiftControls.onShiftEnded.RemoveListener(Show);
         }
 
         void Show()
