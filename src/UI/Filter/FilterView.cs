@@ -11,10 +11,18 @@ namespace UI.Filter
 		private CommonFiltersPopup _popup;
 		
 		/// <summary>
-		/// Assumes Initialize has already run, since the container is dereferenced here.
+		/// Does nothing until Initialize has assigned a container.
 		/// </summary>
+		private void OnEnable()
+		{
+			if (_selectedFilterContainer == null) return;
+			_selectedFilterContainer.OnValueChange -= OnValueChange;
+			_selectedFilterContainer.OnValueChange += OnValueChange;// rebind Filter Container
+		}
+
 		private void OnDisable()
 		{
+			if (_selectedFilterContainer == null) return;
 			_selectedFilterContainer.OnValueChange -= OnValueChange;// unBind Filter Container from Container
 		}
 
