@@ -126,7 +126,8 @@ namespace UI.ListSection.Filters.Tabs
             selectToggle3.SetIsOnWithoutNotify(false);
             selectToggle3.GetComponent<ColorToggle>().ColorOther(false);
             isRange.Select(0);
-            dayDropdown.value = 0;
+            if (dayDropdown != null)
+                dayDropdown.value = 0;
             UpdateElements();
         }
         public override void ResetOptions()
@@ -141,7 +142,8 @@ namespace UI.ListSection.Filters.Tabs
             selectToggle2.GetComponent<ColorToggle>().ColorOther(false);
             selectToggle3.SetIsOnWithoutNotify(false);
             selectToggle3.GetComponent<ColorToggle>().ColorOther(false);
-            dayDropdown.value = 0;
+            if (dayDropdown != null)
+                dayDropdown.value = 0;
             base.ResetOptions();
         }
 
