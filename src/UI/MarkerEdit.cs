@@ -133,8 +133,8 @@ namespace UI
                 return;
             }
 
-            // Does nothing while the current marker is the one already shown.
-            if(_currentMarker && _currentMarker.data != null && _currentMarker.data.uuid == _showedId)
+            // Does nothing when the tapped marker is the one already shown.
+            if(_currentMarker && marker.data != null && marker.data.uuid == _showedId)
             {
                 return;
             }

@@ -301,6 +301,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TappingAnotherPinWhileAPopupIsOpenShowsThatPin()
+        {
+            using var app = new App();
+            var spawner = OpenMap();
+            Tap(spawner.EnabledMarkers["p-1"]);
+            Assert.Contains("First Name:Alex", Shown("MarkerEdit"));
+            Tap(spawner.EnabledMarkers["p-2"]);
+            Assert.True(App.Run(() => Shown("MarkerEdit").Contains("First Name:Jamie"), 5), "the second pin's popup did not open");
+        }
+
+        [Fact]
         public void AnEditOfAPinGoneFromTheServerIsRefusedAndKeptToSendAgain()
         {
             using var app = new App();
