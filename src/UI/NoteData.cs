@@ -3,6 +3,7 @@ using Image = UnityEngine.UI.Image;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using AdvancedInputFieldPlugin;
 using Core;
 using Markers;
@@ -57,8 +58,8 @@ namespace UI
             jsonObject["uuid"] = uuid;
 
             jsonObject["image"] = image;
-            // Date is written with DateTime.ToString, so its format follows the device culture.
-            jsonObject["date"] = date.ToString();
+            // Date is written with the invariant culture, so its format does not depend on the device.
+            jsonObject["date"] = date.ToString(CultureInfo.InvariantCulture);
             jsonObject["subtitle"] = subtitle;
             jsonObject["subtitle2"] = subtitle2;
             jsonObject["title"] = title;
