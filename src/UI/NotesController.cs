@@ -121,7 +121,11 @@ namespace UI
                 if (_listOfData[i].Uuid == uuid)
                 {
                     _listOfData[i].Body = newText;
-                    _loopListView2.GetShownItemByIndex(i).GetComponent<NoteRecord>().UpdateBodyText(newText);
+                    var shownItem = _loopListView2.GetShownItemByItemIndex(i);
+                    if (shownItem != null)
+                    {
+                        shownItem.GetComponent<NoteRecord>().UpdateBodyText(newText);
+                    }
                     break;
                 }
             }
@@ -213,10 +217,17 @@ namespace UI
 
             var json = API.SysalinNotesAPI.CurrentNotesJson;
 
-            if (json == null && pageNo == 1)
+            if (json == null)
             {
                 // Error.
-                Notification.Instance.ShowError("Network error. Please try again.");
+                if (pageNo == 1)
+                {
+                    Notification.Instance.ShowError("Network error. Please try again.");
+                    _lastOpenUuid = "";
+                }
+
+                _loadingObject.SetActive(false);
+                _isNewDataLoading = false;
                 yield break;
             }
 
