@@ -31,6 +31,8 @@ namespace UI
         /// </summary>
         private Vector2 _coords;
 
+        private Coroutine _loadRoutine;
+
 
         public void Open(string pinId, Vector2 coords)
         {
@@ -39,12 +41,21 @@ namespace UI
             // Old rows are cleared first so the previous pin's proposals are never shown.
             ClearList();
             loadingDisplay.SetActive(true);
-            StartCoroutine(GetProposalsFromServer(pinId));
+            if (_loadRoutine != null)
+            {
+                StopCoroutine(_loadRoutine);
+            }
+            _loadRoutine = StartCoroutine(GetProposalsFromServer(pinId));
             proposalsWindow.Show();
         }
 
         public void Close()
         {
+            if (_loadRoutine != null)
+            {
+                StopCoroutine(_loadRoutine);
+                _loadRoutine = null;
+            }
             ClearList();
             proposalsWindow.Hide();
         }
