@@ -56,9 +56,9 @@ namespace UI.Scroll
             {
                 return;
             }
-            // Starting the parent drag at the press sets its start position before any forwarded
-            // OnDrag.
-            parentScrollRect.OnBeginDrag(eventData);
+            // Passing the press to the parent stops its current movement before any forwarded
+            // drag.
+            parentScrollRect.OnInitializePotentialDrag(eventData);
         }
 
         public void OnBeginDrag(PointerEventData eventData)
