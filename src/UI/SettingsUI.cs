@@ -188,6 +188,7 @@ namespace UI
 			_mapProviderDropdown.AddOptions(mapNames);
 			_mapProviderDropdown.SetValueWithoutNotify(settings.GetMapProvider());
 			MapType currentProvider = settings.GetCurrentMapProvider();
+			_currentMapProviderId = settings.GetMapProviderIndex(currentProvider.mapName);
 			yield return null;
 			CreateMapTypes();
 			yield return null;
@@ -201,7 +202,7 @@ namespace UI
 			{
 				_mapTypeDropdown.SetValueWithoutNotify(0);
 			}
-			_themeOptionContainer.SetActive(false);
+			_themeOptionContainer.SetActive(AppConfig.IsThemeSystemEnabled);
 			_applicationSectionFitter.ManualUpdate();
 		}
 

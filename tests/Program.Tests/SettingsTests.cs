@@ -114,5 +114,27 @@ namespace Program.Tests
             }
             finally { MapConfig.Reset(); }
         }
+
+        /// <summary>After a restart, picking another map type of the saved provider keeps that provider.</summary>
+        [Fact]
+        public void PickingAMapTypeAfterARestartKeepsTheSavedProvider()
+        {
+            var first = new App();
+            App.SignInToMap();
+            OpenSettings();
+            App.Run(() => false, 1);
+            Player.Commands.Set("SettingsUI._mapProviderDropdown 1");
+            Player.Commands.Set("SettingsUI._mapTypeDropdown 1");
+            using (Restart(first))
+            {
+                Assert.True(App.Run(() => App.Scene == "MapScene" && API.SysalinAPI.IsReady, 60));
+                App.Run(() => false, 2);
+                OpenSettings();
+                Assert.True(App.Run(() => Shown("SettingsUI/_mapTypeDropdown") == "[dropdown] Worldimagery | *Worldstreetmap", 60));
+                Player.Commands.Set("SettingsUI._mapTypeDropdown 0");
+                Assert.Equal(1, PlayerPrefs.GetInt("Map_Provider"));
+                Assert.Equal("arcgis.worldimagery", MapType());
+            }
+        }
     }
 }
