@@ -54,7 +54,8 @@ namespace UI
 
             button.Show();
 
-            // Earlier countdowns are not stopped here; only Hide stops them.
+            // Any earlier countdown is stopped here so only one runs at a time.
+            StopAllCoroutines();
             StartCoroutine(Timeout());
         }
 
