@@ -45,6 +45,11 @@ namespace UI
 			// Covers both a StatManager already set up and later stat changes.
 			StatManager.OnStatsUpdated += UpdateDoorsStats;
 		}
+
+		private void OnDestroy()
+		{
+			StatManager.OnStatsUpdated -= UpdateDoorsStats;
+		}
 		
 		private void OnEnable()
 		{
