@@ -260,11 +260,13 @@ namespace UI
 
         /// <summary>
         /// Opens only when the gesture was armed and ends in the configured direction;
-        /// isSwipeStarted is never cleared here.
+        /// isSwipeStarted is cleared at the end of every gesture.
         /// </summary>
         private void OnGestureEnd(Vector2 gesturePosition, SwipeGestureRecognizerDirection direction)
         {
-            if (isSwipeStarted && direction == swipeDirection)
+            var wasStarted = isSwipeStarted;
+            isSwipeStarted = false;
+            if (wasStarted && direction == swipeDirection)
             {
                 if (drawerFunctionType == DrawerFunctionType.TillPointAndFullScreen)
                 {
@@ -443,15 +445,15 @@ namespace UI
             {
                 if (isVerticle)
                 {
-                    // Slide drawers move in world space by a canvas-unit delta, which matches the
-                    // pointer only when the canvas scale is 1.
-                    var posY = rectTransform. transform.position.y + delta.y;
-                    rectTransform. transform.position = new Vector2(rectTransform. transform.position.x, posY);
+                    // Slide drawers move their anchored position by the canvas-unit delta, so the
+                    // panel follows the pointer at any canvas scale.
+                    var posY = rectTransform.anchoredPosition.y + delta.y;
+                    rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, posY);
                 }
                 else
                 {
-                    var posX = rectTransform. transform.position.x + delta.x;
-                    rectTransform. transform.position = new Vector2(posX, rectTransform. transform.position.y);
+                    var posX = rectTransform.anchoredPosition.x + delta.x;
+                    rectTransform.anchoredPosition = new Vector2(posX, rectTransform.anchoredPosition.y);
                 }
             }
         }
@@ -542,12 +544,12 @@ namespace UI
                     // InverseLerp from open to closed gives 0 when fully open and 100 when fully
                     // closed, so the thresholds below run the opposite way from the Fixed bands.
                     totalLength =
-                        Mathf.InverseLerp(maxVector.y, minVector.y, rectTransform. transform.localPosition.y) * 100;
+                        Mathf.InverseLerp(maxVector.y, minVector.y, rectTransform.anchoredPosition.y) * 100;
                 }
                 else
                 {
                     totalLength =
-                        Mathf.InverseLerp(maxVector.x, minVector.x, rectTransform. transform.localPosition.x) * 100;
+                        Mathf.InverseLerp(maxVector.x, minVector.x, rectTransform.anchoredPosition.x) * 100;
                 }
 
                 Debug.Log(maxVector);
@@ -689,15 +691,22 @@ namespace UI
 
         /// <summary>
         /// Does nothing to a SlideBased drawer's position; it always resizes via sizeDelta.
-        /// hideButton and expandButton are used without a null check here.
+        /// hideButton and expandButton are only touched when assigned.
         /// </summary>
         private void SetPercentageScreen(float percentage = MidPointFill, bool showHideButton = true)
         {
             // Sets _isFullScreen only for percentages under 0.8; callers that mean full screen set
             // it to true afterwards.
             _isFullScreen = percentage < 0.8f;
-            hideButton.SetActive(showHideButton);
-            expandButton.SetActive(showHideButton);
+            if (hideButton != null)
+            {
+                hideButton.SetActive(showHideButton);
+            }
+
+            if (expandButton != null)
+            {
+                expandButton.SetActive(showHideButton);
+            }
             if (isVerticle)
             {
                 rectTransform.DOSizeDelta(new Vector2(originalSize.x, GetCanvasHeight(percentage)), animationDuration)
