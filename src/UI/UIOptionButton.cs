@@ -91,6 +91,11 @@ namespace UI
                 else
                 {
                     imageField.sprite = defaultSprite;
+                    if (currentActiveUIOption == this)
+                    {
+                        isSelected = false;
+                        currentActiveUIOption = null;
+                    }
                 }
             }
             
