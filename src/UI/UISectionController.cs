@@ -55,11 +55,8 @@ namespace UI
         /// </summary>
         public void OnSwitch()
         {
-            // The flag is flipped first, so OnSelect sees it already set and returns at once;
-            // OnDeselect still runs.
-            isSelected = !isSelected;
-
-            if (isSelected)
+            // OnSelect and OnDeselect update the flag themselves.
+            if (!isSelected)
             {
                 OnSelect();
             }
