@@ -27,7 +27,7 @@ namespace UI.Widget
     public class GoalWidget : WidgetBase<GoalData, GoalWidgetView>
     {
 
-        public void RefreshView()
+        protected override void RefreshView()
         {
             // With no data the sliders keep their last values.
             if (Data == null) return;
