@@ -10,10 +10,10 @@ namespace UI.Widget
         [SerializeField] private Vector2 zoomSize = new Vector2(1480, 1024);
 
         /// <summary>
-        /// Screen size is read when the component is created, so later resizing or rotation does
+        /// Screen size is read in Start, so later resizing or rotation does
         /// not update the centre.
         /// </summary>
-        private Vector2 screenCenter = new Vector2(Screen.width / 2,Screen.height/2);
+        private Vector2 screenCenter;
         private DoubleTapActivationScript tapActivation;
         private RectTransform rectTransform;
         private IWidgetView zoomView = new WidgetZoomView();
@@ -39,6 +39,7 @@ namespace UI.Widget
         private void Start()
         {
             rectTransform = GetComponent<RectTransform>();
+            screenCenter = new Vector2(Screen.width / 2,Screen.height/2);
             zoomView.Initialize(rectTransform, transparentLayer, screenCenter, zoomSize);
 
         }

@@ -21,7 +21,7 @@ namespace UI.Widget
         /// Uses the longer screen side as x, so the centre is the same in either orientation. For
         /// example, 1080x1920 gives (960, 540); the integer division drops half pixels.
         /// </summary>
-        private readonly Vector2 _screenCenter = Screen.width > Screen.height? new Vector2(Screen.width / 2, Screen.height / 2) : new Vector2(Screen.height / 2, Screen.width / 2);
+        private Vector2 _screenCenter;
         [SerializeField] private bool startActivated;
 
         [SerializeField] private EffectCollapseType collapseEffect = EffectCollapseType.WidgetCollapseView;
@@ -77,6 +77,7 @@ namespace UI.Widget
 
         private void Start()
         {
+            _screenCenter = Screen.width > Screen.height? new Vector2(Screen.width / 2, Screen.height / 2) : new Vector2(Screen.height / 2, Screen.width / 2);
             if (zoomEffect != EffectZoomType.None)
             {
                 if (!TryGetComponent<DoubleTapActivationScript>(out _tapActivation))
