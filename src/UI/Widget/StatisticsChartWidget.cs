@@ -17,9 +17,9 @@ namespace UI.Widget
         [SerializeField] private GameObject zoomView;
 
         /// <summary>
-        /// Captured at creation; a later resize or rotation does not update it.
+        /// Captured at start; a later resize or rotation does not update it.
         /// </summary>
-        private Vector2 screenCenter = new Vector2(Screen.width / 2, Screen.height / 2);
+        private Vector2 screenCenter;
         [SerializeField] private Vector2 zoomSize = new Vector2(1480, 1024);
         [Space(10)]
 
@@ -45,6 +45,7 @@ namespace UI.Widget
         private void Start()
         {
             // Zoom size defaults to 1480 by 1024, editable in the Inspector.
+            screenCenter = new Vector2(Screen.width / 2, Screen.height / 2);
             widgetZoomView.Initialize(GetComponent<RectTransform>(), transparentLayer, screenCenter, zoomSize);
         }
 
