@@ -15,7 +15,7 @@ namespace UI.Widget
             }
         }
 
-        public void RefreshView()
+        protected override void RefreshView()
         {
             // The card stays blank until SetData supplies data.
             if (Data == null)
