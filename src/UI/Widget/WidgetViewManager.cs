@@ -84,8 +84,10 @@ namespace UI.Widget
                 {
                     _tapActivation = gameObject.AddComponent<DoubleTapActivationScript>();
                 }
+                _tapActivation.OnDoubleTap -= Zoom;
                 _tapActivation.OnDoubleTap += Zoom;
                 
+                EmptyAreaScript.OnAreaClicked -= DefaultView;
                 EmptyAreaScript.OnAreaClicked += DefaultView;
                 
                 IWidgetView zoomWidgetView = null;
@@ -145,6 +147,7 @@ namespace UI.Widget
         /// </summary>
         public void UpdateSize()
         {
+            DefaultView();
             Start();
         }
         public void ToggleWithCollapse()
@@ -185,7 +188,7 @@ namespace UI.Widget
                 _currentView.AlterView();
                 foreach (var view in toHide)
                 {
-                    view.SetActive(false);
+                    if (view) view.SetActive(false);
                 }
                 // Collapsing reports false, so listeners show their normal view.
                 OnViewChange?.Invoke(false);
