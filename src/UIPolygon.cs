@@ -28,7 +28,7 @@ public class UIPolygon : Image
 
     public override bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera)
     {
-        Vector2 point = eventCamera.ScreenToWorldPoint(screenPoint);
+        Vector2 point = eventCamera != null ? (Vector2)eventCamera.ScreenToWorldPoint(screenPoint) : screenPoint;
         return this.polygon.OverlapPoint(point);
     }
 
