@@ -197,6 +197,7 @@ public class UsdaMapLayerLoader : MonoBehaviour {
             // size.
             this.renderTexture.Release();
             Graphics.Blit(layerTexture, this.renderTexture);
+            Destroy(layerTexture);
 
             this.meshFilter.sharedMesh = this.cachedMesh;
             this.mapRenderer.material = this.cachedMaterial;
