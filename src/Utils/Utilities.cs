@@ -58,8 +58,8 @@ namespace Utils
             }
 
             string formattedDay = day.ToString() + (formatSize ? $"<size={size}>{daySuffix}</size>" : daySuffix);
-            // Replaces every occurrence of the day digits in the text, not only the day field.
-            formattedDate = formattedDate.Replace(day.ToString(), formattedDay);
+            // Rebuilds the text so the suffix follows the day field only.
+            formattedDate = date.ToString("MMMM", culture) + " " + formattedDay + ", " + date.ToString("yyyy", culture);
 
             return formattedDate;
         }
