@@ -32,6 +32,7 @@ namespace Widgets
 
         private bool _started;
         private bool _custom;
+        private Coroutine _loadRoutine;
 
         private IEnumerator Start()
         {
@@ -161,7 +162,8 @@ namespace Widgets
             // StartCoroutine fails on an inactive object, and OnEnable reloads later anyway.
             if (gameObject.activeInHierarchy)
             {
-                StartCoroutine(LoadChart(list));
+                if (_loadRoutine != null) StopCoroutine(_loadRoutine);
+                _loadRoutine = StartCoroutine(LoadChart(list));
             }
         }
 
