@@ -133,10 +133,10 @@ namespace Widgets
                 approvedTxt.text = "$" + approvedVal.ToString("##,0.00", Helper.UsCulture);
 
                 // Bars stack: approved covers pending plus approved. Example: total 1000, pending
-                // 200, approved 300, min 0.1, max 0.9 gives 0.26 and 0.5. A zero total gives a
-                // non-finite fill.
-                pendingImg.fillAmount = (float)(pendingVal / totalVal * (max - min) + min);
-                approvedImg.fillAmount = (float)((pendingVal+approvedVal) / totalVal * (max - min) + min);
+                // 200, approved 300, min 0.1, max 0.9 gives 0.26 and 0.5. A zero total gives the
+                // min fill.
+                pendingImg.fillAmount = totalVal == 0 ? min : (float)(pendingVal / totalVal * (max - min) + min);
+                approvedImg.fillAmount = totalVal == 0 ? min : (float)((pendingVal+approvedVal) / totalVal * (max - min) + min);
                 paidImg.fillAmount = 1;
             }
         }
