@@ -164,6 +164,11 @@ namespace Widgets
         private void RemoveShift(ShiftTime shift)
         {
             // Removing the template as well would break AddShift, which reads shifts[0].
+            if (shifts.Count <= 1)
+            {
+                return;
+            }
+
             shifts.Remove(shift);
             Destroy(shift.gameObject);
             fiiter.ManualUpdate();
