@@ -40,6 +40,8 @@ namespace Widgets
         /// OnEnable before then does not start a second one.
         /// </summary>
         private bool _isStarted;
+
+        private bool _startBegun;
         
         private void Awake()
         {
@@ -65,13 +67,19 @@ namespace Widgets
             {
                 StartCoroutine(UpdateWidget());
             }
+            else if (_startBegun && !_isStarted)
+            {
+                StartCoroutine(Start());
+            }
         }
         
         private IEnumerator Start()
         {
             // Subscribed before the API wait so stats updates that arrive during that wait are
             // still drawn.
+            StatManager.OnStatsUpdated -= UpdateVals;
             StatManager.OnStatsUpdated += UpdateVals;
+            _startBegun = true;
 
             yield return new WaitUntil(() => SysalinAPI.IsReady);
             // A profile save only marks the widget for refresh; the reload itself happens on the
