@@ -61,6 +61,13 @@ namespace Widgets
 			SysalinListAPI.onPinListRecieved -= LoadAreas;
 		}
 
+		private void OnDisable()
+		{
+			// Unity stops this object's coroutines when it is disabled, so a pending LoadList
+			// never clears the flag itself.
+			_isRunnung = false;
+		}
+
 		private void LoadAreas()
 		{
 			// Nothing is rebuilt while the quick filter shows the list, because the shared result
@@ -147,7 +154,7 @@ namespace Widgets
 		private IEnumerator LoadList()
 		{
 			// Blocks new page loads and the go/select actions until this request ends; if the
-			// coroutine is stopped early the flag stays true.
+			// object is disabled first, OnDisable clears the flag.
 			_isRunnung = true;
 			yield return SysalinListAPI.LoadAreasList(string.Empty,
 				"create_ts",
