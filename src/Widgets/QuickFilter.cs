@@ -591,7 +591,7 @@ namespace Widgets
 				case "apptStatus":
 					// In status mode a marker is shown if either the appointment status or the pin
 					// type label matches.
-					return (marker.apptData != null && !FilteredByString(marker.apptData.appt_status)) ||
+					return (marker.apptData == null || !FilteredByString(marker.apptData.appt_status)) &&
 						!FilteredByString(marker.pinType.label);
 			}
 
@@ -614,7 +614,7 @@ namespace Widgets
 				case "city":
 					return !FilteredByString(marker.region);
 				case "apptStatus":
-					return !FilteredByString(marker.appt_status) || !FilteredByString(marker.service_status);
+					return !FilteredByString(marker.appt_status) && !FilteredByString(marker.service_status);
 			}
 
 			return false;
