@@ -67,7 +67,7 @@ namespace Widgets
                 labels.Add(option.label);
             }
             teamDropdown.AddOptions(labels);
-            teamDropdown.onValueChanged.AddListener(UpdateVals);
+            teamDropdown.onValueChanged.AddListener(_ => StartCoroutine(UpdateWidget()));
         }
 
         private void UpdateVals(int arg0)
@@ -139,7 +139,7 @@ namespace Widgets
                 value = period[periodDropdown.value].value;
             }
 
-            if (_custom)
+            if (_custom || periodDropdown.value < 0)
             {
                 yield return SysalinAPI.UpdateFunnel(value,
                     customDate.GetStartDate(), customDate.GetEndDate(), team[teamDropdown.value].value);
@@ -149,8 +149,8 @@ namespace Widgets
                 yield return SysalinAPI.UpdateFunnel(value, null, null, team[teamDropdown.value].value);
             }
 
-            // Reset after the request so a later change of period or team does not reuse the
-            // custom dates.
+            // Reset after the request; the custom dates are reused only while the dropdown still
+            // shows the custom period.
             _custom = false;
             
             if (SysalinAPI.funnel.HasKey("data"))
