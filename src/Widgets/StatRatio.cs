@@ -21,12 +21,16 @@ namespace Widgets {
 
         private IEnumerator Start() {
             // Subscribed before the wait so updates raised during initialisation are not missed;
-            // the handler is never removed, so it outlives this object.
+            // the handler is removed again when this object is destroyed.
             StatManager.OnStatsUpdated += UpdateView;
             yield return new WaitUntil(() => StatManager.IsInitialized);
             if(StatManager.IsInitialized) {
                 UpdateView();
             }
+        }
+
+        private void OnDestroy() {
+            StatManager.OnStatsUpdated -= UpdateView;
         }
 
         private void UpdateView() {
