@@ -193,7 +193,7 @@ namespace Widgets
                 val = period[periodDropdown.value].value;
             }
 
-            if (_custom)
+            if (_custom || periodDropdown.value < 0)
             {
                 
                 yield return SysalinAPI.LoadChart(val, customDate.GetStartDate(), customDate.GetEndDate(), list);
@@ -203,8 +203,8 @@ namespace Widgets
                 yield return SysalinAPI.LoadChart(val, null, null, list);
             }
 
-            // Reset after every load, so only the load right after a date pick uses the custom
-            // range.
+            // Reset after every load; while the dropdown stays at -1 the chosen custom range is
+            // still used on later loads.
             _custom = false;
             loading.SetActive(false);
 

@@ -159,14 +159,14 @@ namespace Widgets {
                 periodToSend = period[periodDropdown.value].value;
             }
 
-            if(_custom) {
+            if(_custom || periodDropdown.value < 0) {
                 yield return SysalinStatisticsAPI.GetStatistics(periodToSend, customDate.GetStartDate(), customDate.GetEndDate());
             } else {
                 yield return SysalinStatisticsAPI.GetStatistics(periodToSend, "", "");
             }
 
-            // Cleared after each request, so only the refresh right after a date pick sends the
-            // custom range.
+            // Cleared after each request; while the dropdown stays at -1 the chosen custom range
+            // is still sent on later refreshes.
             _custom = false;
             if(SysalinStatisticsAPI.StatisticsData.IsNull()) {
                 loading.SetActive(false);
