@@ -129,6 +129,7 @@ namespace Widgets
                 return;
             }
 
+            _custom = false;
             LoadUsers(_selectedUsers);
         }
 

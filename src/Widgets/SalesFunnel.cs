@@ -89,6 +89,7 @@ namespace Widgets
                 return;
             }
 
+            _custom = false;
             StartCoroutine(UpdateWidget());
         }
 

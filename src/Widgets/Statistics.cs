@@ -112,6 +112,7 @@ namespace Widgets {
                 periodDropdown.SetValueWithoutNotify(-1);
                 return;
             }
+            _custom = false;
             StartCoroutine(UpdateData());
         }
 

@@ -48,12 +48,13 @@ namespace Widgets
 		private bool _started = false;
 		private bool _custom;
 		private ObjectHighlightOnHover _lastObjectHover = null;
+		private Coroutine _rebuild;
 		private void OnEnable()
 		{
 			// Start does the first load, so reloading here only after Start has run avoids two
 			// loads on first enable and a load before the row dictionaries exist.
 			if(_started)
-				StartCoroutine(UpdateData());
+				RunRebuild(UpdateData());
 			theme.OnChange += OnThemeChange;
 		}
 
@@ -81,7 +82,7 @@ namespace Widgets
 			_rowsTeams = new Dictionary<string, SummaryCanvasRow>();
 			_rowsUsers = new List<SummaryCanvasRow>();
 			_started = true;
-			StartCoroutine(UpdateData());
+			RunRebuild(UpdateData());
 		}
 		
 		void Update()
@@ -136,7 +137,8 @@ namespace Widgets
 			}
 			else
 			{
-				StartCoroutine(UpdateData());
+				_custom = false;
+				RunRebuild(UpdateData());
 			}
 		}
 
@@ -144,6 +146,13 @@ namespace Widgets
 		{
 			customDate.OnDateSelected -= OnCustomDateSelected;
 			customDate.OnDateSelectCancel -= Unsub;
+		}
+
+		private void RunRebuild(IEnumerator routine)
+		{
+			if (_rebuild != null)
+				StopCoroutine(_rebuild);
+			_rebuild = StartCoroutine(routine);
 		}
 
 		private void OnCustomDateSelected()
@@ -159,7 +168,7 @@ namespace Widgets
 				periodLabel.text = from + "\n" + to;
 			}
 			Unsub();
-			StartCoroutine(UpdateData());
+			RunRebuild(UpdateData());
 		}
 		
 		/// <summary>
@@ -193,7 +202,7 @@ namespace Widgets
 				periodValue = period[periodDropdown.value].value;
 			}
 			
-			if (_custom)
+			if (_custom || periodDropdown.value < 0)
 			{
 				yield return API.SysalinAPI.GetCanvasSummary(periodValue, customDate.GetStartDate(), customDate.GetEndDate());
 			}
@@ -201,8 +210,8 @@ namespace Widgets
 			{
 				yield return API.SysalinAPI.GetCanvasSummary(periodValue, "", "");
 			}
-			// The custom flag applies to one request only, so the next dropdown choice loads
-			// without custom dates.
+			// Cleared after each request; while the dropdown stays at -1 the chosen custom range
+			// is still sent on later reloads.
 			_custom = false;
 			yield return null;
 
@@ -230,9 +239,16 @@ namespace Widgets
 				foreach (var column in API.SysalinAPI.canvas["columns"].AsArray)
 				{
 					_labels[paramsNo].text = column.Value;
+					// A header hidden by an earlier, narrower response is shown again with its
+					// dummy header.
+					if (!_holders[paramsNo].activeSelf)
+					{
+						_holders[paramsNo].SetActive(true);
+						_dummyHolder.transform.Find("Labels").GetChild(paramsNo).gameObject.SetActive(true);
+					}
 					var b = _labels[paramsNo].transform.parent.GetComponent<Button>();
 					b.onClick.RemoveAllListeners();
-					b.onClick.AddListener(() => StartCoroutine(SortRecordsBy(column.Value)));
+					b.onClick.AddListener(() => RunRebuild(SortRecordsBy(column.Value)));
 					paramsNo++;
 				}
 
@@ -347,10 +363,10 @@ namespace Widgets
 					}
 				}
 				
-				// Only returns early when no rows at all were built, so loading stays shown in
-				// that case.
+				// Only returns early when no rows at all were built, hiding loading in that case.
 				if (index == 0 && index1 == 0 && index2 == 0)
 				{
+					loading.SetActive(false);
 					noData.SetActive(true);
 					yield break;
 				}
@@ -481,7 +497,7 @@ namespace Widgets
 					var newRow = Instantiate(_canvasRowPrefab, _canvasRowParent);
 					newRow.SetData(dataNode, paramsNo, index);
 					newRow.SetColor(companyColor);
-
+					newRow.FixLabel(_fixedColumnRect);
 					lastCompany = newRow;
 					if (index % 50 == 1)
 						yield return null;
@@ -505,6 +521,7 @@ namespace Widgets
 					var newRow = Instantiate(_canvasRowPrefab1, _canvasRowParent);
 					newRow.SetData(dataNode, paramsNo, index1);
 					newRow.SetColor(teamColor);
+					newRow.FixLabel(_fixedColumnRect);
 					_rowsTeams.Add(dataNode.ParamTeamCode, newRow);
 					
 					if(index1 % 10 == 1)
@@ -538,6 +555,7 @@ namespace Widgets
 						var newRow = Instantiate(_canvasRowPrefab2, _canvasRowParent);
 						newRow.SetData(dataNode, paramsNo, index2);
 						newRow.SetColor(userColor);
+						newRow.FixLabel(_fixedColumnRect);
 						_rowsUsers.Add(newRow);
 						if(index2 % 10 == 1)
 							yield return null;
@@ -548,6 +566,7 @@ namespace Widgets
 				
 				if (index == 0 && index1 == 0 && index2 == 0)
 				{
+					loading.SetActive(false);
 					noData.SetActive(true);
 					yield break;
 				}
