@@ -15,6 +15,11 @@ namespace Widgets.Types
 			Core.StatManager.OnStatsUpdated += UpdateData;
 		}
 
+		private void OnDestroy()
+		{
+			Core.StatManager.OnStatsUpdated -= UpdateData;
+		}
+
 		private void OnEnable()
 		{
 			if(Core.StatManager.IsInitialized)
