@@ -1,7 +1,7 @@
 namespace Data
 {
     /// <summary>
-    /// Imported with "using static" by SysalinAPI.6.cs. The session state that file reads
+    /// Imported with "using static" by SysalinAPI.SavesAndUpdates.cs. The session state that file reads
     /// (HasInit, CanSkipLogin, Timeout, the URLs) belongs to API.SysalinAPI, whose own members
     /// take precedence inside that class, so this class declares no members.
     /// </summary>

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>Issue 11: the screens that the app opens start closed, and open when the app opens them.</summary>
+    /// <summary>The screens that the app opens start closed, and open when the app opens them.</summary>
     public class ScenesAtStartTests
     {
         [Fact]
