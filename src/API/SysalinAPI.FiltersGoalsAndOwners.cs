@@ -56,7 +56,7 @@ namespace API
                     }
                     else if (www.downloadHandler != null)
                     {
-                        var c = (string)www.downloadHandler.text;
+                        var c = www.downloadHandler.text;
                         if (!www.downloadHandler.text.ToLower().Contains("error"))
                         {
                             SimpleJSON.JSONNode filterItems = JSON.Parse(c);
@@ -106,7 +106,7 @@ namespace API
                     }
                     else if (www.downloadHandler != null)
                     {
-                        var c = (string)www.downloadHandler.text;
+                        var c = www.downloadHandler.text;
                         if (!www.downloadHandler.text.ToLower().Contains("error"))
                         {
                             SimpleJSON.JSONNode filterItems = JSON.Parse(c);
@@ -141,7 +141,7 @@ namespace API
                 }
                 else if (www.downloadHandler != null)
                 {
-                    var c = (string)www.downloadHandler.text;
+                    var c = www.downloadHandler.text;
                     Debug.Log(www.downloadHandler.text);
                     boardFrameworkData = JSON.Parse(c);
                     LastLoginDetails.LastUsageTime = DateTime.Now.ToString("MM/dd/yyyy hh:mm tt");
@@ -170,7 +170,7 @@ namespace API
                     }
                     else if (www.downloadHandler != null)
                     {
-                        var c = (string)www.downloadHandler.text;
+                        var c = www.downloadHandler.text;
                         if (!www.downloadHandler.text.ToLower().Contains("error"))
                         {
                             PlayerPrefs.SetString("Goals", c);

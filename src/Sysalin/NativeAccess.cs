@@ -57,7 +57,7 @@ namespace Sysalin
 
 				// A 4000x3000 photo comes back as 2048x1536; a file already within 2048x2048 is
 				// returned unchanged.
-				tex2D = RescaleTexture(tex2D, (int)MaxImageSize, (int)MaxImageSize);
+				tex2D = RescaleTexture(tex2D, MaxImageSize, MaxImageSize);
 
 				OnActionCompleted?.Invoke(Path.GetFileName(path), tex2D);
 				// Listeners are cleared once a file is handled, so later picks do not fire this
@@ -68,7 +68,7 @@ namespace Sysalin
 		public static void CaptureImageFromCamera(Action<Texture2D> OnActionCompleted, Action OnCancel) {
 			CameraSystem.Instance.OpenCamera((tex2D) => {
 				if(tex2D != null) {
-					tex2D = RescaleTexture(tex2D, (int)MaxImageSize, (int)MaxImageSize);
+					tex2D = RescaleTexture(tex2D, MaxImageSize, MaxImageSize);
 				} else {
 					OnCancel?.Invoke();
 					return;
