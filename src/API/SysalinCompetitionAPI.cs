@@ -100,7 +100,7 @@ namespace API
         /// Page and count go straight into the query string; the server decides whether page is
         /// 1-based, the defaults assume page 1 is the first.
         /// </summary>
-        public static IEnumerator GetListOfActiveCompetition(int page = 1, int count = 10)
+        public static IEnumerator GetListOfActiveCompetition(int page = 1, int count = EntriesPerCall)
         {
             // Cleared before the request so callers polling this field can tell "still loading or
             // failed" (null) apart from a finished result; the other list fetches do not clear
@@ -136,7 +136,7 @@ namespace API
 
         #region History Competition Request
 
-        public static IEnumerator GetListOfHistoryCompetition(int page = 1, int count = 10)
+        public static IEnumerator GetListOfHistoryCompetition(int page = 1, int count = EntriesPerCall)
         {
             string url =
                 $"{SysalinAPI.BaseUrl}/{s_getListOfHistoryCmd}&page={page}&count={count}";
@@ -162,7 +162,7 @@ namespace API
 
         #region Invites Competition Request
 
-        public static IEnumerator GetListOfInvitesCompetition(int page = 1, int count = 10)
+        public static IEnumerator GetListOfInvitesCompetition(int page = 1, int count = EntriesPerCall)
         {
             string url =
                 $"{SysalinAPI.BaseUrl}/{s_getListOfInvitesCmd}&page={page}&count={count}";
@@ -188,7 +188,7 @@ namespace API
 
         #region Upcoming Competition
 
-        public static IEnumerator GetListOfUpcomingCompetition(int page = 1, int count = 10)
+        public static IEnumerator GetListOfUpcomingCompetition(int page = 1, int count = EntriesPerCall)
         {
             string url =
                 $"{SysalinAPI.BaseUrl}/{s_getLstOfUpcomingCmd}&page={page}&count={count}";
@@ -243,7 +243,7 @@ namespace API
 
         #region INVITED USERS LIST
 
-        public static IEnumerator GetInvitedUsersStatus(string boardId, int page = 1, int count = 10)
+        public static IEnumerator GetInvitedUsersStatus(string boardId, int page = 1, int count = EntriesPerCall)
         {
             string url =
                 $"{SysalinAPI.BaseUrl}/{s_invitedPeopleListCmd}&comp_uuid={boardId}&page={page}&count={count}&type=all";

@@ -140,7 +140,7 @@ namespace Sysalin
 		/// Keeps the aspect ratio and fits the longer side to the target. A zero-sized texture, or
 		/// one that already fits, is returned as the same instance.
 		/// </summary>
-		public static Texture2D RescaleTexture(Texture2D tex2d, int newWidth = 2048, int newHeight = 2048) {
+		public static Texture2D RescaleTexture(Texture2D tex2d, int newWidth = MaxImageSize, int newHeight = MaxImageSize) {
 			if (tex2d.height == 0 || tex2d.width == 0)
 				return tex2d;
 

@@ -81,7 +81,7 @@ namespace Sysalin.LMS
 
         private void ResetPopup()
         {
-            _userRating = 5;
+            _userRating = k_defaultStarCount;
             starRatingDisplay.SetChangeReviewStars(k_defaultStarCount);
             reviewDescriptionText.Text = "";
         }
