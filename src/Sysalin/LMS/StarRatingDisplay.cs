@@ -22,18 +22,18 @@ namespace Sysalin.LMS
             ResetDisplay();
             reviewNumber.text = rating.ToString();
             
-            var myInt = Mathf.Clamp(Mathf.FloorToInt(rating), 0, reviewStars.Length);
+            var fullStarCount = Mathf.Clamp(Mathf.FloorToInt(rating), 0, reviewStars.Length);
             // For 3.7, three stars are full and the fourth is filled to 0.7. Ratings above the
             // star count give a fraction above 1 that is never used.
-            float fractional = rating - myInt;
-            for (int i = 0; i < myInt; i++)
+            float fractional = rating - fullStarCount;
+            for (int i = 0; i < fullStarCount; i++)
             {
                 reviewStars[i].fillAmount = 1;
             }
 
-            if (fractional > 0 && myInt < reviewStars.Length)
+            if (fractional > 0 && fullStarCount < reviewStars.Length)
             {
-                reviewStars[myInt].fillAmount = fractional;
+                reviewStars[fullStarCount].fillAmount = fractional;
             }
         }
 

@@ -531,8 +531,8 @@ namespace Sysalin.Maps
                         return;
                     }
                     // The curve maps the remaining velocity to the zoom step for this frame.
-                    var wtf = zoomPow.Evaluate(_zoomVelocity);
-                    control.ZoomOnPoint(wtf, _zoomCenter);
+                    var zoomStep = zoomPow.Evaluate(_zoomVelocity);
+                    control.ZoomOnPoint(zoomStep, _zoomCenter);
                 }
 
                 if (Mathf.Abs(_rotateVelocity) > float.Epsilon)
@@ -547,8 +547,8 @@ namespace Sysalin.Maps
                         StopRotateInertia();
                         return;
                     }
-                    var wtf = rotatePow.Evaluate(_rotateVelocity);
-                    cameraOrbit.rotation.y += wtf;
+                    var rotateStep = rotatePow.Evaluate(_rotateVelocity);
+                    cameraOrbit.rotation.y += rotateStep;
                     Redraw();
 
 
@@ -559,12 +559,12 @@ namespace Sysalin.Maps
                 if (_velocitySpeed > 0)
                 {
                     _velocitySpeed -= Time.deltaTime * panDumpening;
-                    var wtfPow = panPow.Evaluate(_velocitySpeed);
+                    var panStep = panPow.Evaluate(_velocitySpeed);
                     // Coasting ends once the speed, the direction vector or the curve output
                     // reaches zero.
                     if (_velocitySpeed < float.Epsilon
                         || _velocity.magnitude < float.Epsilon
-                        || wtfPow<float.Epsilon)
+                        || panStep<float.Epsilon)
 
 
                            {
@@ -576,7 +576,7 @@ namespace Sysalin.Maps
 
                     control.GetCoordsInternal(
                         new Vector2(Screen.width, Screen.height) / 2 -
-                        _velocity * wtfPow, out var positionX, out var positionY);
+                        _velocity * panStep, out var positionX, out var positionY);
 
                     map.SetPosition(positionX, positionY);
                 }
@@ -675,17 +675,17 @@ namespace Sysalin.Maps
 
                 // Zoom velocity is taken from the change in floatZoom the pinch step actually
                 // caused, scaled by deltaTime and clamped to ±zoomMaxVelocity*deltaTime.
-                var a1 = OnlineMaps.instance.floatZoom;
+                var zoomChange = OnlineMaps.instance.floatZoom;
                 control.ZoomOnPoint(_zoom, _zoomCenter);
                 _anyGestureActived = false;
                 _zoom = 0;
-                a1 = OnlineMaps.instance.floatZoom - a1;
-                a1 *= Time.deltaTime;
-                a1 *= zoomMultiplierMax;
+                zoomChange = OnlineMaps.instance.floatZoom - zoomChange;
+                zoomChange *= Time.deltaTime;
+                zoomChange *= zoomMultiplierMax;
                 var t = zoomMaxVelocity * Time.deltaTime;
-                a1 = Mathf.Clamp(a1, -t, t);
-                if (Mathf.Abs(a1) > float.Epsilon) {
-                    _zoomVelocities.Add(a1);
+                zoomChange = Mathf.Clamp(zoomChange, -t, t);
+                if (Mathf.Abs(zoomChange) > float.Epsilon) {
+                    _zoomVelocities.Add(zoomChange);
                 }
 
                 if (_zoomVelocities.Count > averagingZoomCount)
