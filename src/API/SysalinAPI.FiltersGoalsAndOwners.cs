@@ -56,11 +56,11 @@ namespace API
                     }
                     else if (www.downloadHandler != null)
                     {
-                        var c = www.downloadHandler.text;
+                        var responseText = www.downloadHandler.text;
                         if (!www.downloadHandler.text.ToLower().Contains("error"))
                         {
-                            SimpleJSON.JSONNode filterItems = JSON.Parse(c);
-                            PlayerPrefs.SetString("FilterApptTypes", c);
+                            SimpleJSON.JSONNode filterItems = JSON.Parse(responseText);
+                            PlayerPrefs.SetString("FilterApptTypes", responseText);
                             filterApptTypes.Clear();
                             foreach (var nodeData in filterItems)
                             {
@@ -106,11 +106,11 @@ namespace API
                     }
                     else if (www.downloadHandler != null)
                     {
-                        var c = www.downloadHandler.text;
+                        var responseText = www.downloadHandler.text;
                         if (!www.downloadHandler.text.ToLower().Contains("error"))
                         {
-                            SimpleJSON.JSONNode filterItems = JSON.Parse(c);
-                            PlayerPrefs.SetString("FilterJobTypes", c);
+                            SimpleJSON.JSONNode filterItems = JSON.Parse(responseText);
+                            PlayerPrefs.SetString("FilterJobTypes", responseText);
                             filterJobTypes.Clear();
                             foreach (var nodeData in filterItems)
                             {
@@ -141,9 +141,9 @@ namespace API
                 }
                 else if (www.downloadHandler != null)
                 {
-                    var c = www.downloadHandler.text;
+                    var responseText = www.downloadHandler.text;
                     Debug.Log(www.downloadHandler.text);
-                    boardFrameworkData = JSON.Parse(c);
+                    boardFrameworkData = JSON.Parse(responseText);
                     LastLoginDetails.LastUsageTime = DateTime.Now.ToString("MM/dd/yyyy hh:mm tt");
                 }
             }
@@ -170,11 +170,11 @@ namespace API
                     }
                     else if (www.downloadHandler != null)
                     {
-                        var c = www.downloadHandler.text;
+                        var responseText = www.downloadHandler.text;
                         if (!www.downloadHandler.text.ToLower().Contains("error"))
                         {
-                            PlayerPrefs.SetString("Goals", c);
-                            SysalinAPI.metrics = JSON.Parse(c);
+                            PlayerPrefs.SetString("Goals", responseText);
+                            SysalinAPI.metrics = JSON.Parse(responseText);
                         }
 
                         LastLoginDetails.LastUsageTime = DateTime.Now.ToString("MM/dd/yyyy hh:mm tt");
@@ -204,8 +204,8 @@ namespace API
                     yield break;
                 }
 
-                var c = www.downloadHandler.text;
-                var bodies = JSON.Parse(c);
+                var responseText = www.downloadHandler.text;
+                var bodies = JSON.Parse(responseText);
                 if (bodies == null || !bodies.IsArray || bodies.AsArray.Count == 0)
                 {
                     yield break;
@@ -345,8 +345,8 @@ namespace API
                 }
                 else if (www.downloadHandler != null)
                 {
-                    var c = www.downloadHandler.text;
-                    var node = JSON.Parse(c);
+                    var responseText = www.downloadHandler.text;
+                    var node = JSON.Parse(responseText);
                     foreach (var data in node["items"].AsArray)
                     {
                         var noteData = JsonUtility.FromJson<NoteData>(data.Value.ToString());
