@@ -231,23 +231,23 @@ namespace API
             {
                 url += "&mentions=";
 
-                string t = string.Empty;
+                string escapedMentions = string.Empty;
 
                 // Mentions are escaped and joined with ";" and no trailing separator, so ["a","b"]
                 // gives "a;b". The same string goes in the query and in the form field.
                 for (int i = 0; i < noteData.users.Count; i++)
                 {
                     url += UnityWebRequest.EscapeURL(noteData.users[i]);
-                    t += UnityWebRequest.EscapeURL(noteData.users[i]);
+                    escapedMentions += UnityWebRequest.EscapeURL(noteData.users[i]);
 
                     if (i != noteData.users.Count - 1)
                     {
                         url += ";";
-                        t += ";";
+                        escapedMentions += ";";
                     }
                 }
 
-                form.AddField("mentions", t);
+                form.AddField("mentions", escapedMentions);
             }
 
             form.AddField("parentUuid", noteData.parentUuid);
