@@ -281,7 +281,7 @@ namespace Markers
             // Calcula a diferença entre o nível de zoom atual e o máximo
             float zoomDifference = Mathf.Max(0, 20 - zoomLevel);
             // Calcula a distância de threshold com base na diferença de zoom
-            return (float)(baseDistance * Mathf.Pow((float)decayFactor, zoomDifference));
+            return baseDistance * Mathf.Pow(decayFactor, zoomDifference);
         }
 
         public bool UpdateMarker<T>(Marker3dBaseGeneric<T> marker) where T : SysalinMapObject
