@@ -174,8 +174,7 @@ namespace Core
 
         public void MoveToMyPosition()
         {
-            var last = walkedPath.Count > 0 ? walkedPath[walkedPath.Count - 1] : location.position;
-            var pos = last;
+            var pos = walkedPath.Count > 0 ? walkedPath[walkedPath.Count - 1] : location.position;
             // A magnitude of 1 or less is treated as no fix, since the service reports about (0,0)
             // before a location is known.
             if (pos.magnitude > 1 && mapMover)

@@ -50,8 +50,7 @@ namespace Leaderboard
                     url = url.Substring(1, url.Length - 1);
                 }
 
-                string fullUrl = API.SysalinAPI.BaseUrl + "/" + url;
-                this.url = fullUrl;
+                this.url = API.SysalinAPI.BaseUrl + "/" + url;
             }
 
             if (Core.ImageLoadManager.Instance.TryGetSprite(this.url, out var sprite, maxImageSize))

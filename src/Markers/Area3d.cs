@@ -106,8 +106,7 @@ namespace Markers
             {
                 if (SysalinAPI.users.TryGetValue(data.createUserUuid, out var user))
                 {
-                    var newColor = user.pinColor == Color.black ? Color.gray : user.pinColor;
-                    _color = newColor;
+                    _color = user.pinColor == Color.black ? Color.gray : user.pinColor;
                 }
                 else
                 {

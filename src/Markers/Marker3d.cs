@@ -77,8 +77,7 @@ public class Marker3d : Marker3dBaseGeneric<SysalinMarker>, IPointerDownHandler,
         
         if (SettingsController.Instance.IsTransparentBg)
         {
-            var transparentColor = Color.clear;
-            bgImage.color = transparentColor;
+            bgImage.color = Color.clear;
             _bgColor = bgImage.color;
             return;
         }

@@ -163,8 +163,7 @@ namespace UI
             if (data.IsRequirePinUpdate)
             {
                 yield return SysalinAPI.UpdatePin(data.Pin);
-                bool flag = data.IsRequireSettingsUpdate;
-                if (!flag)
+                if (!data.IsRequireSettingsUpdate)
                     Notification.Instance.ShowMessageGreen("Changes Saved.");
             }
 

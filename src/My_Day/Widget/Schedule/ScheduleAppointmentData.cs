@@ -31,8 +31,7 @@ namespace My_Day.Widget.Schedule
         /// </summary>
         public static ScheduleAppointmentData ParseScheduleAppointment(JSONNode scheduleAppointmentData)
         {
-            ScheduleAppointmentData data = JsonUtility.FromJson<ScheduleAppointmentData>(scheduleAppointmentData.ToString());
-            return data;
+            return JsonUtility.FromJson<ScheduleAppointmentData>(scheduleAppointmentData.ToString());
         }
     }
 }
