@@ -261,13 +261,13 @@ namespace UI
 
 		public LoopListViewItem2 GetIndexShownByUuid(string uuid)
 		{
-			int num = _data.FindIndex((IScrollBase m) => m.Uuid == uuid);
-			if (num == -1)
+			int dataIndex = _data.FindIndex((IScrollBase m) => m.Uuid == uuid);
+			if (dataIndex == -1)
 			{
 				return null;
 			}
 			// Adds one to skip the tip row. Returns null when the matching row is not on screen.
-			return mLoopListView.GetShownItemByItemIndex(num + 1);
+			return mLoopListView.GetShownItemByItemIndex(dataIndex + 1);
 		}
 
 		private void OnDataSourceRefreshFinished()

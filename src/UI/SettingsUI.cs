@@ -195,8 +195,8 @@ namespace UI
 			yield return null;
 			if (!string.IsNullOrEmpty(PlayerPrefs.GetString("Map_Type", "")))
 			{
-				int num = currentProvider.MapTypes.FindIndex((string x) => x == PlayerPrefs.GetString("Map_Type", ""));
-				_mapTypeDropdown.SetValueWithoutNotify(num);
+				int mapTypeIndex = currentProvider.MapTypes.FindIndex((string x) => x == PlayerPrefs.GetString("Map_Type", ""));
+				_mapTypeDropdown.SetValueWithoutNotify(mapTypeIndex);
 			}
 			else
 			{

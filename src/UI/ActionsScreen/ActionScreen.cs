@@ -463,10 +463,10 @@ namespace UI.ActionsScreen
             title.text = string.IsNullOrWhiteSpace(_title) ? "Customer" : _title;
             subtitle.text = string.IsNullOrWhiteSpace(_subtitle) ? "-" : _subtitle;
             
-            bool tmpBool = !string.IsNullOrWhiteSpace(Helper.OnlyNumbers(_phone));
+            bool hasPhone = !string.IsNullOrWhiteSpace(Helper.OnlyNumbers(_phone));
 
-            call.SetActive(tmpBool);
-            text.SetActive(tmpBool);
+            call.SetActive(hasPhone);
+            text.SetActive(hasPhone);
             // The CRM button is hidden while ApiBuffer holds a create key for this id.
             webView.gameObject.SetActive(_showCrm && !ApiBuffer.HasCreateKey(_id));
             email.SetActive(!string.IsNullOrWhiteSpace(_email));
@@ -488,10 +488,10 @@ namespace UI.ActionsScreen
             title.text = string.IsNullOrWhiteSpace(_title) ? "Customer" : _title;
             subtitle.text = string.IsNullOrWhiteSpace(_subtitle) ? "-" : _subtitle;
             
-            bool tmpBool = !string.IsNullOrWhiteSpace(Helper.OnlyNumbers(_phone));
+            bool hasPhone = !string.IsNullOrWhiteSpace(Helper.OnlyNumbers(_phone));
 
-            call.SetActive(tmpBool);
-            text.SetActive(tmpBool);
+            call.SetActive(hasPhone);
+            text.SetActive(hasPhone);
             webView.gameObject.SetActive(_showCrm && !ApiBuffer.HasCreateKey(_id));
             email.SetActive(!string.IsNullOrWhiteSpace(_email));
 
