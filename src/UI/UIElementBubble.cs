@@ -129,7 +129,7 @@ namespace UI
             {
                 targetPos = GetRightAlignX();
             }
-            else if (dragDirection.x <= 0 && dragDirection.x <= -150)
+            else if (dragDirection.x <= 0 && dragDirection.x <= -dragThreshold)
             {
                 targetPos = GetLeftAlignX();
             }
