@@ -346,7 +346,7 @@ namespace Server
             return Reply.Json(new JsonObject { ["status"] = true, ["result"] = "deleted" });
         }
 
-        /// <summary>The pin list screen (#94): filters, search, sort and paging.</summary>
+        /// <summary>The pin list screen: filters, search, sort and paging.</summary>
         private static Reply PinList(Req r)
         {
             var pinFilters = r.Params().Where(kv => System.Text.RegularExpressions.Regex.IsMatch(kv.Key, @"^pins\d*1$") && kv.Value != "").Select(kv => kv.Value).ToHashSet();
@@ -575,7 +575,7 @@ namespace Server
 
         // ---------------- appointments and My Day ----------------
 
-        /// <summary>Jobs and appointments joined with their customers, as the map/list items of #97.</summary>
+        /// <summary>Jobs and appointments joined with their customers, as the map/list items.</summary>
         private static IEnumerable<(JsonObject job, JsonObject cust)> JobRows(Req r) =>
             r.S.Items("jobs").Select(j => (j, r.S.Find("customers", S(j, "customerUuid")))).Where(x => x.Item2 != null);
 
@@ -762,7 +762,7 @@ namespace Server
             });
         }
 
-        // Calendar availability (#53-56), time slots (#24) and site survey booking (#41).
+        // Calendar availability, time slots and site survey booking.
         private static Reply Calendar(Req r)
         {
             switch (r.Cmd)
