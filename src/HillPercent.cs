@@ -14,10 +14,10 @@ public class HillPercent: MonoBehaviour
     /// <summary>
     /// For example, 42.6 gives a height scale of 0.426, and the text rounds that back to "43".
     /// </summary>
-    public void UpdatePercent(float n1)
+    public void UpdatePercent(float percent)
     {
-        float tn1 = n1 / 100;
-        a.localScale = new Vector3(1, tn1, 1);
-        t1.text = (Mathf.Round(tn1 * 100)).ToString();
+        float fraction = percent / 100;
+        a.localScale = new Vector3(1, fraction, 1);
+        t1.text = (Mathf.Round(fraction * 100)).ToString();
     }
 }

@@ -212,18 +212,18 @@ public class OwnerInfoDisplayController : MonoBehaviour
 		// Anything farther away counts as no data.
 		if (_currentKey == null)
 		{
-			float num = 0.0001f;
-			float num2 = float.MaxValue;
+			float maxDistance = 0.0001f;
+			float closestDistance = float.MaxValue;
 			string currentKey = null;
 			Vector2 v = new Vector2(pos.y, pos.x);
 			foreach (KeyValuePair<string, List<SysalinHomeOwners>> currentOwner in _currentOwners)
 			{
 				foreach (SysalinHomeOwners item in currentOwner.Value)
 				{
-					float num3 = Vector2.Distance(new Vector2((float)item.latitude, (float)item.longitude), v);
-					if (num3 <= num && num3 < num2)
+					float distance = Vector2.Distance(new Vector2((float)item.latitude, (float)item.longitude), v);
+					if (distance <= maxDistance && distance < closestDistance)
 					{
-						num2 = num3;
+						closestDistance = distance;
 						currentKey = currentOwner.Key;
 					}
 				}

@@ -124,17 +124,17 @@ public class PermitDataDisplayController : MonoBehaviour
 	{
 		statusChipManager.ClearChips();
 		classifierChipManager.ClearChips();
-		HashSet<string> hashSet = new HashSet<string>();
-		HashSet<string> hashSet2 = new HashSet<string>();
+		HashSet<string> statuses = new HashSet<string>();
+		HashSet<string> classifiers = new HashSet<string>();
 		foreach (SysalinPermitData permitDatum in permitData)
 		{
-			hashSet.Add(permitDatum.BuildingPermitStatus);
+			statuses.Add(permitDatum.BuildingPermitStatus);
 			foreach (string permitType in permitDatum.PermitTypes)
 			{
-				hashSet2.Add(permitType);
+				classifiers.Add(permitType);
 			}
 		}
-		List<ChipData> list = new List<ChipData>
+		List<ChipData> statusChips = new List<ChipData>
 	{
 		new ChipData("All", delegate
 		{
@@ -143,9 +143,9 @@ public class PermitDataDisplayController : MonoBehaviour
 		})
 	};
 		// Tapping the chip that is already selected switches back to "All".
-		foreach (string status in hashSet)
+		foreach (string status in statuses)
 		{
-			list.Add(new ChipData(status, delegate
+			statusChips.Add(new ChipData(status, delegate
 			{
 				if (_selectedStatus == status)
 				{
@@ -158,7 +158,7 @@ public class PermitDataDisplayController : MonoBehaviour
 				ApplyCombinedFilter();
 			}));
 		}
-		List<ChipData> list2 = new List<ChipData>
+		List<ChipData> classifierChips = new List<ChipData>
 	{
 		new ChipData("All", delegate
 		{
@@ -166,9 +166,9 @@ public class PermitDataDisplayController : MonoBehaviour
 			ApplyCombinedFilter();
 		})
 	};
-		foreach (string classifier in hashSet2)
+		foreach (string classifier in classifiers)
 		{
-			list2.Add(new ChipData(classifier, delegate
+			classifierChips.Add(new ChipData(classifier, delegate
 			{
 				if (_selectedClassifier == classifier)
 				{
@@ -181,8 +181,8 @@ public class PermitDataDisplayController : MonoBehaviour
 				ApplyCombinedFilter();
 			}));
 		}
-		statusChipManager.CreateChips(list);
-		classifierChipManager.CreateChips(list2);
+		statusChipManager.CreateChips(statusChips);
+		classifierChipManager.CreateChips(classifierChips);
 	}
 
 	/// <summary>
