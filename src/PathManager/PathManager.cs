@@ -267,12 +267,12 @@ namespace PathManager
             var dir = (_control.GetWorldPosition(points[0]) - _control.GetWorldPosition(points[1])).normalized;
             // Heading on the map plane (x/z) in degrees; Euler y turns clockwise seen from above,
             // so the counter-clockwise Atan2 angle is negated before the 90 offset.
-            float angleRad = 90 - Mathf.Atan2(dir.z, dir.x) * Mathf.Rad2Deg;
+            float angleDeg = 90 - Mathf.Atan2(dir.z, dir.x) * Mathf.Rad2Deg;
 
             var target = _startMarker.transform.GetChild(0);
             // The existing x and z rotation of the child are kept; only the y angle is replaced.
-            var randomRot = target.localRotation.eulerAngles;
-            target.localRotation = Quaternion.Euler(randomRot.x, angleRad, randomRot.z);
+            var currentEuler = target.localRotation.eulerAngles;
+            target.localRotation = Quaternion.Euler(currentEuler.x, angleDeg, currentEuler.z);
         }
 
         public void TakePathScreenshot()
@@ -313,19 +313,19 @@ namespace PathManager
             var bounds = CalculateBoundingBox(renderPoints);
 
             var center = bounds.center;
-            var zoomMain = Camera.main;
+            var mainCamera = Camera.main;
             // Calc zoom based on camera.
-            var rightTopPoint = new Vector3(0f, 0f, zoomMain.nearClipPlane);
-            var leftTopPoint = new Vector3(Screen.width, 0f, zoomMain.nearClipPlane);
+            var rightTopPoint = new Vector3(0f, 0f, mainCamera.nearClipPlane);
+            var leftTopPoint = new Vector3(Screen.width, 0f, mainCamera.nearClipPlane);
             var leftBottomPoint =
-                new Vector3(0, Screen.height, zoomMain.nearClipPlane);
-            var rightBottomPoint = new Vector3(0f, 0f, zoomMain.nearClipPlane);
+                new Vector3(0, Screen.height, mainCamera.nearClipPlane);
+            var rightBottomPoint = new Vector3(0f, 0f, mainCamera.nearClipPlane);
 
-            var pointX = zoomMain.ScreenToWorldPoint(rightTopPoint).x;
-            var pointX2 = zoomMain.ScreenToWorldPoint(leftTopPoint).x;
+            var pointX = mainCamera.ScreenToWorldPoint(rightTopPoint).x;
+            var pointX2 = mainCamera.ScreenToWorldPoint(leftTopPoint).x;
 
-            var pointY = zoomMain.ScreenToWorldPoint(leftBottomPoint).y;
-            var pointY2 = zoomMain.ScreenToWorldPoint(rightBottomPoint).y;
+            var pointY = mainCamera.ScreenToWorldPoint(leftBottomPoint).y;
+            var pointY2 = mainCamera.ScreenToWorldPoint(rightBottomPoint).y;
 
             var cameraBounds = new Bounds();
             cameraBounds.center = new Vector3((pointX + pointX2) / 2f, (pointY + pointY2) / 2f, 0);
@@ -343,8 +343,8 @@ namespace PathManager
             {
                 var dt = EaseOutQuart(time / duration);
 
-                _map.GetPosition(out var zoom2, out var position2);
-                Vector3 position = new Vector2((float)position2, (float)zoom2);
+                _map.GetPosition(out var currentLng, out var currentLat);
+                Vector3 position = new Vector2((float)currentLat, (float)currentLng);
                 var mapCenter = Vector3.Lerp(position, center, dt);
                 _control.GetCoordsByWorldPosition(mapCenter, out double lng2, out double lat2);
 
