@@ -917,8 +917,7 @@ public class GraphValuesDerivationManager : MonoBehaviour
     /// </summary>
     public float ReturnRoundedNumber(float data)
     {
-        float returnData = Mathf.Round(data * 10) / 10f;
-        return returnData;
+        return Mathf.Round(data * 10) / 10f;
     }
 
     /// <summary>
@@ -947,8 +946,7 @@ public class GraphValuesDerivationManager : MonoBehaviour
             return "Invalid Date"; // Return a default value if parsing fails
         }
 
-        DayOfWeek dayOfWeek = parsedDate.DayOfWeek;
-        return dayOfWeek.ToString(); // Convert DayOfWeek enum to string
+        return parsedDate.DayOfWeek.ToString(); // Convert DayOfWeek enum to string
     }
 
     /// <summary>

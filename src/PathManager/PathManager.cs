@@ -309,8 +309,7 @@ namespace PathManager
 
             // Bounds come from the world positions of the render points, so they match the current
             // map view.
-            var renderPoints = _renderPoints;
-            var bounds = CalculateBoundingBox(renderPoints);
+            var bounds = CalculateBoundingBox(_renderPoints);
 
             var center = bounds.center;
             var mainCamera = Camera.main;
