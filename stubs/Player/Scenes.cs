@@ -72,7 +72,7 @@ namespace Player
             // board, profile, settings
             "JobsKanbanBoard", "ChangeJobStatusPopup", "AdvancedFilterPopup", "ProfileManager", "IntroCardController",
             "IntroCardAttachment", "BizcardQRController", "SettingsUI", "OAuthController", "LMSLauncher",
-            // legacy screens (K4): the older form window and forms list, attachments, the lead list and its filter panel
+            // legacy screens: the older form window and forms list, attachments, the lead list and its filter panel
             "SysalinForms", "SimpleFormsListController", "AttachmentsController", "MainListScreen", "Filter.FilterControllerr",
         };
 
@@ -87,7 +87,7 @@ namespace Player
         public static readonly Dictionary<string, string[]> Extras = new Dictionary<string, string[]>
         {
             { "LoginController.remember", new[] { "UI.ColorToggle" } }, { "ColorToggle.toggle", new[] { "=" } }, // a colour toggle colours its own toggle
-            // navigation (B): the bottom bar's buttons highlight; settings (X): the toggles are colour toggles
+            // navigation: the bottom bar's buttons highlight; settings: the toggles are colour toggles
             { "NavigationBar.connectedButton", new[] { "ObjectHighlightOnHover" } },
             { "NavigationMenu._uiModalTweenerController", new[] { "-" } }, { "MenuListView._uiModalTweenerController", new[] { "-" } }, // closed at start
             { "CustomerListView._uiModalTweenerController", new[] { "-" } }, { "SearchItemMenu._uiModalTweenerController", new[] { "-" } },
@@ -108,14 +108,14 @@ namespace Player
             { "MarkerData.notes", new[] { "^HorizontalLayoutGroup" } },
             { "MarkerData.dataObject", FadedOut }, // the pin's window (its dropdowns start with the scene)
             { "CustomField.inputField", new[] { "^HorizontalLayoutGroup" } },
-            // map and pins (C, D, G)
+            // map and pins
             { "BufferUploader.loadNumber", new[] { "^Image" } },
             { "PathTracer.otherPinPrefab", new[] { "UserPin" } }, { "PathTracer.myPinPrefab", new[] { "UserPin", "CompassDirection" } },
             { "AreaSpawner.container", new[] { "^Canvas" } }, { "ClusterSystem.container", new[] { "^Canvas" } },
             { "RadialMenu.piecePrefab", new[] { "TextMeshProUGUI" } },
-            // areas (D): the manager's buttons start hidden
+            // areas: the manager's buttons start hidden
             { "AreaInteraction._addBtn", new[] { "-" } }, { "AreaInteraction._deleteBtn", new[] { "-" } }, { "AreaInteraction._editBtn", new[] { "-" } },
-            // weather (G1): the event list's item
+            // weather: the event list's item
             { "HailTraceController.mLoopListView", new[] { "+HailTraceListItem=HailTraceListItem" } },
             // map markers move their own rect
             { "Marker3d.rectTransform", new[] { "=" } }, { "Cluster3d.rectTransform", new[] { "=" } }, { "MapFollower.rectTransform", new[] { "=" } },
@@ -143,36 +143,36 @@ namespace Player
             { "JobsKanbanBoard._boardColumnContainer", new[] { "^ScrollRect" } },
             { "ChangeJobStatusPopup.salesRepDropdown", new[] { "/Lable=TextMeshProUGUI", "/Dropdown=TMP_Dropdown" } },
             { "AdvancedFilterPopup._userInputPrefab", new[] { "/Lable=TextMeshProUGUI", "/Dropdown=TMP_Dropdown" } },
-            // list screen (I): rows of pins and appointments (prefab 0) and of areas (prefab 1)
+            // list screen: rows of pins and appointments (prefab 0) and of areas (prefab 1)
             { "ListController.listView", new[] { "+MarkerRow=MarkerDynamicScroll", "+AreaRow=AreaDynamicScroll" } },
             { "MyAreasWidget.mLoopListView", new[] { "+PullDownPrefab=PullToUpdateItem", "+WidgetAreaList=MyAreaItem" } },
-            // filter tabs (I): the chip each shows for a chosen option
+            // filter tabs: the chip each shows for a chosen option
             { "PinFilterTab.selectedOptionPrefab", new[] { "Image", "/Icon=Image", "/Letter=TextMeshProUGUI" } },
             { "SalesFilterTab.selectedOptionPrefab", new[] { "ImageLoader", "/Letter=TextMeshProUGUI" } },
             { "TeamFilterTab.selectedOptionPrefab", new[] { "ImageLoader", "/Letter=TextMeshProUGUI" } },
             { "Search.selectedOptionPrefab", new[] { "/Text=TextMeshProUGUI" } }, { "MyDayFilterTab.selectedOptionPrefab", new[] { "/Text=TextMeshProUGUI" } },
             { "AppointmentFilterTab.selectedOptionPrefab", new[] { "/Text=TextMeshProUGUI" } }, { "JobStatusFilterTab.selectedOptionPrefab", new[] { "/Text=TextMeshProUGUI" } },
             { "DatesFilterTab.selectedOptionPrefab", new[] { "/Text=TextMeshProUGUI" } },
-            // card (E): the modal and the quick menu start closed; notes list items
+            // card: the modal and the quick menu start closed; notes list items
             { "ActionScreen._uiModalAnimationController", new[] { "-" } },
             { "ActionScreenQuickMenu._loopListView2", new[] { "+SavedNotes=NoteItem" } },
             { "GroupCheckinController.userPrefab", new[] { "GroupCheckInUserItem" } },
-            // calendar sync (H6): the sign-in buttons
+            // calendar sync: the sign-in buttons
             { "OAuthController._googleSignInButton", new[] { "UnityEngine.UI.Button" } }, { "OAuthController._microsoft365SignInButton", new[] { "UnityEngine.UI.Button" } },
-            // punch clock and shifts (T): the end-of-shift window is the screen that a shift's end shows
+            // punch clock and shifts: the end-of-shift window is the screen that a shift's end shows
             { "EndShiftScreen.screen", new[] { "EndShiftWindowAnimation", "EndShiftWindow", "-" } },
             { "PunchClock.timerText", new[] { "^Image" } }, // the timer sits in its own box
             { "TodayCardController.toEnable", new[] { "-" } }, { "TodayCardController.toEnable2", new[] { "-" } }, // overtime highlights start off
-            // My Day (H): a row's description sits in its own box
+            // My Day: a row's description sits in its own box
             { "DashboardAppointmentsController.desc", new[] { "^Image" } },
-            { "OwnerFilterPrefab.selectOptionPrefab", new[] { "UnityEngine.UI.Toggle" } }, // homeowner filters (F): an option is a toggle
-            { "PermitDataDisplayController.loopListViewPermitScreen", new[] { "+PermitListRecord=PermitDataListPrefab" } }, // an owner's permits (F2): rows
+            { "OwnerFilterPrefab.selectOptionPrefab", new[] { "UnityEngine.UI.Toggle" } }, // homeowner filters: an option is a toggle
+            { "PermitDataDisplayController.loopListViewPermitScreen", new[] { "+PermitListRecord=PermitDataListPrefab" } }, // an owner's permits: rows
             { "PermitDataDisplayController.classifierPrefab", new[] { "TextMeshProUGUI" } }, // and a permit's types
             { "AddProposalPopup.window", new[] { "=" } }, // the popup shows itself (its Start reads the proposal types then)
             { "EmployeePreviewCardController.profileImage", new[] { "AutoAspectRatioFitter" } },
             { "EmployeePreviewCardController.bannerImage", new[] { "AutoAspectRatioFitter" } },
             { "EmployeePreviewCardController.QRBannerImage", new[] { "AutoAspectRatioFitter" } },
-            // profile and intro card (W): pictures keep their aspect ratio; the card's section rows
+            // profile and intro card: pictures keep their aspect ratio; the card's section rows
             { "IntroCardController.bannerImage", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardController.QRbannerImage", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardController.profilePicture", new[] { "AutoAspectRatioFitter" } },
@@ -183,31 +183,31 @@ namespace Player
             { "IntroCardController.addSectionUI", new[] { "ContentSizeFitter", "-", ">popupUI" } }, { "IntroCardController.sectionDropdown", new[] { ">addSectionUI" } },
             { "IntroCardAttachment.profilePicture", new[] { "AutoAspectRatioFitter" } },
             { "IntroCardAttachment.bannerPicture", new[] { "AutoAspectRatioFitter" } },
-            // version check (Y): the update dialog (its text and buttons) and the badge (its button opens the dialog) start hidden
+            // version check: the update dialog (its text and buttons) and the badge (its button opens the dialog) start hidden
             { "VersionUpdateController.updatePopup", new[] { "-", "/text=TextMeshProUGUI{m_text:'A new version of the app is available.'}",
                 "/updateButton=UnityEngine.UI.Button{m_OnClick:'@VersionUpdateController.UpdateApp'}", "/updateButton/label=TextMeshProUGUI{m_text:'Update'}",
                 "/laterButton=UnityEngine.UI.Button{m_OnClick:'@VersionUpdateController.Later'}", "/laterButton/label=TextMeshProUGUI{m_text:'Later'}",
                 "/closeButton=UnityEngine.UI.Button{m_OnClick:'@VersionUpdateController.Close'}", "/closeButton/label=TextMeshProUGUI{m_text:'Close'}" } },
             { "VersionUpdateController.updateAvailable", new[] { "-", "UnityEngine.UI.Button{m_OnClick:'@VersionUpdateController.ShowUpdateDialog'}", "/label=TextMeshProUGUI{m_text:'Update available'}" } },
-            // LMS (S): list item prefabs; a search bar's typing and reset button
+            // LMS: list item prefabs; a search bar's typing and reset button
             { "LMSMainView.courseDisplayButton", new[] { "prefab" } }, { "LMSMainView._courseEnrolledButton", new[] { "prefab" } },
             { "Searchbar.inputField", new[] { "AdvancedInputField{OnValueChanged:'@Searchbar.OnTyping'}" } }, { "Searchbar.resetButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@Searchbar.OnReset'}" } },
             { "LMSMainView._inprogressCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton", "-" } },
             { "LMSMainView._completedCourseLoopListView2", new[] { "+EnrolledCourseButton=EnrolledCourseButton", "-" } },
             { "ReviewContainer._loopListView2", new[] { "+ReviewDisplayUnit=ReviewDisplayUnit" } },
             { "StudentContainer._loopListView2", new[] { "+StudentEnrollmentUnit=StudentEnrollmentUnit" } },
-            // dashboard (Q): the summary's sortable header cells, the metrics lists' items
+            // dashboard: the summary's sortable header cells, the metrics lists' items
             { "Summary._labels", new[] { "^Button", "^ObjectHighlightOnHover" } }, { "Summary._canvasRowParent", new[] { "/Header" } },
             { "MetricsListVC._metricTypeLoopList", new[] { "+MetricsItemPrefabTVC=MetricsItemTVC" } },
             { "MetricsListVC._metricsitemLoopList", new[] { "+MetricsItemListTVC=MetricsItemListTVC" } },
-            // competitions (R): list item prefabs
+            // competitions: list item prefabs
             { "ActiveCompeitionContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
             { "HistoryContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
             { "InvitesContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
             { "UpcomingTournamentContainer._loopListView2", new[] { "+ChallengeAndTournamentButton=CompetitionTab" } },
             { "ScoreboardContainer._participantScrollView", new[] { "+ParticipantStatusTab=UserScoreTab" } },
             { "ScoreboardContainer._invitesScrollView", new[] { "+InviteStatusTab=InviteStatusTab", "-" } }, // a tab page, closed until chosen
-            // legacy screens (K4): row and field prefabs laid out as their code reads them (children by index or by name)
+            // legacy screens: row and field prefabs laid out as their code reads them (children by index or by name)
             { "SimpleFormsListController.SimpleFormsListPrefab", new[] { "Button", "/Icon", "/Title=Text", "/Subtitle=Text" } },
             { "FormComponents.TextPrefab", new[] { "ComponentIdentifier", "/Label=TextMeshProUGUI", "/Input=AdvancedInputField" } },
             { "FormComponents.ParagraphPrefab", new[] { "ComponentIdentifier", "/Label=TextMeshProUGUI", "/Input=AdvancedInputField" } },
@@ -222,7 +222,7 @@ namespace Player
                 "/About/date", "/About/date/text=Text", "/About/phone", "/About/phone/text=Text" } },
             { "FilterControllerr.FilterTextPrefab", new[] { "/Label=Text", "/Input=InputField", "/Input/Placeholder=Text" } },
             { "FilterControllerr.FilterDropDownPrefab", new[] { "/Label=Text", "/Input=Dropdown" } },
-            // GPS trail (C11): the location tracer draws its own line, not the trail's polyline
+            // GPS trail: the location tracer draws its own line, not the trail's polyline
             { "PathTracer.line", new string[0] },
             // section tabs: each tab's button highlights; pickers and popups open over their screen (their tweener is their own)
             { "UISectionController.connectedButton", new[] { "ObjectHighlightOnHover" } },
@@ -239,14 +239,14 @@ namespace Player
             { "SunroofEstimator.body", new[] { "-" } }, { "SunroofEstimator.loading", new[] { "-" } },
             { "SearchPanel.searchPanel", new[] { "-" } }, { "SearchPanel.searchUIButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@SearchPanel.SwitchView'}" } }, { "AttachmentPopup._uiModalTweenerController", new[] { "-" } }, { "AttachmentPopup.tagsDropdown", new[] { "^HorizontalLayoutGroup" } },
             { "AnnocementVC.announcementHoldertvc", new[] { "prefab" } }, // an announcement card is made from it
-            // areas (D): the edit panel's name, description, team switch, rep and team sit in the fades that edit mode shows (the rep and
+            // areas: the edit panel's name, description, team switch, rep and team sit in the fades that edit mode shows (the rep and
             // team fades are saved faded out, so that their dropdowns start with the scene and apply the area's reps on its first edit)
             { "AreaInteraction.areaLabelEditAlpha", new[] { "-" } }, { "AreaInteraction.areaDescrEditAlpha", new[] { "-" } }, { "AreaInteraction.teamToggleAlpha", new[] { "-" } },
             { "AreaInteraction.areaLabelName", new[] { ">areaLabelEditAlpha" } }, { "AreaInteraction.areaDescrEdit", new[] { ">areaDescrEditAlpha" } },
             { "AreaInteraction.teamToggle", new[] { ">teamToggleAlpha" } }, { "AreaInteraction.salesRepEdit", new[] { ">areaSalesEditAlpha" } },
             { "AreaInteraction.teamEdit", new[] { ">teamEditAlpha" } }, { "AreaInteraction.areaSalesEditAlpha", FadedOut },
             { "AreaInteraction.teamEditAlpha", FadedOut },
-            // weather (G1): the weather mode's panel (flipped on by the mode) holds the filters; the settings (dates, sliders) open from it
+            // weather: the weather mode's panel (flipped on by the mode) holds the filters; the settings (dates, sliders) open from it
             { "HailTraceController.objectsToToggle", new[] { "-" } },
             { "ChipController.chipText", new[] { ">chipSelectButton" } }, // a chip's label sits on its button
             { "HailTraceController.meteorologistToggle", new[] { ">objectsToToggle0" } }, { "HailTraceController.algorithmToggle", new[] { ">objectsToToggle0" } },
@@ -259,7 +259,7 @@ namespace Player
             { "PinWizard.bgScreem", new[] { "-" } }, { "PinWizard.firstName", new[] { "^HorizontalLayoutGroup" } }, { "PinWizard.notes", new[] { "^HorizontalLayoutGroup" } },
             { "SwipeMenuVC.scrollbar", new[] { "UnityEngine.UI.Scrollbar" } }, // the announcements' pager snaps its scrollbar
             { "AdvanceFilterPopup._uiModalTweenerController", new[] { "-" } },
-            // gameplan (R2): its page holds the panel of tiles that the app shows once the data are in, and beside it the rep and date
+            // gameplan: its page holds the panel of tiles that the app shows once the data are in, and beside it the rep and date
             // pickers, the loader and the goal and profile panels that the app switches (the panel's Hide switches its children off
             // before a picker could start, its Show switches them all on again); the profile's financial goal is in the goal panel
             { "GameplanDataManager.gameplanPanel", new[] { ">GameplanParentEnableManager" } }, { "GameplanDataManager.loader", new[] { ">GameplanParentEnableManager" } },
@@ -270,12 +270,12 @@ namespace Player
             { "ProfileManager.financialGoalsGameplan", new[] { ">GameplanParentEnableManager/financialGoalPanel" } },
             { "LoadingScreenManager.loadingScreen", new[] { "/logo=Image", "/loadingText=TextMeshProUGUI" } }, // the loading screen's logo and text fade with it
             { "CreateChat.selfUiFadeAlpha", new[] { "=" } }, // the new-chat window fades itself out once the chat is made
-            { "OwnerPopup.permitDataButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@OwnerPopup.OnPermitDataButtonClick'}" } }, // homeowners (F2): the popup's permits button
+            { "OwnerPopup.permitDataButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@OwnerPopup.OnPermitDataButtonClick'}" } }, // homeowners: the popup's permits button
             { "OwnerPopup.ownerMenu", new[] { "/dropPinButton=UnityEngine.UI.Button{m_OnClick:'@MarkerPlacer.ShowMenuFromOwners'}", "/dropPinButton/label=TextMeshProUGUI{m_text:'Drop a pin'}" } }, // and its wheel's pin button
-            { "AreaSpawner.areaPin", new[] { "prefab" } }, // areas (D): the corner that an area's points are made from (no corner lies in the scene at the screen's centre)
-            { "NotificationsItem.readBtn", new[] { "RectTransform{m_AnchoredPosition:{x:-400,y:0}}" } }, // notifications (P1): a row's read button at its left, delete at its right
+            { "AreaSpawner.areaPin", new[] { "prefab" } }, // areas: the corner that an area's points are made from (no corner lies in the scene at the screen's centre)
+            { "NotificationsItem.readBtn", new[] { "RectTransform{m_AnchoredPosition:{x:-400,y:0}}" } }, // notifications: a row's read button at its left, delete at its right
             { "NotificationsItem.deleteBtn", new[] { "RectTransform{m_AnchoredPosition:{x:400,y:0}}" } },
-            { "AreaBuilder.drawArea", new[] { "RectTransform{m_AnchoredPosition:{x:540,y:960},m_SizeDelta:{x:1080,y:1920}}" } }, // areas (D2): the lasso draws anywhere on the screen
+            { "AreaBuilder.drawArea", new[] { "RectTransform{m_AnchoredPosition:{x:540,y:960},m_SizeDelta:{x:1080,y:1920}}" } }, // areas: the lasso draws anywhere on the screen
         };
 
         /// <summary>Components ("Name") and named children ("/Name") that a component's code looks up beside or under itself.</summary>
@@ -296,15 +296,15 @@ namespace Player
             { "LeaderboardWidget", new[] { "DoubleTapActivationScript" } }, { "StatisticsChartWidget", new[] { "DoubleTapActivationScript" } },
             { "NotificationSwipeController", new[] { "LoopListView2" } }, { "PathManager", new[] { "Polyline" } }, { "PressedBtn", new[] { "Button" } },
             { "SelectedPictureView", new[] { "ImageLoader" } }, { "StatManager", new[] { "ExitManager" } }, { "SysalinForms", new[] { "FormComponents" } },
-            // LMS (S): the course and lesson views and the review popup start closed; the review and student lists are tab
+            // LMS: the course and lesson views and the review popup start closed; the review and student lists are tab
             // pages of the course view; the lesson list is shared by the course view and the lesson view.
-            // profile (W): the business-card QR page is closed at start (its page opens it)
+            // profile: the business-card QR page is closed at start (its page opens it)
             { "BizcardQRController", new[] { "-" } },
-            // forms (K): file fields find the attachment popup two levels up (on the form window)
+            // forms: file fields find the attachment popup two levels up (on the form window)
             { "FormsController", new[] { "AttachmentPopupLink" } },
-            // list screen (I): a page of its own, closed while the map shows (opening it switches the map's filters to list mode)
+            // list screen: a page of its own, closed while the map shows (opening it switches the map's filters to list mode)
             { "ListController", new[] { "-" } },
-            // job board (J): its popups open over the board
+            // job board: its popups open over the board
             { "ChangeJobStatusPopup", new[] { "-" } }, { "AdvancedFilterPopup", new[] { "-" } },
             { "ReviewPopup", new[] { "-" } }, { "ReviewContainer", new[] { ">CourseViewUI", "-" } }, { "StudentContainer", new[] { ">CourseViewUI", "-" } },
             { "LessonsContainer", new[] { "LoopListView2", "+LessonButton=LessonButton", ">CourseViewUI" } },
@@ -312,25 +312,25 @@ namespace Player
             { "EnrolledCourseButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@EnrolledCourseButton.Resume'}" } }, { "LessonButton", new[] { "UnityEngine.UI.Button{m_OnClick:'@LessonButton.OnClick'}" } },
             { "RadialMenu", new[] { "MapFollower", "-" } },
             { "UIHover", new[] { "Image", "TextMeshProUGUI" } },
-            // dashboard (Q): widget cards sit in a layout; progress and completion live on the home page, closed at start
+            // dashboard: widget cards sit in a layout; progress and completion live on the home page, closed at start
             { "WidgetViewManager", new[] { "^VerticalLayoutGroup" } }, { "Goals", new[] { "^VerticalLayoutGroup" } },
             { "ProgressWidgetController", new[] { "-" } }, { "CompletionController", new[] { "-" } }, { "AddProposalPopup", new[] { "-" } }, { "OAuthController", new[] { "-" } }, { "WidgetBase", new[] { "WidgetViewManager" } },
-            { "CompetitionSection", new[] { "-" } }, // competitions (R): the menu's "Competition" page, closed at start
-            // legacy screens (K4): closed until opened (the lead list and the filter panel load when they open)
+            { "CompetitionSection", new[] { "-" } }, // competitions: the menu's "Competition" page, closed at start
+            // legacy screens: closed until opened (the lead list and the filter panel load when they open)
             { "SimpleFormsListController", new[] { "-" } }, { "AttachmentsController", new[] { "-" } }, { "MainListScreen", new[] { "-" } }, { "FilterControllerr", new[] { "-" } },
             // the menu's other pages (closed at start) and the screens that sit on a page
             { "MayDayDashboard", new[] { "-" } }, { "LeaderboardController", new[] { "-" } }, { "ChatUserListHandler", new[] { "-" } }, { "JobsKanbanBoard", new[] { "-" } },
             { "ActiveCompeitionContainer", new[] { ">CompetitionSection" } }, { "HistoryContainer", new[] { ">CompetitionSection" } },
             { "InvitesContainer", new[] { ">CompetitionSection" } }, { "UpcomingTournamentContainer", new[] { ">CompetitionSection" } },
             { "ScoreboardContainer", new[] { ">CompetitionSection" } }, { "CreateCompetitionPanel", new[] { ">CompetitionSection" } },
-            { "MyDaySchedule", new[] { ">MayDayDashboard" } }, // My Day (H4): the day schedule is on the My Day page
-            // profile (W1): the profile page (closed; its button opens it) holds the profile's fields and the rep's schedules, while the
-            // manager loads the profile at start; gameplan (R2): its page (closed; its button opens it, and it reloads on each opening)
+            { "MyDaySchedule", new[] { ">MayDayDashboard" } }, // My Day: the day schedule is on the My Day page
+            // profile: the profile page (closed; its button opens it) holds the profile's fields and the rep's schedules, while the
+            // manager loads the profile at start; gameplan: its page (closed; its button opens it, and it reloads on each opening)
             { "ProfileManager", new[] { "/profilePage=-", "/expGroup=ToggleGroup", "/speedGroup=ToggleGroup", "<profilePage" } }, { "KnockingSchedule", new[] { ">ProfileManager/profilePage" } },
             { "CalendarAvailability", new[] { ">ProfileManager/profilePage" } }, { "GameplanParentEnableManager", new[] { "-" } },
             { "GameplanDataManager", new[] { "<gameplanPanel" } }, { "MetricsContainerPanelManager", new[] { ">GameplanParentEnableManager" } },
             { "BarGraphsManager", new[] { ">GoalsWidgetManager/goalsPanel" } }, // the goals widget's graphs show in its panel once its data are in
-            { "GoalsUIManager", new[] { ">GoalsWidgetManager" } }, // gamification (R1): the widget's goals, achievements and badges switch
+            { "GoalsUIManager", new[] { ">GoalsWidgetManager" } }, // gamification: the widget's goals, achievements and badges switch
             // pickers open when asked; the date and time picker's wheels sit in its window
             { "UserMultiPicker", new[] { "-" } }, { "CustomDate", new[] { "-" } }, { "DateTimePicker", new[] { "<mainWindow" } },
             // popups and cards whose window opens them (their contents sit in it; closed at start)
@@ -363,14 +363,14 @@ namespace Player
         /// method, else JSON of the field's type.</summary>
         public static readonly Dictionary<string, string> Values = new Dictionary<string, string>
         {
-            // navigation (B): the menu's built-in pages (index 0 = the default screen, the map), the bottom bar's sections
+            // navigation: the menu's built-in pages (index 0 = the default screen, the map), the bottom bar's sections
             { "NavigationMenu._arrayOfDevelopedFeatures", "[{Label:'Canvassing',IsDefaultPinned:true,Page:{}},{Label:'Competition',Page:'@CompetitionSection'},{Label:'My Day',Page:'@MayDayDashboard'}," +
                 "{Label:'Leaderboard',Page:'@LeaderboardController'},{Label:'Learning',_onFeatureActive:'@LMSLauncher.Open'},{Label:'Chat',Page:'@ChatUserListHandler',_onFeatureActive:'@ChatUserListHandler.LoadUsers'}," +
                 "{Label:'Job Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openSalesBoard'},{Label:'Dispatch Board',Page:'@JobsKanbanBoard',_onFeatureActive:'@JobsKanbanBoard.openJobBoard'}]" },
             // the bottom bar: home (the default screen), the notification centre, quick search (shown by the setting)
             { "NavigationBar.sections", "[{OnSectionSelected:'@NavigationBar.OpenHome'},{OpenAlways:true,OnSectionSelected:'@NotificationsController.Open'},{OnSectionSelected:'@NavigationMenu.OpenCustomSearch'}]" },
             { "MenuListView.dropdown", "*" }, { "CustomerListView._searchTermsDropdown", "*" },
-            // settings (X): the map providers (index 4 = Nearmap), the choices of the dropdowns (rotation lock in RotationLock's order)
+            // settings: the map providers (index 4 = Nearmap), the choices of the dropdowns (rotation lock in RotationLock's order)
             { "SettingsController.allMaps", "[{mapName:'Google',providerId:'google',MapTypes:['google.satellite','google.relief','google.terrain']}," +
                 "{mapName:'ArcGIS',providerId:'arcgis',MapTypes:['arcgis.worldimagery','arcgis.worldstreetmap']},{mapName:'OpenStreetMap',providerId:'osm',MapTypes:['osm.mapnik']}," +
                 "{mapName:'Apple Maps',providerId:'apple',MapTypes:['apple.standard','apple.satellite']},{mapName:'Nearmap',providerId:'nearmaps',MapTypes:['nearmaps.vertical']}]" },
@@ -379,37 +379,37 @@ namespace Player
             { "SettingsUI.rotationLock", "{m_Options:[{m_Text:'Auto'},{m_Text:'Portrait'},{m_Text:'Landscape'}]}" },
             { "SettingsUI._themeDropdown", "{m_Options:[{m_Text:'Light'},{m_Text:'Dark'}]}" },
             { "SettingsUI.pinSize", "{m_MinValue:0.5,m_MaxValue:2,m_Value:1}" }, { "SettingsUI.homeOwnerSize", "{m_MinValue:0.5,m_MaxValue:2,m_Value:1}" },
-            // job board (J): the columns sit in the board's scroll view (hidden while a board loads)
+            // job board: the columns sit in the board's scroll view (hidden while a board loads)
             { "JobsKanbanBoard.ChildScrollView", "'=_boardColumnContainerRow'" },
-            // list screen (I): the search fields and the filter tabs the list reads by id
+            // list screen: the search fields and the filter tabs the list reads by id
             { "ListController.searchOptions", "[{label:'First name',value:'firstname'},{label:'Last name',value:'lastname'},{label:'Address',value:'address1'},{label:'City',value:'city'}]" },
             { "FilterController.filters", "[{$type:'PinFilterTab',id:'pins1'},{$type:'SalesFilterTab',id:'uuid_setter',isCanvasser:true},{$type:'SalesFilterTab',id:'uuid_sales'}," +
                 "{$type:'SalesFilterTab',id:'uuid_assigned'},{$type:'TeamFilterTab',id:'uuid_team'},{$type:'AppointmentFilterTab',id:'appt'},{$type:'JobStatusFilterTab',id:'jobs'}," +
                 "{$type:'MyDayFilterTab',id:'myDay',subMenu:{arrayOfOptions:[{$type:'TaskFilter',filterID:'Appointments'},{$type:'TaskFilter',filterID:'Follow Up'},{$type:'TaskFilter',filterID:'Needs Status'}]}},{$type:'Search',id:'search',subMenu:{arrayOfOptions:[{$type:'SarchFilter'}]}},{$type:'DatesFilterTab',id:'start_date'},{$type:'DatesFilterTab',id:'end_date'}," +
                 "{$type:'DatesFilterTab',id:'appt_start_date'},{$type:'DatesFilterTab',id:'appt_end_date'}]" },
             { "MarkerDynamicScroll.colors", "[{r:0.18,g:0.53,b:0.87,a:1},{r:0.98,g:0.55,b:0,a:1},{r:0.26,g:0.63,b:0.28,a:1}]" },
-            // forms (K): a field prefab for each field type
+            // forms: a field prefab for each field type
             { "FormsController.formPrefabs", "[" + string.Join(",", new[] { "h1:H1Form", "p:PForm", "text:TextForm", "number:NumberForm", "decimal:DecimalsForm",
                 "password:PasswordForm", "textarea:TextAreaForm", "file:FileForm", "select:DropdownForm", "yesno:SwitchForm", "checkbox:CheckBoxForm",
                 "radio:RadioForm", "date:DateForm", "time:TimeForm" }.Select(p => p.Split(':')).Select(p => $"{{type:'{p[0]}',prefab:{{$type:'{p[1]}'}}}}")) + "]" },
-            // profile (W): the experience and speed choices
+            // profile: the experience and speed choices
             // the date and time picker: a 12-hour clock, a minute wheel of 1-minute steps
             { "DateTimePicker.hourMode", "12" }, { "DateTimePicker.minuteMode", "60" },
             { "DateTimePicker.hoursScroll", "{mSnapSlot:1}" }, { "DateTimePicker.minuteScroll", "{mSnapSlot:1}" },
             { "DateTimePicker.monthScroll", "{mSnapSlot:1}" }, { "DateTimePicker.daysScroll", "{mSnapSlot:1}" }, { "DateTimePicker.yearScroll", "{mSnapSlot:1}" },
-            // list screen (I): the old filter popup's sort filter and place filters, which the filter handler fills
+            // list screen: the old filter popup's sort filter and place filters, which the filter handler fills
             { "FilterPopupOld.arrayOfAvailableFilters", "[{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'Sort by',filterId:'sortname'},dropdown:{m_Options:[{m_Text:'Date'},{m_Text:'Name '}]}}," +
                 "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'State',filterId:'state'},dropdown:{m_Options:[{m_Text:'All'}]}}," +
                 "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'County',filterId:'county'},dropdown:{m_Options:[{m_Text:'All'}]}}," +
                 "{$type:'DropdownFilterContainerOld',filterDataOld:{filterName:'City',filterId:'city'},dropdown:{m_Options:[{m_Text:'All'}]}}]" },
-            // quick filters (I4): the common filter popup's filters (a chosen one shows as a chip)
+            // quick filters: the common filter popup's filters (a chosen one shows as a chip)
             { "CommonFiltersPopup.arrayOfAvailableFilters", "[{$type:'DropdownFilter',filterName:'Pin type',dropdown:{m_Options:[{m_Text:'All'},{m_Text:'Not Home'},{m_Text:'Not Interested'}," +
                 "{m_Text:'Call Back'},{m_Text:'Lead'},{m_Text:'Appointment'},{m_Text:'Sold'},{m_Text:'Do Not Knock'}]}},{$type:'DropdownFilter',filterName:'Created',dropdown:{m_Options:[{m_Text:'Any time'}," +
                 "{m_Text:'Today'},{m_Text:'This week'},{m_Text:'This month'}]}}]" },
             // section tabs: each controller's pages (the scoreboard's invites page loads the invites when chosen)
             { "ScoreboardContainer._tabSectionController", "{sections:[{associatedPage:'=../_participantScrollView'},{associatedPage:'=../_invitesScrollView',OnSectionSelected:'@ScoreboardContainer.UpdateInviteBoard'}]}" },
             { "CourseViewUI._uiSectionController", "{sections:[{associatedPage:'@LessonsContainer'},{associatedPage:'@ReviewContainer'},{associatedPage:'@StudentContainer'}]}" },
-            { "LMSMainView._searchbar", "{OnTypingSearch:'@LMSMainView.OnSearchTyping',OnResetSearch:'@LMSMainView.OnSearchReset'}" }, // LMS (S2): the catalogue search
+            { "LMSMainView._searchbar", "{OnTypingSearch:'@LMSMainView.OnSearchTyping',OnResetSearch:'@LMSMainView.OnSearchReset'}" }, // LMS: the catalogue search
             { "LMSMainView._sectionController", "{sections:[{associatedPage:'=../courseCatalogParent'},{associatedPage:'=../_inprogressCourseLoopListView2'},{associatedPage:'=../_completedCourseLoopListView2'}]}" },
             { "CreateDesignRequestPopup._uiSectionController", "{sections:[{associatedPage:'=../_detailsSection'},{associatedPage:'=../_usageSection'},{associatedPage:'=../_designerSection'},{associatedPage:'=../_notesSection'}]}" },
             { "DesignRequestUsageSection._monthlyBillCalculationSection", "{sections:2}" },
@@ -421,31 +421,31 @@ namespace Player
             { "EmployeePreviewCardController.profileImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },
             { "EmployeePreviewCardController.bannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },
             { "EmployeePreviewCardController.QRBannerImage", "{onImageLoadded:'@AutoAspectRatioFitter.UpdateAspectRatio'}" },
-            { "Chart.users", "{excludeYourself:true}" }, // dashboard (Q4): the chart's picker offers the others (the user's own row is always there)
+            { "Chart.users", "{excludeYourself:true}" }, // dashboard: the chart's picker offers the others (the user's own row is always there)
             { "IntroCardController.sectionDropdown", "{m_Options:[{m_Text:'Bio'},{m_Text:'Video'},{m_Text:'Slideshow'}]}" }, // the kinds of section a card adds
             { "DragEventHelperScript.parentPrefab", "'=..'" }, // a notification's swipe handle sits on its row
             { "NotificationsController.swipeController", "'=_uiModalTweenerController/mLoopListView'" }, // the list, in the window
             { "VersionUpdateController.windowsUpdateURL", "'https://server2.appserver.example/sysalin/portal/downloads/program-setup.exe'" },
-            // shifts (T): the week's working days, Monday first (Saturday and Sunday get no shift)
+            // shifts: the week's working days, Monday first (Saturday and Sunday get no shift)
             { "TimeController.workDays", "[{day:1},{day:2},{day:3},{day:4},{day:5},{day:6},{day:0}]" },
-            // background (Y): what the exit manager saves on pause and quit
+            // background: what the exit manager saves on pause and quit
             { "ExitManager.exitToCollect", "['@ViewLoader','@TimeController','@StatManager','@MarkerPlacer']" },
-            { "ProfileManager.expSelection", "[{m_Group:'=../expGroup'},{m_Group:'=../expGroup'},{m_Group:'=../expGroup'}]" }, // profile (W1): each set in its toggle group
+            { "ProfileManager.expSelection", "[{m_Group:'=../expGroup'},{m_Group:'=../expGroup'},{m_Group:'=../expGroup'}]" }, // profile: each set in its toggle group
             { "ProfileManager.speedSelection", "[{m_Group:'=../speedGroup'},{m_Group:'=../speedGroup'},{m_Group:'=../speedGroup'}]" },
             { "DayTime.isEnabled", "{m_IsOn:true}" }, // a schedule day counts as working until its toggle is switched off
-            { "ChatUserListHandler.mLoopListView", "'=chatContentWindow'" }, // chat (O): the conversation list fills the content window
-            // chat (O): the info button shows the channel's info screen
+            { "ChatUserListHandler.mLoopListView", "'=chatContentWindow'" }, // chat: the conversation list fills the content window
+            // chat: the info button shows the channel's info screen
             { "ChatChannelWindow.channelInfoButton", "{m_OnClick:'@ChannelInfo.SetActive'}" },
-            { "NotesPopup._noteText", "{OnValueChanged:'@NotesPopup.TrackUserSelection'}" }, // notes (L2): typing "@" opens the user picker
-            // notifications (P): an icon per notification type
+            { "NotesPopup._noteText", "{OnValueChanged:'@NotesPopup.TrackUserSelection'}" }, // notes: typing "@" opens the user picker
+            // notifications: an icon per notification type
             { "NotificationsController.icons", "[{id:'MSG'},{id:'NOTE'},{id:'APPT'},{id:'TASK'},{id:'AREA'},{id:'COMPETITION'}]" },
-            // background (Y): a release build checks the server's versions (no test reply)
+            // background: a release build checks the server's versions (no test reply)
             { "VersionUpdateController.isTesting", "false" }, { "VersionUpdateController.initialRequestDelay", "2" },
-            // dashboard (Q): period choices, dropdowns with a placeholder, the summary's header cells, the counted stats
-            // map (C, D): the edit container and the pin and area layers span the canvas (1080x1920 units)
+            // dashboard: period choices, dropdowns with a placeholder, the summary's header cells, the counted stats
+            // map: the edit container and the pin and area layers span the canvas (1080x1920 units)
             { "MapMover.containerEdit", "{m_SizeDelta:{x:1080,y:1920}}" }, { "ClusterSystem.container", "{m_SizeDelta:{x:1080,y:1920}}" },
             { "AreaSpawner.container", "{m_SizeDelta:{x:1080,y:1920}}" },
-            // weather (G1): the search radius (miles) and minimum hail size sliders, the weather types shown
+            // weather: the search radius (miles) and minimum hail size sliders, the weather types shown
             { "HailTraceController.radius", "{m_MinValue:1,m_MaxValue:20}" }, { "HailTraceController.minHailSize", "{m_MinValue:0.75,m_MaxValue:4}" },
             { "HailTraceController.meteorologistToggle", "{m_IsOn:true}" }, { "HailTraceController.algorithmToggle", "{m_IsOn:true}" },
             { "HailTraceController.windSpeedToggle", "{m_IsOn:true}" }, { "HailTraceController.tornadoToggle", "{m_IsOn:true}" },
@@ -453,7 +453,7 @@ namespace Player
             { "WeatherManager.meteorlogistHailSizeColors", Scale(6) }, { "WeatherManager.algorithmHailSizeColors", Scale(14) },
             { "WeatherManager.meteorlogistWindSpeedColors", Scale(10) }, { "WeatherManager.meteorlogistTornadoColors", Scale(3) },
             { "WeatherManager.mapContainer", "{m_SizeDelta:{x:1080,y:1920}}" },
-            // areas (D): the fill colours a new area picks from
+            // areas: the fill colours a new area picks from
             { "Area3d.colors", "[{r:0.18,g:0.53,b:0.87,a:1},{r:0.95,g:0.61,b:0.07,a:1},{r:0.15,g:0.68,b:0.38,a:1},{r:0.56,g:0.27,b:0.68,a:1}]" },
             { "Summary.period", Periods }, { "Summary.periodDropdown", "*" }, { "Summary._labels", "6" }, { "Summary._holders", "6" },
             { "SummaryCanvasRow._labels", "6" }, { "SummaryCanvasRow._holders", "6" },
@@ -464,27 +464,27 @@ namespace Player
             { "Goals.period", "[{label:'Day',value:'today'},{label:'Week',value:'week'},{label:'Month',value:'month'},{label:'Year',value:'year'}]" },
             { "ProgressWidgetController.period", Periods }, { "ProgressWidgetController.progressItemIcons", "5" },
             { "CompletionController.period", Periods },
-            // appointments (H): the slot grid's day columns
+            // appointments: the slot grid's day columns
             { "MainScheduler.dates", "7" }, { "SchedulerRow.slots", "7" }, { "CalendarAvailability.daysToggle", "7" },
-            { "OwnerFilterController.filterColors", TimeColors }, // homeowners (F): one colour per filter
+            { "OwnerFilterController.filterColors", TimeColors }, // homeowners: one colour per filter
             { "MyDaySchedule.sevenDaysList", "7" }, { "ScheduleItemController.arrayOfColors", TimeColors }, { "DashboardAppointmentsController.arrayOfColors", TimeColors },
-            // shifts (T): a day's first shift row (the template), the custom schedule's week
+            // shifts: a day's first shift row (the template), the custom schedule's week
             { "DayTime.shifts", "1" }, { "KnockingSchedule.customDays", "7" }, { "TodayCardController.toEnable", "4" }, { "TodayCardController.toEnable2", "4" },
-            // calendar sync (H6): the OAuth clients and the key of the state sent through the browser
+            // calendar sync: the OAuth clients and the key of the state sent through the browser
             { "OAuthController.pass", "'calendar-sync'" }, { "OAuthController.salt", "[83,121,115,97,108,105,110,33]" }, { "OAuthController.iterations", "1000" },
             { "OAuthController._googleClientId", "'sysalin-calendar.apps.googleusercontent.com'" }, { "OAuthController._contextPathGoogle", "'/sysalin/addons/gcal/oauth2callback.jsp'" },
             { "OAuthController._googleResponseType", "'code'" }, { "OAuthController._googleScope", "'https://www.googleapis.com/auth/calendar'" },
             { "OAuthController._microsoft365ClientId", "'sysalin-calendar'" }, { "OAuthController._contextPathMicrosoft", "'/sysalin/addons/gcal/office365callback.jsp'" },
             { "OAuthController._microsoft365ResponseType", "'code'" }, { "OAuthController._microsoft365Scope", "'offline_access Calendars.ReadWrite'" },
-            // card (E): the group check-in's dropdowns show their captions
+            // card: the group check-in's dropdowns show their captions
             { "GroupCheckinController.typeDropdown", "*" }, { "GroupCheckinController.modeDropdown", "*" }, { "ActionScreenQuickMenu.checkinDropdown", "*" },
             { "AddProposalPopup.roofTypeDropDown", "{m_Options:[{m_Text:'Please select'},{m_Text:'Shingle'},{m_Text:'Metal'},{m_Text:'Tile'},{m_Text:'Flat'}]}" },
             { "MetricsListVC.period", Periods }, { "MetricsListVC.dateDropDown", "*" },
             { "DashBoardWidgetsController._portraiteModeWidgetContainer", "{mItemPrefabDataList:6}" }, { "WidgetViewManager.toHide", "1" },
-            // leaderboard (R): periods, group-by choices, the three top slots
+            // leaderboard: periods, group-by choices, the three top slots
             { "LeaderboardController.period", Periods }, { "LeaderboardController.periodDropdown", "*" }, { "LeaderboardController.top3ranks", "3" },
             { "LeaderboardController._groupByOptions", "[{label:'User',value:'user'},{label:'Team',value:'team'}]" },
-            // gamification and competitions (R): dropdown choices, the new competition's choices
+            // gamification and competitions: dropdown choices, the new competition's choices
             { "GoalsWidgetManager.timeFilterDropdown", "{m_Options:[{m_Text:'Daily'},{m_Text:'Weekly'},{m_Text:'Monthly'}]}" },
             { "MetricsContainerPanelManager.timeChangeDropdown", "{m_Options:[{m_Text:'Day'},{m_Text:'Week'},{m_Text:'Month'},{m_Text:'Year'}]}" },
             { "GameplanDataManager.listOfGameplanDataTiles", "6" },
@@ -501,16 +501,16 @@ namespace Player
                 "{statId:'Sales',label:'Sales',supportedPinTypes:['SOLD']},{statId:'Looping',label:'Looping',supportedPinTypes:[]}," +
                 "{statId:'DQ',label:'DQ',supportedPinTypes:[]},{statId:'DoorsKnockedGoal',label:'Doors goal',supportedPinTypes:[]}," +
                 "{statId:'AppointmentsGoal',label:'Appointments goal',supportedPinTypes:[]}]" },
-            // legacy screens (K4): the forms list opens its forms in the form window; the lead list reads the filter panel
+            // legacy screens: the forms list opens its forms in the form window; the lead list reads the filter panel
             { "SimpleFormsListController.SimpleForms", "'@SysalinForms'" }, { "MainListScreen.FilterWindowReference", "'@FilterControllerr'" },
-            // profile (W2): the intro card reads a section's title, text and link from the section popup's own inputs
+            // profile: the intro card reads a section's title, text and link from the section popup's own inputs
             { "IntroCardController.bioTitleTextInputField", "'=introCardUI/popupUI/addSectionUI/bioSection/bioTitleINPT'" }, { "IntroCardController.bioDescriptionInputField", "'=introCardUI/popupUI/addSectionUI/bioSection/bioDescriptionINPT'" },
             { "IntroCardController.videoTitleInputField", "'=introCardUI/popupUI/addSectionUI/videoSection/videoTitleINPT'" }, { "IntroCardController.videoLinkURLInputField", "'=introCardUI/popupUI/addSectionUI/videoSection/videoLinkINPT'" },
             { "IntroCardController.slideTitleInputField", "'=introCardUI/popupUI/addSectionUI/slideshowSection/slideTitleINPT'" },
-            { "IntroCardController.videoPlayerGameObject", "'=introCardUI/popupUI/addSectionUI/videoSection/videoPlayer'" }, // profile (W6): the video section's player
-            { "UndoCardController.undoButton", "{m_OnClick:'@UndoCardController.UndoButton'}" }, // check-in (E4): the undo card's Undo
-            { "AreaInteraction.areaSalesEditAlpha", "{$type:'UiFadeAlpha'}" }, { "AreaInteraction.teamEditAlpha", "{$type:'UiFadeAlpha'}" }, // areas (D): fades
-            { "AreaBuilder.minDistBetweenPointsAtZoom21", "0.002" }, { "AreaBuilder.minDistBetweenPointsAtZoom17", "0.015" }, // areas (D2): a lasso corner every few metres (km)
+            { "IntroCardController.videoPlayerGameObject", "'=introCardUI/popupUI/addSectionUI/videoSection/videoPlayer'" }, // profile: the video section's player
+            { "UndoCardController.undoButton", "{m_OnClick:'@UndoCardController.UndoButton'}" }, // check-in: the undo card's Undo
+            { "AreaInteraction.areaSalesEditAlpha", "{$type:'UiFadeAlpha'}" }, { "AreaInteraction.teamEditAlpha", "{$type:'UiFadeAlpha'}" }, // areas: fades
+            { "AreaBuilder.minDistBetweenPointsAtZoom21", "0.002" }, { "AreaBuilder.minDistBetweenPointsAtZoom17", "0.015" }, // areas: a lasso corner every few metres (km)
         };
 
         // My Day rows: future, past and current hour

@@ -98,7 +98,7 @@ namespace Server
             b.Map("mobile/modules/myday/group_checkin_cmd.jsp", GroupCheckinInit);
             b.Map("mobile/modules/dispatch/job_summary_cmd.jsp", JobSummary);
             b.Map("modules/calendar/cal_slot_cmd.jsp", Calendar);
-            // Generic module lists of the menu (H2/H3/H5-H9 and the APIcaller list screens).
+            // Generic module lists of the menu and the APIcaller list screens.
             foreach (var m in ModuleNames) b.Map(m.path, r => ModuleCmd(r, m.kind));
         }
 

@@ -11,7 +11,7 @@ using static Program.Tests.MapTests;
 
 namespace Program.Tests
 {
-    /// <summary>Areas (jobs D1–D5) and the map's overlays (F1, G1–G3).</summary>
+    /// <summary>Areas and the map's overlays.</summary>
     public class AreaTests
     {
         /// <summary>Signs in as the manager (an area manager) and shows downtown Austin.</summary>
@@ -120,7 +120,7 @@ namespace Program.Tests
             else Assert.Equal(savedAs, Field(added.Single(), "label"));
         }
 
-        /// <summary>D2 by lasso: the finger held and drawn round a block; a stroke too short for 3 corners is refused.</summary>
+        /// <summary>An area by lasso: the finger held and drawn round a block; a stroke too short for 3 corners is refused.</summary>
         [Theory]
         [InlineData("drag -97.7440 30.2640 -97.7420 30.2640 -97.7420 30.2625 -97.7440 30.2625", true)]
         [InlineData("drag -97.7440 30.2640 -97.74399 30.2640", false)]

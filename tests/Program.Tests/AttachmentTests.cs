@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>Attachments and documents of a record (M): browse, upload from the file browser, filter, search, delete.</summary>
+    /// <summary>Attachments and documents of a record: browse, upload from the file browser, filter, search, delete.</summary>
     public class AttachmentTests
     {
         static void OpenAttachments(string uuid)

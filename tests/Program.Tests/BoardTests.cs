@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>The job board (J): columns and cards, moving a card to another status, filters and sub-boards.</summary>
+    /// <summary>The job board: columns and cards, moving a card to another status, filters and sub-boards.</summary>
     public class BoardTests
     {
         static void OpenJobBoard()

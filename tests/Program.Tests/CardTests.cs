@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>The customer and job card (E) and the homeowner filters (F), as the user reaches them from the map.</summary>
+    /// <summary>The customer and job card and the homeowner filters, as the user reaches them from the map.</summary>
     public class CardTests
     {
         /// <summary>What the screen shows at an object path (first match), or null.</summary>

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>Dashboard widgets and statistics (jobs Q): what each widget shows from the backend's activity records.</summary>
+    /// <summary>Dashboard widgets and statistics: what each widget shows from the backend's activity records.</summary>
     public class DashboardTests
     {
         /// <summary>A serialized (or private) field of a component, as the scene holds it.</summary>

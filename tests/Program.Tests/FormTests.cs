@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>Forms of a record (K): the list, adding a form of a type, filling and saving its pages.</summary>
+    /// <summary>Forms of a record: the list, adding a form of a type, filling and saving its pages.</summary>
     public class FormTests
     {
         static T Field<T>(string label) where T : FormBase =>
@@ -81,7 +81,7 @@ namespace Program.Tests
             Assert.Equal(("c-1", "roof"), (stored["parentUuid"]?.ToString(), stored["label"]?.ToString()));
         }
 
-        /// <summary>The legacy screens (K4) reach the backend through APIcaller's base: the forms list, a form, its save, the attachments.</summary>
+        /// <summary>The legacy screens reach the backend through APIcaller's base: the forms list, a form, its save, the attachments.</summary>
         [Fact]
         public void TheLegacyFormScreensListOpenSaveAndShowAttachments()
         {

@@ -13,7 +13,7 @@ using static Program.Tests.DashboardTests;
 
 namespace Program.Tests
 {
-    /// <summary>Gamification, leaderboard and competitions (jobs R).</summary>
+    /// <summary>Gamification, leaderboard and competitions.</summary>
     public class GamificationTests
     {
         static List<string> Strings(JsonNode n) => (n as JsonArray)?.Select(x => x.ToString()).ToList() ?? new List<string>();

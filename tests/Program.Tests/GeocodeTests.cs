@@ -6,8 +6,8 @@ using static Program.Tests.MapTests;
 
 namespace Program.Tests
 {
-    /// <summary>The jobs that need the geocoder (Radar's stand-in): homeowners (F1–F3, E10), address search (C12),
-    /// customers' and jobs' places (E7, E9), a new pin's address (C3).</summary>
+    /// <summary>The jobs that need the geocoder (Radar's stand-in): homeowners, address search,
+    /// customers' and jobs' places, a new pin's address.</summary>
     public class GeocodeTests
     {
         static T Field<T>(object target, string name) => CardTests.Field<T>(target, name);

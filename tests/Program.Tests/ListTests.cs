@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>The list screen and its filters (I): customers and appointments, search, filter tabs, areas, the My Areas widget.</summary>
+    /// <summary>The list screen and its filters: customers and appointments, search, filter tabs, areas, the My Areas widget.</summary>
     public class ListTests
     {
         /// <summary>The list is a page of its own; opening it (as the bottom bar does) loads the first page.</summary>
@@ -63,7 +63,7 @@ namespace Program.Tests
             Assert.Equal(new[] { option }, filter.GetValue());
         }
 
-        /// <summary>I2: once the list has moved to a tapped appointment's row, a filter that leaves fewer rows than that index still shows them.</summary>
+        /// <summary>Once the list has moved to a tapped appointment's row, a filter that leaves fewer rows than that index still shows them.</summary>
         [Fact]
         public void AFilterAfterTheListMovedToATappedPinShowsItsRows()
         {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>Map and pins (jobs C1–C10): pins in view, clusters, my position, drop, edit, status wheel, delete, history, labels.</summary>
+    /// <summary>Map and pins: pins in view, clusters, my position, drop, edit, status wheel, delete, history, labels.</summary>
     public class MapTests
     {
 
@@ -69,7 +69,7 @@ namespace Program.Tests
 
         static string Toast => Shown("Notification/messageTxt");
 
-        /// <summary>A rep's GPS trail of a day is drawn (the seed's is today's); a day without points draws nothing (C11).</summary>
+        /// <summary>A rep's GPS trail of a day is drawn (the seed's is today's); a day without points draws nothing.</summary>
         [Fact]
         public void ARepsTrailOfADayIsDrawnAndAnEmptyDayDrawsNothing()
         {
@@ -87,7 +87,7 @@ namespace Program.Tests
             Assert.Empty(path.GetComponent<Shapes.Polyline>().points);
         }
 
-        /// <summary>A trail drawn again after an empty day shows its start and end markers again (C11).</summary>
+        /// <summary>A trail drawn again after an empty day shows its start and end markers again.</summary>
         [Fact]
         public void ATrailDrawnAgainAfterAnEmptyDayShowsItsStartAndEndMarkers()
         {

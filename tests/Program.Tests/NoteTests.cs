@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>Notes of a record (L): the list, adding one with @mentions, editing and deleting.</summary>
+    /// <summary>Notes of a record: the list, adding one with @mentions, editing and deleting.</summary>
     public class NoteTests
     {
         static void OpenNotes(string uuid)

@@ -95,7 +95,7 @@ namespace Program.Tests
             Assert.Single(DashboardTests.F<GameObject>(card, "slideshowSection").GetComponentsInChildren<Slides>(true));
         }
 
-        /// <summary>W2: a bio section added through the card's add and save buttons, then renamed through its edit button.</summary>
+        /// <summary>A bio section added through the card's add and save buttons, then renamed through its edit button.</summary>
         [Fact]
         public void ASectionIsAddedAndEditedThroughTheCardsButtons()
         {

@@ -13,7 +13,7 @@ using static Program.Tests.CardTests;
 
 namespace Program.Tests
 {
-    /// <summary>Appointments, My Day and the calendar (H), the punch clock and shifts (T).</summary>
+    /// <summary>Appointments, My Day and the calendar, the punch clock and shifts.</summary>
     public class ScheduleTests
     {
         static string[] Rows<T>(Component parent, Func<T, string> text) where T : Component =>
