@@ -191,16 +191,16 @@ public class PermitDataDisplayController : MonoBehaviour
 	/// </summary>
 	private void ApplyCombinedFilter()
 	{
-		List<SysalinPermitData> allPermitData = _allPermitData;
+		List<SysalinPermitData> filteredPermitData = _allPermitData;
 		if (_selectedStatus != "All")
 		{
-			allPermitData = allPermitData.Where((SysalinPermitData p) => p.BuildingPermitStatus == _selectedStatus).ToList();
+			filteredPermitData = filteredPermitData.Where((SysalinPermitData p) => p.BuildingPermitStatus == _selectedStatus).ToList();
 		}
 		if (_selectedClassifier != "All")
 		{
-			allPermitData = allPermitData.Where((SysalinPermitData p) => p.PermitTypes.Contains(_selectedClassifier)).ToList();
+			filteredPermitData = filteredPermitData.Where((SysalinPermitData p) => p.PermitTypes.Contains(_selectedClassifier)).ToList();
 		}
-		_currentPermitData = allPermitData;
+		_currentPermitData = filteredPermitData;
 		loopListViewPermitScreen.SetListItemCount(_currentPermitData.Count);
 		loopListViewPermitScreen.RefreshAllShownItem();
 		// When nothing matches, the list empties but the dropdown and detail keep the previous
@@ -219,9 +219,9 @@ public class PermitDataDisplayController : MonoBehaviour
 			return null;
 		}
 		LoopListViewItem2 loopListViewItem = listView.NewListViewItem("PermitListRecord");
-		global::Sysalin.Attachments.PermitDataListPrefab component = loopListViewItem.GetComponent<global::Sysalin.Attachments.PermitDataListPrefab>();
-		component.SetData(_currentPermitData[index]);
-		component.OnItemClick(OnItemClick);
+		global::Sysalin.Attachments.PermitDataListPrefab permitRow = loopListViewItem.GetComponent<global::Sysalin.Attachments.PermitDataListPrefab>();
+		permitRow.SetData(_currentPermitData[index]);
+		permitRow.OnItemClick(OnItemClick);
 		return loopListViewItem;
 	}
 
@@ -272,10 +272,10 @@ public class PermitDataDisplayController : MonoBehaviour
 		permitStatus.text = "<b>Status</b>: " + permitData.BuildingPermitStatus;
 		permitEffectiveDate.text = "<b>Effective Date</b>: " + permitData.StatusEffectiveDate.ToShortDateString();
 		permitAgeOfRoof.text = $"<b>Age of Roof</b>: {permitData.AgeOfRoof} years";
-		GridLayoutGroup component = classifierContainer.GetComponent<GridLayoutGroup>();
-		if (component != null)
+		GridLayoutGroup classifierLayout = classifierContainer.GetComponent<GridLayoutGroup>();
+		if (classifierLayout != null)
 		{
-			component.enabled = false;
+			classifierLayout.enabled = false;
 		}
 		// Keeps the first child as a fixed template or header and destroys the rest. The layout is
 		// turned off during this so the children are not laid out again for each removal.
@@ -289,9 +289,9 @@ public class PermitDataDisplayController : MonoBehaviour
 			}
 			UnityEngine.Object.Destroy(item.gameObject);
 		}
-		if (component != null)
+		if (classifierLayout != null)
 		{
-			component.enabled = true;
+			classifierLayout.enabled = true;
 		}
 		foreach (string permitType in permitData.PermitTypes)
 		{
