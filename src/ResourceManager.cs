@@ -29,8 +29,8 @@ public class ResourceManager : MonoBehaviour
     private IEnumerator Unload()
     {
         LoadingScreenManager.ShowBasicLoading(true);
-        var temp = SceneManager.LoadSceneAsync("MapScene");
-        while (!temp.isDone)
+        var sceneLoad = SceneManager.LoadSceneAsync("MapScene");
+        while (!sceneLoad.isDone)
         {
             yield return new WaitForSeconds(0.05f);
         }

@@ -104,9 +104,9 @@ public class SysalinIntroCardAPI : MonoBehaviour
                                 slideShow.Order = currentOrder;
                                 // A missing "images" key yields an empty array here, so the
                                 // slideshow is kept with no links rather than dropped.
-                                foreach (KeyValuePair<string, JSONNode> imagesLinkG in section["images"].AsArray)
+                                foreach (KeyValuePair<string, JSONNode> imageEntry in section["images"].AsArray)
                                 {
-                                    slideShow.imagesLink.Add((string)imagesLinkG.Value);
+                                    slideShow.imagesLink.Add((string)imageEntry.Value);
                                 }
 
                                 sections.slideShowList.Add(slideShow);

@@ -83,9 +83,9 @@ namespace Filter
         public string ExportString()
         {
             string str = "";
-            foreach (var VARIABLE in _selectedParams)
+            foreach (var selectedParam in _selectedParams)
             {
-                str = str + "&" + VARIABLE.Key + "=" + VARIABLE.Value;
+                str = str + "&" + selectedParam.Key + "=" + selectedParam.Value;
             }
 
             Debug.Log(str);
