@@ -44,9 +44,9 @@ public class GameplanDataTileManager : MonoBehaviour
     public void SetTrend(float percentage)
     {
         // Shown relative to target: 75 % reached displays -25 %, 120 % displays 20 %.
-        var p = percentage - 100;
-        trendPercentageText.text = Math.Round(p) + " %";
-        if (p >= 0)
+        var trend = percentage - 100;
+        trendPercentageText.text = Math.Round(trend) + " %";
+        if (trend >= 0)
         {
             // Quaternion (0,0,180,0) is normalised by Unity to a 180 degree turn about z, flipping
             // the arrow to point up.

@@ -169,10 +169,10 @@ public class GameplanManager : MonoBehaviour
             Destroy(child.gameObject);
         }
 
-        foreach (GameplanDataTileObject eG in listOfGameplanObjects)
+        foreach (GameplanDataTileObject gameplanObject in listOfGameplanObjects)
         {
             Instantiate(gameplanDataTileParentPrefeb,
-            gameplanContentParentPanel.transform).GetComponent<GameplanDataTileParentManager>().SetDetails(eG);
+            gameplanContentParentPanel.transform).GetComponent<GameplanDataTileParentManager>().SetDetails(gameplanObject);
         }
 
         // Reached only after every tile has had SetDetails called, so the panel is shown fully
