@@ -68,15 +68,7 @@ namespace Program.Tests
             Assert.Equal("Morgan solar 7.2 kW", Shows("ActionScreen/_uiModalAnimationController/title"));
             Assert.Equal("[input] " + DateTime.Today.ToString("MM-dd-yyyy"), Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_appointmentDateInput/dateInput"));
             Assert.Contains("*Scheduled", Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_dealStageDropdown"));
-        }
-
-        [Fact]
-        public void AJobOpensAsAJobCardOfItsCustomer()
-        {
-            using var app = new App();
-            App.SignInToMap();
-            Player.Commands.Call("ActionScreenLoader.LoadJob j-1");
-            Assert.True(Until(() => Shows("ActionScreen/_uiModalAnimationController/ActionScreenQuickMenu/_appointmentTimeInput/timeInput") == "[input] 10:00 AM" && CardLoaded()));
+            // It opens as a job card of its customer.
             Assert.True(App.Get<ActionScreenQuickMenu>().jobCardEnabled);
             Assert.Equal("c-1", SysalinPreviewCardAPI.SelectedCustomerUuid);
         }

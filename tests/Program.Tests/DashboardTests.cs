@@ -77,23 +77,6 @@ namespace Program.Tests
             custom.OnOkClick();
             Assert.True(App.Run(() => Text(stats, "sits") == "9", 20));
             Assert.Equal(DateTime.Today.AddDays(-4).ToString("MM/dd/yyyy") + "\n" + DateTime.Today.AddDays(-3).ToString("MM/dd/yyyy"), Text(stats, "periodLabel"));
-        }
-
-        [Fact]
-        public void ACustomRangeIsAskedForAgainWhenTheStatisticsAreShownAgain()
-        {
-            using var app = new App();
-            Activity(app, ("u-demo", 0, "sits", 3), ("u-demo", 3, "sits", 4), ("u-demo", 4, "sits", 5));
-            App.SignInToMap();
-            var stats = App.Get<Statistics>();
-            Assert.True(App.Run(() => Text(stats, "sits") == "3", 20));
-            F<TMP_Dropdown>(stats, "periodDropdown").value = 7; // Custom
-            var custom = F<CustomDate>(stats, "customDate");
-            F<TabToggle>(custom, "isRange").Select(1);
-            F<DateInput>(custom, "rangeStartDate").SetValue(DateTime.Today.AddDays(-4));
-            F<DateInput>(custom, "rangeEndDate").SetValue(DateTime.Today.AddDays(-3));
-            custom.OnOkClick();
-            Assert.True(App.Run(() => Text(stats, "sits") == "9", 20));
 
             // Hidden and shown again, the widget reloads the range that its label still shows.
             stats.gameObject.SetActive(false);

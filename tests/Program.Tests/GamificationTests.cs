@@ -257,20 +257,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void GameplanYearTotalsAreThePickedRepsOwn()
-        {
-            using var app = new App();
-            Activity(app, ("u-demo", 0, "appointments", 2), ("u-sam", 0, "appointments", 5));
-            App.SignInToMap();
-            App.Get<GameplanParentEnableManager>().gameObject.SetActive(true);
-            var plan = App.Get<GameplanDataManager>();
-            Assert.True(App.Run(() => plan.listOfGameplanDataObjects.Count == 6 && plan.listOfGameplanDataObjects[3].totalCurrent == 2, 30));
-
-            Player.Commands.Set("GameplanDataManager.userDropdown 2"); // Sam
-            Assert.True(App.Run(() => plan.uuid == "u-sam" && plan.listOfGameplanDataObjects.Count == 6 && plan.listOfGameplanDataObjects[3].totalCurrent == 5, 30));
-        }
-
-        [Fact]
         public void GameplanShowsThePickedRepsDayAgainstTheirTargets()
         {
             using var app = new App();
@@ -279,12 +265,12 @@ namespace Program.Tests
             App.Get<GameplanParentEnableManager>().gameObject.SetActive(true); // the gameplan's button opens its page
             var plan = App.Get<GameplanDataManager>();
             string DayActual(int tile) => plan.listOfGameplanDataTiles[tile].dayActualText.text;
-            Assert.True(App.Run(() => plan.listOfGameplanDataObjects.Count == 6 && DayActual(3) == "2", 30));
+            Assert.True(App.Run(() => plan.listOfGameplanDataObjects.Count == 6 && DayActual(3) == "2" && plan.listOfGameplanDataObjects[3].totalCurrent == 2, 30));
             Assert.Equal("Appointments", plan.listOfGameplanDataTiles[3].headingText.text);
             Assert.Equal("Dana Reyes", plan.userDropdownLabel.text);
 
             Player.Commands.Set("GameplanDataManager.userDropdown 2"); // Sam
-            Assert.True(App.Run(() => plan.uuid == "u-sam" && DayActual(3) == "5", 30));
+            Assert.True(App.Run(() => plan.uuid == "u-sam" && DayActual(3) == "5" && plan.listOfGameplanDataObjects[3].totalCurrent == 5, 30));
             Assert.Equal("Sam Ortiz", plan.userDropdownLabel.text);
             Assert.False(plan.financialGoalPanel.activeSelf); // only for the signed-in rep
 

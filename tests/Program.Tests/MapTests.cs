@@ -69,7 +69,7 @@ namespace Program.Tests
 
         static string Toast => Shown("Notification/messageTxt");
 
-        /// <summary>A rep's GPS trail of a day is drawn (the seed's is today's); a day without points draws nothing.</summary>
+        /// <summary>A rep's GPS trail of a day is drawn (the seed's is today's); a day without points draws nothing, and the day drawn again shows its start and end markers again.</summary>
         [Fact]
         public void ARepsTrailOfADayIsDrawnAndAnEmptyDayDrawsNothing()
         {
@@ -85,20 +85,6 @@ namespace Program.Tests
             Player.Commands.Call("PathManager.InitPath u-demo " + Day(-1));
             Assert.True(App.Run(() => !path.IsPathDrawn, 10));
             Assert.Empty(path.GetComponent<Shapes.Polyline>().points);
-        }
-
-        /// <summary>A trail drawn again after an empty day shows its start and end markers again.</summary>
-        [Fact]
-        public void ATrailDrawnAgainAfterAnEmptyDayShowsItsStartAndEndMarkers()
-        {
-            using var app = new App();
-            App.SignInToMap();
-            var path = App.Get<PathManager.PathManager>();
-            string Day(int days) => DateTime.Today.AddDays(days).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
-            Player.Commands.Call("PathManager.InitPath u-demo " + Day(0));
-            Assert.True(App.Run(() => path.IsPathDrawn, 10));
-            Player.Commands.Call("PathManager.InitPath u-demo " + Day(-1));
-            Assert.True(App.Run(() => !path.IsPathDrawn, 10));
             Player.Commands.Call("PathManager.InitPath u-demo " + Day(0));
             Assert.True(App.Run(() => path.IsPathDrawn, 10));
             Assert.Contains(DashboardTests.F<OnlineMapsMarker3D>(path, "_startMarker"), OnlineMapsMarker3DManager.items);

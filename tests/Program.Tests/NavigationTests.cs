@@ -122,7 +122,7 @@ namespace Program.Tests
             Assert.True(App.Run(() => Shown("ActionScreen/_uiModalAnimationController/title") == "Jamie Chen", 60));
         }
 
-        /// <summary>The advanced filters of the model (here the status) narrow the list at the server.</summary>
+        /// <summary>The advanced filters of the model (here the status) narrow the list at the server, and show the chosen status when reopened.</summary>
         [Fact]
         public void AdvancedFiltersNarrowTheList()
         {
@@ -134,24 +134,11 @@ namespace Program.Tests
             status.value = status.options.FindIndex(o => o.text == "Closed Won");
             Player.Commands.Call("AdvanceFilterPopup.Apply");
             Assert.True(App.Run(() => Texts<MenuListRecord>().SequenceEqual(new[] { "Taylor Brooks" }), 60));
-            Player.Commands.Call("AdvanceFilterPopup.ResetFilters");
-            Assert.True(App.Run(() => Texts<MenuListRecord>().Length == app.Backend.Store.Items("customers").Count(), 60));
-        }
-
-        /// <summary>Reopening the advanced filters shows the status chosen before (a code with a space), so applying again keeps it.</summary>
-        [Fact]
-        public void ReopenedAdvancedFiltersKeepTheChosenStatus()
-        {
-            using var app = new App();
-            OpenMenu();
-            OpenList("Customers");
-            Player.Commands.Call("MenuListView.OpenAdvanceFilters");
-            var status = App.Get<AdvanceFilterPopup>().GetComponentsInChildren<TMP_Dropdown>(true).Single(d => d.options.Any(o => o.text == "Closed Won"));
-            status.value = status.options.FindIndex(o => o.text == "Closed Won");
-            Player.Commands.Call("AdvanceFilterPopup.Apply");
-            Assert.True(App.Run(() => Texts<MenuListRecord>().SequenceEqual(new[] { "Taylor Brooks" }), 60));
+            // Reopened, the filters show the status chosen before (a code with a space).
             Player.Commands.Call("MenuListView.OpenAdvanceFilters");
             Assert.Equal("Closed Won", status.options[status.value].text);
+            Player.Commands.Call("AdvanceFilterPopup.ResetFilters");
+            Assert.True(App.Run(() => Texts<MenuListRecord>().Length == app.Backend.Store.Items("customers").Count(), 60));
         }
 
         /// <summary>Only an admin sees the delete button; deleting asks, removes the record at the server and reloads the list.</summary>
