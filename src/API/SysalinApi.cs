@@ -333,7 +333,7 @@ namespace API
             {
                 Debug.Log(webRequest.error);
                 // This board call is the only one here that tells the user about a failed request.
-                Notification.Instance.ShowError(global::Data.ErrorMessages.TryAgain);
+                Notification.Instance.ShowError(ErrorMessages.TryAgain);
             }
         }
 
