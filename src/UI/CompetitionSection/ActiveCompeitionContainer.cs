@@ -97,7 +97,8 @@ namespace UI.CompetitionSection
                 {
                     // This only works for rows that are on screen. Use GetCompetitionData on
                     // InvitesContainer for rows that may be off screen.
-                    return _loopListView2.GetShownItemByItemIndex(i)?.GetComponent<CompetitionTab>();
+                    LoopListViewItem2 shownItem = _loopListView2.GetShownItemByItemIndex(i);
+                    return shownItem != null ? shownItem.GetComponent<CompetitionTab>() : null;
                 }
             }
 

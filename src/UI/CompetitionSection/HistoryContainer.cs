@@ -83,8 +83,8 @@ namespace UI.CompetitionSection
                 if (_listOfData[i].uuid == id)
                 {
                     // This only finds rows that are currently on screen.
-                    LoopListViewItem2 item = _loopListView2.GetShownItemByItemIndex(i);
-                    return item != null ? item.GetComponent<CompetitionTab>() : null;
+                    LoopListViewItem2 shownItem = _loopListView2.GetShownItemByItemIndex(i);
+                    return shownItem != null ? shownItem.GetComponent<CompetitionTab>() : null;
                 }
             }
 

@@ -88,7 +88,7 @@ namespace UI.CompetitionSection
                     // This only finds rows that are currently on screen. Off-screen matches do not
                     // work through this path.
                     LoopListViewItem2 shownItem = _loopListView2.GetShownItemByItemIndex(i);
-                    return shownItem == null ? null : shownItem.GetComponent<CompetitionTab>();
+                    return shownItem != null ? shownItem.GetComponent<CompetitionTab>() : null;
                 }
             }
 
