@@ -136,7 +136,7 @@ namespace Sysalin.NavigationMenu
                                     // Option index minus one is used as an index into the lookup
                                     // entries that have a label, matching how the options were built.
                                     _query[currentFilterItemName] =
-                                        Uri.EscapeDataString(filterItemData.lookup.Where(l => !string.IsNullOrWhiteSpace(l.Label)).ElementAt(index - 1).Code);
+                                        Uri.EscapeDataString(filterItemData.LabelledLookup()[index - 1].Code);
                                 }
                             }
                         });
@@ -212,7 +212,7 @@ namespace Sysalin.NavigationMenu
                     // The stored value is the escaped code, so each code is escaped before
                     // comparing. Only entries with a label have an option. With no match the
                     // control falls back to index 0, "None".
-                    var lookup = data.lookup.Where(l => !string.IsNullOrWhiteSpace(l.Label)).ToList();
+                    var lookup = data.LabelledLookup();
                     for (int i = 0; i < lookup.Count; i++)
                     {
                         if (Uri.EscapeDataString(lookup[i].Code) == label)

@@ -221,6 +221,14 @@ namespace Sysalin.NavigationMenu
         {
             return Type.ToLower() != "date";
         }
+
+        /// <summary>
+        /// The lookup entries that have a label: the dropdown offers these, in order, after "None".
+        /// </summary>
+        public List<LookupItemData> LabelledLookup()
+        {
+            return lookup.FindAll(l => !string.IsNullOrWhiteSpace(l.Label));
+        }
             
         public class LookupItemData
         {
