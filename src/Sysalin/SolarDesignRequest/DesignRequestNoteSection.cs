@@ -85,7 +85,11 @@ namespace Sysalin.SolarDesignRequest
                     _listOfData[i].Body = newText;
                     // GetShownItemByItemIndex returns only items currently on screen; an off-screen
                     // note shows the new body when it is next shown.
-                    _loopListView2.GetShownItemByItemIndex(i)?.GetComponent<NoteRecord>().UpdateBodyText(newText);
+                    var shownItem = _loopListView2.GetShownItemByItemIndex(i);
+                    if (shownItem != null)
+                    {
+                        shownItem.GetComponent<NoteRecord>().UpdateBodyText(newText);
+                    }
                     break;
                 }
             }
