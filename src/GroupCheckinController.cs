@@ -204,8 +204,8 @@ public class GroupCheckinController : MonoBehaviour
 
     /// <summary>
     /// Filters rows by the index of the chosen mode: 1 keeps team members, 2 keeps only the current
-    /// user, and 3 hides every row. Any other index leaves all rows visible. This replaces any
-    /// search filter that was active.
+    /// user, and 3 keeps the people who are neither. Any other index leaves all rows visible. This
+    /// replaces any search filter that was active.
     /// </summary>
     private void OnModeDropdownValueChanged(int index)
     {
@@ -230,7 +230,10 @@ public class GroupCheckinController : MonoBehaviour
                     }
                     break;
                 case 3: // Others
-                    user.gameObject.SetActive(false);
+                    if (user.isTeam || user.isMe)
+                    {
+                        user.gameObject.SetActive(false);
+                    }
                     break;
             }
         }
