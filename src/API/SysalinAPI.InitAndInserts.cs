@@ -638,9 +638,9 @@ namespace API
                             areas.Add(area);
 
                             #endregion
-
-                            retAct(areas);
                         }
+
+                        retAct(areas);
                     }
                     else
                     {
