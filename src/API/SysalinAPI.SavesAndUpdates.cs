@@ -37,7 +37,7 @@ namespace API
             }
             string url = $"{base_Url}/{saveAreaUrl}" +
                          $"&area0_label={Uri.EscapeDataString(area.label.Trim())}" +
-                         $"&area0_color={Uri.EscapeDataString(area.label)}" +
+                         $"&area0_color={Uri.EscapeDataString("#" + ColorUtility.ToHtmlStringRGB(area.color))}" +
                          $"&area0_uuid={area.uuid}";
             if (!string.IsNullOrWhiteSpace(area.teamUuid))
             {

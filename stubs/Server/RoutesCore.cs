@@ -431,6 +431,7 @@ namespace Server
             var uuid = r.Q("area0_uuid");
             var a = r.S.Find("areas", uuid) ?? r.S.Add("areas", new JsonObject { ["uuid"] = uuid == "" ? Store.NewId() : uuid, ["createUserUuid"] = r.UserUuid, ["createTime"] = Now(), ["color"] = "#2E86DE" });
             a["label"] = r.Q("area0_label");
+            if (r.Has("area0_color")) a["color"] = r.Q("area0_color");
             a["assignedTeams"] = r.Q("area0_team");
             a["assignedUsers"] = Strings(r.All("area0_user_uuid"));
             var pins = new JsonArray();

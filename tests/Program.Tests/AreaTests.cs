@@ -165,6 +165,7 @@ namespace Program.Tests
             Assert.True(App.Run(() => Safe(() => Field(stored, "descript") == "North of 6th, east of Congress"), 10), stored.ToJsonString());
             Assert.Equal("Downtown North East", Field(stored, "label"));
             Assert.Equal("t-south", Field(stored, "assignedTeams"));
+            Assert.Equal("#2E86DE", Field(stored, "color"));
             Assert.Empty(stored["assignedUsers"].AsArray());
             Assert.Equal(4, stored["pins"].AsArray().Count);
         }
