@@ -155,9 +155,8 @@ public static IEnumerator SendMessageCoroutine(Message sendChatMessageDetails, S
             // twice.
             selectedUuids.Add(SysalinAPI.DefaultUser.uuid);
             newchatPayload.AddUsers(selectedUuids);
-            // EscapeUriString leaves '&' and '=' as they are, so the query string's own separators
-            // survive; values that contain those characters are not escaped by this.
-            var address = SysalinAPI.BaseUrl + "/" + ChatAPIs.CREATE_GROUP + Uri.EscapeUriString(newchatPayload.ToQueryString());
+            // ToQueryString escapes each value, so a name with '&', '=', '+' or '#' reaches the server whole.
+            var address = SysalinAPI.BaseUrl + "/" + ChatAPIs.CREATE_GROUP + newchatPayload.ToQueryString();
 
             using UnityWebRequest www = UnityWebRequest.PostWwwForm(address, string.Empty);
             www.timeout = 60;

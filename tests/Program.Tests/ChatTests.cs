@@ -103,6 +103,7 @@ namespace Program.Tests
         [Theory]
         [InlineData("", false)]
         [InlineData("Install crew", true)]
+        [InlineData("Sales & install #2 = A+", true)]
         public void AChatWithTwoUsersIsAGroupThatNeedsAName(string name, bool created)
         {
             using var app = new App();
@@ -119,8 +120,8 @@ namespace Program.Tests
             Player.Commands.Call("CreateChat.Create");
             App.Run(() => false, 2);
 
-            Assert.Equal(created, app.Backend.Store.Items("channels").Any(c => (string)c["name"] == "Install crew" && !(bool)c["direct"] && c["users"].AsArray().Count == 3));
-            if (created) Assert.Equal("Install crew", Title);
+            Assert.Equal(created, app.Backend.Store.Items("channels").Any(c => (string)c["name"] == name && !(bool)c["direct"] && c["users"].AsArray().Count == 3));
+            if (created) Assert.Equal(name, Title);
             else Assert.Equal(Data.ErrorMessages.EnterValidGroupName, Toast);
         }
 

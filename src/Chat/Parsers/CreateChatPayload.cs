@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Chat.Parsers
@@ -52,12 +53,12 @@ namespace Chat.Parsers
 
         /// <summary>
         /// The result starts with "&amp;", so it is meant to follow parameters already on the URL.
-        /// The JSON is not URL-encoded here.
+        /// Each value's JSON is URL-encoded here.
         /// </summary>
         public string ToQueryString()
         {
-            string result = string.Empty + "&channel=" + Channel.ToJSON();
-            result += "&users=[" + string.Join(",", Users.ConvertAll(p => p.ToJSON())) + "]";
+            string result = string.Empty + "&channel=" + Uri.EscapeDataString(Channel.ToJSON());
+            result += "&users=" + Uri.EscapeDataString("[" + string.Join(",", Users.ConvertAll(p => p.ToJSON())) + "]");
             return result;
         }
 
