@@ -69,12 +69,12 @@ namespace API
                     }
                     else
                     {
-                        // The text is stored before it is parsed, so whatever this response holds
-                        // is what every later call reuses.
-                        CachedStatusListData = webRequest.downloadHandler.text;
+                        // The text is stored only when it holds the data, so a response without
+                        // it is fetched again by the next call.
                         StatusListData = JsonUtility.FromJson<StatusListData>(webRequest.downloadHandler.text);
-                        if (StatusListData != null && StatusListData != null)
+                        if (StatusListData != null && StatusListData.data != null)
                         {
+                            CachedStatusListData = webRequest.downloadHandler.text;
                             callback?.Invoke(StatusListData);
                         }
                         else
