@@ -170,6 +170,7 @@ namespace CustomDropdown {
 
     public void ClearAllOptions() {
       if (optionsDict != null) optionsDict.Clear();
+      if (_codeList != null) _codeList.Clear();
       // Only the single-selection preview is cleared; the multiple-selection icons are left as
       // they are.
       foreach (Transform child in selectedPrefabContainer) Destroy(child.gameObject);

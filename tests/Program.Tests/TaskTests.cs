@@ -78,6 +78,8 @@ namespace Program.Tests
             var add = App.Get<AddNewTaskVC>();
             Assert.True(add.gameObject.activeSelf);
             App.Run(() => false, 0.5f); // its Start fills the assignees
+            var assignees = Field<CustomDropdown.TMP_Dropdown_Modified>(add, "assigneUserDropDown");
+            Assert.Equal(SysalinAPI.SalesAndSetterUsers.Select(u => u.uuid).Prepend("None"), assignees.options.Select(o => o.text));
             Player.Commands.Set("AddNewTaskVC._tasknameLbl Call Bob & Sue #2");
             Player.Commands.Set("AddNewTaskVC.assigneUserDropDown " + (SysalinAPI.SalesAndSetterUsers.FindIndex(u => u.uuid == "u-sam") + 1));
             Field<DateInput>(add, "dueDateTVC").OnDatePicked(new DateTime(2031, 3, 7));
