@@ -134,6 +134,7 @@ namespace CustomDropdown {
     public void RemoveItem(string code){
       if (optionsDict.ContainsKey(code)) {
         optionsDict.Remove(code);
+        _codeList.Remove(code);
       }
       InitializeDropdownOptions();
     }
