@@ -573,18 +573,19 @@ namespace CustomDropdown {
     }
 
     /// <summary>
-    /// Adds the "All" and "None" entries if missing, then copies _codeList into the base options;
+    /// Adds the "All" and "None" entries if missing from optionsDict (a search leaves them out of
+    /// _codeList only), then copies _codeList into the base options;
     /// excludeEmpty skips blank codes.
     /// </summary>
     public void InitializeDropdownOptions(bool skipNone = false) {
       ClearOptions();
-      if (displayAllValue && !_codeList.Contains(AllElementsId)) {
+      if (displayAllValue && !optionsDict.ContainsKey(AllElementsId)) {
         CreateItemPrefab("All", AllElementsId,
             null,
             default, null, true);
       }
 
-      if (displayNoneValue && !_codeList.Contains(NoneId) && !skipNone) {
+      if (displayNoneValue && !optionsDict.ContainsKey(NoneId) && !skipNone) {
         CreateItemPrefab(NoneId, NoneId,
             null,
             default, null, false);
