@@ -192,7 +192,7 @@ public class FormComponents : MonoBehaviour
         GameObject TextComponent = Instantiate(TextPrefab);
         TextComponent.name = data["id"].Value;
         TextComponent.transform.GetComponent<ComponentIdentifier>().Set(COMPONENT_IDs.H1_ID);
-        // Only the style is set; the label text stays as the prefab has it.
+        TextComponent.transform.GetChild(0).GetComponent<TMP_Text>().text = data["label"].Value;
         TextComponent.transform.GetChild(0).GetComponent<TMP_Text>().fontStyle = FontStyles.Bold;
         TextComponent.transform.GetChild(1).GetComponent<AdvancedInputField>().gameObject.SetActive(false);
         return TextComponent;

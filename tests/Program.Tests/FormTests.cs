@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using AdvancedInputFieldPlugin;
 using Sysalin.Common.Forms;
 using UnityEngine.UI;
@@ -89,8 +90,12 @@ namespace Program.Tests
             App.SignInToMap();
             Player.Commands.Call("SimpleFormsListController.LoadList c-1");
             Assert.True(App.Run(() => Ui.Lines("SimpleFormsListController/ContentWindow/f-1/Title").SequenceEqual(new[] { "Site inspection" }), 10));
+            var page = app.Backend.Store.Find("formTemplates", "ft-inspect")["pages"][0];
+            page["elements"]["roof_head"] = new JsonObject { ["id"] = "roof_head", ["label"] = "Roof details", ["type"] = "h1" };
+            page["order"].AsArray().Insert(0, "roof_head");
             Player.Commands.Call("SysalinForms.LoadSimpleForms c-1 f-1");
             Assert.True(App.Run(() => Ui.Lines("roof_age/Input").SequenceEqual(new[] { "[input] 6" }), 10));
+            Assert.Equal(new[] { "Roof details" }, Ui.Lines("roof_head/Label"));
             App.Get<SysalinForms>().transform.Find("ContentWindow/roof_age/Input").GetComponent<AdvancedInputField>().Text = "7";
             Player.Commands.Call("SysalinForms.SaveForm");
             Assert.True(App.Run(() => (string)app.Backend.Store.Find("forms", "f-1")["data"]["roof_age"] == "7", 10));
