@@ -233,8 +233,6 @@ public class TasksDetailVC : MonoBehaviour
             {
                 return true;
             }
-
-            return false;
         }
 
         return false;
