@@ -357,10 +357,11 @@ public class TasksDetailVC : MonoBehaviour
 
     private void OnDeleteDelete(string itemUuid)
     {
-        // Rows stop drawing until the list is reloaded after the delete.
+        // Rows stop drawing until the list is reloaded after the delete, or the delete is
+        // cancelled or fails.
         _isDataLoaded = false;
         _deletingItemUuid = itemUuid;
-        Confirmation.Instance.CanConfirm("Do You Want to Delete?", DeleteTaskClicked);
+        Confirmation.Instance.CanConfirm("Do You Want to Delete?", DeleteTaskClicked, () => _isDataLoaded = true);
     }
 
     private void DeleteTaskClicked()
@@ -379,5 +380,6 @@ public class TasksDetailVC : MonoBehaviour
             // Reload reuses the cached status list, which already holds the blank entry.
             StartCoroutine(SysalinTasksAPI.GetTaskDetails(_taskUUid, OnTaskListReceived));
         }
+        else _isDataLoaded = true;
     }
 }

@@ -159,6 +159,20 @@ namespace Program.Tests
             Assert.Equal(admin, Item("Confirm permit").deleteBtn.gameObject.activeSelf);
             if (!admin) return;
 
+            // A delete that is cancelled, or that the server does not take, leaves the rows drawn as the list scrolls.
+            var rows = Field<SuperScrollView.LoopListView2>(App.Get<TasksDetailVC>(), "_loopListView2Detail");
+            Item("Confirm permit").OnDeleteClicked();
+            Player.Commands.Call("UI.Confirmation.Cancel");
+            rows.MovePanelToItemIndex(0);
+            Assert.NotNull(Item("Confirm permit"));
+            new Player.Commands(System.IO.TextWriter.Null).Run("network off");
+            Item("Confirm permit").OnDeleteClicked();
+            Player.Commands.Call("UI.Confirmation.Confirm");
+            App.Run(() => false, 2);
+            rows.MovePanelToItemIndex(0);
+            Assert.NotNull(Item("Confirm permit"));
+            new Player.Commands(System.IO.TextWriter.Null).Run("network on");
+
             Item("Confirm permit").OnDeleteClicked();
             Player.Commands.Call("UI.Confirmation.Confirm");
             Assert.True(App.Run(() => Item("Confirm permit") == null && Item("Schedule crew") != null, 10));
