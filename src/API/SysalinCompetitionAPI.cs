@@ -216,7 +216,7 @@ namespace API
 
         /// <summary>
         /// OnSuccess fires for any transport-level success, including server replies describing an
-        /// error; transport failures only log and never call back.
+        /// error; a transport failure is logged and passed to OnSuccess as null.
         /// </summary>
         public static IEnumerator GetScoreboard(string boardId, Action<JSONNode> OnSuccess)
         {
@@ -230,6 +230,7 @@ namespace API
             if (www.result != UnityWebRequest.Result.Success)
             {
                 Debug.Log(www.error);
+                OnSuccess?.Invoke(null);
             }
             else if (www.downloadHandler != null)
             {
@@ -378,7 +379,7 @@ namespace API
         #region GET COMPETITION DATA
 
         /// <summary>
-        /// The only request that reports transport failures through a callback. A reply without a
+        /// Transport failures are reported through OnFailure. A reply without a
         /// "uuid" key is passed to OnSuccess as null, so callers must treat null as "not found or
         /// rejected".
         /// </summary>

@@ -123,6 +123,12 @@ namespace Program.Tests
             Assert.Equal("3", F<TMP_Text>(board, "participantsCountText").text);
             Assert.False(F<GameObject>(board, "editButton").activeSelf); // created by the manager
 
+            // A scoreboard that can't be fetched leaves the section usable.
+            new Player.Commands(System.IO.TextWriter.Null).Run("network off");
+            Tabs(section.activeCompetitionContainer)[0].OnClick();
+            Assert.True(App.Run(() => !section.loadingBlockLayer.activeSelf && !F<GameObject>(board, "loadingSymbol").activeSelf, 10));
+            new Player.Commands(System.IO.TextWriter.Null).Run("network on");
+
             // A competition that no longer exists (e.g. from an old notification) only says so.
             section.ShowCompetitionScorebard("cmp-gone");
             Assert.True(App.Run(() => F<TextMeshProUGUI>(Notification.Instance, "messageTxt").text == "Competition not found.", 10));

@@ -147,8 +147,7 @@ namespace UI.CompetitionSection
 
         public void ReloadUI()
         {
-            // The blocking layer is turned off only inside the scoreboard callback, and only when
-            // the node is not null.
+            // The blocking layer is turned off only inside the scoreboard callback.
             CompetitionSection.Instance.loadingBlockLayer.SetActive(true);
 
             emptyContainer.SetActive(false);
@@ -344,9 +343,14 @@ namespace UI.CompetitionSection
             (
                 API.SysalinCompetitionAPI.GetScoreboard(data.uuid, (node) =>
                 {
-                    // On a null response, the loading symbol and the blocking layer both stay
-                    // active.
-                    if (node.IsNull) return;
+                    // On a null response (an empty reply or a failed request), the loading symbol
+                    // and the blocking layer are hidden and nothing else changes.
+                    if (node == null)
+                    {
+                        loadingSymbol.SetActive(false);
+                        CompetitionSection.Instance.loadingBlockLayer.SetActive(false);
+                        return;
+                    }
 
                     loadingSymbol.SetActive(false);
 
