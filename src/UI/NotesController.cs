@@ -232,8 +232,12 @@ namespace UI
             }
 
 
+            // After a removal the next page starts with notes that are already loaded; those are
+            // skipped, so each note is listed once.
+            int loaded = _listOfData.Count - (pageNo - 1) * API.SysalinNotesAPI.RecordsPerCall;
             foreach (KeyValuePair<string, SimpleJSON.JSONNode> r in json["list"].AsArray)
             {
+                if (loaded-- > 0) continue;
                 _listOfData.Add(new Sysalin.Notes.NoteData(r.Value));
             }
 

@@ -90,5 +90,30 @@ namespace Program.Tests
             Assert.True(App.Run(() => Ui.Lines("NoteRecord/_descriptionText").Length == 1, 10));
             Assert.Null(app.Backend.Store.Find("notes", "n-2"));
         }
+
+        [Fact]
+        public void ScrollingOnAfterADeleteListsEachNoteOnce()
+        {
+            using var app = new App();
+            for (int i = 0; i < 35; i++)
+                app.Backend.Store.Add("notes", new System.Text.Json.Nodes.JsonObject { ["uuid"] = "nm-" + i, ["parentUuid"] = "c-5", ["userId"] = "u-demo",
+                    ["body"] = "Note " + i, ["date"] = System.DateTime.Now.AddMinutes(-i).ToString("MM/dd/yyyy hh:mm tt", System.Globalization.CultureInfo.GetCultureInfo("en-US")), ["typeCode"] = "C" });
+            OpenNotes("c-5");
+            var notes = App.Get<NotesController>();
+            var loaded = TaskTests.Field<System.Collections.Generic.List<Sysalin.Notes.NoteData>>(notes, "_listOfData");
+            Assert.True(App.Run(() => loaded.Count == 30, 10)); // the rows on screen have asked for three pages
+
+            notes.GetComponentsInChildren<NoteRecord>()[0].DeleteNote();
+            Confirmation.Instance.Confirm();
+            Assert.True(App.Run(() => loaded.Count == 29, 10));
+            App.Run(() => false, 2);
+            var rows = TaskTests.Field<SuperScrollView.LoopListView2>(notes, "_loopListView2");
+            rows.MovePanelToItemIndex(28);
+            Assert.True(App.Run(() => loaded.Count >= 30, 10));
+            rows.MovePanelToItemIndex(loaded.Count - 1);
+            App.Run(() => loaded.Count >= 34, 10);
+            Assert.Equal(34, loaded.Count);
+            Assert.Equal(34, loaded.Select(n => n.Uuid).Distinct().Count());
+        }
     }
 }

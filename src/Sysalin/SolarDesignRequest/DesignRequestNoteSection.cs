@@ -185,8 +185,12 @@ namespace Sysalin.SolarDesignRequest
                 yield break;
             }
 
+            // After a removal the next page starts with notes that are already loaded; those are
+            // skipped, so each note is listed once.
+            int loaded = _listOfData.Count - (pageNo - 1) * SysalinNotesAPI.RecordsPerCall;
             foreach (var jsonNode in data["list"].AsArray)
             {                
+                if (loaded-- > 0) continue;
                 _listOfData.Add(new NoteData(jsonNode.Value));
             }
 
