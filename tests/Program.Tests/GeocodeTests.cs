@@ -112,6 +112,23 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ACardClosedBeforeItsPlaceIsFoundLeavesTheNextCardsPlace()
+        {
+            using var app = new App();
+            OpenMap();
+            Touch("tap -97.7447 30.2668"); // p-1's popup
+            Player.Commands.Call("ActionScreenLoader.LoadCustomer c-3"); // 408 Congress Ave, looked up when shown
+            Assert.True(App.Run(() => CardTests.Shows("ActionScreen/_uiModalAnimationController/title") == "Taylor Brooks", 10));
+            Player.Commands.Call("ActionScreen.Close");
+            Player.Commands.Call("MarkerEdit.ShowActionScreen"); // p-1's card, before c-3's place comes back
+            Assert.True(App.Run(() => UnityEngine.Networking.UnityWebRequest.InFlight == 0 && CardTests.CardLoaded(), 10));
+            Player.Commands.Call("ActionScreen.GoToPin");
+            Assert.True(App.Run(() => OnlineMaps.instance.zoom == 20, 5));
+            Assert.Equal(-97.7447, OnlineMaps.instance.position.x, 4);
+            Assert.Equal(30.2668, OnlineMaps.instance.position.y, 4);
+        }
+
+        [Fact]
         public void ANewPinGetsTheStreetAddressWhereItWasDropped()
         {
             using var app = new App();

@@ -436,7 +436,12 @@ namespace UI.ActionsScreen
         
         private void TryGetCoords(string locationName)
         {
-            GeocodeAPI.Geocode(locationName, OnGeocodingComplete);
+            // A reply that comes after another record is shown belongs to the old one and is dropped.
+            string id = LastId;
+            GeocodeAPI.Geocode(locationName, (longitude, latitude) =>
+            {
+                if (id == LastId) OnGeocodingComplete(longitude, latitude);
+            });
         }
 		
         /// <summary>
