@@ -77,6 +77,16 @@ namespace Program.Tests
             Player.Commands.Call("AttachmentPopup.UploadButtonClicked");
             Assert.True(App.Run(() => Ui.Lines("AttachmentListRecord/_fileNameText").Length == 2, 15));
             Assert.Equal("photo", app.Backend.Store.Items("attachments").Last()["filecode"]?.ToString());
+
+            App.Get<AttachmentSection>().UploadNewFile();                   // then two pictures from the gallery, each sent once
+            Crosstales.FB.FileBrowser.NextPaths = new[] { photo, photo };
+            Player.Commands.Call("AttachmentPopup.OpenGallery");
+            Assert.True(App.Run(() => Ui.Lines("AttachmentPopup/_uiModalTweenerController/lableInputField").FirstOrDefault()?.StartsWith("[input] Img-") == true, 5));
+            App.Run(() => false, 1);
+            Player.Commands.Call("AttachmentPopup.UploadButtonClicked");
+            Assert.True(App.Run(() => Ui.Lines("AttachmentListRecord/_fileNameText").Length >= 4, 15));
+            App.Run(() => UnityEngine.Networking.UnityWebRequest.InFlight == 0, 5);
+            Assert.Equal(5, app.Backend.Store.Items("attachments").Count());
         }
 
         [Theory]

@@ -447,12 +447,14 @@ namespace Sysalin.Attachments
             NativeAccess.CaptureImageFromCamera((tex) =>
             {
                 // The camera result comes by callback, so the event handlers OpenCamera added are
-                // removed here.
+                // removed here, and on a cancel below.
                 NativeAccess.OnActionCompleted -= SlectedImages;
                 NativeAccess.OnError -= ShowError;
                 SelectedOneTexure(tex, $"Photo-{DateTime.Now.ToString("g", Utils.Helper.UsCulture)}");
             }, () =>
             {
+                NativeAccess.OnActionCompleted -= SlectedImages;
+                NativeAccess.OnError -= ShowError;
                 SelectedOneTexure(null, null);
             });
         }
