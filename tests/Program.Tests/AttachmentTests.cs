@@ -78,6 +78,11 @@ namespace Program.Tests
             Assert.True(App.Run(() => Ui.Lines("AttachmentListRecord/_fileNameText").Length == 2, 15));
             Assert.Equal("photo", app.Backend.Store.Items("attachments").Last()["filecode"]?.ToString());
 
+            App.Get<AttachmentSection>().GetComponentInChildren<AttachmentListRecord>().OnEditAttachmentClicked();
+            Crosstales.FB.FileBrowser.NextPaths = new[] { photo };          // an edit picks one picture, then is dropped
+            Player.Commands.Call("AttachmentPopup.OpenGallery");
+            App.Run(() => false, 1);
+            App.Get<AttachmentPopup>().Close();
             App.Get<AttachmentSection>().UploadNewFile();                   // then two pictures from the gallery, each sent once
             Crosstales.FB.FileBrowser.NextPaths = new[] { photo, photo };
             Player.Commands.Call("AttachmentPopup.OpenGallery");

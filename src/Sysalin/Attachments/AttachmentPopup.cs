@@ -666,11 +666,16 @@ namespace Sysalin.Attachments
             }
             else
             {
+                // A single pick answers by callback, so the event handlers added above are removed here.
                 NativeAccess.GetImage((tex) =>
                 {
+                    NativeAccess.OnActionCompleted -= SlectedImages;
+                    NativeAccess.OnError -= ShowError;
                     SelectedOneTexure(tex, $"Image-{DateTime.Now.ToString("g", Utils.Helper.UsCulture).Replace("/", "-").Replace(" ", "-")}");
                 }, () =>
                 {
+                    NativeAccess.OnActionCompleted -= SlectedImages;
+                    NativeAccess.OnError -= ShowError;
                     Debug.Log("Picking image cancelled");
                     _loadingObject.SetActive(false);
                 });
