@@ -37,8 +37,8 @@ namespace UI
         }
 
         /// <summary>
-        /// Can be reached from Start or OpenDrawer, whichever runs first; the _isInited guard keeps
-        /// the button listener from being added twice.
+        /// Can be reached from Start, OpenDrawer, CloseDrawer or SetExpensionSize, whichever runs
+        /// first; the _isInited guard keeps the button listener from being added twice.
         /// </summary>
         private void Init()
         {
@@ -74,7 +74,7 @@ namespace UI
             }
 
             // Deactivates the object when it starts closed, so Start will not run later on its
-            // own; OpenDrawer calls Init for that reason.
+            // own; OpenDrawer, CloseDrawer and SetExpensionSize call Init for that reason.
             if (!isOpen && disableDrawerOnClose)
             {
                 gameObject.SetActive(false);
@@ -94,11 +94,12 @@ namespace UI
         }
         
         /// <summary>
-        /// Calls Initalize again so the scale effect uses the new size; Init must have run first,
-        /// or scaleEffect is null.
+        /// Calls Initalize again so the scale effect uses the new size; Init runs first, so
+        /// scaleEffect is set on a drawer that has never been active.
         /// </summary>
         public void SetExpensionSize (float newSize)
         {
+            Init();
             expensionSize = newSize;
             scaleEffect.Initalize(transform, null, expensionSize);
         }
@@ -143,6 +144,7 @@ namespace UI
 
         public void CloseDrawer ()
         {
+            Init();
             Debug.Log("CloseDrawer");
             if (overlayLayer)
             {
