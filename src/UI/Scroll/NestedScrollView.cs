@@ -17,7 +17,7 @@ namespace UI.Scroll
         {
             base.Start();
             // Applied once at start so a parent is chosen before any orientation change. This
-            // replaces whatever parent Init found.
+            // replaces whatever parent Init found, and stores the chosen parent's axis settings.
             OnOrientationChange(OrientationManager.CurrentOrientation);
             OrientationManager.OnOrientationChange += OnOrientationChange;
         }
@@ -31,6 +31,9 @@ namespace UI.Scroll
         {
            // landscapeScrollRect is used only when the new orientation equals _baseOrientation.
            parentScrollRect =  _baseOrientation == newOrientation? landscapeScrollRect : portraitScrollRect;
+           // The axis settings that drags restore are read again from the new parent; with no
+           // parent for this orientation Init is skipped, so it does not search for another.
+           if (parentScrollRect != null) Init();
         }
     }
 }
