@@ -32,6 +32,8 @@ namespace Program.Tests
             Player.Commands.Call("NotificationsController.Open");
             Assert.True(App.Run(() => Rows().Length == 3, 10));
             App.Run(() => false, 1);   // the window has opened
+            // Opening asks for the first page again: its reply is in before the user's first tap.
+            Assert.True(App.Run(() => !Field<bool>(App.Get<NotificationsController>(), "_isRunnung"), 10));
         }
 
         static void AddNotification(App app, string uuid, string type, string text, string reference, int hoursAgo) =>
