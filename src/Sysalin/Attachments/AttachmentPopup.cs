@@ -368,14 +368,22 @@ namespace Sysalin.Attachments
             _loadingObject.SetActive( false );
             error.gameObject.SetActive(value: true);
             StartCoroutine(ToggleResize());
+            RemoveNativeHandlers();
+        }
+
+        /// <summary>
+        /// Unsubscribes the native callbacks that OpenGallery and OpenCamera add, so a later pick
+        /// does not fire twice.
+        /// </summary>
+        private void RemoveNativeHandlers()
+        {
             NativeAccess.OnActionCompleted -= SlectedImages;
             NativeAccess.OnError -= ShowError;
         }
 
         private void SlectedImages (string[] paths)
         {
-            NativeAccess.OnActionCompleted -= SlectedImages;
-            NativeAccess.OnError -= ShowError;
+            RemoveNativeHandlers();
             StartCoroutine(ProcessImages(paths));
         }
         IEnumerator ProcessImages(string[] paths)
@@ -448,13 +456,11 @@ namespace Sysalin.Attachments
             {
                 // The camera result comes by callback, so the event handlers OpenCamera added are
                 // removed here, and on a cancel below.
-                NativeAccess.OnActionCompleted -= SlectedImages;
-                NativeAccess.OnError -= ShowError;
+                RemoveNativeHandlers();
                 SelectedOneTexure(tex, $"Photo-{DateTime.Now.ToString("g", Utils.Helper.UsCulture)}");
             }, () =>
             {
-                NativeAccess.OnActionCompleted -= SlectedImages;
-                NativeAccess.OnError -= ShowError;
+                RemoveNativeHandlers();
                 SelectedOneTexure(null, null);
             });
         }
@@ -669,13 +675,11 @@ namespace Sysalin.Attachments
                 // A single pick answers by callback, so the event handlers added above are removed here.
                 NativeAccess.GetImage((tex) =>
                 {
-                    NativeAccess.OnActionCompleted -= SlectedImages;
-                    NativeAccess.OnError -= ShowError;
+                    RemoveNativeHandlers();
                     SelectedOneTexure(tex, $"Image-{DateTime.Now.ToString("g", Utils.Helper.UsCulture).Replace("/", "-").Replace(" ", "-")}");
                 }, () =>
                 {
-                    NativeAccess.OnActionCompleted -= SlectedImages;
-                    NativeAccess.OnError -= ShowError;
+                    RemoveNativeHandlers();
                     Debug.Log("Picking image cancelled");
                     _loadingObject.SetActive(false);
                 });
