@@ -343,16 +343,15 @@ namespace UI.CompetitionSection
             (
                 API.SysalinCompetitionAPI.GetScoreboard(data.uuid, (node) =>
                 {
-                    // On a null response (an empty reply or a failed request), the loading symbol
-                    // and the blocking layer are hidden and nothing else changes.
+                    loadingSymbol.SetActive(false);
+
+                    // On a null response (an empty reply or a failed request), the blocking layer
+                    // is hidden and nothing else changes.
                     if (node == null)
                     {
-                        loadingSymbol.SetActive(false);
                         CompetitionSection.Instance.loadingBlockLayer.SetActive(false);
                         return;
                     }
-
-                    loadingSymbol.SetActive(false);
 
                     // The scoreboard data is written onto the data object before any of the UI is
                     // built from it.
