@@ -203,6 +203,7 @@ public class FormComponents : MonoBehaviour
         GameObject ParagraphComponent = Instantiate(ParagraphPrefab);
         ParagraphComponent.name = data["id"].Value;
         ParagraphComponent.transform.GetComponent<ComponentIdentifier>().Set(COMPONENT_IDs.PARAGRAPH_ID);
+        ParagraphComponent.transform.GetChild(0).GetComponent<TMP_Text>().text = data["label"].Value;
         ParagraphComponent.transform.GetChild(1).GetComponent<AdvancedInputField>().PlaceHolderText = data["placehoder"].Value;
         ParagraphComponent.transform.GetChild(1).GetComponent<AdvancedInputField>().Text = data["value"].Value;
         return ParagraphComponent;

@@ -78,9 +78,9 @@ namespace API
                     string result = request.downloadHandler.text;
                     Debug.Log(result);
 
-                    // Any body containing "error" in any case is treated as a failure, so it is
-                    // neither parsed nor cached.
-                    if (!request.downloadHandler.text.ToLower().Contains("error"))
+                    // Only a reply that holds a form is parsed and cached; an error text holds none,
+                    // while a label or answer may hold the word "error".
+                    if (JSON.Parse(result)?.HasKey("form") == true)
                     {
                         ParseForm(formType, result, parentUuid, key);
                         // Cached per form type, not per form, so every form of that type shares

@@ -39,6 +39,7 @@ namespace Program.Tests
         {
             using var app = new App();
             App.SignInToMap();
+            app.Backend.Store.Find("forms", "f-1")["data"]!["notes"] = "Error code E4 on the inverter"; // an answer that holds the word
             App.Get<FormsController>().LoadForms("c-1", "f-1");
             Assert.True(App.Run(() => Ui.Lines("FormsController/label").FirstOrDefault() == "Forms: Roof", 10));
             Assert.Equal("[input] 6", Ui.Lines("formsHolder/prefab(Clone)/input")[0]);
@@ -53,7 +54,7 @@ namespace Program.Tests
             Field<TextAreaForm>("Notes").GetComponentInChildren<AdvancedInputField>().Text = "South roof only";
             App.Get<FormsController>().SaveForms();
 
-            Assert.True(App.Run(() => app.Backend.Store.Find("forms", "f-1")["data"]?["notes"] != null, 10));
+            Assert.True(App.Run(() => app.Backend.Store.Find("forms", "f-1")["data"]?["notes"]?.ToString() == "South roof only", 10));
             var data = app.Backend.Store.Find("forms", "f-1")["data"]!;
             Assert.Equal(("9", "Shingle", "yes", "South roof only"), (data["roof_age"]?.ToString(), data["roof_type"]?.ToString(), data["shading"]?.ToString(), data["notes"]?.ToString()));
         }
@@ -96,6 +97,7 @@ namespace Program.Tests
             Player.Commands.Call("SysalinForms.LoadSimpleForms c-1 f-1");
             Assert.True(App.Run(() => Ui.Lines("roof_age/Input").SequenceEqual(new[] { "[input] 6" }), 10));
             Assert.Equal(new[] { "Roof details" }, Ui.Lines("roof_head/Label"));
+            Assert.Equal(new[] { "Notes" }, Ui.Lines("notes/Label"));
             App.Get<SysalinForms>().transform.Find("ContentWindow/roof_age/Input").GetComponent<AdvancedInputField>().Text = "7";
             Player.Commands.Call("SysalinForms.SaveForm");
             Assert.True(App.Run(() => (string)app.Backend.Store.Find("forms", "f-1")["data"]["roof_age"] == "7", 10));
