@@ -256,8 +256,8 @@ namespace API
 
         public bool IsRenter()
         {
-            // Throws if homeownrnt is null, which happens when the node has no HOMEOWNRNT value.
-            return homeownrnt.Equals("R");
+            // homeownrnt is null when the node has no HOMEOWNRNT value, which reads as no renter.
+            return homeownrnt == "R";
         }
 
         public bool IsNewMover()

@@ -65,6 +65,7 @@ namespace Program.Tests
         public void ACardsHomeownerButtonShowsTheOwnerOfItsAddress()
         {
             using var app = new App();
+            app.Backend.Store.Items("homeowners").First(o => o["UUID"]?.ToString() == "ho-1").Remove("HOMEOWNRNT"); // not known to own or rent
             OwnersOn();
             Player.Commands.Call("ActionScreenLoader.LoadCardPin p-6"); // 907 W 12th St
             Assert.True(App.Run(() => CardTests.Shows("ActionScreen/_uiModalAnimationController/title") == "Riley Kim" && CardTests.CardLoaded(), 10));
@@ -72,6 +73,7 @@ namespace Program.Tests
             Assert.False(Field<GameObject>(App.Get<OwnerInfoDisplayController>(), "noDataWarning").activeSelf);
             Assert.Equal("907 W 12TH ST, AUSTIN, TX 78703", CardTests.Shows("OwnerInfoDisplayController/uIModalTweenerController/address"));
             Assert.StartsWith("<b>HOMEOWNER 1 SAMPLE</b>, aged <b>35</b>", CardTests.Shows("OwnerInfoDisplayController/uIModalTweenerController/summary"));
+            Assert.Contains("<b>Homeowner</b>", CardTests.Shows("OwnerInfoDisplayController/uIModalTweenerController/summary"));
         }
 
         [Fact]
