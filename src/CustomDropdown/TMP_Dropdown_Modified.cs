@@ -103,8 +103,7 @@ namespace CustomDropdown {
         GameObject prefab = null, bool isSelected = false, string imgUrl = null) {
       if (optionsDict == null) optionsDict = new Dictionary<string, DropdownOption>();
 
-      // Re-adding an existing code updates it in place, but the code is still appended to
-      // _codeList again, so repeated calls list it twice.
+      // Re-adding an existing code updates it in place, and a code already listed keeps its place.
       if (optionsDict.ContainsKey(code)) {
         optionsDict[code].label = label;
         optionsDict[code].prefab = prefab;
@@ -116,6 +115,7 @@ namespace CustomDropdown {
       else {
         optionsDict.Add(code, new DropdownOption(label, code , prefab, sprite, color, isSelected,imgUrl));
       }
+      if (_codeList.Contains(code)) return;
 
       // "All" always goes first; "None" goes first only without "All", otherwise second, e.g.
       // ["all_elements", "None", "a", "b"].
@@ -299,7 +299,7 @@ namespace CustomDropdown {
       if (isSearchable && advancedInputFieldParent) {
         advancedInputFieldParent.SetActive(true);
       }
-      else {
+      else if (advancedInputFieldParent) {
         advancedInputFieldParent.SetActive(false);
       }
 
@@ -444,7 +444,7 @@ namespace CustomDropdown {
       _currentCode = _codeList[_index];
 
       DropdownItem dropdownItem = Instantiate(itemTemplate);
-      foreach (Transform child in dropdownItem.transform) DestroyImmediate(child.gameObject);
+      foreach (Transform child in dropdownItem.transform.Cast<Transform>().ToArray()) DestroyImmediate(child.gameObject);
       InstantiateItemPrefab(itemPrefab, dropdownItem.transform);
       _index++;
       _items.Add(dropdownItem);
@@ -492,7 +492,7 @@ namespace CustomDropdown {
         if (isSearchable && advancedInputFieldParent) {
           advancedInputFieldParent.gameObject.SetActive(true);
         }
-        else {
+        else if (advancedInputFieldParent) {
           advancedInputFieldParent.gameObject.SetActive(false);
         }
       }
