@@ -193,6 +193,8 @@ public class TasksDetailVC : MonoBehaviour
         else
         {
             loadingLbl.gameObject.SetActive(true);
+            // An empty reply, e.g. after the last task is deleted, empties the rows too.
+            AddData(Array.Empty<TaskDetailsData>());
         }
 
         // Set in both branches; it is only visible when the label is shown, i.e. when there are no

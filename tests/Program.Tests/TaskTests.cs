@@ -178,6 +178,12 @@ namespace Program.Tests
             Assert.True(App.Run(() => Item("Confirm permit") == null && Item("Schedule crew") != null, 10));
             Assert.Null(app.Backend.Store.Find("taskItems", "ti-1"));
             Assert.True(App.Run(() => List("Install checklist")?.taskNumberLbl.text == "0/2", 10));
+
+            // the last task left goes from the rows too
+            app.Backend.Store.Remove("taskItems", "ti-2");
+            Item("Schedule crew").OnDeleteClicked();
+            Player.Commands.Call("UI.Confirmation.Confirm");
+            Assert.True(App.Run(() => Item("Schedule crew") == null && Item("Order panels") == null, 10));
         }
 
         [Fact]
