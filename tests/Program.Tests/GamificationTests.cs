@@ -176,6 +176,13 @@ namespace Program.Tests
             Assert.True(App.Run(() => app.Backend.Store.Find("competitions", stored["uuid"].ToString()) == null, 30));
             Assert.True(App.Run(() => !Tabs(section.activeCompetitionContainer).Any(t => TabName(t).StartsWith("Door Dash")), 30));
 
+            // the dates go in the fixed US form on a device whose dates read 17.12.2026
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            var sent = new CompetitionData { start_time = new DateTime(2026, 12, 17) }.GetCreateJson();
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+            Assert.Contains("12/17/2026 12:00 AM", sent);
+
         }
 
         [Fact]

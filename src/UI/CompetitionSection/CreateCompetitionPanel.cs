@@ -1038,11 +1038,10 @@ namespace UI.CompetitionSection
             }
 
             json["competition_type"] = competition_type.ToString();
-            // Times are fixed to 12:00 AM and 11:59 PM whatever the DateTime holds. Replacing "-"
-            // undoes cultures whose date separator is a dash, for example "03-05-2024" becomes
-            // "03/05-2024" style output corrected to "03/05/2024".
-            json["start_time"] = (start_time.ToString("MM/dd/yyyy") + " 12:00 AM").Replace("-", "/");
-            json["end_time"] = (end_time.ToString("MM/dd/yyyy") + " 11:59 PM").Replace("-", "/");
+            // Times are fixed to 12:00 AM and 11:59 PM whatever the DateTime holds. The invariant
+            // culture keeps "/" as the date separator whatever the device's culture uses.
+            json["start_time"] = (start_time.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 12:00 AM").Replace("-", "/");
+            json["end_time"] = (end_time.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 11:59 PM").Replace("-", "/");
 
             return json.ToString();
         }
@@ -1062,8 +1061,8 @@ namespace UI.CompetitionSection
             }
 
             json["competition_type"] = competition_type.ToString();
-            json["start_time"] = (start_time.ToString("MM/dd/yyyy") + " 12:00 AM").Replace("-", "/");
-            json["end_time"] = (end_time.ToString("MM/dd/yyyy") + " 11:59 PM").Replace("-", "/");
+            json["start_time"] = (start_time.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 12:00 AM").Replace("-", "/");
+            json["end_time"] = (end_time.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 11:59 PM").Replace("-", "/");
 
             return json.ToString();
         }
