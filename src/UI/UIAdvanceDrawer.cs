@@ -690,7 +690,8 @@ namespace UI
         }
 
         /// <summary>
-        /// Does nothing to a SlideBased drawer's position; it always resizes via sizeDelta.
+        /// A Fixed drawer is resized to the percentage of the canvas; a SlideBased one is moved so
+        /// that the percentage of the panel shows.
         /// hideButton and expandButton are only touched when assigned.
         /// </summary>
         private void SetPercentageScreen(float percentage = MidPointFill, bool showHideButton = true)
@@ -707,7 +708,12 @@ namespace UI
             {
                 expandButton.SetActive(showHideButton);
             }
-            if (isVerticle)
+            if (drawerType == DrawerType.SlideBased)
+            {
+                rectTransform.DOAnchorPos(Vector2.Lerp(GetClosePosition(), GetOpenPosition(), percentage / 100f), animationDuration)
+                    .OnComplete(() => { OnScreenChange?.Invoke(); });
+            }
+            else if (isVerticle)
             {
                 rectTransform.DOSizeDelta(new Vector2(originalSize.x, GetCanvasHeight(percentage)), animationDuration)
                     .OnComplete(() => { OnScreenChange?.Invoke(); });
