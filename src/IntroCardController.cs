@@ -550,8 +550,9 @@ public class IntroCardController : MonoBehaviour
         }
         else
         {
-            // Appends the new section at the end: its order is the current count, so with three
-            // sections the new one gets order 3.
+            // Appends the new section at the end: the shown sections are numbered again first, as
+            // a deletion leaves a gap, so with three sections the new one gets order 3.
+            UpdateListSequence();
             int currentOrder = _sectionItems.Count;
             Debug.Log("CurrentOrder: " + currentOrder);
             switch (_currentSectionType)

@@ -123,6 +123,16 @@ namespace Program.Tests
             App.Run(() => false, 0.1f);   // the placeholder goes at the frame's end
             Assert.Equal(first.transform.parent.childCount - 1, first.transform.GetSiblingIndex());
             Assert.Equal(items.Length - 1, first.Order);
+
+            // after a deletion, a new section takes an order of its own
+            Player.Commands.Press("SectionItem#" + System.Array.FindIndex(items, i => i.Order == 0) + ".deleteButton");
+            Player.Commands.Call("UI.Confirmation.Confirm");
+            Player.Commands.Press("IntroCardController.addSectionButton");
+            Player.Commands.Set("IntroCardController.sectionDropdown 0");
+            Player.Commands.Set("SectionPopupController.bioTitleINPT Last story");
+            Player.Commands.Press("IntroCardController.saveSectionPopupButton");
+            var shown = Engine.FindObjectsOfType<SectionItem>(false);
+            Assert.Equal(shown.Length, shown.Select(i => i.Order).Distinct().Count());
         }
 
         [Fact]
