@@ -331,9 +331,11 @@ namespace PathManager
             cameraBounds.size = new Vector3(Mathf.Abs(pointX2 - pointX), Mathf.Abs(pointY - pointY2), 0);
             var z = cameraBounds;
 
-            // The distance between screen center and path center is used as the zoom, clamped to
-            // 1..20.999, then reduced by _zoomOffset, giving a range of -1 to 18.999.
-            var zoom = Mathf.Clamp(Vector3.Distance(z.center, bounds.center), 1, 20.999f) - _zoomOffset;
+            // The zoom that fits the path's wider extent on the map plane into the camera's width,
+            // from the map's current zoom as each level doubles the scale, clamped to 1..20.999,
+            // then reduced by _zoomOffset, giving a range of -1 to 18.999.
+            var fit = z.size.x / Mathf.Max(bounds.size.x, bounds.size.z);
+            var zoom = Mathf.Clamp(_map.floatZoom + Mathf.Log(fit, 2), 1, 20.999f) - _zoomOffset;
 
             _control.GetCoordsByWorldPosition(center, out var lng, out var lat);
 

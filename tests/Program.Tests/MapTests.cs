@@ -82,6 +82,8 @@ namespace Program.Tests
             Assert.Equal(8, path.GetComponent<Shapes.Polyline>().points.Count);
             Player.Commands.Call("PathManager.TakePathScreenshot");
             Assert.True(App.Run(() => System.IO.Directory.GetFiles(app.Data, "KnockBase_*.png").Length == 1, 5));
+            var drawn = DashboardTests.F<List<Shapes.PolylinePoint>>(path, "_renderPoints").Select(p => p.point).ToList();   // focused, the trail spans a quarter of the screen
+            Assert.InRange(Math.Max(drawn.Max(p => p.x) - drawn.Min(p => p.x), drawn.Max(p => p.z) - drawn.Min(p => p.z)), UnityEngine.Screen.width / 5f, UnityEngine.Screen.width / 3f);
             Player.Commands.Call("PathManager.InitPath u-demo " + Day(-1));
             Assert.True(App.Run(() => !path.IsPathDrawn, 10));
             Assert.Empty(path.GetComponent<Shapes.Polyline>().points);
