@@ -1038,10 +1038,10 @@ namespace UI.CompetitionSection
             }
 
             json["competition_type"] = competition_type.ToString();
-            // Times are fixed to 12:00 AM and 11:59 PM whatever the DateTime holds. The invariant
-            // culture keeps "/" as the date separator whatever the device's culture uses.
-            json["start_time"] = (start_time.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 12:00 AM").Replace("-", "/");
-            json["end_time"] = (end_time.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 11:59 PM").Replace("-", "/");
+            // Times are fixed to 12:00 AM and 11:59 PM whatever the DateTime holds. The US culture
+            // keeps "/" as the date separator whatever the device's culture uses.
+            json["start_time"] = start_time.ToString("MM/dd/yyyy", Utils.Helper.UsCulture) + " 12:00 AM";
+            json["end_time"] = end_time.ToString("MM/dd/yyyy", Utils.Helper.UsCulture) + " 11:59 PM";
 
             return json.ToString();
         }
@@ -1061,8 +1061,8 @@ namespace UI.CompetitionSection
             }
 
             json["competition_type"] = competition_type.ToString();
-            json["start_time"] = (start_time.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 12:00 AM").Replace("-", "/");
-            json["end_time"] = (end_time.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture) + " 11:59 PM").Replace("-", "/");
+            json["start_time"] = start_time.ToString("MM/dd/yyyy", Utils.Helper.UsCulture) + " 12:00 AM";
+            json["end_time"] = end_time.ToString("MM/dd/yyyy", Utils.Helper.UsCulture) + " 11:59 PM";
 
             return json.ToString();
         }
